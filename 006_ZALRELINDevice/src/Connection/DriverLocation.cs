@@ -1,0 +1,8 @@
+namespace ZALRELIN.Device.Connection
+{
+    public enum DriverLocation
+    {
+        Local = 0,
+        Remote
+    }
+}

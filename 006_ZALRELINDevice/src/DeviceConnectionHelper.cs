@@ -1,0 +1,51 @@
+using System;
+
+namespace ZALRELIN.Device
+{
+    /// <summary>
+    /// 设备连接相关的扩展功能。
+    /// </summary>
+    public static class DeviceConnectionHelper
+    {
+        /// <summary>
+        /// 同步连接设备。(已过时，请改用BeginConnect方法)
+        /// </summary>
+        [Obsolete]
+        public static bool Connect(this IDeviceConnection This)
+        {
+            // Blocks until the task finishes; a null task counts as failure.
+            var task = This.BeginConnect(DeviceConnectionToStatus.Ready, IntPtr.Zero, ConnectionOptions.None, null, null);
+            return (task != null && task.WaitDone());
+        }
+
+        /// <summary>
+        /// 异步连接设备。
+        /// </summary>
+        public static IAsyncTask BeginConnect(this IDeviceConnection This, SyncCompletedHandler completed, object userState)
+        {
+            // Connects to the Ready status with no owner window and default options.
+            return This.BeginConnect(DeviceConnectionToStatus.Ready, IntPtr.Zero, ConnectionOptions.None, completed, userState);
+        }
+        /// <summary>
+        /// 同步断开设备。(已过时，请改用DisConnect方法)
+        /// </summary>
+        [Obsolete]
+        public static bool DisConnect(this IDeviceConnection This)
+        {
+            // Returns false when no task is returned or the task does not finish successfully.
+            var task = This.DisConnect(null, null);
+            return (task != null && task.WaitDone());
+        }
+
+        /// <summary>
+        /// 同步重启设备。(已过时，请改用Shutdown(DeviceShutdownKind.Reboot)方法)
+        /// </summary>
+        [Obsolete]
+        public static bool Reboot(this IDeviceConnection This)
+        {
+            // A reboot is requested as a Shutdown of kind Reboot and waited on synchronously.
+            var task = This.Shutdown(DeviceShutdownKind.Reboot, null, null);
+            return (task != null && task.WaitDone());
+        }
+    }
+}

@@ -1,0 +1,185 @@
+namespace ZALRELIN.Device.Base
+{
+    internal static class WhatsappMsgSql
+    {
+        public static readonly string[] InitZ_PRIMARYKEYTable =
+        {
+            "insert into Z_PRIMARYKEY(Z_ENT, Z_NAME, Z_SUPER, Z_MAX) values(1, 'WABlackListItem', 0, 0);",
+            "insert into Z_PRIMARYKEY(Z_ENT, Z_NAME, Z_SUPER, Z_MAX) values(2, 'WAChatProperties', 0, 0);",
+            "insert into Z_PRIMARYKEY(Z_ENT, Z_NAME, Z_SUPER, Z_MAX) values(3, 'WAChatPushConfig', 0, 0);",
+            "insert into Z_PRIMARYKEY(Z_ENT, Z_NAME, Z_SUPER, Z_MAX) values(4, 'WAChatSession', 0, 0);",
+            "insert into Z_PRIMARYKEY(Z_ENT, Z_NAME, Z_SUPER, Z_MAX) values(5, 'WAGroupInfo', 0, 0);",
+            "insert into Z_PRIMARYKEY(Z_ENT, Z_NAME, Z_SUPER, Z_MAX) values(6, 'WAGroupMember', 0, 0);",
+            "insert into Z_PRIMARYKEY(Z_ENT, Z_NAME, Z_SUPER, Z_MAX) values(7, 'WAGroupMembersChange', 0, 0);",
+            "insert into Z_PRIMARYKEY(Z_ENT, Z_NAME, Z_SUPER, Z_MAX) values(8, 'WAMediaItem', 0, 0);",
+            "insert into Z_PRIMARYKEY(Z_ENT, Z_NAME, Z_SUPER, Z_MAX) values(9, 'WAMessage', 0, 0);",
+            "insert into Z_PRIMARYKEY(Z_ENT, Z_NAME, Z_SUPER, Z_MAX) values(10, 'WAMessageDataItem', 0, 0);",
+            "insert into Z_PRIMARYKEY(Z_ENT, Z_NAME, Z_SUPER, Z_MAX) values(11, 'WAMessageInfo', 0, 0);",
+            "insert into Z_PRIMARYKEY(Z_ENT, Z_NAME, Z_SUPER, Z_MAX) values(12, 'WAProfilePictureItem', 0, 0);",
+            "insert into Z_PRIMARYKEY(Z_ENT, Z_NAME, Z_SUPER, Z_MAX) values(13, 'WAProfilePushName', 0, 0);",
+            "insert into Z_PRIMARYKEY(Z_ENT, Z_NAME, Z_SUPER, Z_MAX) values(14, 'WAVCardMention', 0, 0);",
+            "insert into Z_PRIMARYKEY(Z_ENT, Z_NAME, Z_SUPER, Z_MAX) values(15, 'WAZ1PaymentTransaction', 0, 0);",
+        };
+
+        public static readonly string[] CreateMessageDBSqls =
+        {
+            "CREATE TABLE ZWABLACKLISTITEM ( Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, Z_OPT INTEGER, ZJID VARCHAR );",
+            "CREATE TABLE ZWACHATPROPERTIES ( Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, Z_OPT INTEGER, ZALERTS INTEGER, ZENABLED INTEGER, ZCHATSESSION INTEGER, ZMUTEDATE TIMESTAMP, ZSOUNDNAME VARCHAR );",
+            "CREATE INDEX ZWACHATPROPERTIES_ZCHATSESSION_INDEX ON ZWACHATPROPERTIES (ZCHATSESSION);",
+            "CREATE TABLE ZWACHATPUSHCONFIG ( Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, Z_OPT INTEGER, ZALERTS INTEGER, ZMUTEDUNTIL TIMESTAMP, ZJID VARCHAR, ZRINGTONE VARCHAR, ZSOUND VARCHAR );",
+            "CREATE TABLE ZWACHATSESSION ( Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, Z_OPT INTEGER, ZARCHIVED INTEGER, ZCONTACTABID INTEGER, ZFLAGS INTEGER, ZHIDDEN INTEGER, ZIDENTITYVERIFICATIONEPOCH INTEGER, ZIDENTITYVERIFICATIONSTATE INTEGER, ZMESSAGECOUNTER INTEGER, ZREMOVED INTEGER, ZSESSIONTYPE INTEGER, ZSPOTLIGHTSTATUS INTEGER, ZUNREADCOUNT INTEGER, ZGROUPINFO INTEGER, ZLASTMESSAGE INTEGER, ZPROPERTIES INTEGER, ZLASTMESSAGEDATE TIMESTAMP, ZLOCATIONSHARINGENDDATE TIMESTAMP, ZCONTACTIDENTIFIER VARCHAR, ZCONTACTJID VARCHAR, ZETAG VARCHAR, ZLASTMESSAGETEXT VARCHAR, ZPARTNERNAME VARCHAR, ZSAVEDINPUT VARCHAR );",
+            "CREATE INDEX ZWACHATSESSION_ZGROUPINFO_INDEX ON ZWACHATSESSION (ZGROUPINFO);",
+            "CREATE INDEX ZWACHATSESSION_ZLASTMESSAGE_INDEX ON ZWACHATSESSION (ZLASTMESSAGE);",
+            "CREATE INDEX ZWACHATSESSION_ZPROPERTIES_INDEX ON ZWACHATSESSION (ZPROPERTIES);",
+            "CREATE INDEX Z_WAChatSession_contactJID ON ZWACHATSESSION (ZCONTACTJID COLLATE BINARY ASC);",
+            "CREATE INDEX Z_WAChatSession_identityVerificationEpoch ON ZWACHATSESSION (ZIDENTITYVERIFICATIONEPOCH COLLATE BINARY ASC);",
+            "CREATE INDEX Z_WAChatSession_identityVerificationState ON ZWACHATSESSION (ZIDENTITYVERIFICATIONSTATE COLLATE BINARY ASC);",
+            "CREATE INDEX Z_WAChatSession_lastMessageDate ON ZWACHATSESSION (ZLASTMESSAGEDATE COLLATE BINARY ASC);",
+            "CREATE INDEX Z_WAChatSession_removed ON ZWACHATSESSION (ZREMOVED COLLATE BINARY ASC);",
+            "CREATE INDEX Z_WAChatSession_sessionType ON ZWACHATSESSION (ZSESSIONTYPE COLLATE BINARY ASC);",
+            "CREATE INDEX Z_WAChatSession_spotlightStatus ON ZWACHATSESSION (ZSPOTLIGHTSTATUS COLLATE BINARY ASC);",
+            "CREATE TABLE ZWAGROUPINFO ( Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, Z_OPT INTEGER, ZSTATE INTEGER, ZCHATSESSION INTEGER, ZLASTMESSAGEOWNER INTEGER, ZCREATIONDATE TIMESTAMP, ZSUBJECTTIMESTAMP TIMESTAMP, ZCREATORJID VARCHAR, ZOWNERJID VARCHAR, ZPICTUREID VARCHAR, ZPICTUREPATH VARCHAR, ZSOURCEJID VARCHAR, ZSUBJECTOWNERJID VARCHAR );",
+            "CREATE INDEX ZWAGROUPINFO_ZCHATSESSION_INDEX ON ZWAGROUPINFO (ZCHATSESSION);",
+            "CREATE INDEX ZWAGROUPINFO_ZLASTMESSAGEOWNER_INDEX ON ZWAGROUPINFO (ZLASTMESSAGEOWNER);",
+            "CREATE TABLE ZWAGROUPMEMBER ( Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, Z_OPT INTEGER, ZCONTACTABID INTEGER, ZISACTIVE INTEGER, ZISADMIN INTEGER, ZSENDERKEYSENT INTEGER, ZCHATSESSION INTEGER, ZRECENTGROUPCHAT INTEGER, ZCONTACTIDENTIFIER VARCHAR, ZCONTACTNAME VARCHAR, ZFIRSTNAME VARCHAR, ZMEMBERJID VARCHAR );",
+            "CREATE INDEX ZWAGROUPMEMBER_ZCHATSESSION_INDEX ON ZWAGROUPMEMBER (ZCHATSESSION);",
+            "CREATE INDEX ZWAGROUPMEMBER_ZRECENTGROUPCHAT_INDEX ON ZWAGROUPMEMBER (ZRECENTGROUPCHAT);",
+            "CREATE INDEX Z_WAGroupMember_memberJID ON ZWAGROUPMEMBER (ZMEMBERJID COLLATE BINARY ASC);",
+            "CREATE TABLE ZWAGROUPMEMBERSCHANGE ( Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, Z_OPT INTEGER, ZCHANGETYPE INTEGER, ZCHANGEDATE TIMESTAMP, ZGROUPJID VARCHAR, ZMEMBERJIDS VARCHAR, ZPHASHBEFORECHANGE VARCHAR );",
+            "CREATE INDEX Z_WAGroupMembersChange_changeDate ON ZWAGROUPMEMBERSCHANGE (ZCHANGEDATE COLLATE BINARY ASC);",
+            "CREATE INDEX Z_WAGroupMembersChange_changeType ON ZWAGROUPMEMBERSCHANGE (ZCHANGETYPE COLLATE BINARY ASC);",
+            "CREATE INDEX Z_WAGroupMembersChange_groupJID ON ZWAGROUPMEMBERSCHANGE (ZGROUPJID COLLATE BINARY ASC);",
+            "CREATE TABLE ZWAMEDIAITEM ( Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, Z_OPT INTEGER, ZCLOUDSTATUS INTEGER, ZFILESIZE INTEGER, ZMEDIAORIGIN INTEGER, ZMOVIEDURATION INTEGER, ZMESSAGE INTEGER, ZASPECTRATIO FLOAT, ZHACCURACY FLOAT, ZLATITUDE FLOAT, ZLONGITUDE FLOAT, ZMEDIAURLDATE TIMESTAMP, ZAUTHORNAME VARCHAR, ZCOLLECTIONNAME VARCHAR, ZMEDIALOCALPATH VARCHAR, ZMEDIAURL VARCHAR, ZTHUMBNAILLOCALPATH VARCHAR, ZTITLE VARCHAR, ZVCARDNAME VARCHAR, ZVCARDSTRING VARCHAR, ZXMPPTHUMBPATH VARCHAR, ZMEDIAKEY BLOB, ZMETADATA BLOB );",
+            "CREATE INDEX ZWAMEDIAITEM_ZMESSAGE_INDEX ON ZWAMEDIAITEM (ZMESSAGE);",
+            "CREATE INDEX Z_WAMediaItem_cloudStatus ON ZWAMEDIAITEM (ZCLOUDSTATUS COLLATE BINARY ASC);",
+            "CREATE INDEX Z_WAMediaItem_vCardName ON ZWAMEDIAITEM (ZVCARDNAME COLLATE BINARY ASC);",
+            "CREATE TABLE ZWAMESSAGE ( Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, Z_OPT INTEGER, ZCHILDMESSAGESDELIVEREDCOUNT INTEGER, ZCHILDMESSAGESPLAYEDCOUNT INTEGER, ZCHILDMESSAGESREADCOUNT INTEGER, ZDATAITEMVERSION INTEGER, ZDOCID INTEGER, ZENCRETRYCOUNT INTEGER, ZFILTEREDRECIPIENTCOUNT INTEGER, ZFLAGS INTEGER, ZGROUPEVENTTYPE INTEGER, ZISFROMME INTEGER, ZMESSAGEERRORSTATUS INTEGER, ZMESSAGESTATUS INTEGER, ZMESSAGETYPE INTEGER, ZSORT INTEGER, ZSPOTLIGHTSTATUS INTEGER, ZSTARRED INTEGER, ZCHATSESSION INTEGER, ZGROUPMEMBER INTEGER, ZLASTSESSION INTEGER, ZMEDIAITEM INTEGER, ZMESSAGEINFO INTEGER, ZPARENTMESSAGE INTEGER, ZMESSAGEDATE TIMESTAMP, ZSENTDATE TIMESTAMP, ZFROMJID VARCHAR, ZMEDIASECTIONID VARCHAR, ZPHASH VARCHAR, ZPUSHNAME VARCHAR, ZSTANZAID VARCHAR, ZTEXT VARCHAR, ZTOJID VARCHAR );",
+            "CREATE INDEX ZWAMESSAGE_ZCHATSESSION_INDEX ON ZWAMESSAGE (ZCHATSESSION);",
+            "CREATE INDEX ZWAMESSAGE_ZGROUPMEMBER_INDEX ON ZWAMESSAGE (ZGROUPMEMBER);",
+            "CREATE INDEX ZWAMESSAGE_ZLASTSESSION_INDEX ON ZWAMESSAGE (ZLASTSESSION);",
+            "CREATE INDEX ZWAMESSAGE_ZMEDIAITEM_INDEX ON ZWAMESSAGE (ZMEDIAITEM);",
+            "CREATE INDEX ZWAMESSAGE_ZMESSAGEINFO_INDEX ON ZWAMESSAGE (ZMESSAGEINFO);",
+            "CREATE INDEX ZWAMESSAGE_ZPARENTMESSAGE_INDEX ON ZWAMESSAGE (ZPARENTMESSAGE);",
+            "CREATE INDEX Z_WAMessage_docID ON ZWAMESSAGE (ZDOCID COLLATE BINARY ASC);",
+            "CREATE INDEX Z_WAMessage_messageDate ON ZWAMESSAGE (ZMESSAGEDATE COLLATE BINARY ASC);",
+            "CREATE INDEX Z_WAMessage_messageErrorStatus ON ZWAMESSAGE (ZMESSAGEERRORSTATUS COLLATE BINARY ASC);",
+            "CREATE INDEX Z_WAMessage_messageStatus ON ZWAMESSAGE (ZMESSAGESTATUS COLLATE BINARY ASC);",
+            "CREATE INDEX Z_WAMessage_messageType ON ZWAMESSAGE (ZMESSAGETYPE COLLATE BINARY ASC);",
+            "CREATE INDEX Z_WAMessage_sort ON ZWAMESSAGE (ZSORT COLLATE BINARY ASC);",
+            "CREATE INDEX Z_WAMessage_stanzaID ON ZWAMESSAGE (ZSTANZAID COLLATE BINARY ASC);",
+            "CREATE INDEX Z_WAMessage_starred ON ZWAMESSAGE (ZSTARRED COLLATE BINARY ASC);",
+            "CREATE INDEX Z_WAMessage_dataItemVersion_messageDate ON ZWAMESSAGE (ZDATAITEMVERSION COLLATE BINARY ASC, ZMESSAGEDATE COLLATE BINARY ASC);",
+            "CREATE INDEX Z_WAMessage_spotlightStatus_messageDate ON ZWAMESSAGE (ZSPOTLIGHTSTATUS COLLATE BINARY ASC, ZMESSAGEDATE COLLATE BINARY ASC);",
+            "CREATE INDEX Z_WAMessage_chatSession_starred_messageDate ON ZWAMESSAGE (ZCHATSESSION COLLATE BINARY ASC, ZSTARRED COLLATE BINARY ASC, ZMESSAGEDATE COLLATE BINARY ASC);",
+            "CREATE INDEX Z_WAMessage_chatSession_mediaSectionID_sort ON ZWAMESSAGE (ZCHATSESSION COLLATE BINARY ASC, ZMEDIASECTIONID COLLATE BINARY ASC, ZSORT COLLATE BINARY ASC);",
+            "CREATE INDEX Z_WAMessage_chatSession_sort ON ZWAMESSAGE (ZCHATSESSION COLLATE BINARY ASC, ZSORT COLLATE BINARY ASC);",
+            "CREATE TABLE ZWAMESSAGEDATAITEM ( Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, Z_OPT INTEGER, ZINDEX INTEGER, ZOWNSTHUMBNAIL INTEGER, ZTYPE INTEGER, ZMESSAGE INTEGER, ZDATE TIMESTAMP, ZCHATJID VARCHAR, ZCONTENT1 VARCHAR, ZCONTENT2 VARCHAR, ZMATCHEDTEXT VARCHAR, ZSECTIONID VARCHAR, ZSENDERJID VARCHAR, ZSUMMARY VARCHAR, ZTHUMBNAILPATH VARCHAR, ZTITLE VARCHAR );",
+            "CREATE INDEX ZWAMESSAGEDATAITEM_ZMESSAGE_INDEX ON ZWAMESSAGEDATAITEM (ZMESSAGE);",
+            "CREATE INDEX Z_WAMessageDataItem_chatJID_type_sectionID_date ON ZWAMESSAGEDATAITEM (ZCHATJID COLLATE BINARY ASC, ZTYPE COLLATE BINARY ASC, ZSECTIONID COLLATE BINARY ASC, ZDATE COLLATE BINARY ASC);",
+            "CREATE INDEX Z_WAMessageDataItem_senderJID_type_sectionID_date ON ZWAMESSAGEDATAITEM (ZSENDERJID COLLATE BINARY ASC, ZTYPE COLLATE BINARY ASC, ZSECTIONID COLLATE BINARY ASC, ZDATE COLLATE BINARY ASC);",
+            "CREATE TABLE ZWAMESSAGEINFO ( Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, Z_OPT INTEGER, ZMESSAGE INTEGER, ZRECEIPTINFO BLOB );",
+            "CREATE INDEX ZWAMESSAGEINFO_ZMESSAGE_INDEX ON ZWAMESSAGEINFO (ZMESSAGE);",
+            "CREATE TABLE ZWAPROFILEPICTUREITEM ( Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, Z_OPT INTEGER, ZREQUESTDATE TIMESTAMP, ZJID VARCHAR, ZPATH VARCHAR, ZPICTUREID VARCHAR );",
+            "CREATE INDEX Z_WAProfilePictureItem_jid ON ZWAPROFILEPICTUREITEM (ZJID COLLATE BINARY ASC);",
+            "CREATE TABLE ZWAPROFILEPUSHNAME ( Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, Z_OPT INTEGER, ZJID VARCHAR, ZPUSHNAME VARCHAR );",
+            "CREATE INDEX Z_WAProfilePushName_jid ON ZWAPROFILEPUSHNAME (ZJID COLLATE BINARY ASC);",
+            "CREATE TABLE ZWAVCARDMENTION ( Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, Z_OPT INTEGER, ZISFROMME INTEGER, ZTRUSTEDWHENINDEXED INTEGER, ZMEDIAITEM INTEGER, ZDATE TIMESTAMP, ZSENDERJID VARCHAR, ZWHATSAPPID VARCHAR );",
+            "CREATE INDEX ZWAVCARDMENTION_ZMEDIAITEM_INDEX ON ZWAVCARDMENTION (ZMEDIAITEM);",
+            "CREATE INDEX Z_WAVCardMention_date ON ZWAVCARDMENTION (ZDATE COLLATE BINARY ASC);",
+            "CREATE INDEX Z_WAVCardMention_whatsAppID ON ZWAVCARDMENTION (ZWHATSAPPID COLLATE BINARY ASC);",
+            "CREATE TABLE ZWAZ1PAYMENTTRANSACTION ( Z_PK INTEGER PRIMARY KEY, Z_ENT INTEGER, Z_OPT INTEGER, ZAMOUNT_1000 INTEGER, ZSTATUS INTEGER, ZTYPE INTEGER, ZTIMESTAMP TIMESTAMP, ZBANKTRANSACTIONID VARCHAR, ZCREDENTIALID VARCHAR, ZCURRENCY VARCHAR, ZERRORCODE VARCHAR, ZGROUPJID VARCHAR, ZMESSAGESTANZAID VARCHAR, ZRECEIVERJID VARCHAR, ZSENDERJID VARCHAR, ZTRANSACTIONID VARCHAR, ZMETADATA BLOB );",
+            "CREATE INDEX Z_WAZ1PaymentTransaction_credentialId ON ZWAZ1PAYMENTTRANSACTION (ZCREDENTIALID COLLATE BINARY ASC);",
+            "CREATE INDEX Z_WAZ1PaymentTransaction_messageStanzaId ON ZWAZ1PAYMENTTRANSACTION (ZMESSAGESTANZAID COLLATE BINARY ASC);",
+            "CREATE INDEX Z_WAZ1PaymentTransaction_status ON ZWAZ1PAYMENTTRANSACTION (ZSTATUS COLLATE BINARY ASC);",
+            "CREATE INDEX Z_WAZ1PaymentTransaction_transactionId ON ZWAZ1PAYMENTTRANSACTION (ZTRANSACTIONID COLLATE BINARY ASC);",
+            "CREATE INDEX Z_WAZ1PaymentTransaction_type ON ZWAZ1PAYMENTTRANSACTION (ZTYPE COLLATE BINARY ASC);",
+            "CREATE INDEX Z_WAZ1PaymentTransaction_type_status ON ZWAZ1PAYMENTTRANSACTION (ZTYPE COLLATE BINARY ASC, ZSTATUS COLLATE BINARY ASC);",
+            "CREATE TABLE Z_METADATA (Z_VERSION INTEGER PRIMARY KEY, Z_UUID VARCHAR(255), Z_PLIST BLOB);",
+            "CREATE TABLE Z_MODELCACHE (Z_CONTENT BLOB);",
+            "CREATE TABLE Z_PRIMARYKEY (Z_ENT INTEGER PRIMARY KEY, Z_NAME VARCHAR, Z_SUPER INTEGER, Z_MAX INTEGER);",
+        };
+
+        public static string selectWhatsappChats = "select Z_PK as chatid, ZFLAGS as flag, ZSESSIONTYPE as chattype, ZGROUPINFO as groupid, ZLASTMESSAGE as lastmsgid, " +
+            " DATETIME(ZLASTMESSAGEDATE + 978307200, \"unixepoch\", \"localtime\") as modifytime, "+
+            " ZCONTACTIDENTIFIER as contactuid, ZCONTACTJID as contactwhatsappid, ZPARTNERNAME as chatname from ZWACHATSESSION where " +
+             " ZCONTACTJID not like '%@status'";
+
+        public static string selectGroupMembers = "select b.[Z_PK] as memberid, b.ZCHATSESSION as chatid, b.ZCONTACTIDENTIFIER as memberuid, b.ZMEMBERJID as memberJID " +
+            " from ZWACHATSESSION as a, ZWAGROUPMEMBER as b where a.Z_PK = b.ZCHATSESSION and b.ZMEMBERJID = @chatid";
+
+        public static string selectWhatsappMsgFromChatid = "select Z_PK as msgid, ZDOCID as docid, ZFLAGS as flag, ZGROUPEVENTTYPE as grouptype, ZISFROMME as isfromme, ZMESSAGESTATUS as msgstatus, " +
+            "ZMESSAGETYPE as msgtype, ZSORT as sort, ZMEDIAITEM as attachmentid, ZPARENTMESSAGE as parentmsgid, DATETIME(ZMESSAGEDATE + 978307200, \"unixepoch\", \"localtime\") as msgtime, " +
+            " DATETIME(ZSENTDATE + 978307200, \"unixepoch\", \"localtime\") as sendtime, ZFROMJID as fromJID, " +
+            " ZPUSHNAME as msgname, ZSTANZAID as stanzaid, ZTEXT as text, ZTOJID as toJID from ZWAMESSAGE where ZTEXT is not null and ZCHATSESSION = @chatid order by sort";
+
+        public static string selectWhatsappAttachment = "select Z_PK as attachmentid, ZFILESIZE as filesize, ZMEDIAORIGIN as origin, ZMOVIEDURATION as duration, " +
+            "ZLATITUDE as latitude, ZLONGITUDE as longitude, DATETIME(ZMEDIAURLDATE + 978307200, \"unixepoch\", \"localtime\") as createtime, ZAUTHORNAME as authorname, " +
+            " ZMEDIALOCALPATH as attachmentpath, ZMEDIAURL as attachmenturl, ZTITLE as title, ZVCARDNAME as vcardname, ZVCARDSTRING as vcardtype, " +
+            "ZXMPPTHUMBPATH as thumbpath, ZMESSAGE as msgid from ZWAMEDIAITEM ";
+
+        public static string selectWhatsappAttachmentFromMsgid = "select Z_PK as attachmentid, ZFILESIZE as filesize, ZMEDIAORIGIN as origin, ZMOVIEDURATION as duration, " +
+            "ZLATITUDE as latitude, ZLONGITUDE as longitude, DATETIME(ZMEDIAURLDATE + 978307200, \"unixepoch\", \"localtime\") as createtime, ZAUTHORNAME as authorname, " +
+            " ZMEDIALOCALPATH as attachmentpath, ZMEDIAURL as attachmenturl, ZTITLE as title, ZVCARDNAME as vcardname, ZVCARDSTRING as vcardtype, " +
+            "ZXMPPTHUMBPATH as thumbpath, ZMESSAGE as msgid from ZWAMEDIAITEM  where ZMESSAGE = @msgid";
+
+        public static string clearChat = "delete from ZWACHATSESSION";
+        public static string clearMessage = "delete from ZWAMESSAGE";
+        public static string clearAttachment = "delete from ZWAMEDIAITEM";
+        public static string clearGroup = "delete from ZWAGROUPINFO";
+        public static string clearGroupMember = "delete from ZWAGROUPMEMBER";
+        public static string clearAttachmentUrl = "delete from ZWAMESSAGEDATAITEM";
+        public static string clearMsgInfo = "delete from ZWAMESSAGEINFO";
+
+        public static string clearChatUpdate = "update Z_PRIMARYKEY set Z_MAX = 0 where Z_NAME = 'WAChatSession'";
+        public static string clearMessageUpdate = "update Z_PRIMARYKEY set Z_MAX = 0 where Z_NAME = 'WAMessage'";
+        public static string clearAttachmentUpdate = "update Z_PRIMARYKEY set Z_MAX = 0 where Z_NAME = 'WAMediaItem'";
+        public static string clearGroupUpdate = "update Z_PRIMARYKEY set Z_MAX = 0 where Z_NAME = 'WAGroupInfo'";
+        public static string clearGroupMemberUpdate = "update Z_PRIMARYKEY set Z_MAX = 0 where Z_NAME = 'WAGroupMember'";
+        public static string clearAttachmentUrlUpdate = "update Z_PRIMARYKEY set Z_MAX = 0 where Z_NAME = 'WAMessageDataItem'";
+        public static string clearMsgInfoUpdate = "update Z_PRIMARYKEY set Z_MAX = 0 where Z_NAME = 'WAMessageInfo'";
+
+        public static string insertGroupInfo = "insert into ZWAGROUPINFO(Z_PK, Z_ENT, Z_OPT, ZSTATE, ZCHATSESSION, ZCREATIONDATE, ZSUBJECTTIMESTAMP, ZCREATORJID, ZPICTUREID," +
+            "ZSOURCEJID, ZSUBJECTOWNERJID) values(@maxgroupid, @groupzent, @groupzopt, 0, @chatid, @createtime, @subjecttime, @createJID, @pictureid, @srcJID, @subjectownerJID)";
+        public static string updateGroupMaxid = "update Z_PRIMARYKEY set Z_MAX = @maxid where Z_NAME = 'WAGroupInfo'";
+        public static string selectGroupZent = "select Z_ENT as groupzent from  Z_PRIMARYKEY where Z_NAME = 'WAGroupInfo'";
+        public static string selectGroupMaxId = "select Z_MAX as maxgroupid from Z_PRIMARYKEY where Z_NAME = 'WAGroupInfo'";
+
+        public static string insertGroupMember = "insert into ZWAGROUPMEMBER(Z_PK, Z_ENT, Z_OPT, ZCONTACTABID, ZISACTIVE, ZISADMIN, ZCHATSESSION, ZCONTACTIDENTIFIER," +
+            "ZCONTACTNAME, ZMEMBERJID) values(@maxmemberid, @zmemberent, @zmemberopt, 0, 1, @isadmin, @chatid, @contactuid, @contactname, @memberJID)";
+        public static string updateGroupMemberMaxid = "update Z_PRIMARYKEY set Z_MAX = @maxid where Z_NAME = 'WAGroupMember'";
+        public static string selectGroupMemberZent = "select Z_ENT as zmemberent from  Z_PRIMARYKEY where Z_NAME = 'WAGroupMember'";
+        public static string selectGroupMemberMaxId = "select Z_MAX as maxmemberid from Z_PRIMARYKEY where Z_NAME = 'WAGroupMember'";
+
+        public static string insertChat = "Insert into ZWACHATSESSION(Z_PK, Z_ENT, Z_OPT, ZARCHIVED, ZCONTACTABID, " +
+            " ZFLAGS, ZHIDDEN, ZIDENTITYVERIFICATIONEPOCH, ZIDENTITYVERIFICATIONSTATE, ZMESSAGECOUNTER, ZREMOVED, ZSESSIONTYPE, ZSPOTLIGHTSTATUS, ZUNREADCOUNT, ZGROUPINFO, ZLASTMESSAGE, " +
+            "ZLASTMESSAGEDATE, ZCONTACTIDENTIFIER, ZCONTACTJID, ZETAG, ZPARTNERNAME)  values(@maxchatid, @zchatent, @zchatopt, 0, 0, 1296, 0, 0, 0,  @msgcount, 0, @chattype, @status, 0, @groupinfo, " +
+            "@lastmsgid, @lastmsgtime, @contactuid, @contactJID, @etag, @partnername)";
+        public static string updateChatMaxid = "update Z_PRIMARYKEY set Z_MAX = @maxid where Z_NAME = 'WAChatSession'";
+        public static string selectChatZent = "select Z_ENT as zchatent from  Z_PRIMARYKEY where Z_NAME = 'WAChatSession'";
+        public static string selectChatMaxId = "select Z_MAX as maxchatid from Z_PRIMARYKEY where Z_NAME = 'WAChatSession'";
+
+        public static string insertMessage = "insert into  ZWAMESSAGE(Z_PK, Z_ENT, Z_OPT, ZCHILDMESSAGESDELIVEREDCOUNT, ZCHILDMESSAGESPLAYEDCOUNT, ZCHILDMESSAGESREADCOUNT, ZDATAITEMVERSION, " +
+            "ZDOCID, ZENCRETRYCOUNT, ZFILTEREDRECIPIENTCOUNT, ZFLAGS, ZGROUPEVENTTYPE, ZISFROMME, ZMESSAGEERRORSTATUS," +
+            "ZMESSAGESTATUS, ZMESSAGETYPE, ZSORT, ZSPOTLIGHTSTATUS, ZCHATSESSION, ZGROUPMEMBER, ZMEDIAITEM, ZMESSAGEDATE, ZSENTDATE," +
+            "ZFROMJID, ZPHASH, ZPUSHNAME, ZSTANZAID, ZTEXT, ZTOJID) values(@maxmsgid, @zmsgent, @zmsgopt, 0, 0, 0, 2, 0, 0, 0, 0, 0, @isfromme, 0, 0, 0, @sort, 0, @chatid, @groupmemberid, @attachmentid, @msgtime,@sendtime, " +
+            " @fromJID, @hash, @pushname, @stanzaid, @text, @toJID)";
+        public static string updateMsgMaxid = "update Z_PRIMARYKEY set Z_MAX = @maxid where Z_NAME = 'WAMessage'";
+        public static string selectMsgZent = "select Z_ENT as zmsgent from  Z_PRIMARYKEY where Z_NAME = 'WAMessage'";
+        public static string selectMsgMaxId = "select Z_MAX as maxmsgid from Z_PRIMARYKEY where Z_NAME = 'WAMessage'";
+
+        public static string insertAttachment = "insert into ZWAMEDIAITEM(Z_PK, Z_ENT, Z_OPT, ZFILESIZE, ZMEDIAORIGIN, ZMOVIEDURATION, ZMESSAGE, ZASPECTRATIO, ZHACCURACY, ZLATITUDE, " +
+            "ZLONGITUDE, ZMEDIAURLDATE, ZMEDIALOCALPATH, ZMEDIAURL, ZTITLE, ZVCARDNAME, ZVCARDSTRING, ZXMPPTHUMBPATH, ZMEDIAKEY, ZMETADATA) values(@attachmentid, @attachzent, @attachzopt, @filesize, 1, @duration, @msgid, 0, 0, @latitude, @longitude, " +
+            " @mediaurltime, @attachmentpath, @mediaurl, @title, @vcardname, @vcardstring, @thumbpath, @mediakey, @metadata)";
+        public static string updateAttachmentMaxid = "update Z_PRIMARYKEY set Z_MAX = @maxid where Z_NAME = 'WAMediaItem'";
+        public static string selectAttachmentZent = "select Z_ENT as attachzent from  Z_PRIMARYKEY where Z_NAME = 'WAMediaItem'";
+        public static string selectAttachmentMaxId = "select Z_MAX as maxattachid from Z_PRIMARYKEY where Z_NAME = 'WAMediaItem'";
+
+        public static string deleteChat = "delete from ZWACHATSESSION where Z_PK = @chatid";
+        public static string deleteMessage = "delete from ZWAMESSAGE where  ZCHATSESSION = @chatid";
+        public static string deleteGroupMember = "delete from ZWAGROUPMEMBER where ZCHATSESSION  = @chatid";
+        public static string deleteGroup = "delete from ZWAGROUPINFO where ZCHATSESSION  = @chatid";
+        public static string deleteAttachment = "delete from  ZWAMEDIAITEM where ZMESSAGE = @msgid";
+        public static string deleteAttachmentUrl = "delete from ZWAMESSAGEDATAITEM where ZMESSAGE = @msgid";
+        public static string deleteMsgInfo = "delete from ZWAMESSAGEINFO where ZMESSAGE = @msgid";
+    }
+}
