@@ -2,7 +2,6 @@ using System;
 
 using ZALRELIN.Serialization;
 using ZALRELIN.Device.IOS.DB;
-using ZALRELIN.Device.IOS.File;
 
 namespace ZALRELIN.Device.IOS
 {

@@ -545,7 +545,7 @@ namespace ZALRELIN.Device.IOS
         /// </summary>
         public IPlaylistItem FindById(long id)
         {
-            foreach (var item in this)
+            foreach (PlaylistItem item in this)
             {
                 if (item.MediaId == id)
                 {
@@ -561,7 +561,7 @@ namespace ZALRELIN.Device.IOS
         }
         public IPlaylistItem Find(long id)
         {
-            foreach (var item in this)
+            foreach (PlaylistItem item in this)
             {
                 if (item.MediaId == id)
                 {

@@ -6,6 +6,7 @@ using ZALRELIN.Device.Android;
 using ZALRELIN.Device.Connection;
 using ZALRELIN.Device.Interop;
 using ZALRELIN.Configuration;
+using DORLAVIO.Configuration;
 
 namespace ZALRELIN.Device.Management
 {

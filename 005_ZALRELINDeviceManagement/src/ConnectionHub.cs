@@ -1,5 +1,6 @@
 namespace ZALRELIN.Device.Management
 {
+    using Tasks = ZALRELIN.Device;
     using System;
     using System.Collections.Generic;
     using System.Runtime.InteropServices;
@@ -239,7 +240,7 @@ namespace ZALRELIN.Device.Management
                             {
                                 RemoveConnection(device);
                             }
-                            else if (device.DeviceInfo.OSPlatform == MobilePlatformID.OSBada211)
+                            else if (device.DeviceInfo.OSPlatform == MobilePlatformID.iPod)
                             {
                                 IUSBDeviceBaseInfo info = device.DeviceInfo as IUSBDeviceBaseInfo;
                                 if (ConnectionFilter.IsDeviceEjected(info.DeviceNode))
@@ -583,17 +584,17 @@ namespace ZALRELIN.Device.Management
                 }
                 // The operator precedence is (Android AND Android blacklist) OR general blacklist.
                 // The general blacklist applies to every platform.
-                if (cachedInfo.OSPlatform == MobilePlatformID.OSAndroid && 
+                if (cachedInfo.OSPlatform == MobilePlatformID.Android && 
                     ConnectionFilter.CheckAndroidBlackList(deviceInfo.VID, deviceInfo.PID)
                     || ConnectionFilter.CheckBlackList(deviceInfo.VID, deviceInfo.PID))
                 {
                     // Setting OSNull on the cached entry means a later replug that hits the cache
                     // still sees no platform, but the blacklist check runs again anyway.
-                    cachedInfo.OSPlatform = MobilePlatformID.OSNull;
+                    cachedInfo.OSPlatform = MobilePlatformID.None;
                     return;
                 }
                 //It is a known device.
-                if (cachedInfo != null && cachedInfo.OSPlatform != MobilePlatformID.OSNull)
+                if (cachedInfo != null && cachedInfo.OSPlatform != MobilePlatformID.None)
                 {
                     AddConnection(cachedInfo);
                     return;
@@ -619,7 +620,7 @@ namespace ZALRELIN.Device.Management
 
                 //It is maybe common known device
                 if (cachedInfo != null && 
-                    cachedInfo.OSPlatform == MobilePlatformID.OSNull
+                    cachedInfo.OSPlatform == MobilePlatformID.None
                     && !string.IsNullOrEmpty(cachedInfo.Manufacturer)
                     && ConnectionFilter.CheckIsMobileDevice(deviceInfo))
                 {
@@ -652,29 +653,29 @@ namespace ZALRELIN.Device.Management
             {
                 switch (deviceInfo.OSPlatform)
                 {
-                    case MobilePlatformID.OSAndroid:
+                    case MobilePlatformID.Android:
                         connection = CreateAndroidConnection(deviceInfo);
                         break;
                     case MobilePlatformID.iOS:
-                    case MobilePlatformID.OSBada211://ipod's platform id are 2,128
+                    case MobilePlatformID.iPod://ipod's platform id are 2,128
                         if (ConnectionFilter.IsSupportPlatform(deviceInfo))
                             switch (deviceInfo.OSPlatform)
                             {
                                 case MobilePlatformID.iOS:
                                     connection = CreateiOSConnection(deviceInfo);
                                     break;
-                                case MobilePlatformID.OSBada211:
+                                case MobilePlatformID.iPod:
                                     connection = CreateiPodConnection(deviceInfo);
                                     break;
                             }
                         break;
-                    case MobilePlatformID.OSSymbian:
+                    case MobilePlatformID.Symbian:
                         connection = CreateSymbianConnection(deviceInfo);
                         break;
-                    case MobilePlatformID.OSWinPhone:
+                    case MobilePlatformID.WindowsPhone:
                         connection = CreateWinPhoneConnection(deviceInfo);
                         break;
-                    case MobilePlatformID.OSUnknown:
+                    case MobilePlatformID.Unknown:
                     default:
                         break;
                 }
@@ -702,7 +703,7 @@ namespace ZALRELIN.Device.Management
         private static IDeviceConnection CreateiPodConnection(USBDeviceBaseInfo deviceInfo)
         {
             // The platform is set again to OSBada211 so the iPod connection always sees that id.
-            deviceInfo.OSPlatform = MobilePlatformID.OSBada211;
+            deviceInfo.OSPlatform = MobilePlatformID.iPod;
             IOS.iPodConnection connection = new IOS.iPodConnection(deviceInfo);
             return connection;
         }
@@ -731,7 +732,7 @@ namespace ZALRELIN.Device.Management
             Tasks.IAsyncTaskControl subtask = ConnectionFilter.DoAddConnection(osplatform, address, argument2, null, null);
             // The wireless subtask runs inside this task. Only if it completes is the result read
             // and matched against existing connections.
-            complete = task.ExecuteTask(subtask, 1);
+            complete = task.ExecuteTask((Tasks.IAsyncTask)subtask, 1);
 
             if (complete)
             {
@@ -872,7 +873,7 @@ namespace ZALRELIN.Device.Management
                 // still connecting, time to settle. The node is then rechecked, and a node that is
                 // still available is kept.
                 if (connection.CheckIsPreventingEvents(PreventingEvents.Connection)
-                    || (nodeInfo.OSPlatform == MobilePlatformID.OSAndroid && connection.IsConnecting))
+                    || (nodeInfo.OSPlatform == MobilePlatformID.Android && connection.IsConnecting))
                     Tasks.AsyncTask.ThreadSleep(5000);
                 if (nodeInfo.DeviceNode.IsAvailable)
                     return;

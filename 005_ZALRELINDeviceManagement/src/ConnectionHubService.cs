@@ -51,7 +51,7 @@ namespace ZALRELIN.Device.Management
                 {
                     foreach (IDeviceConnection connection2 in this)
                     {
-                        if (connection2.Mode == DeviceConnectionMode.Usb)
+                        if (connection2.Mode == DeviceConnectionMode.USB)
                         {
                             connection = (IUSBDeviceConnection)connection2;
                             IDeviceNodeInfo deviceNode = connection.DeviceInfo.DeviceNode;
@@ -77,7 +77,7 @@ namespace ZALRELIN.Device.Management
                     {
                         // Usb connections are skipped, so a wireless info never matches a USB
                         // connection even when it names the same device.
-                        if ((connection2.Mode != DeviceConnectionMode.Usb) && nodeInfo.IsEqual(connection2))
+                        if ((connection2.Mode != DeviceConnectionMode.USB) && nodeInfo.IsEqual(connection2))
                         {
                             return connection2;
                         }

@@ -32,7 +32,10 @@ namespace Syromex.Multimedia
 		/// <summary>
 		/// AUTO is an alias of MPDEC, so they compare equal.
 		/// </summary>
-		AUTO = MPDEC
+		AUTO = MPDEC,
+		AUTO_DEC_MODEL = AUTO,
+		DEC_MODEL_S = AUTO,
+		UNKNOWN = None
 	}
 	/// <summary>
 	/// Content Rating Class.

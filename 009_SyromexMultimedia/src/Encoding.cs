@@ -91,7 +91,7 @@ namespace Syromex.Multimedia
 
     [ComVisible(true)]
     [StructLayout(LayoutKind.Sequential, Pack = 4, Size = 0)]
-    public struct VideoParam
+    public partial struct VideoParam
     {
         public UInt32 FourCC;
         public int Width;

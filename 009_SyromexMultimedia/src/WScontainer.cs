@@ -65,7 +65,8 @@ namespace Syromex.Multimedia
 		AR1x1 = 1,
 		AR4x3 = 2,
 		AR16x9 = 3,
-		AR2x1 = 4
+		AR2x1 = 4,
+		Aspect_Disabled = FullScreen
 	}
 
 	public enum Definition
@@ -85,7 +86,9 @@ namespace Syromex.Multimedia
 	public enum FILE_TYPE
 	{
 		MEDIA_FILE,
-		SUB_PIC
+		SUB_PIC,
+		FT_NULL = MEDIA_FILE,
+		FILE_UNKNOWN = MEDIA_FILE
 	} ;
 	
 	/// <summary>

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 
 namespace ZALRELIN.Device.IOS
 {
-    public class NSUnarchiver
+    public partial class NSUnarchiver
     {
         const ushort magic = 0x0B04; // [0x04,0x0b] document attribute dictionary
         const ushort lead = 0x8686;// document attribute dictionary footer

@@ -31,7 +31,7 @@ namespace ZALRELIN.Device.Android
             }
             apkPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("B") + ".apk");
             // The length is cast to int, so this copy relies on the APK size fitting in an int.
-            source.CopyTo(apkPath, (int)source.Length);
+            source.CopyTo(new FileConsumer(apkPath));
         }
 
         protected override bool OnWork(object workUserState)

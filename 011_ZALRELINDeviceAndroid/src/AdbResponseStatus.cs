@@ -25,6 +25,9 @@ namespace ZALRELIN.Device.Android
         /// <summary>
         /// 接收响应时的错误
         /// </summary>
-        ReadResponseError
+        ReadResponseError,
+        CNXN,
+        SYNC,
+        WRTE
     }
 }

@@ -367,7 +367,7 @@ namespace ZALRELIN.Device.Android
             bool ret = false;
             if (parentTask == null)
             {
-                ret = task.Start();
+                ret = task.Start(true);
             }
             else
             {

@@ -14,6 +14,8 @@ namespace ZALRELIN.Device.Android
         /// </summary>
         Ok,
         Error,
-        NotExist
+        NotExist,
+        Succeed = Ok,
+        FileNotFound = NotExist
     }
 }

@@ -510,7 +510,7 @@ namespace ZALRELIN.Device.Android
                                 }
                                 else if (devExist)
                                 {
-                                    if (AdbHelper.GetDeviceState(item) != AndroidDeviceStatus.Device)
+                                    if (AdbHelper.GetDeviceState(this, item) != AndroidDeviceStatus.Device)
                                     {
                                         devExist = false;
                                     }

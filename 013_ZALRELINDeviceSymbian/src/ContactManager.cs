@@ -4,7 +4,7 @@ using MELVAVEL.ForSymbian.PBDataTypeDeclaration;
 
 namespace ZALRELIN.Device.Symbian
 {
-    internal class ContactManager : IContactManager
+    internal class ContactManager : IContactManager, IMobileTransaction
     {
         SymbianDevice device;
         ContactAccountList accountList;

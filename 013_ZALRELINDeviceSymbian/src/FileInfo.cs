@@ -5,7 +5,7 @@ using ZALRELIN.Common.Compare;
 using ZALRELIN.Device;
 using ZALRELIN.ThirdParty.Nokia;
 
-using DeviceFileInfo = ZALRELIN.Device.FileInfo;
+using DeviceFileInfo = ZALRELIN.Device.IDeviceFileInfo;
 
 namespace ZALRELIN.Device.Symbian
 {

@@ -133,7 +133,7 @@ namespace ZALRELIN.Device.Symbian
                 {
                     // Zero-length files and folders are skipped.
                     if (!fileInfo.IsFolder &&
-                        (fileInfo.FileAttributes & DeviceFileAttributes.Normal) == DeviceFileAttributes.Normal
+                        (fileInfo.FileAttributes & FileAttribute.Normal) == FileAttribute.Normal
                         && fileInfo.Length > 0 && IsSupported(fileInfo.Name))
                     {
                         Trace.WriteLine("Symbian Video:" + fileInfo.Path);

@@ -101,7 +101,7 @@ namespace ZALRELIN.Device.Symbian
                 {
                     // A file is kept only if it is not a folder, has the Normal attribute bit, is
                     // at least one byte long and has a listed extension.
-                    if ( ! dcfile.IsFolder && (dcfile.FileAttributes & FileAttributes.Normal) == FileAttributes.Normal
+                    if ( ! dcfile.IsFolder && (dcfile.FileAttributes & FileAttribute.Normal) == FileAttribute.Normal
                         && dcfile.Length > 0 && IsSupported(dcfile.Name))
                     {
                         Trace.WriteLine("Symbian Music:" + dcfile.Path);

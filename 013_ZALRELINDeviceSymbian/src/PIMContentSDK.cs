@@ -405,7 +405,7 @@ namespace ZALRELIN.Device.Symbian
 
                 CA_FOLDER_INFO2 subFolder = *pSubFolder;
                 PIMFolder folder = new PIMFolder();
-                folder.Name = Marshal.PtrToStringAuto(subFolder.pstrName);
+                folder.Name = Marshal.PtrToStringUni(subFolder.pstrName);
                 folder.Id = subFolder.iFolderId;
                 folder.ParentId = folderInfo.iFolderId;
                 folder.AccessAuthority = folderInfo.iOptions;

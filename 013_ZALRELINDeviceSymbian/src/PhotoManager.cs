@@ -116,7 +116,7 @@ namespace ZALRELIN.Device.Symbian
 
                     foreach (IDeviceFileInfo dcfile in files)
                     {
-                        if (!dcfile.IsFolder && (dcfile.FileAttributes & FileAttributes.Normal) == FileAttributes.Normal
+                        if (!dcfile.IsFolder && (dcfile.FileAttributes & FileAttribute.Normal) == FileAttribute.Normal
                             && dcfile.Length > 0 && IsSupported(dcfile.Name))
                         {
                             System.Diagnostics.Trace.WriteLine("Symbian Photo:" + dcfile.Path);

@@ -562,7 +562,7 @@ namespace ZALRELIN.Device.Symbian
                 // exceed the real array length.
                 for (int index = 0; index < count; index++)
                 {
-                    sb.Append(Marshal.PtrToStringAuto((*pp).pstrAddress));
+                    sb.Append(Marshal.PtrToStringUni((*pp).pstrAddress));
                     sb.Append(";");
                     pp++;
                 }

@@ -194,7 +194,7 @@ namespace ZALRELIN.Device.Symbian
                 foreach (IDeviceFileInfo fileInfo in fileInfos)
                 {
                     // Only entries carrying the Normal attribute are counted.
-                    if ((fileInfo.FileAttributes & DeviceFileAttributes.Normal) == DeviceFileAttributes.Normal)
+                    if ((fileInfo.FileAttributes & FileAttribute.Normal) == FileAttribute.Normal)
                     {
                         if (PhotoManager.IsSupported(fileInfo.Name))
                         {

@@ -6,6 +6,7 @@ using ZALRELIN.Device.Connection.Device;
 
 namespace ZALRELIN.Device.Transfer
 {
+    using Threading = ZALRELIN.Device;
     /// <summary>
     /// Copies the source phone's URL bookmarks onto the destination phone, recreating the parent
     /// folders first so each bookmark keeps its place in the folder tree.

@@ -6,6 +6,7 @@ using ZALRELIN.Device;
 
 namespace ZALRELIN.Device.Transfer
 {
+    using Threading = ZALRELIN.Device;
     /// <summary>
     /// Copies browser history entries, treating an entry with the same title, URL and visit time as
     /// already present.

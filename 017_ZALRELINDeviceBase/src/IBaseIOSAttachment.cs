@@ -8,8 +8,9 @@ namespace ZALRELIN.Device.Base
     /// <summary>
     /// Extends the shared attachment contract with the owning message and the device path.
     /// </summary>
-    internal interface IBaseIOSAttachment : IIOSAttachment
+    internal interface IBaseIOSAttachment : IIOSAttachment, IRWIntIdKeyDataItem
     {
+        new int Id { get; set; }
         IBaseIOSSmsItem SmsItem { get; }
         long LocalFileSize { get; }
         int Index { get; }

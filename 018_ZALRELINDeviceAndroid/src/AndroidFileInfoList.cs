@@ -8,7 +8,7 @@ using ZALRELIN.Device.IO;
 
 namespace ZALRELIN.Device.Android
 {
-	class AndroidFileInfoList : BaseDeviceFileInfoList
+	class AndroidFileInfoList : BaseDeviceFileInfoList, IDeviceFileInfoList
 	{
 		private AndroidDirectoryInfo owner;
 		private string searchPattern;

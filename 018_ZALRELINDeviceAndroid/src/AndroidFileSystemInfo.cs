@@ -9,7 +9,7 @@ namespace ZALRELIN.Device.Android
     /// Saves are not sent right away; they are queued on the owner's transaction and go out on
     /// Commit.
     /// </summary>
-    abstract class AndroidFileSystemInfo : BaseDeviceFileSystemInfo, IMobileItemSync
+    abstract class AndroidFileSystemInfo : BaseDeviceFileSystemInfo, IMobileItemSync, IFileSystemInfo, IFileSystemInfoDeletion
     {
         protected FileManager2 owner;
         protected AndroidDirectoryInfo parent;
@@ -63,7 +63,7 @@ namespace ZALRELIN.Device.Android
 
         #region IFileSystemInfo 成员
 
-        public IFileSystemPathUtils PathUtils
+        public IPathService PathUtils
         {
             get { return UnixPathUtilsBase.Instance; }
         }

@@ -12,7 +12,7 @@ using ZALRELIN.Device.Android.AppData;
 using ZALRELIN.Device.Android.Data;
 using ZALRELIN.Device.Android.Protocols;
 using ZALRELIN.Device.Android.Protocols.Packets;
-using ZALRELIN.Device.Android.Protocols.Packets.AppResponse;
+using static ZALRELIN.Device.Android.Protocols.Packets.AppResponse;
 
 using DORLAVIO.Zip;
 
@@ -779,7 +779,7 @@ namespace ZALRELIN.Device.Android
         public bool IsBoot
         {
             get { return (this.AppAttributes & AppAttributes.BootApp) == AppAttributes.BootApp; }
-            internal set
+            set
             {
                 // Turning the flag off rebuilds the set from System, Daemon, Running and
                 // CanntUninstall, so any other bit set is dropped too.

@@ -7,7 +7,7 @@ namespace ZALRELIN.Device.Android
 	/// <summary>
 	/// Holds the list of installed apps that is written to the phone as XML.
 	/// </summary>
-	class AppListManager: IAppListManager
+	partial class AppListManager: IAppListManager
 	{
 		private AndroidDevice device;
 		private AppListItemList list;

@@ -6,7 +6,7 @@ using ZALRELIN.Device.Android.Serialization;
 
 namespace ZALRELIN.Device.Android
 {	
-	internal class BlockedListManager : IBlockedListManager
+	internal class BlockedListManager : IBlockedListManager, IMobilePrepareLoadSync
 	{
 		public BlockedListManager(AndroidDevice device)
 		{

@@ -9,7 +9,7 @@ using ZALRELIN.Common;
 
 namespace ZALRELIN.Device.Android
 {
-    class CalendarEvent : BaseCalendarEvent<CalendarEvent.CalRecord>
+    class CalendarEvent : BaseCalendarEvent<CalendarEvent.CalRecord>, ICalendarEvent
     {
         #region class defination
         public class CalRecord : BaseCalendarEventRecord
@@ -32,7 +32,7 @@ namespace ZALRELIN.Device.Android
                 Description = node.desc;
                 CalendarId = node.calendarid;
                 CalendarName = node.calendarname;
-                Repeat = node.repeat;
+                Repeat = EventRepeatTypeHelper.ToRepeatType(node.repeat);
 
                 Transparency = (CalendarEventTransparency)node.transparency;
                 Interval = node.interval;
@@ -49,7 +49,7 @@ namespace ZALRELIN.Device.Android
                 HasAlarm = node.hasalarm != 0;
                 Visibility = (CalendarEventVisibility)node.visibility;
 
-                Status = node.status;
+                Status = (CalendarEventStatus)node.status;
                 TimeZone = node.timezone;
                 Duration = AndroidUtils.DurationFromString(node.duration);
 
@@ -101,7 +101,7 @@ namespace ZALRELIN.Device.Android
                             node.desc = !string.IsNullOrEmpty(Notes) ? Notes + Environment.NewLine + Description : Description;
                             node.calendarid = CalendarId;
                             node.calendarname = CalendarName;
-                            node.repeat = Repeat;
+                            node.repeat = EventRepeatTypeHelper.ToEventRepeatType(Repeat);
                             node.repeatuntiltime = RepeatUtilTime;
                             node.accountname = AccountName;
                             node.accounttype = AccountType;
@@ -111,7 +111,7 @@ namespace ZALRELIN.Device.Android
                             // reminders sent with the event.
                             node.hasalarm = (owner.Reminders != null && owner.Reminders.Count > 0) ? 1 : 0;
                             node.visibility = (int)Visibility;
-                            node.status = Status;
+                            node.status = (EventStatus)Status;
                             node.duration = AndroidUtils.DurationToString(Duration);
                             node.transparency = (int)Transparency;
                             node.interval = Interval;

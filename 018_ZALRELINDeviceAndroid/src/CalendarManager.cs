@@ -2,7 +2,7 @@ using System;
 using System.Security.Cryptography;
 using ZALRELIN.Device.Android.Protocols;
 using ZALRELIN.Device.Android.Protocols.Packets;
-using ZALRELIN.Device.Tasks;
+using ZALRELIN.Device;
 
 namespace ZALRELIN.Device.Android
 {

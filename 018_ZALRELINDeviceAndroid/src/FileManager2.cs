@@ -17,7 +17,7 @@ namespace ZALRELIN.Device.Android
 			this.transaction = new Transaction();
 		}
 
-		public IFileSystemPathUtils PathUtils
+		public IPathService PathUtils
 		{
 			get { return UnixPathUtilsBase.Instance; }
 		}
@@ -107,7 +107,7 @@ namespace ZALRELIN.Device.Android
 				{
 					using (var stream = this.Open(fileName, FileStreamAccess.ReadOnly, System.IO.FileOptions.RandomAccess))
 					{
-						root = ZALRELIN.Serialization.NSDictionary.FromStream(stream, Serialization.NSPropertyListFormat.Xml);
+						root = ZALRELIN.Serialization.NSDictionary.FromStream(stream, ZALRELIN.Serialization.NSPropertyListFormat.Xml);
 					}
 				}
 
@@ -138,7 +138,7 @@ namespace ZALRELIN.Device.Android
 				{
 					using (var stream = this.Open(fileName, FileStreamAccess.ReadOnly, System.IO.FileOptions.RandomAccess))
 					{
-						root = ZALRELIN.Serialization.NSDictionary.FromStream(stream, Serialization.NSPropertyListFormat.Xml);
+						root = ZALRELIN.Serialization.NSDictionary.FromStream(stream, ZALRELIN.Serialization.NSPropertyListFormat.Xml);
 					}
 				}
 
@@ -175,7 +175,7 @@ namespace ZALRELIN.Device.Android
 			{
 				using (var stream = new System.IO.MemoryStream())
 				{
-					root.Save(stream, Serialization.NSPropertyListFormat.Xml);
+					root.Save(stream, ZALRELIN.Serialization.NSPropertyListFormat.Xml);
 					stream.Position = 0;
 					// The stream is rewound so that PutFile reads from the start; the result
 					// depends on whether the upload succeeds.
@@ -186,7 +186,7 @@ namespace ZALRELIN.Device.Android
 			{
 				using (var stream = this.Open(fileName, FileStreamAccess.WriteOnly, System.IO.FileOptions.None))
 				{
-					root.Save(stream, Serialization.NSPropertyListFormat.Xml);
+					root.Save(stream, ZALRELIN.Serialization.NSPropertyListFormat.Xml);
 				}
 				// On the direct-write path, reaching this line always counts as success; a failure
 				// there throws instead of returning false.

@@ -10,7 +10,6 @@ namespace ZALRELIN.Device.Android
     using System.Xml.Serialization;
     using ZALRELIN.Common;
     
-    using ZALRELIN.Device.Android.Connection;
 using ZALRELIN.Device.Android.Protocols.Packets;
 
     /// <summary>

@@ -5,7 +5,7 @@ using ZALRELIN.Device.Android.Serialization;
 
 namespace ZALRELIN.Device.Android
 {
-	internal class ReminderManager : IReminderManager
+	internal partial class ReminderManager : IReminderManager
 	{
 		internal const string reminderCalendarName = "Reminders";
 		private AndroidDevice device;

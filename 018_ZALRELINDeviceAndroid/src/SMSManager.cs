@@ -13,7 +13,7 @@ namespace ZALRELIN.Device.Android
     /// Keeps the phone's messages as per-conversation threads plus one flat list, handles incoming
     /// notices, and switches the default messaging app around backup and restore.
     /// </summary>
-    class SMSManager : ISmsManager, IMobileResManager, IDefaultSMSAppManager, IMediaCapacitability, IMobileTransaction, IMobilePrepareSaveSync
+    class SMSManager : ISmsManager, IMobileResManager, IDefaultSMSAppManager, IMediaCapacitability, IMobileTransaction, IMobilePrepareSaveSync, IMobilePrepareLoadSync
 	{
         AndroidDevice device;
 

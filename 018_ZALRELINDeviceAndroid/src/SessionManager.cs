@@ -170,12 +170,12 @@ namespace ZALRELIN.Device.Android
 
         public bool ConnectWifiCommandChannel(IAsyncTaskExecution parentTask, string address)
         {
-            return ConnectCommandChannel(parentTask, address, DeviceConnectionMode.Wlan, null);
+            return ConnectCommandChannel(parentTask, address, DeviceConnectionMode.WiFi, null);
         }
 
         public bool ConnectUsbCommandChannel(IAsyncTaskExecution parentTask, string deviceSN)
         {
-            return ConnectCommandChannel(parentTask, "127.0.0.1", DeviceConnectionMode.Usb, deviceSN);
+            return ConnectCommandChannel(parentTask, "127.0.0.1", DeviceConnectionMode.USB, deviceSN);
         }
 
         /// <summary>

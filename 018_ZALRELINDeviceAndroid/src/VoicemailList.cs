@@ -3,6 +3,7 @@ namespace ZALRELIN.Device.Android
 	using Serialization;
 	using System;
 	using ZALRELIN.Device;
+	using ZALRELIN.Device.Backup;
 
 	/// <summary>
 	/// Voicemails

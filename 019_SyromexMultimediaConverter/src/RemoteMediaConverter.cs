@@ -92,6 +92,7 @@ namespace Syromex.Multimedia.Converter
                                     this.Completed = true;
                                 }
                                 break;
+                            case MediaEncodingStep.Finished:
                             case MediaEncodingStep.Completed:
                                 {
                                     result = progress.OnProgress(e.Step, 100, this.progresstotal);

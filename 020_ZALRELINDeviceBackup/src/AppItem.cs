@@ -10,7 +10,7 @@ namespace ZALRELIN.Device.Backup
     /// <summary>
     /// An app package file plus its per-app data list.
     /// </summary>
-    internal class AppItem : FileMedia<AppRecord>, IDeviceAppItem
+    internal class AppItem : FileMedia<AppRecord>, IDeviceAppItem, IAppDataAppItem
     {
         private AppManager owner;
         private AppDataItemList datas;

@@ -179,9 +179,6 @@ namespace ZALRELIN.Device.Backup
                                     else
                                         record.CallType = CallType.Incoming;
                                     break;
-                                case CallType.Inbound:
-                                    record.CallType = CallType.Inbound;
-                                    break;
                                 case CallType.Busy:
                                     record.CallType = CallType.Busy;
                                     break;

@@ -11,7 +11,7 @@ namespace ZALRELIN.Device.Backup
 	/// Manages the photo albums kept in one property-list file, and keeps the photo count and total
 	/// size for statistics.
 	/// </summary>
-	class PhotoManager : ReadWriteSync, IPhotoManager
+	class PhotoManager : ReadWriteSync, IPhotoManager, IMobilePrepareSaveSync
 	{
 		private const string PhotoListName = "Photos.list";
 		private BackupDevice device;

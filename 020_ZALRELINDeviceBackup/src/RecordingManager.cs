@@ -135,7 +135,7 @@ namespace ZALRELIN.Device.Backup
 			}
 		}
 
-		public Device.MediaCapacitability Capacitabilities
+		public MediaCapacitability Capacitabilities
 		{
 			get
 			{

@@ -29,7 +29,7 @@ namespace ZALRELIN.Device.Backup
             // result.
             syncState = SyncState.Loading;
             MultiAsyncTask task = new MultiAsyncTask(OnLoaded, completed, userState);
-            task.Add(remindersList.GetLoadTask());
+            task.Add(remindersList.GetLoadTask(null, null));
             task.Start();
             return task;
         }
@@ -122,7 +122,7 @@ namespace ZALRELIN.Device.Backup
         public IAsyncTask Save(SyncCompletedHandler completed, object userState)
         {
             MultiAsyncTask task = new MultiAsyncTask(completed, userState);
-            task.Add(remindersList.Save());
+            task.Add(remindersList.Save(null, null));
             task.Start();
             return task;
         }

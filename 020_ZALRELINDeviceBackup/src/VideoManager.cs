@@ -7,7 +7,7 @@ using ZALRELIN.Device.Backup.Serialization;
 
 namespace ZALRELIN.Device.Backup
 {
-    class VideoManager : ReadWriteSync, IVideoManager
+    class VideoManager : ReadWriteSync, IVideoManager, IMobilePrepareSaveSync
     {
         /// <summary>
         /// "*" leads the list ahead of the explicit extensions.

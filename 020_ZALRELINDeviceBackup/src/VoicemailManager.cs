@@ -106,7 +106,7 @@ namespace ZALRELIN.Device.Backup
 			}
 		}
 
-		public Device.MediaCapacitability Capacitabilities
+		public MediaCapacitability Capacitabilities
 		{
 			get
 			{

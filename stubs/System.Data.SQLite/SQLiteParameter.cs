@@ -18,6 +18,11 @@ namespace System.Data.SQLite
 		{
 		}
 
+		public SQLiteParameter(string parameterName)
+		{
+			this.name = parameterName;
+		}
+
 		public SQLiteParameter(string parameterName, object value)
 		{
 			this.name = parameterName;

@@ -19,7 +19,7 @@ namespace ZALRELIN.Device.IOS.iPod
             {
                 // Random.Next excludes its upper bound, so the value falls in [minPercentage,
                 // maxPercentage). When both bounds are equal it returns minPercentage.
-                if (ZALRELIN.Common.IProgressHelper.Async(progress, new Random(Guid.NewGuid().GetHashCode()).Next(minPercentage, maxPercentage)))
+                if (IProgressHelper.Async(progress, new Random(Guid.NewGuid().GetHashCode()).Next(minPercentage, maxPercentage)))
                 {
                     if ((object)progress is StepsProgress)
                     {

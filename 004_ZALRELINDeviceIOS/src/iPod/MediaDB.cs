@@ -13,7 +13,6 @@ using ZALRELIN.Common;
 using ZALRELIN.Device;
 using ZALRELIN.Device.IOS.COM;
 using ZALRELIN.Serialization;
-using ZALRELIN.Device.StreamHelper;
 using ZALRELIN.Device.IOS.Utility;
 
 namespace ZALRELIN.Device.IOS.iPod
@@ -22,12 +21,12 @@ namespace ZALRELIN.Device.IOS.iPod
     {
         #region Constant
         private const string UPLOAD_DIR = "/iPod_Control/Music/";
-        private const string ITUNESDB_PATH = @"iPod_Control\iTunes\iTunesDB";
-        private const string ITUNESCDB_PATH = @"iPod_Control\iTunes\iTunesCDB";
-        private const string ITUNESSD_PATH = @"iPod_Control\iTunes\iTunesSD";
+        private const string ITUNESDB_PATH = @"iPod_Control/iTunes/iTunesDB";
+        private const string ITUNESCDB_PATH = @"iPod_Control/iTunes/iTunesCDB";
+        private const string ITUNESSD_PATH = @"iPod_Control/iTunes/iTunesSD";
         private const string ITUNESDB_NAME = "iTunesDB";
-        private const string ARTWORK_DIR = @"iPod_Control\Artwork\";
-        private const string ARTWORK_FULLPATH = @"iPod_Control\Artwork\ArtworkDB";
+        private const string ARTWORK_DIR = @"iPod_Control/Artwork/";
+        private const string ARTWORK_FULLPATH = @"iPod_Control/Artwork/ArtworkDB";
 
         private const int REFRESH_FADE_TIME = 5000;
         #endregion
@@ -2346,6 +2345,11 @@ namespace ZALRELIN.Device.IOS.iPod
 		public MobileSyncSupports SyncSupports
 		{
 			get { return MobileSyncSupports.PlaylistMedia | MobileSyncSupports.IncrementalSyncMedia; }
+		}
+
+		public MobileSyncMethods SyncMethods
+		{
+			get { return MobileSyncMethods.Smart; }
 		}
 
 		#region nested operation classes

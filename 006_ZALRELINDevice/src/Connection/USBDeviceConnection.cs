@@ -262,7 +262,7 @@ namespace ZALRELIN.Device.Connection
         private IAsyncTask driverTask;
 
         public USBDeviceConnection(USBDeviceBaseInfo usbBaseInfo)
-            : base(usbBaseInfo, DeviceConnectionMode.Usb)
+            : base(usbBaseInfo, DeviceConnectionMode.USB)
         {
             IServiceContainerHelper.AddService<IMTPConnection>(this, GetMtpConnection);
         }

@@ -245,7 +245,7 @@ namespace ZALRELIN.Device
         Idle = 5,
         ToActive = 6,
         Online = Connected,
-        ToOnline = Connected,
+        ToOnline = 7,
         ToConnect = Connected,
     }
     /// <summary>

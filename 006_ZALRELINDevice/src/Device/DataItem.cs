@@ -20,6 +20,14 @@ namespace ZALRELIN.Device
         /// 拒绝更改。
         /// </summary>
         void RejectChanges();
+        /// <summary>
+        /// 获取当前记录（调用方按所知的记录类型转换）。
+        /// </summary>
+        object Record { get; }
+        /// <summary>
+        /// 获取最后一次接受更改时的记录。
+        /// </summary>
+        object OriginalRecord { get; }
     }
 
     /// <summary>
@@ -41,9 +49,17 @@ namespace ZALRELIN.Device
     /// <summary>
     /// 以可写整数为键的数据项。
     /// </summary>
-    public interface IRWIntIdKeyDataItem : IIntIdKeyDataItem
+    public interface IRWIntIdKeyDataItem : IIntIdKeyDataItem, IDataItem
     {
         new int Id { get; set; }
+    }
+
+    /// <summary>
+    /// 带有字符串唯一标识（UID）的数据项。
+    /// </summary>
+    public interface IStringUIDKeyDataItem
+    {
+        string UID { get; }
     }
 
     /// <summary>
@@ -187,10 +203,10 @@ namespace ZALRELIN.Device
         /// <summary>
         /// 获取或设置当前记录。
         /// </summary>
-        public T Record
+        public virtual T Record
         {
             get { return this.record; }
-            protected set
+            protected internal set
             {
                 this.record = value ?? new T();
             }
@@ -202,6 +218,24 @@ namespace ZALRELIN.Device
         public T OriginalRecord
         {
             get { return this.originalRecord ?? this.record; }
+        }
+
+        /// <summary>
+        /// 当前记录（Record 的另一名称）。
+        /// </summary>
+        public T CurrentRecord
+        {
+            get { return this.Record; }
+        }
+
+        object IDataItem.Record
+        {
+            get { return this.Record; }
+        }
+
+        object IDataItem.OriginalRecord
+        {
+            get { return this.OriginalRecord; }
         }
 
         /// <summary>
@@ -234,6 +268,14 @@ namespace ZALRELIN.Device
         public bool IsNew
         {
             get { return this.state == DataItemState.New; }
+        }
+
+        /// <summary>
+        /// 获取此项是否仍然存在（既未删除也未脱离列表）。
+        /// </summary>
+        public bool ItemExists
+        {
+            get { return this.state != DataItemState.Deleted && this.state != DataItemState.Detached; }
         }
 
         DataItemListInternal IDataItemInternal.OwnerList

@@ -20,6 +20,20 @@ namespace ZALRELIN.Device.IOS
             this.owner = owner;
         }
 
+        /// <summary>
+        /// A task with no owner and no completion handler; its callers follow it through the
+        /// Complete event or their own item callback.
+        /// </summary>
+        protected AsyncExecuteTask(object userState)
+            : this(null, userState, null)
+        {
+        }
+
+        /// <summary>
+        /// Raised once when the task ends, after OnComplete and before the completion handlers.
+        /// </summary>
+        public new event EventHandler Complete;
+
         public object Owner
         {
             get { return this.owner; }
@@ -83,7 +97,7 @@ namespace ZALRELIN.Device.IOS
         {
             if (this.syncResult != SyncResult.None && this.syncResult != SyncResult.Success)
                 IsSuccess = false;
-            Complete();
+            base.Complete();
         }
 
         /// <summary>
@@ -118,6 +132,9 @@ namespace ZALRELIN.Device.IOS
         protected override void OnCompleted(SyncCompletedEventArgs e)
         {
             OnComplete(EventArgs.Empty);
+            EventHandler handler = Complete;
+            if (handler != null)
+                handler(this, EventArgs.Empty);
             SyncCompleted(e);
         }
 

@@ -40,13 +40,22 @@ namespace ZALRELIN.Device
         }
 
         /// <summary>
-        /// Takes one line read: keeps it in Output and raises NewOutputLine.
+        /// Whether the lines read are kept in Output (true unless set otherwise); a task that
+        /// reads for a long time can report its lines through NewOutputLine only.
+        /// </summary>
+        public bool NeedOutput { get; set; } = true;
+
+        /// <summary>
+        /// Takes one line read: keeps it in Output (when NeedOutput) and raises NewOutputLine.
         /// </summary>
         protected virtual void OnNewOutputLine(string line)
         {
-            lock (this.output)
+            if (this.NeedOutput)
             {
-                this.output.AppendLine(line);
+                lock (this.output)
+                {
+                    this.output.AppendLine(line);
+                }
             }
             AsyncTaskReadLineEventHandler handler = this.NewOutputLine;
             if (handler != null)
@@ -79,6 +88,11 @@ namespace ZALRELIN.Device
         private Process process;
         private int exitCode;
         private readonly StringBuilder errorOutput = new StringBuilder();
+
+        public AsyncProcessTask(ProcessStartInfo startInfo)
+            : this(startInfo, ExecuteWait.KeepWait, null, null)
+        {
+        }
 
         public AsyncProcessTask(ProcessStartInfo startInfo, SyncCompletedHandler completed, object userState)
             : this(startInfo, ExecuteWait.KeepWait, completed, userState)

@@ -109,7 +109,22 @@ namespace ZALRELIN.Device
         /// </summary>
         protected override void BeginExecute()
         {
-            ThreadPool.QueueUserWorkItem(new WaitCallback(Run));
+            if (this.runInline)
+                Run(null);
+            else
+                ThreadPool.QueueUserWorkItem(new WaitCallback(Run));
+        }
+
+        private bool runInline;
+
+        /// <summary>
+        /// Runs the task on the caller's thread instead of the thread pool; returns its success.
+        /// </summary>
+        public bool Run()
+        {
+            this.runInline = true;
+            Execute();
+            return WaitDone();
         }
 
         private void Run(object state)
@@ -201,6 +216,44 @@ namespace ZALRELIN.Device
         public bool ExecuteTask(IAsyncTask task, double weight)
         {
             return ExecuteTask(task, null, null, weight);
+        }
+
+        /// <summary>
+        /// Runs a child task after reporting the step value (no name, no progress weight).
+        /// </summary>
+        public bool ExecuteTask(IAsyncTask task, object stepValue)
+        {
+            return ExecuteTask(task, null, stepValue, 0D);
+        }
+
+        /// <summary>
+        /// As ExecuteTask(task, name, stepValue, weight), the step reported with a user value
+        /// (for example the name of what the child works on).
+        /// </summary>
+        public bool ExecuteTask(IAsyncTask task, string name, object stepValue, object userValue, double weight)
+        {
+            if (task == null)
+                return false;
+            if (!OnStepChanging(name, stepValue, userValue))
+            {
+                task.Cancel();
+                return false;
+            }
+            return ExecuteTask(task, null, null, weight);
+        }
+
+        /// <summary>
+        /// Cancels the child task running now, if any; this task goes on.
+        /// </summary>
+        public void CancelChildrenTasks()
+        {
+            IAsyncTask child;
+            lock (this.childLock)
+            {
+                child = this.currentChild;
+            }
+            if (child != null)
+                child.Cancel();
         }
 
         /// <summary>

@@ -191,5 +191,14 @@ namespace ZALRELIN.Device
             task.Start();
             return task.WaitDone(millisecondsTimeout) ? task.Result : null;
         }
+
+        /// <summary>
+        /// Waits for the task to end and gives its error code (0 when it succeeded).
+        /// </summary>
+        public static int WaitResultErrorCode(this IAsyncTaskControl task)
+        {
+            task.WaitDone();
+            return task.ErrorCode;
+        }
     }
 }

@@ -27,7 +27,10 @@ namespace ZALRELIN.Device
         private Exception error;
         private object result;
         private int lastPercent;
-        private DateTime startTime = DateTime.MinValue;
+        /// <summary>
+        /// When the work started; subclasses that time their own work set it.
+        /// </summary>
+        protected DateTime startTime = DateTime.MinValue;
         private DateTime endTime = DateTime.MinValue;
         private SyncCompletedEventArgs completedArgs;
         private Thread completingThread;
@@ -107,6 +110,22 @@ namespace ZALRELIN.Device
             get { return this.userState; }
         }
 
+        /// <summary>
+        /// Set when the task completes (as for an IAsyncResult).
+        /// </summary>
+        public WaitHandle AsyncWaitHandle
+        {
+            get { return this.doneEvent; }
+        }
+
+        /// <summary>
+        /// A task always completes on its own thread, never during the call that started it.
+        /// </summary>
+        public bool CompletedSynchronously
+        {
+            get { return false; }
+        }
+
         public object SyncRoot
         {
             get { return this.syncRoot; }
@@ -178,6 +197,15 @@ namespace ZALRELIN.Device
         {
             get { return this.result; }
             set { this.result = value; }
+        }
+
+        /// <summary>
+        /// The result set through Result, for a subclass whose Result works its own out when none
+        /// was set.
+        /// </summary>
+        protected object UserResult
+        {
+            get { return this.result; }
         }
 
         public int LastPercent
@@ -415,6 +443,26 @@ namespace ZALRELIN.Device
             Complete();
         }
 
+        /// <summary>
+        /// Completes the task from outside its work (another version's name for Complete).
+        /// </summary>
+        protected void DoComplete()
+        {
+            Complete();
+        }
+
+        /// <summary>
+        /// Completes the task from outside its work with the given success and error.
+        /// </summary>
+        protected void DoComplete(bool success, Exception error)
+        {
+            if (!success)
+                this.isSuccess = false;
+            if (error != null)
+                this.error = error;
+            Complete();
+        }
+
         public void FireCompleted(SyncCompletedEventArgs e)
         {
             Complete(e);
@@ -490,6 +538,14 @@ namespace ZALRELIN.Device
         /// <summary>
         /// Reports the percent done (0 to 100).
         /// </summary>
+        /// <summary>
+        /// Reports the percent done, rounded to a whole percent.
+        /// </summary>
+        public void OnProgress(double percent)
+        {
+            OnProgress((int)Math.Round(percent));
+        }
+
         public virtual void OnProgress(int percent)
         {
             if (percent < 0)

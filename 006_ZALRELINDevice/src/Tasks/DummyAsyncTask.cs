@@ -25,6 +25,25 @@ namespace ZALRELIN.Device
             ErrorText = errorText;
         }
 
+        private SyncItemCompletedHandler itemCompleted;
+
+        /// <summary>
+        /// For a save of one item: its end is reported to the item handler (with no action).
+        /// </summary>
+        public DummyAsyncTask(bool success, SyncItemCompletedHandler itemCompleted, object userState)
+            : this(success, String.Empty, null, userState)
+        {
+            this.itemCompleted = itemCompleted;
+        }
+
+        protected override void OnCompleted(SyncCompletedEventArgs e)
+        {
+            SyncItemCompletedHandler handler = this.itemCompleted;
+            if (handler != null)
+                handler(this, new SyncItemCompletedEventArgs(e, SyncItemAction.None));
+            base.OnCompleted(e);
+        }
+
         protected override void BeginExecute()
         {
             if (IsSuccess)

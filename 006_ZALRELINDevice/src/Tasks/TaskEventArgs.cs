@@ -109,6 +109,8 @@ namespace ZALRELIN.Device
 
         public bool IsSuccess { get { return this.result == SyncResult.Success; } }
 
+        public bool IsSuccessCompleted { get { return this.IsSuccess; } }
+
         public int ErrorCode { get { return this.errorCode; } }
 
         public string ErrorText { get { return this.errorText; } }

@@ -324,7 +324,7 @@ namespace ZALRELIN.Device.Interop
                 return ElevationRescanDrivers(deviceId);
             }
 
-            AsyncTask asyncTask = new AsyncTask(RescanDriverWorker, deviceId);
+            AsyncTask asyncTask = new AsyncTask(RescanDriverWorker, deviceId, null, null);
             asyncTask.Start(true);
             return asyncTask;
         }

@@ -21,6 +21,7 @@ namespace ZALRELIN.Device.Interop
     {
         Failed = -1,
         Object0 = 0,
+        Success = Object0,
         Timeout = 0x00000102
     }
 

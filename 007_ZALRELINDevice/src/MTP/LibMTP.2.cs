@@ -231,7 +231,7 @@ namespace ZALRELIN.Device.MTP {
     /// library is renamed or moved, the first call fails with DllNotFoundException rather than
     /// failing at load time.
     /// </summary>
-    public static class LibMtpApi {
+    public static partial class LibMtpApi {
 	const string dllPath = "@executable_path/../MonoBundle/libmtp-1.1.15.dylib";
 
     	// See http://libmtp.sourceforge.net/doc/group__init.html ...

@@ -166,7 +166,7 @@ namespace ZALRELIN.Device.MTP
     /// The raw device struct MTP devices.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
-    public struct LIBMTP_raw_device_struct
+    public struct LIBMTP_raw_device_struct_v1
     {
         /// <summary>
         /// Two UInt16 values followed by UInt32s keep the 4-byte alignment identical to the native

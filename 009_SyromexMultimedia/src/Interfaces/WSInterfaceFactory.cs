@@ -7,7 +7,7 @@ using ZALRELIN.Common;
 
 namespace Syromex.Multimedia.Interfaces
 {
-    public static class WSInterfaceFactory
+    public static partial class WSInterfaceFactory
     {
         /// <summary>
         /// Creates a native component through COMSupport and returns its HRESULT, with the

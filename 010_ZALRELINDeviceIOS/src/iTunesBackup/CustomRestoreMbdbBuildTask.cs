@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using ZALRELIN.Device.Data;
 using ZALRELIN.Device.IOS.Contacts;
 using ZALRELIN.Common;
-using ZALRELIN.Common.Tasks;
+using ZALRELIN.Device;
 using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Common.Utilities;
 using ZALRELIN.Device.IOS.Calendar;

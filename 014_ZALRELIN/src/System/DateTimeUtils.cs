@@ -63,6 +63,12 @@ namespace System
 			return ToEpoch1970(time);
 		}
 
+		/// <summary>Seconds since 1904-01-01 UTC (classic Mac / iTunes DB time).</summary>
+		public static double ToEpoch1904(this DateTime time)
+		{
+			return ToEpoch(Epoch1904, time);
+		}
+
 		/// <summary>Seconds since 2001-01-01 UTC.</summary>
 		public static double ToEpoch2001(this DateTime time)
 		{

@@ -123,7 +123,7 @@ namespace ZALRELIN.Device.Base.SMS {
                 // A lone text part with an empty or null title yields null, so no body is written.
                 string text = attachs[0].Title;
                 if (!string.IsNullOrEmpty(text)) {
-                    SMS.NSArchiver archiver = new SMS.NSArchiver();
+                    ZALRELIN.Device.IOS.NSArchiver archiver = new ZALRELIN.Device.IOS.NSArchiver();
                     archiver.Add(text);
                     return archiver.GetAttributeBody;
                 }

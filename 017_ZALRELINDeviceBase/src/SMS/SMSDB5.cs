@@ -11,6 +11,7 @@ using System.Xml.Serialization;
 using ZALRELIN.Common;
 using ZALRELIN.Common.Data;
 using ZALRELIN.Serialization;
+using ZALRELIN.Device.IOS;
 using System.Reflection;
 
 namespace ZALRELIN.Device.Base.SMS
@@ -1602,7 +1603,7 @@ namespace ZALRELIN.Device.Base.SMS
                 case DataItemState.Deleted:
                     nRet = this.DeleteThread(thread);
                     break;
-                case DataItemState.Saved:
+                case DataItemState.Modified:
                     // AddAllSmsNumbers must run before the rows are built from thread.Numbers.
                     thread.AddAllSmsNumbers();
                     if (thread.IsMadrid)
@@ -1689,7 +1690,7 @@ namespace ZALRELIN.Device.Base.SMS
                 case DataItemState.Deleted:
                     nRet = this.DeleteSms(item);
                     break;
-                case DataItemState.Saved:
+                case DataItemState.Modified:
                     MessageTable messageRecord = new MessageTable(item, dbVersion);
                     nRet = this.UpdateTableByDataItem("message", item, messageRecord);
                     break;
@@ -1732,7 +1733,7 @@ namespace ZALRELIN.Device.Base.SMS
                 case DataItemState.Deleted:
                     nRet = this.DeleteAttachment(attach);
                     break;
-                case DataItemState.Saved:
+                case DataItemState.Modified:
                     if (attach.SmsItem.SmsType == SmsType.CDMA2000)
                     {
                         AttachmentTable madridAttachRecord = new AttachmentTable(attach);

@@ -17,6 +17,7 @@ using ZALRELIN.Common;
 using ZALRELIN.Common.Data;
 using ZALRELIN.Tasks;
 using ZALRELIN.Serialization;
+using ZALRELIN.Device.IOS;
 
 namespace ZALRELIN.Device.Base.SMS
 {

@@ -7,7 +7,7 @@ using System.Net.Sockets;
 
 namespace ZALRELIN.Device.Android.Protocols {
 	// 与手机建立的文件传输数据流
-	internal class AndroidFileStream : Stream {
+	internal partial class AndroidFileStream : Stream {
 		#region struct
 		/// <summary>
 		/// Values that go into DataHeader.type. Requests go from this side and responses come back

@@ -3,13 +3,14 @@ using ZALRELIN.Device.Connection;
 using ZALRELIN.Device.Symbian;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Notify;
-using ZALRELIN.Device.Device;
+using Device = ZALRELIN.Device;
 using Microsoft.Win32;
 using System.IO;
 using ZALRELIN.ThirdParty.Nokia;
 
 namespace ZALRELIN.Device.Symbian
 {
+    using Tasks = ZALRELIN.Device;
     /// <summary>
     /// Raised from a static event, so the sender is null.
     /// </summary>

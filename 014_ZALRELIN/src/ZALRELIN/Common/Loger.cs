@@ -140,6 +140,12 @@ namespace ZALRELIN.Common
 			WriteLine(text, ex);
 		}
 
+		/// <summary>An error with its message given as text.</summary>
+		public static void Error(string text, string message)
+		{
+			WriteLine(text + message, LogLevel.Error);
+		}
+
 		/// <summary>A user action, logged as an event.</summary>
 		public static void ActionLog(string text)
 		{

@@ -448,6 +448,7 @@ namespace ZALRELIN.Configuration
             public string DriversDBUrl { get { return ReadValue("DriversDBUrl", string.Empty); } }
             public string DriverVersionURL { get { return ReadValue("DriverVersionURL", string.Empty); } }
             public string AppleiOSNamesUrl { get { return ReadValue("AppleiOSNamesUrl", string.Empty); } }
+            public string AppleWallpaperListUrl { get { return ReadValue("AppleWallpaperListUrl", string.Empty); } }
             public string UploadNewDeviceInfoUrl { get { return ReadValue("UploadNewDeviceInfoUrl", string.Empty); } }
             public string SendUnknownDeviceUrl { get { return ReadValue("SendUnknownDeviceUrl", string.Empty); } }
             public bool AutoUpdateDriverDB { get { return ReadBool("AutoUpdateDriverDB", false); } }

@@ -333,10 +333,10 @@ namespace ZALRELIN.Conversion
                     videoParams.Height = sourceResolution.Height;
                 }
 
-                videoParams.InterpolationMode = source.Interpolation;
-                videoParams.ZoomMode = source.ResizeStyle;
-                videoParams.Norm = source.TVNorm;
-                videoParams.MpegFormat = source.MPEGFormat;
+                videoParams.InterpolationMode = (VideoInterpolationMode)source.Interpolation;
+                videoParams.ZoomMode = (VideoZoomMode)source.ResizeStyle;
+                videoParams.Norm = (TVNorm)source.TVNorm;
+                videoParams.MpegFormat = (MPEGFormat)source.MPEGFormat;
                 videoParams.UseVBR = source.VideoVBR;
                 // The VBR ceiling is twice the target. For example, 1000 gives 2000.
                 videoParams.MaxBitrate = source.VideoBitrate * 2;

@@ -11,6 +11,7 @@ using ZALRELIN.Device;
 using ZALRELIN.Common;
 using ZALRELIN.Multimedia;
 using Syromex.Remoting;
+using MetaTags = Syromex.Multimedia.MetaTags;
 
 
 namespace ZALRELIN.Multimedia

@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 
-using ZALRELIN.Device.DeviceConnection;
 
 namespace ZALRELIN.Device.Android.Protocols.Packets {
     /// <summary>

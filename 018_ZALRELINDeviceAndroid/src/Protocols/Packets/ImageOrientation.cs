@@ -2,7 +2,6 @@ using System;
 using System.Xml.Serialization;
 using System.Drawing.Imaging;
 
-using ZALRELIN.Device.DeviceConnection;
 
 namespace ZALRELIN.Device.Android.Protocols.Packets {
 	/// <summary>

@@ -1,8 +1,6 @@
 using System;
 using System.Xml.Serialization;
 
-using ZALRELIN.Device.DeviceConnection;
-using ZALRELIN.Device.DeviceConnection.BaseTerminal;
 using ZALRELIN.Device.VirtualFS;
 
 namespace ZALRELIN.Device.Android.Protocols.Packets {

@@ -269,6 +269,20 @@ namespace ZALRELIN.Common.Data
         }
 
         /// <summary>
+        /// The first column of the first row as a long; no row or NULL (e.g. a sum over no rows)
+        /// gives 0.
+        /// </summary>
+        public long ExecuteInt64Scalar(string sql, params SQLiteParameter[] parameters)
+        {
+            object value = ExecuteScalar(sql, parameters);
+            if (value == null || value is DBNull)
+            {
+                return 0;
+            }
+            return Convert.ToInt64(value, CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>
         /// The first column of the first row as text; no row or NULL gives an empty string.
         /// </summary>
         public string ExecuteStringScalar(string sql, params SQLiteParameter[] parameters)

@@ -1,5 +1,6 @@
 using System;
 using ZALRELIN.Device;
+using DORLAVIO.Configuration;
 using MonoMac.Foundation;
 using MonoMac.AppKit;
 using MonoMac.ObjCRuntime;

@@ -1,0 +1,31 @@
+using System;
+using System.Data;
+using System.Globalization;
+
+namespace ZALRELIN.Common.Data
+{
+	/// <summary>
+	/// Reading columns of a data reader that may be NULL.
+	/// </summary>
+	public static class DbDataReaderHelper
+	{
+		/// <summary>
+		/// The column as text, or defaultValue when it is NULL. A number or other value is given
+		/// as its invariant text; a blob is read as UTF-8.
+		/// </summary>
+		public static string GetString(IDataRecord reader, int ordinal, string defaultValue)
+		{
+			if (reader.IsDBNull(ordinal))
+			{
+				return defaultValue;
+			}
+			object value = reader.GetValue(ordinal);
+			byte[] bytes = value as byte[];
+			if (bytes != null)
+			{
+				return System.Text.Encoding.UTF8.GetString(bytes);
+			}
+			return Convert.ToString(value, CultureInfo.InvariantCulture);
+		}
+	}
+}

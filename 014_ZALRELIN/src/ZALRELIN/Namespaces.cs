@@ -1,0 +1,54 @@
+// Namespaces that files import but that hold no types the program uses; declared here so the
+// using directives compile. One line per namespace.
+
+namespace ElvoVex.Device { } // imported by 017's ZALRELIN/Device/Backup base classes (another version's name)
+namespace ElvoVex.Interface.Device.IO { } // imported by 017's ZALRELIN/Device/Backup base classes
+namespace ZALRELIN.Connection { } // imported by 23 of 017's database readers
+namespace ZALRELIN.Device.Functional { } // imported by 017's ContactDB
+namespace ZALRELIN.ExtensionMethods { } // imported by 017's IVoicemailDB
+namespace ZALRELIN.Tasks { } // imported by 017's SMSDB6, NotesDB9 (and 006, 010, 011, 014, 018)
+namespace ZALRELIN.Multimedia { } // imported by 017's CallLogDB7
+namespace ZALRELIN.Conversion { } // imported by 017's PhotoDB5
+namespace VFSLib { } // imported by 017's Whatsapp (outside code; no type of it is used)
+namespace ZALRELIN.Utilities { } // imported by 013's SMSManager, PIMItem, Movie (and 001, 007, 010, 014, 018, 020)
+namespace ZALRELIN.Common.Compare { } // imported by 013's FileInfo
+namespace ZALRELIN.Device.Symbian.Connection { } // imported by 013's SMSManager.2
+namespace ZALRELIN.Device.Symbian.Connection.Universal { } // imported by 013's SMSManager.2
+namespace ZALRELIN.Device.Symbian.S60 { } // imported by 013's SMSManager.2
+namespace ZALRELIN.Device.Symbian.RegisteryDevice { } // imported by 013's SMSManager.2
+namespace MELVAVEL.ForSymbian { } // imported by 013's ContactList (outside code; no type of it is used)
+namespace MELVAVEL.ForSymbian.PBDataTypeDeclaration { } // imported by 013's ContactList, ContactManager, ContactSupportType (outside code; no type of it is used)
+namespace MELVAVEL.ForSymbian.DMCodecCommon { } // imported by 013's ContactList (outside code; no type of it is used)
+namespace ZALRELIN.Utilities { } // imported by 007's MTP and Mac interop files
+namespace ZALRELIN.Utilities.Interop { } // imported by 007's WM_DeviceMapping
+namespace ZALRELIN.IO { } // imported by 007's WM_DeviceMapping
+namespace ZALRELIN.Device.Platform { } // imported by 007's MTP files
+namespace ZALRELIN.Device.Info { } // imported by 007's MtpDevice, MtpDeviceHelper
+namespace ZALRELIN.Device.Helper { } // imported by 007's libmtp
+namespace ZALRELIN.Device.VirtualFS { } // imported by 006's Android/WirelessConnection
+namespace ZALRELIN.Common.VFS { } // imported by 006's IDeviceConnectionInner
+namespace ZALRELIN.Common.DeviceHelper { } // imported by 006's PreferredDriverLocation
+namespace CoreFoundation { } // imported by 007's USBHardware, libmtp (another version's name of 008's wrappers)
+namespace MediaTagLib { } // imported by 007's LibMTP.2 (outside code; no type of it is used)
+namespace VirtualFS { } // imported by 007's PlatformAdapter (outside code; no type of it is used)
+namespace VFS { } // imported by 006's IDeviceConnectionInner (outside code; no type of it is used)
+namespace ZALRELIN.Design { } // imported by 004's Playlist, PlaylistItem, IOSMovieManager
+namespace ZALRELIN.Media { } // imported by 004's MediaManage, PlayableMediaList (and 020's WeChatManager)
+namespace ZALRELIN.Device.IOS.MobileDevice { } // imported by 004's CamDBHelper, Sorter, iPodPlayListInfo
+namespace ZALRELIN.Device.IOS.DB { } // imported by 004's IDevice
+namespace MobileDevice { } // imported by 004's iPodDevice (and 014's MobileTrans TransferItemController; outside code, no type of it is used)
+namespace MediaTag { } // imported by 004's iPodDevice (outside code; no type of it is used)
+namespace WsMedia { } // imported by 004's StorageSpaceInfos (outside code; no type of it is used)
+namespace ZALRELIN.Device.Notify { } // imported by 012's SymbianUSBConnection
+namespace ZALRELIN.Common.Helpers { } // imported by 009's AVDefine
+namespace ZALRELIN.Device.Backup.Utility { } // imported by 020's Attachment, SoundSettingManager
+namespace ZALRELIN.Device.Backup.Entity { } // imported by 020's Serialization/Serialization.cs
+namespace ZALRELIN.Device.Backup.WeChat { } // imported by 020's WeChatManager.2
+namespace DORLAVIO.Multimedia { } // imported by 020's Attachment (outside code; no type of it is used)
+namespace DORLAVIO.VirtualFileSystem { } // imported by 020's WeChatManager (outside code; no type of it is used)
+namespace ZALRELIN.Utility { } // imported by 020's AppDataItem and 018's ADBConnectTask
+namespace DORLAVIO.Zip.Multidisk { } // imported by 006's DriverInstallerTask (outside code; no type of it is used)
+namespace Syromex.Utilities { } // imported by 006's DriverInstallTask, DriverInstallerTask, 007's PlatformAdapter (outside code; no type of it is used there)
+namespace Syromex.Collections { } // imported by 006's DriverInstallerTask (outside code; no type of it is used)
+namespace Syromex.Crypto.FileCrypto { } // imported by 006's DriverInstallerTask (outside code; no type of it is used)
+namespace ZALRELIN.Device.Android.AndroidExtendProtocal { } // imported by 006's Android/WirelessConnection

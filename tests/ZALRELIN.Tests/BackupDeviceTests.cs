@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using Xunit;
+using ZALRELIN.Device;
+using ZALRELIN.Device.Backup;
+using ZALRELIN.Device.Backup.Archive;
+
+namespace ZALRELIN.Tests
+{
+	public class BackupDeviceTests
+	{
+		[Fact]
+		public void ContactsAndMessagesWrittenToBakAreReadBackInRestoreMode()
+		{
+			string dir = Path.Combine(Path.GetTempPath(), "bak-" + Guid.NewGuid().ToString("N"));
+			string path = Path.Combine(dir, "Phone_20240302_140309.bak");
+			try
+			{
+				// Backup: a new .bak in a folder that does not exist yet, written the way a
+				// transfer to the backup device writes it, then closed.
+				IMobileDevice backup = BackupFileManager.CreateDevice(path, string.Empty, BackupRestoreMode.Backup);
+				try
+				{
+					Assert.True(backup.Connection.BeginConnect(DeviceConnectionToStatus.Idle, IntPtr.Zero, ConnectionOptions.None, null, null).WaitDone());
+					Assert.True(((IMobileWriteSync)backup.DeviceInfo).Save(null, null).WaitDone());
+
+					IContactList contacts = backup.ContactManager.Contacts;
+					IContact ann = contacts.Add("Ann", string.Empty, "Lee");
+					ann.PhoneNumbers.Add("mobile").Value = "5550100";
+					contacts.Add("Bob", string.Empty, "Ray");
+					Assert.True(((IMobileWriteSync)contacts).Save(null, null).WaitDone());
+
+					ISmsThreadList threads = backup.SmsManager.Threads;
+					ISmsThread thread = threads.Add(0, new string[] { "5550100" }, DateTime.Now);
+					thread.Items.Add(SmsType.Sms, "5550100", "See you at six");
+					thread.Items.Add(SmsType.Sms, "5550100", "OK");
+					Assert.True(((IMobileWriteSync)threads).Save(null, null).WaitDone());
+
+					Assert.True(backup.Connection.DisConnect(null, null).WaitDone());
+				}
+				finally
+				{
+					backup.Dispose();
+				}
+				Assert.True(File.Exists(path));
+
+				// Restore: the same file opened again as a device.
+				IMobileDevice restore = BackupFileManager.CreateDevice(path, string.Empty, BackupRestoreMode.Restore);
+				try
+				{
+					Assert.True(restore.Connection.BeginConnect(DeviceConnectionToStatus.Idle, IntPtr.Zero, ConnectionOptions.None, null, null).WaitDone());
+
+					Assert.True(restore.ContactManager.Load(null, null).WaitDone());
+					IContactList contacts = restore.ContactManager.Contacts;
+					Assert.Equal(2, contacts.Count);
+					IContact ann = contacts.FindByNumber("5550100");
+					Assert.NotNull(ann);
+					Assert.Equal("Ann", ann.GivenName);
+					Assert.Equal("Lee", ann.FamilyName);
+					Assert.Equal("mobile", ann.PhoneNumbers[0].Name);
+
+					ISmsThreadList threads = restore.SmsManager.Threads;
+					Assert.True(((IMobileReadSync)threads).Load(null, null).WaitDone());
+					ISmsThread thread = Assert.Single(threads);
+					Assert.Equal(new string[] { "5550100" }, thread.Numbers);
+					Assert.Equal(2, thread.Items.Count);
+					Assert.Equal("See you at six", thread.Items[0].Body);
+					Assert.Equal("OK", thread.Items[1].Body);
+
+					restore.Connection.DisConnect(null, null).WaitDone();
+				}
+				finally
+				{
+					restore.Dispose();
+				}
+			}
+			finally
+			{
+				if (Directory.Exists(dir))
+				{
+					Directory.Delete(dir, true);
+				}
+			}
+		}
+	}
+}
