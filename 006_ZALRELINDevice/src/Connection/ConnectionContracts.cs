@@ -66,6 +66,11 @@ namespace ZALRELIN.Device
     public interface IUSBDeviceConnection : IDeviceConnection
     {
         new IUSBDeviceBaseInfo DeviceInfo { get; }
+
+        /// <summary>
+        /// Tries to bring an offline device back (re-plugging it in software); the task is started.
+        /// </summary>
+        IAsyncTask FixOffline(bool blockEvents);
     }
 
     /// <summary>

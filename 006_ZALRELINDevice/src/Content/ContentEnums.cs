@@ -191,7 +191,10 @@ namespace ZALRELIN.Device
 		dialed = Outgoing,
 		Missed = 3,
 		missed = Missed,
-		Unanswered = Missed,
+		/// <summary>
+		/// An outgoing call nobody answered (018 tells it from Missed).
+		/// </summary>
+		Unanswered = 6,
 		NoAnswer = Missed,
 		Rejected = 4,
 		cancled = Rejected,

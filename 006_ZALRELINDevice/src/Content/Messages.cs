@@ -77,6 +77,10 @@ namespace ZALRELIN.Device
 		string MimeType { get; }
 		MediaType MediaType { get; }
 		string Extension { get; }
+		string FileName { get; }
+		long Size { get; }
+		DateTime AddedTime { get; }
+		DateTime ModifiedTime { get; }
 	}
 
 	public interface IAttachmentList : IList<IAttachment>

@@ -53,6 +53,7 @@ namespace ZALRELIN.Device
 	{
 		int Id { get; }
 		int ParentId { get; set; }
+		string MimeType { get; }
 	}
 
 	public interface INoteAttachmentList : IList<INoteAttachment>

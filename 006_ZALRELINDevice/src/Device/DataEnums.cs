@@ -40,7 +40,10 @@ namespace ZALRELIN.Device
         Removed = Deleted,
         Remove = Deleted,
         Delete = Deleted,
-        Removing = Deleted,
+        /// <summary>
+        /// Being removed inside a transaction (018 tells it from Deleted).
+        /// </summary>
+        Removing = 5,
         RemoveFromLoad = Deleted,
     }
     /// <summary>

@@ -173,6 +173,23 @@ namespace ZALRELIN.Device
     {
         DataItemListInternal OwnerList { get; set; }
         void SetItemState(DataItemState state);
+        void Delete();
+    }
+
+    public static class IDataItemHelper
+    {
+        /// <summary>
+        /// Deletes a data item known by its interface (as DataItem.Delete does).
+        /// </summary>
+        public static void Delete(this IDataItem item)
+        {
+            IDataItemInternal inner = item as IDataItemInternal;
+            if (inner == null)
+            {
+                throw new NotSupportedException(item.GetType().Name + " is not a DataItem.");
+            }
+            inner.Delete();
+        }
     }
 
     /// <summary>
@@ -252,6 +269,14 @@ namespace ZALRELIN.Device
                 }
                 return this.state;
             }
+        }
+
+        /// <summary>
+        /// Whether the item has a change not yet accepted (added, modified or deleted).
+        /// </summary>
+        public bool HasChange
+        {
+            get { return this.ItemState != DataItemState.NotChanged; }
         }
 
         /// <summary>

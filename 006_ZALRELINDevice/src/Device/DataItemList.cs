@@ -609,7 +609,18 @@ namespace ZALRELIN.Device
 
         #endregion
 
-        public IEnumerator<TI> GetEnumerator()
+        /// <summary>
+        /// Enumerates a copy of the items as their own type, so the list can change meanwhile.
+        /// </summary>
+        public IEnumerator<T> GetEnumerator()
+        {
+            foreach (T item in this.items.ToArray())
+            {
+                yield return item;
+            }
+        }
+
+        IEnumerator<TI> IEnumerable<TI>.GetEnumerator()
         {
             foreach (T item in this.items.ToArray())
             {

@@ -126,35 +126,29 @@ namespace ZALRELIN.Device
 		IAsyncTask SetThumbnail(IFileProvider source, SyncCompletedHandler completed, object userState);
 	}
 
-	public interface IBaseMedia
+	/// <summary>
+	/// A titled (renamable) item with its times and size. The title and the times come from
+	/// IRenamableTitledObject and ITimeObject, so an item listing those too is not ambiguous.
+	/// </summary>
+	public interface IBaseMedia : IRenamableTitledObject, ITimeObject
 	{
-		string Title { get; set; }
-
 		long Size { get; }
-
-		DateTime AddedTime { get; }
-
-		DateTime ModifiedTime { get; }
 	}
 
 	/// <summary>
 	/// A data item that is a file on the phone.
 	/// </summary>
-	public interface IFileMedia : IDataItem
+	/// <summary>
+	/// (Title, Size and the times come from IBaseMedia, so an item that is both is not
+	/// ambiguous.)
+	/// </summary>
+	public interface IFileMedia : IDataItem, IBaseMedia
 	{
 		string Path { get; }
 
 		string FileName { get; }
 
 		string Extension { get; }
-
-		string Title { get; set; }
-
-		long Size { get; }
-
-		DateTime AddedTime { get; }
-
-		DateTime ModifiedTime { get; }
 
 		MediaType MediaType { get; }
 
@@ -313,7 +307,7 @@ namespace ZALRELIN.Device
 		bool RemoveById(object id);
 	}
 
-	public interface IPlaylist : IDataItem, IObjectIdKeyDataItem
+	public interface IPlaylist : IDataItem, IObjectIdKeyDataItem, IMobileItemSync
 	{
 		string Title { get; set; }
 

@@ -48,6 +48,8 @@ namespace ZALRELIN.Device
 		None = 0,
 		Normal = 1,
 		Rotate90 = 6,
+		Rotate180 = 3,
+		Rotate270 = 8,
 	}
 
 	public enum PlaylistType

@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using System.Collections.Generic;
 using ZALRELIN.Common;
 
 namespace ZALRELIN.Device
@@ -9,7 +10,7 @@ namespace ZALRELIN.Device
     /// returns its success, and the task completes with it. Inside the work the task runs child
     /// tasks with ExecuteTask, each taking a weight of the task's progress, and reports steps.
     /// </summary>
-    public class AsyncTask : BaseAsyncTask, IAsyncTaskExecution
+    public partial class AsyncTask : BaseAsyncTask, IAsyncTaskExecution
     {
         private AsyncTaskWorkCallback work;
         private object workUserState;
@@ -24,6 +25,14 @@ namespace ZALRELIN.Device
 
         public AsyncTask(SyncCompletedHandler completed, object userState)
             : base(completed, userState)
+        {
+        }
+
+        /// <summary>
+        /// A task running the work, with no completion handler.
+        /// </summary>
+        public AsyncTask(AsyncTaskWorkCallback work, object workUserState)
+            : this(work, workUserState, null, null)
         {
         }
 
@@ -227,6 +236,14 @@ namespace ZALRELIN.Device
         }
 
         /// <summary>
+        /// Runs a child task after reporting the named step (no progress weight).
+        /// </summary>
+        public bool ExecuteTask(IAsyncTask task, string name, object stepValue)
+        {
+            return ExecuteTask(task, name, stepValue, 0D);
+        }
+
+        /// <summary>
         /// As ExecuteTask(task, name, stepValue, weight), the step reported with a user value
         /// (for example the name of what the child works on).
         /// </summary>
@@ -283,6 +300,9 @@ namespace ZALRELIN.Device
                 this.currentChild = task;
                 this.childWeight = weight;
             }
+            BaseAsyncTask child = task as BaseAsyncTask;
+            if (child != null && child.ParentTask == null)
+                child.ParentTask = this;
             task.ProgressChanged += OnChildProgress;
             task.StepChanged += OnChildStepChanged;
             try
@@ -393,7 +413,40 @@ namespace ZALRELIN.Device
         }
         #endregion
 
+        /// <summary>
+        /// Waits for all the tasks (as children of this one); true when every one succeeded.
+        /// </summary>
+        public bool WaitAll(IEnumerable<IAsyncTask> tasks)
+        {
+            bool ok = true;
+            foreach (IAsyncTask task in tasks)
+            {
+                if (task != null)
+                    ok &= WaitTaskDone(task);
+            }
+            return ok;
+        }
+
         #region progress by weight
+        private int stepCount;
+
+        /// <summary>
+        /// The number of equal steps the work is split into, for IncStep.
+        /// </summary>
+        public int StepCount
+        {
+            get { return this.stepCount; }
+            set { this.stepCount = value; }
+        }
+
+        /// <summary>
+        /// One of the StepCount steps has finished: its share of the progress is reported.
+        /// </summary>
+        public void IncStep()
+        {
+            if (this.stepCount > 0)
+                OnStepChanged(1D / this.stepCount);
+        }
         /// <summary>
         /// A step taking `weight` of the progress has finished.
         /// </summary>

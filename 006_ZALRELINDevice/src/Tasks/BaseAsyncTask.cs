@@ -134,6 +134,7 @@ namespace ZALRELIN.Device
         public AsyncTaskState State
         {
             get { return this.state; }
+            protected set { this.state = value; }
         }
 
         public bool IsStarted
@@ -248,6 +249,17 @@ namespace ZALRELIN.Device
         {
             get { return this.completedArgs; }
         }
+
+        /// <summary>
+        /// The task that runs this one as its child; set by AsyncTask.ExecuteTask.
+        /// </summary>
+        public IAsyncTaskExecution ParentTask
+        {
+            get { return this.parentTask; }
+            protected internal set { this.parentTask = value; }
+        }
+
+        private IAsyncTaskExecution parentTask;
 
         public IAsyncTaskScheduler Scheduler
         {
@@ -553,6 +565,18 @@ namespace ZALRELIN.Device
             else if (percent > 100)
                 percent = 100;
             OnProgress(new CancelableProgressChangedEventArgs(percent, this.userState));
+        }
+
+        /// <summary>
+        /// Reports the percent done with a state of the progress (handed to the handlers).
+        /// </summary>
+        public void OnProgress(int percent, object progressState)
+        {
+            if (percent < 0)
+                percent = 0;
+            else if (percent > 100)
+                percent = 100;
+            OnProgress(new CancelableProgressChangedEventArgs(percent, progressState));
         }
 
         protected virtual void OnProgress(ProgressChangedEventArgs e)

@@ -111,6 +111,7 @@ namespace ZALRELIN.Device
         OK = Success,
         Ready = 15,
         Valid = 16,
+        Value = Valid,
         Have = 17,
         Empty = 18,
         Pending = 19,

@@ -87,6 +87,37 @@ namespace ZALRELIN.Device
             this.errorText = errorText ?? String.Empty;
         }
 
+        /// <summary>
+        /// As above, the outcome given as a task status.
+        /// </summary>
+        public SyncCompletedEventArgs(IAsyncTask task, object userState, object syncObject, object response,
+            TaskCompletedStatus status, int errorCode, string errorText, Exception error)
+            : this(task, userState, syncObject, response, ToSyncResult(status), errorCode, errorText, error)
+        {
+        }
+
+        /// <summary>
+        /// The outcome a task status stands for.
+        /// </summary>
+        public static SyncResult ToSyncResult(TaskCompletedStatus status)
+        {
+            switch (status)
+            {
+                case TaskCompletedStatus.Succeeded:
+                    return SyncResult.Success;
+                case TaskCompletedStatus.Failed:
+                    return SyncResult.Failed;
+                case TaskCompletedStatus.Error:
+                    return SyncResult.Exception;
+                case TaskCompletedStatus.Cancelled:
+                    return SyncResult.Cancelled;
+                case TaskCompletedStatus.TimeOut:
+                    return SyncResult.Timeout;
+                default:
+                    return SyncResult.None;
+            }
+        }
+
         protected SyncCompletedEventArgs(SyncCompletedEventArgs e)
             : this(e.task, e.UserState, e.syncObject, e.response, e.result, e.errorCode, e.errorText, e.Error)
         {
@@ -164,6 +195,13 @@ namespace ZALRELIN.Device
             this.action = action;
         }
 
+        public SyncItemCompletedEventArgs(IAsyncTask task, object userState, object syncObject, object response,
+            TaskCompletedStatus status, int errorCode, string errorText, Exception error, SyncItemAction action)
+            : base(task, userState, syncObject, response, status, errorCode, errorText, error)
+        {
+            this.action = action;
+        }
+
         public SyncItemCompletedEventArgs(SyncCompletedEventArgs e, SyncItemAction action)
             : base(e)
         {
@@ -191,6 +229,14 @@ namespace ZALRELIN.Device
             this.pageSize = pageSize;
             this.total = total;
             this.pageItems = pageItems;
+        }
+
+        /// <summary>
+        /// As above, the page's items given as a collection (kept as a list).
+        /// </summary>
+        public SyncPageReadEventArgs(int pageIndex, int pageCount, int pageSize, int total, System.Collections.ICollection pageItems)
+            : this(pageIndex, pageCount, pageSize, total, pageItems == null ? null : (pageItems as System.Collections.IList ?? new System.Collections.ArrayList(pageItems)))
+        {
         }
 
         public int PageIndex { get { return this.pageIndex; } }
@@ -224,6 +270,11 @@ namespace ZALRELIN.Device
         private bool cancel;
 
         public CancelableProgressChangedEventArgs(int progressPercentage, object userState)
+            : this(progressPercentage, userState, TimeSpan.Zero, TimeSpan.MaxValue)
+        {
+        }
+
+        public CancelableProgressChangedEventArgs(double progressPercentage, object userState)
             : this(progressPercentage, userState, TimeSpan.Zero, TimeSpan.MaxValue)
         {
         }

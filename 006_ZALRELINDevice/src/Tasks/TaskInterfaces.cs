@@ -37,6 +37,10 @@ namespace ZALRELIN.Device
         object Result { get; }
         int LastPercent { get; }
         TimeSpan WorkingTime { get; }
+        /// <summary>
+        /// The task that runs this one as its child (ExecuteTask), or null.
+        /// </summary>
+        IAsyncTaskExecution ParentTask { get; }
 
         void Start();
         IAsyncTask Start(ExpectTaskState expectState);
@@ -53,6 +57,10 @@ namespace ZALRELIN.Device
     /// </summary>
     public interface IAsyncTask : IAsyncTaskControl, ISyncTaskEvents, IAsyncTaskEvents
     {
+        /// <summary>
+        /// Neither cancelled nor completed: the work may go on.
+        /// </summary>
+        bool CanContinue { get; }
         void AddCompleteEvent(SyncCompletedHandler completed, object userState);
         void RemoveCompleteEvent(SyncCompletedHandler completed);
         void FireCompleted(bool success);

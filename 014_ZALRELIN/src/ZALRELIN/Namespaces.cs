@@ -52,3 +52,12 @@ namespace Syromex.Utilities { } // imported by 006's DriverInstallTask, DriverIn
 namespace Syromex.Collections { } // imported by 006's DriverInstallerTask (outside code; no type of it is used)
 namespace Syromex.Crypto.FileCrypto { } // imported by 006's DriverInstallerTask (outside code; no type of it is used)
 namespace ZALRELIN.Device.Android.AndroidExtendProtocal { } // imported by 006's Android/WirelessConnection
+namespace AssemblyLoader { } // imported by 016's AppDataItemTransferTask, AppDataTransferTask, AlarmClockTransferTask and others (outside code; no type of it is used)
+namespace ZALRELIN.Device.Connection.Device { } // imported by 016's BookmarkTransferTask, RemindersTransferTask, WallpaperSettingTransfer and others
+namespace ZALRELIN.Device.Utility { } // imported by 001's BackupConnection (and 018)
+namespace ZALRELIN.Utilities.Hardware { } // imported by 001's PhotoManager
+namespace ZALRELIN.Device.Iphone { } // imported by 016's MobileDeviceTransferTask
+namespace ZALRELIN.Res { } // imported by 016's MobileDeviceTransferTask
+namespace ZALRELIN.Device.Transfer.Properties { } // imported by 016's MobileDeviceTransferTask
+namespace ZALRELIN.Common.Properties { } // imported by 016's MobileDeviceTransferTask
+namespace DORLAVIO.Native { } // imported by 016's MobileDeviceTransferTask (outside code; no type of it is used)
