@@ -61,3 +61,14 @@ namespace ZALRELIN.Res { } // imported by 016's MobileDeviceTransferTask
 namespace ZALRELIN.Device.Transfer.Properties { } // imported by 016's MobileDeviceTransferTask
 namespace ZALRELIN.Common.Properties { } // imported by 016's MobileDeviceTransferTask
 namespace DORLAVIO.Native { } // imported by 016's MobileDeviceTransferTask (outside code; no type of it is used)
+namespace DORLAVIO.Core { } // imported by 014's SetupAuthForm, USBDebugGuide controls, SupportCenterForm (outside code; no type of it is used)
+namespace DORLAVIO.Core.Models { } // imported by 014's SetupAuthForm (outside code; no type of it is used)
+namespace DORLAVIO.Common { } // imported by 014's DumpReport, IConnectControl, ConnectControl.2, BackupFileType, IAsyncLogger (outside code; no type of it is used)
+namespace DORLAVIO.Security { } // imported by 014's DumpReport, IConnectControl, ConnectControl.2, IAsyncLogger (outside code; no type of it is used)
+namespace DORLAVIO.Drawing { } // imported by 014's BackupFileType (outside code; no type of it is used)
+namespace DORLAVIO.Globalization { } // imported by 014's Main (outside code; no type of it is used)
+namespace DORLAVIO.Encryption { } // imported by 014's Main (outside code; no type of it is used)
+namespace DORLAVIO.IO { } // imported by 014's Main (outside code; no type of it is used)
+namespace Syromex.Common.Foundation { } // imported by 014's SuitTrialItem (outside code; no type of it is used)
+namespace Syromex.Common.GUI { } // imported by 014's PhoneTransferMainControl (outside code; no type of it is used)
+namespace Syromex.CBS.SupportCenter { } // imported by 014's FeedbackPage (outside code; no type of it is used)
