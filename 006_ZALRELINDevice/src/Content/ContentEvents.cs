@@ -12,6 +12,17 @@ namespace ZALRELIN.Device
 		public string Middle;
 		public string Last;
 		public string Full;
+		public string Prefix;
+		public string Suffix;
+
+		/// <summary>
+		/// The full name as stored, not built from the parts (another version's name for Full).
+		/// </summary>
+		public string FullInternal
+		{
+			get { return this.Full; }
+			set { this.Full = value; }
+		}
 
 		public ContactName(string full, string first, string middle, string last)
 		{

@@ -222,6 +222,26 @@ namespace ZALRELIN.Device
 			info.Refresh();
 		}
 
+		/// <summary>
+		/// Deletes the file, trying again a few times when it is in use; false when it could not
+		/// be deleted (the errors are logged).
+		/// </summary>
+		public bool SafeDelete()
+		{
+			bool ok = ZALRELIN.Common.FileUtils.SafeDeleteFile(info.FullName, 3);
+			info.Refresh();
+			return ok;
+		}
+
+		/// <summary>
+		/// Moves the file to the destination's path; this object then stands for the moved file.
+		/// </summary>
+		public void MoveTo(MutableFileInfo destination)
+		{
+			info.MoveTo(destination.FullName);
+			destination.Refresh();
+		}
+
 		public Stream OpenRead(FileOptions options)
 		{
 			return new FileStream(info.FullName, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, options);

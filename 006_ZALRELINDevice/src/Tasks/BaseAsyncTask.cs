@@ -201,6 +201,11 @@ namespace ZALRELIN.Device
         }
 
         /// <summary>
+        /// The object the task works on (a data item being saved, for example).
+        /// </summary>
+        public object SyncObject { get; set; }
+
+        /// <summary>
         /// The result set through Result, for a subclass whose Result works its own out when none
         /// was set.
         /// </summary>
