@@ -23,6 +23,40 @@ namespace DORLAVIO.Localization
 		}
 
 		/// <summary>
+		/// The built-in texts of the ids the program asks for without giving a text.
+		/// </summary>
+		private static readonly Dictionary<string, string> builtInTexts = new Dictionary<string, string>(StringComparer.Ordinal)
+		{
+			{ "INF_OK", "OK" },
+			{ "INF_Cancel", "Cancel" },
+			{ "INF_Error", "Error" },
+			{ "INF_Information", "Information" },
+			{ "INF_CopyFinish", "Copy finished: {0} succeeded, {1} failed." },
+			{ "INF_iTunesRemovePasswordError", "The backup password could not be removed. Please turn off backup encryption in iTunes and try again." },
+			{ "INF_FeedbackPlaceHolderText", "Describe your problem here" },
+			{ "INF_SuggestionPlaceHolderText", "Type your questions and suggestions here" }
+		};
+
+		/// <summary>
+		/// The languages whose texts can be had: the built-in one.
+		/// </summary>
+		public static List<LanguageItem> Languages
+		{
+			get { return new List<LanguageItem> { new LanguageItem(BuiltInLanguageId, "English", "English", 1252) }; }
+		}
+
+		/// <summary>
+		/// The built-in text for id, or an empty string when there is none.
+		/// </summary>
+		public static string GetText(string id)
+		{
+			string text;
+			if (id != null && builtInTexts.TryGetValue(id, out text))
+				return text;
+			return string.Empty;
+		}
+
+		/// <summary>
 		/// The text for id in the active language. Only the built-in language is ever active,
 		/// so this is the text the code gives.
 		/// </summary>
@@ -50,6 +84,16 @@ namespace DORLAVIO.Localization
 					}
 				}
 			}
+		}
+
+		/// <summary>
+		/// Loads a window's or control's texts in the active language. The built-in texts are the
+		/// ones in the code, so this lets the container set them again.
+		/// </summary>
+		public static void LoadFormLangRes(ILocalizationContainer container)
+		{
+			if (container != null)
+				container.ApplyLanguage();
 		}
 
 		/// <summary>
