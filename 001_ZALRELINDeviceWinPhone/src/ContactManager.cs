@@ -97,6 +97,11 @@ namespace ZALRELIN.Device.WinPhone
             throw new NotImplementedException();
         }
 
+        public IAsyncTask CheckSave(PurposeOfPrepareSave purpose, SyncCompletedHandler completed, object userState)
+        {
+            return null;
+        }
+
         public WinPhoneBackupDevice Device
         {
             get { return device; }

@@ -139,7 +139,7 @@ namespace ZALRELIN.Device.WinPhone
                     {
                         // A new device object replaces any earlier one, so Id, Path and Size then
                         // reflect the written file.
-                        this.wpdMusicObject = new MtpFileObject(music.MTPDevice, music, Record.filename, null, MTP_File_Type.WAV_FOMART_SOUND);
+                        this.wpdMusicObject = new MtpFileObject(music.MTPDevice, music, Record.filename, null, MTP_File_Type.MTP_music);
                         result = wpdMusicObject.writeMtpFile(task, stream);
                     }
                 }
@@ -416,6 +416,11 @@ namespace ZALRELIN.Device.WinPhone
         public bool Contains(IAudioCategory value)
         {
             return list.Contains((MusicCategory)value);
+        }
+
+        public IAudioCategory Find(string title)
+        {
+            return list.Find(c => c.Title == title);
         }
 
         public int Count

@@ -5,7 +5,7 @@ namespace ZALRELIN.Device.WinPhone
     using System.Diagnostics;
     using ZALRELIN.Device.MTP;
 
-    class MusicManager : IMusicManager, IMobileResManager, IMobileListSync, IMediaCategoryManager, IPlaylistManager, IMediaCapacitability, IMobilePrepareSaveSync
+    partial class MusicManager : IMusicManager, IMobileResManager, IMobileListSync, IMediaCategoryManager, IPlaylistManager, IMediaCapacitability, IMobilePrepareSaveSync
     {
         /// <summary>
         /// Extensions are listed without the dot. isMusic adds the dot when comparing.

@@ -120,7 +120,7 @@ namespace ZALRELIN.Device.WinPhone
                     {
                         // Points this item at the newly written file. Id, Size and Path then
                         // report that object and not the record.
-                        wpdPhotoObject = new MtpFileObject(store.MTPDevice, store, this.Record.filename, null, MTP_File_Type.Jpeg);
+                        wpdPhotoObject = new MtpFileObject(store.MTPDevice, store, this.Record.filename, null, MTP_File_Type.MTP_image);
                         isSucceed = wpdPhotoObject.writeMtpFile(task,source);
                     }
                 }

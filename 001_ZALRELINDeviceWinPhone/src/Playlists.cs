@@ -108,7 +108,7 @@ namespace ZALRELIN.Device.WinPhone
             {
                 foreach (MtpObject objItem in owner.Device.MTPDevice.GetCacheItems())
                 {
-                    if (objItem != null && objItem.FileType == MTP_File_Type.WPL_PLAYLIST)
+                    if (objItem != null && objItem.FileType == MTP_File_Type.MTP_playlist)
                     {
                         Trace.WriteLine("add Playlists name = "+ objItem.Name + ",type=" + objItem.FileType   );
                         MtpPlayList playlist = objItem as MtpPlayList;

@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 
 
 using System.Drawing;
@@ -255,7 +256,7 @@ namespace ZALRELIN.Device.WinPhone
                 {
                     // The new device object replaces the old one, so FileName, Path and Id then
                     // come from the uploaded file.
-                    wpdVideoObject = new MtpFileObject(folderObj.MTPDevice, folderObj, Record.filename, null, MTP_File_Type.Video);
+                    wpdVideoObject = new MtpFileObject(folderObj.MTPDevice, folderObj, Record.filename, null, MTP_File_Type.MTP_video);
                     ret = wpdVideoObject.writeMtpFile(task, s);
                 }
             }

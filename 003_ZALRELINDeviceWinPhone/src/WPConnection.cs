@@ -48,14 +48,14 @@ namespace ZALRELIN.Device.WinPhone
             }
 
             Loger.WriteLine(string.Format("WPConnection.DoWaitReady pnpDeviceId={0},vid={1},pid={2},add={3}"
-                , nodeInfo.WpdId, nodeInfo.VID, nodeInfo.PID, nodeInfo.Address));
+                , nodeInfo.WpdId, nodeInfo.VID, nodeInfo.PID, nodeInfo.PortNum));
 
             // Up to 5 attempts 500 ms apart, so at most about 2 seconds of sleeping (4 gaps)
             // before giving up. No sleep follows the last attempt.
             int tryCount = 5;
             while (tryCount > 0 && task.CanContinue)
             {
-                mtpDevice = MtpDeviceHelper.CreateDevice(nodeInfo.WpdId);
+                mtpDevice = MtpDeviceHelper.CreateDevice(nodeInfo.WpdId, nodeInfo.SerialNumber);
                 if (mtpDevice != null)
                 {
                     break;

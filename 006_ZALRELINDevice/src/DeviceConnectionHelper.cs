@@ -47,5 +47,42 @@ namespace ZALRELIN.Device
             var task = This.Shutdown(DeviceShutdownKind.Reboot, null, null);
             return (task != null && task.WaitDone());
         }
+
+        /// <summary>
+        /// Whether the device has every one of the capabilities (none asked: true).
+        /// </summary>
+        public static bool IsCompatible(IMobileDevice device, DeviceCapacitabilities capacitabilities)
+        {
+            return device != null && (device.Capacitabilities & capacitabilities) == capacitabilities;
+        }
+
+        private const MobilePlatformID PhoneSystems = MobilePlatformID.Android | MobilePlatformID.iOS
+            | MobilePlatformID.WindowsPhone | MobilePlatformID.Symbian | MobilePlatformID.BlackBerry;
+
+        /// <summary>
+        /// Whether apps of the source run on the destination: both run the same phone system.
+        /// </summary>
+        public static bool IsAppCompatible(IMobileDevice sourceDevice, IMobileDevice destDevice)
+        {
+            if (sourceDevice == null || destDevice == null || sourceDevice.DeviceInfo == null || destDevice.DeviceInfo == null)
+            {
+                return false;
+            }
+            return (sourceDevice.DeviceInfo.OSPlatform & destDevice.DeviceInfo.OSPlatform & PhoneSystems) != MobilePlatformID.None;
+        }
+
+        /// <summary>
+        /// Keeps the device's connection from idling out until the returned object is disposed;
+        /// null for a device that needs no keep-alive.
+        /// </summary>
+        public static IMobileKeepAlive BeginKeepAlive(IMobileDevice device)
+        {
+            IMobileKeepAliveMode mode = device as IMobileKeepAliveMode;
+            if (mode == null || mode.KeepAliveManager == null)
+            {
+                return null;
+            }
+            return mode.KeepAliveManager.Begin();
+        }
     }
 }

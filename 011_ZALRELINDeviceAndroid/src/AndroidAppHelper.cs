@@ -6,7 +6,7 @@ namespace ZALRELIN.Device.Android
     /// Each helper builds its task and starts it before returning it. The outcome arrives through
     /// completed or through the returned task.
     /// </summary>
-    public static class AndroidAppHelper
+    public static partial class AndroidAppHelper
     {
         public static AppUninstallTask UnInstallApp(string deviceSN, string packageName, AndroidAppUninstallOptions options, SyncCompletedHandler completed, object userState)
         {

@@ -32,7 +32,9 @@ namespace ZALRELIN.Device.Android
         Default = 0,
         Overwrite = 1,
         AllowDowngrade = 2,
-        ForceOverwrite = Overwrite | AllowDowngrade
+        ForceOverwrite = Overwrite | AllowDowngrade,
+        Override = Overwrite,
+        RemoveSourceFile = 4
     }
 
     [Flags]
@@ -72,6 +74,9 @@ namespace ZALRELIN.Device.Android
         /// <summary>
         /// 取消安装, 安装完成
         /// </summary>
-        InstallCanceledByUser
+        InstallCanceledByUser,
+        ConfirmInstall = Confirm,
+        NeedConfirmation = InstallCanceledByUser + 1,
+        NeedAllowPCInstall
     }
 }

@@ -502,7 +502,7 @@ namespace ZALRELIN.Device.Android
                                 // As a fallback, each device's own serial property is compared
                                 // with OriginalPSN, waiting up to 10000 ms per device.
                                 if (AdbHelper.GetDeviceSerialNo(this, item, 10000, out serial) &&
-                                    string.Equals(serial, info.OriginalPSN, StringComparison.OrdinalIgnoreCase))
+                                    string.Equals(serial, info.DeviceNode.SerialNumber, StringComparison.OrdinalIgnoreCase))
                                 {
                                     info.PSN = item;
                                     success = true;

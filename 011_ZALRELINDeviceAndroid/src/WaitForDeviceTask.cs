@@ -211,7 +211,7 @@ namespace ZALRELIN.Device.Android
                 {
                     if (deviceInfo.WorkingMode == DeviceWorkingMode.Fastboot)
                     {
-                        this.waitDeviceTask = FastbootHelper.GetStatusWindowTask(task, sn);
+                        this.waitDeviceTask = FastbootHelper.GetStatusWindowTask(task, sn, null, null);
                     }
                     else
                     {
@@ -333,7 +333,7 @@ namespace ZALRELIN.Device.Android
                             //不显示提示 且 USB检测到有驱动的
                             if (connection.TipStatus == DeviceConnectionTipStatus.NoTip)
                                 break;
-                            e.Task.OnStepChanging("NeedReplug", TaskStep.PlugUSB);
+                            ((IAsyncTaskExecution)e.Task).OnStepChanging("NeedReplug", TaskStep.PlugUSB);
                             e.Task.FireCompleted(false);
                             break;
                         }
@@ -348,7 +348,7 @@ namespace ZALRELIN.Device.Android
                             {
                                 connection.Status = DeviceConnectionStatus.NeedAuth;
                                 if (connection.TipStatus != DeviceConnectionTipStatus.NeedAuth)
-                                    e.Task.OnStepChanging("NeedAuth", TaskStep.NeedAuth);
+                                    ((IAsyncTaskExecution)e.Task).OnStepChanging("NeedAuth", TaskStep.NeedAuth);
                             }
                             break;
                         }

@@ -62,7 +62,7 @@ namespace ZALRELIN.Device.Transfer
         public override bool CanSave()
         {
             return base.CanSave() && (this.destDevice.ReminderManager.Reminders != null
-                && (this.destDevice.ReminderManager.Reminders.SyncSupports & MobileSyncMethods.SaveItem) == MobileSyncMethods.SaveItem);
+                && (this.destDevice.ReminderManager.Reminders.SyncSupports & MobileSyncSupports.Write) == MobileSyncSupports.Write);
         }
 
         /// <summary>
@@ -148,7 +148,7 @@ namespace ZALRELIN.Device.Transfer
                         }
                         if (supportSmartSync)
                         {
-                            curTask = destItem.Save(
+                            curTask = ((IMobileItemSync)destItem).Save(
                                 new SyncItemCompletedHandler(this.OnSaveItemCompleted), null);
                             // A null task from Save would be passed straight to ExecuteTask here,
                             // because there is no null check on this path.

@@ -264,11 +264,11 @@ namespace ZALRELIN.Device.Android
 					foreach(Photo photo in dataItem.Items)
 					{
 						// Delete old photo's Media item from media database
-						this.ExecuteTask(Protocols.MediaOperator.GetMediaScannerTask(dataItem.Owner.Device.Session, photo.Path));
+						this.ExecuteTask(Protocols.MediaOperator.GetMediaScannerTask(dataItem.Owner.Device.Session, photo.Path, null, null));
 						
 						// Insert new photo's Media item to media database
 						string newpath = UnixPath.Combine(dataItem.Path, photo.FileName);
-						bool success = this.ExecuteTask(Protocols.MediaOperator.GetMediaScannerTask(dataItem.Owner.Device.Session, newpath));
+						bool success = this.ExecuteTask(Protocols.MediaOperator.GetMediaScannerTask(dataItem.Owner.Device.Session, newpath, null, null));
 						if(success)
 						{
 							// A photo's path is updated only when scanning its new path succeeded,
@@ -306,11 +306,11 @@ namespace ZALRELIN.Device.Android
 					foreach(Video video in dataItem.Items)
 					{
 						// Delete old video's Media item from media database
-						this.ExecuteTask(Protocols.MediaOperator.GetMediaScannerTask(dataItem.Owner.Device.Session, video.Path));
+						this.ExecuteTask(Protocols.MediaOperator.GetMediaScannerTask(dataItem.Owner.Device.Session, video.Path, null, null));
 						
 						// Insert new video's Media item to media database
 						string newpath = UnixPath.Combine(dataItem.Path, video.FileName);
-						bool success = this.ExecuteTask(Protocols.MediaOperator.GetMediaScannerTask(dataItem.Owner.Device.Session, newpath));
+						bool success = this.ExecuteTask(Protocols.MediaOperator.GetMediaScannerTask(dataItem.Owner.Device.Session, newpath, null, null));
 						if(success)
 						{
 							video.BeginEdit();		// Don't indicate added, modified or deleted event.
@@ -685,7 +685,7 @@ namespace ZALRELIN.Device.Android
                     {
                         Music music = (Music)this.musicList[i];
                         this.musicList.ListRemoveAt(i);
-                        if ((music.Attributes & MediaCapacitability.SyncMusic) == MediaCapacitability.SyncMusic)
+                        if ((music.Attributes & MediaAttributes.IsNew) == MediaAttributes.IsNew)
                         {
                             dict.Add(music.Path.ToLower(), music);
                         }

@@ -17,6 +17,7 @@ namespace ZALRELIN.Device.Android
     /// </summary>
     internal class AndroidDevice : IMobileDevice, IDisposable, IMobileRestoreMode, IMobileKeepAliveMode, IMobileResetSync
     {
+        public const int DefaultTimeout = 60000;
         public AndroidDevice(IAndroidDeviceConnection connection)
         {
             this.connection = connection;

@@ -65,20 +65,20 @@ namespace ZALRELIN.Device.Android
 
 		private bool AddWorker(AsyncTask task, object userState)
 		{
-			bool ret = task.ExecuteTask(FileOperator.CreateDirectory(owner.Device.Session, FullName));
+			bool ret = task.ExecuteTask(FileOperator.CreateDirectory(owner.Device.Session, FullName, null, null, null));
 			return ret;
 		}
 
 		private bool DeleteWorker(AsyncTask task, object userState)
 		{
-			return task.ExecuteTask(FileOperator.DeleteDirectory(owner.Device, FullName));
+			return task.ExecuteTask(FileOperator.DeleteDirectory(owner.Device, FullName, null));
 		}
 
 		private bool ChangeWorker(AsyncTask task, object userState)
 		{
 			// The rename runs from the originally recorded path to the current name, so it relies
 			// on OriginalRecord still holding the path as it was on the phone.
-			return task.ExecuteTask(FileOperator.RenameFile(owner.Device, OriginalRecord.FullName, Name));
+			return task.ExecuteTask(FileOperator.RenameFile(owner.Device, OriginalRecord.FullName, Name, null));
 		}
 		#region IDeviceDirectoryInfo Members
 

@@ -23,3 +23,18 @@ namespace ZALRELIN.Device.Android
         DeviceNotFound = AndroidExceptionErrorCodeRange.DEVICE_NOT_FOUND,
     }
 }
+
+namespace ZALRELIN.Device.Android
+{
+    /// <summary>
+    /// Error codes of the phone-side program's replies about apps, numbered as
+    /// AndroidAppInstallErrorCode.
+    /// </summary>
+    internal enum ErrorCode
+    {
+        /// <summary>
+        /// The user cancelled the request on the phone.
+        /// </summary>
+        Cancelled = (int)AndroidAppInstallErrorCode.CanceledByUser,
+    }
+}

@@ -3,6 +3,7 @@ using System.Drawing;
 
 using ZALRELIN.Device;
 using ZALRELIN.Device.Android.Protocols.Packets;
+using ZALRELIN.Device.Android.Protocols;
 using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IO;
 
@@ -38,7 +39,7 @@ namespace ZALRELIN.Device.Android
 
 		private bool DeleteWorker(AsyncTask task, object userState)
 		{
-			return task.ExecuteTask(FileOperator.DeleteFile(owner.Device, FullName));
+			return task.ExecuteTask(FileOperator.DeleteFile(owner.Device, FullName, null));
 		}
 
 		/// <summary>
@@ -52,7 +53,7 @@ namespace ZALRELIN.Device.Android
 			string oldName = OriginalRecord.FullName;
 			if (OriginalRecord.Name != Name)
 			{
-				ret = task.ExecuteTask(FileOperator.RenameFile(owner.Device, oldName, Name));
+				ret = task.ExecuteTask(FileOperator.RenameFile(owner.Device, oldName, Name, null));
 			}
 
 			if(OriginalRecord.LastWriteTime != LastWriteTime)
@@ -91,7 +92,7 @@ namespace ZALRELIN.Device.Android
 
 		private bool PutWorker(AsyncTask task, IFileProvider source)
 		{
-			bool ret = task.ExecuteTask(owner.PutFile(FullName, source));
+			bool ret = task.ExecuteTask(owner.PutFile(FullName, source, null, null));
 			if(ret)
 			{
 				// Times and length are copied from the source only when it is a file info; other
@@ -121,7 +122,7 @@ namespace ZALRELIN.Device.Android
 			SyncCompletedHandler completed, object userState)
 		{
 			IQPacket packet = new IQPacket(IQPacketType.set, 
-				new CopyFileQuery(copy ? FileAction.Copy : FileAction.Move, FullName, destFileName));
+				new CopyFileQuery(copy ? FileAction.copy : FileAction.move, FullName, destFileName));
 			return owner.Device.Session.SendIQPacket(packet, completed, userState);
 		}
 

@@ -66,7 +66,7 @@ namespace ZALRELIN.Device.Android
 			// batch argument.
 			IIQAsyncResult result = FileOperator.GetFiles(owner.Owner.Device.Session,
 				50, owner.FullName, FileSearchOption.all,
-				true, OnLoadFiles);
+				true, OnLoadFiles, null, null, null);
 			ret = task.ExecuteTask(result);
 			if(ret)
 			{

@@ -49,7 +49,7 @@ namespace ZALRELIN.Device.Android
                 this.LastWriteTime = info.LastWriteTime;
                 this.FileType = info.IsFolder ? FileSystemType.Folder : FileSystemType.File;
                 // ReadOnly is set to true when the ReadOnly attribute bit is absent.
-                this.IsReadOnly = ((info.FileAttributes & FileAttributes.ReadOnly) != FileAttributes.ReadOnly);
+                this.IsReadOnly = ((info.FileAttributes & FileAttribute.ReadOnly) != FileAttribute.ReadOnly);
                 AndroidFileInfo2 em = this as AndroidFileInfo2;
                 if (em != null)
                 {

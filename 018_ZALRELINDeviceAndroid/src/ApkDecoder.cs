@@ -189,8 +189,8 @@ namespace ZALRELIN.Device.Android
                         int nsDepth = axmlParser.getDepth();
                         if (nsDepth == 1)
                         {
-                            String name = axmlParser.getName();
-                            if (ApkDecoder.C_ManifestFile_Manifest.Equals(name, StringComparison.OrdinalIgnoreCase))
+                            String tagName = axmlParser.getName();
+                            if (ApkDecoder.C_ManifestFile_Manifest.Equals(tagName, StringComparison.OrdinalIgnoreCase))
                             {
                                 break;
                             }

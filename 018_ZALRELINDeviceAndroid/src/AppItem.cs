@@ -173,7 +173,7 @@ namespace ZALRELIN.Device.Android
 						{
 							if (!String.IsNullOrEmpty(item))
 							{
-                                string gText = ML.GetText(item);
+                                string gText = ML.GetText(item, item);
 								// A repeated permission name throws in Add; the catch keeps only
 								// the first entry.
 								try
@@ -338,7 +338,7 @@ namespace ZALRELIN.Device.Android
                 this.destPath = destPath;
                 SyncCompletedHandler callback = OnWiFiInstallCompleted + completed;
                 wifiwaitTask = new AsyncTask(OnWaitWiFiInstall, null);
-                return this.owner.Device.FileManager.PutAppFile(destPath, source, installMedia, callback, userState);
+                return this.owner.Device.FileManager.PutAppFile(destPath, source, AndroidAppOptions.ToLocation(installMedia), callback, userState);
             }
 		}
 		bool OnWaitWiFiInstall(AsyncTask task, object userState)

@@ -656,7 +656,7 @@ namespace ZALRELIN.Device.Android
         private string Exists(ApkDataPath path, StoreMedium firstKind)
         {
             StorageSpaceInfos stores = owner.Device.StorageInfos;
-            IFileManager fileManager = owner.Device.FileManager;
+            FileManager fileManager = owner.Device.FileManager;
             IStorageSpaceInfo storespace = null;
             switch (firstKind)
             {

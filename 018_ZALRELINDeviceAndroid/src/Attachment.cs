@@ -46,7 +46,7 @@ namespace ZALRELIN.Device.Android
 					// e.g. "photo" with a mime type mapping to "jpg" becomes "photo.jpg".
 					if (string.IsNullOrEmpty(ext))
 					{
-						ext = Common.MimeTypes.ExtensionByMimeType(mimeType);
+						ext = ZALRELIN.Common.MimeTypes.ExtensionByMimeType(mimeType);
 						if (!string.IsNullOrEmpty(ext))
 							fileName += "." + ext;
 					}

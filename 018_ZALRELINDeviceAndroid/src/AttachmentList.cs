@@ -23,7 +23,7 @@ namespace ZALRELIN.Device.Android
 		{
 			if (string.IsNullOrEmpty(mimeType))
 			{
-				mimeType = Common.MimeTypes.MimeTypeByFileName(fileName);
+				mimeType = ZALRELIN.Common.MimeTypes.MimeTypeByFileName(fileName);
 				if (string.IsNullOrEmpty(mimeType))
 					mimeType = "application/octet-stream";	// generic mime type
 			}
@@ -56,7 +56,7 @@ namespace ZALRELIN.Device.Android
 				}
 				if (string.IsNullOrEmpty(extension))
 				{
-					extension = Common.MimeTypes.ExtensionByMimeType(mimeType);
+					extension = ZALRELIN.Common.MimeTypes.ExtensionByMimeType(mimeType);
 					if (!string.IsNullOrEmpty(extension))
 						fileName = Guid.NewGuid().ToString().Replace("-", string.Empty) + "." + extension;
 				}

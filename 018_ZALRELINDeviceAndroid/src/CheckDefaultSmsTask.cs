@@ -57,7 +57,7 @@ namespace ZALRELIN.Device.Android
                         // 如果读取默认短信失败，会导致清空数据，所以需要保证设置最低短信的时长,防止并发启动多个设置task        
                         Stopwatch sw = Stopwatch.StartNew();
                         IIQAsyncResult asyncSmsApp = smsManager.Device.Session.SendIQPacket(new IQPacket(IQPacketType.set,
-                            new AppInfoQuery(MediaAction.smsapp, newSmsAppName)), null, null);
+                            new AppInfoQuery(MediaAction.smsapp, newSmsAppName)), (IQResponseEventHandler)null, null);
                         // 通知外面，恢复短信应用程序
                         if (!OnStepChanging("ChangeSmsApp", default(TaskStep), newSmsAppName))
                             Cancel();

@@ -46,12 +46,12 @@ namespace ZALRELIN.Device.Android
 			DaemonFileUpdateTask updatetask = new DaemonFileUpdateTask(config);
 			if (ExecuteTask(updatetask) && config.CommonVersion.VersionCode > oldVersionCode)
 			{
-				Common.Loger.WriteLine(String.Format("Current device daemon version: {0}, Found a new version: {1}", oldVersionCode, config.CommonVersion.VersionCode), Common.LogLevel.Normal);
+				ZALRELIN.Common.Loger.WriteLine(String.Format("Current device daemon version: {0}, Found a new version: {1}", oldVersionCode, config.CommonVersion.VersionCode), ZALRELIN.Common.LogLevel.Normal);
                 if (device.Connection.IsSupportADB)
                 {
                     
 					bool isFirst = false;
-                    this.ExecuteTask(daemonManager.UnInstall(AppUninstallOptions.Standard));
+                    this.ExecuteTask(daemonManager.UnInstall(AppUninstallOptions.Standard, null, null));
                     while (true)
                     {
                         this.OnStepChanging("UpdateDaemon", Steps.DaemonInstalling);

@@ -17,7 +17,7 @@ namespace ZALRELIN.Device.Android
         protected override bool OnWork(object workUserState)
         {
             Sleep(5000); // just check, it can wait for a while
-            Common.Loger.WriteLine("DCDC : updating MGA.....", Common.LogLevel.Debug);
+            ZALRELIN.Common.Loger.WriteLine("DCDC : updating MGA.....", ZALRELIN.Common.LogLevel.Debug);
 
             bool result = false;
             DaemonConfig daemonConfig = DaemonConfig.FromConfig(DaemonType.MGA);

@@ -98,7 +98,7 @@ namespace ZALRELIN.Device.Android
 
         public AsyncTask GetUnInstallTask(AppUninstallOptions options, SyncCompletedHandler completed, Object userState)
         {
-            AppUninstallTask task = new AppUninstallTask(device.Connection.DeviceInfo.PSN, DaemonConfig.Current.PackageName, options, completed, userState);
+            AppUninstallTask task = new AppUninstallTask(device.Connection.DeviceInfo.PSN, DaemonConfig.Current.PackageName, AndroidAppOptions.ToAndroid(options), completed, userState);
             return task;
         }
 
@@ -397,7 +397,7 @@ namespace ZALRELIN.Device.Android
                 ConfirmOnPhoneType type = body.item.type;
                 switch(type)
                 {
-                    case ConfirmOnPhoneType.AdbRootConfirm:
+                    case ConfirmOnPhoneType.ElevationRoot:
                         OnElevationRootConfirm(EventArgs.Empty);
                         break;
                 }

@@ -254,9 +254,9 @@ namespace ZALRELIN.Device.Android
             }
             else
             {
-                CopyFileQuery query = new CopyFileQuery(copy ? FileAction.Copy : FileAction.Move, srcFileName, destFileName);
+                CopyFileQuery query = new CopyFileQuery(copy ? FileAction.copy : FileAction.move, srcFileName, destFileName);
                 IQPacket pkt = new IQPacket(IQPacketType.set, query);
-                return device.Session.SendIQPacket(pkt, completed: completed, userState: userState);
+                return device.Session.SendIQPacket(pkt, completed, userState);
             }
         }
 

@@ -29,7 +29,8 @@ namespace ZALRELIN.Device.Android
         Nougat,
         Oreo,
         Pie,
-        Unknown
+        Unknown,
+        Android4_0 = IceCreamSandwich
     }
 
     internal enum DaemonType
@@ -119,6 +120,8 @@ namespace ZALRELIN.Device.Android
 		/// 文件大小
 		/// </summary>
 		long Size { get; set; }
+
+        string MimeType { get; }
 
         IAsyncTask Scan(SyncCompletedHandler completed, object userState);
     }

@@ -55,7 +55,7 @@ namespace ZALRELIN.Device.Android
             // AcceptChanges runs even when no scan node came back.
             if (e.Result == SyncResult.Succeed && ItemState != DataItemState.Retrieved)
             {
-                IQResponsePacket packet = e.SyncResult as IQResponsePacket;
+                IQResponsePacket packet = e.Response as IQResponsePacket;
                 if (packet != null)
                 {
                     MediaScanResponse response = packet.GetResponse<MediaScanResponse>();

@@ -267,7 +267,7 @@ using ZALRELIN.Device.Android.Protocols.Packets;
             // accepted.
             if (e.Result == SyncResult.Success && this.ItemState != DataItemState.Detached)
             {
-                IQResponsePacket response = e.SyncResult as IQResponsePacket;
+                IQResponsePacket response = e.Response as IQResponsePacket;
                 if (response != null)
                 {
                     MediaScanResponse t = response.GetResponse<MediaScanResponse>();

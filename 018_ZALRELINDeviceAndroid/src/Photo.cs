@@ -213,7 +213,7 @@ namespace ZALRELIN.Device.Android
             // A detached item has been removed from its list, so results for it are dropped.
             if (e.Result == SyncResult.Succeed && this.ItemState != DataItemState.Detached)
             {
-                var response = e.SyncResult as IQResponsePacket;
+                var response = e.Response as IQResponsePacket;
                 if (response != null)
                 {
                     var scanResponse = response.GetResponse<MediaScanResponse>();
@@ -471,7 +471,7 @@ namespace ZALRELIN.Device.Android
                 this.filename = UnixPath.GetFileName(node.path);
                 this.extension = UnixPath.GetExtensionWithoutDot(node.path);
                 this.filesize = node.size;
-                this.orientation = node.orientation;
+                this.orientation = PacketEnumHelper.ToPhotoOrientation(node.orientation);
                 this.addedTime = AndroidUtils.AutoUTCToDateTime(node.addtime);
                 this.modifiedTime = AndroidUtils.AutoUTCToDateTime(node.lastmodified);
                 this.mimetype = node.mimetype;
@@ -500,7 +500,7 @@ namespace ZALRELIN.Device.Android
                     case DataItemState.New:
                         node.path = this.path;
                         node.size = this.filesize;
-                        node.orientation = this.orientation;
+                        node.orientation = PacketEnumHelper.ToImageOrientation(this.orientation);
                         node.addtime = AndroidUtils.DateTimeToUTC(this.addedTime);
                         node.lastmodified = AndroidUtils.DateTimeToUTC(this.modifiedTime);
                         node.mimetype = this.mimetype;

@@ -144,7 +144,7 @@ namespace ZALRELIN.Device.Android
                         // Walks backwards so that removing at i leaves the indexes below it valid.
                         for (int i = folder.Items.Count - 1; i >= 0; i--)
                         {
-                            BaseMediaFile mediaFile = (BaseMediaFile)folder.Items[i];
+                            Photo mediaFile = (Photo)folder.Items[i];
                             folder.Items.ListRemoveAt(i);
 
                             if (mediaFile.IsNewAdded)
@@ -354,7 +354,7 @@ namespace ZALRELIN.Device.Android
         /// </summary>
         private bool DoLoadForChange(AsyncTask task)
         {
-            bool bLoadCameraVideos = ((AsyncResult)task).UserState as string == "LoadCameraVideo";
+            bool bLoadCameraVideos = task.UserState as string == "LoadCameraVideo";
             double weight = 1.0;
             if (bLoadCameraVideos)
             {
@@ -507,7 +507,7 @@ namespace ZALRELIN.Device.Android
         {
             get {
                 // Version codes of 15 and above add the HEIC and HEIF extensions.
-                if (device.DeviceInfo.AndroidVersionCode >= 15)
+                if (device.DeviceInfo.AndroidVersionCode >= AndroidVersionCode.Pie)
                     return supportFileExtensionsPie;
                 return supportFileExtensions;
             }

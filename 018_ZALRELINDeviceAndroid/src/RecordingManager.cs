@@ -96,7 +96,7 @@ namespace ZALRELIN.Device.Android
 						}
 					}					
 				} catch(Exception ex) {
-					Common.Loger.Error(string.Format("Parse file {0} error:", this.RecordingsFilePath), ex);
+					ZALRELIN.Common.Loger.Error(string.Format("Parse file {0} error:", this.RecordingsFilePath), ex);
 				}
 				//unsaved files
 				foreach(IDeviceFileInfo fileInfo in filesDict.Values) {

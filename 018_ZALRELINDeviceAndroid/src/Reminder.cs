@@ -77,7 +77,7 @@ namespace ZALRELIN.Device.Android
 
                 // Repeat values not listed here keep whatever Repeat held before, which for a
                 // fresh record is the enum's default value.
-                switch (ev.repeat)
+                switch ((CalendarEventRepeatType)(int)ev.repeat)
                 {
                     case CalendarEventRepeatType.onceIn2Day:
                     case CalendarEventRepeatType.onceInMotnh:

@@ -368,7 +368,7 @@ namespace ZALRELIN.Device.Android
                 if (SupportDefaultSmsApp)
                 {
                     IAsyncTask task;
-                    task = Session.SendIQPacket(new IQPacket(IQPacketType.set, new AppInfoQuery(MediaAction.smsapp, value)), null, null);
+                    task = Session.SendIQPacket(new IQPacket(IQPacketType.set, new AppInfoQuery(MediaAction.smsapp, value)), (IQResponseEventHandler)null, null);
                 }
             }
         }

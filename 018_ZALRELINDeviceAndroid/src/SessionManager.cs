@@ -16,6 +16,7 @@ namespace ZALRELIN.Device.Android
     /// </summary>
     class SessionManager : IDisposable
     {
+        public const int DefaultTimeout = AndroidDevice.DefaultTimeout;
         IAndroidDeviceConnection connection;
 
         Session session;

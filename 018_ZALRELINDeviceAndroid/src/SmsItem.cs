@@ -562,7 +562,7 @@ namespace ZALRELIN.Device.Android
                 this.number = node.number;
                 this.smstype = node.smstype;
                 this.time = AndroidUtils.UTCToDateTime(node.time);
-                this.sendstate = node.type;
+                this.sendstate = PacketEnumHelper.ToSmsSendState(node.type);
                 this.contactid = node.contactid.ToString(CultureInfo.InvariantCulture);
                 this.threadid = node.threadid;
                 this.locked = node.locked != 0;
@@ -616,7 +616,7 @@ namespace ZALRELIN.Device.Android
                         // 不能修改类型
                         node.smstype = SmsType.None;
                         node.time = AndroidUtils.DateTimeToUTC(this.time);
-                        node.type = this.sendstate;
+                        node.type = PacketEnumHelper.ToPacketSmsSendState(this.sendstate);
                         node.threadid = smsItem.thread.Id;
                         node.locked = this.locked ? 1 : 0;
                         node.read = this.read ? 1 : 0;

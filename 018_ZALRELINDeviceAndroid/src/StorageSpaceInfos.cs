@@ -11,7 +11,7 @@ namespace ZALRELIN.Device.Android
     /// Tracks phone memory, the primary card and the external card, their mount state, and the
     /// directory roots built from ANDROID_DIRECTORY_MNT_HEAD.
     /// </summary>
-    class StorageSpaceInfos : MediaDevice.IStorageSpaceInfos
+    class StorageSpaceInfos : MediaDevice.IStorageSpaceInfos, MediaDevice.IMobileReadSync
     {
         const string storageHandlerKey = "/msg/body[@ns='storageinfo']";
 

@@ -54,7 +54,7 @@ namespace ZALRELIN.Device.Android
 			}
 			else if(!String.IsNullOrEmpty(Record.ThumbnailPath))
 			{
-				ret = task.ExecuteTask(FileManager.GetFile(Record.ThumbnailPath, storage));
+				ret = task.ExecuteTask(FileManager.GetFile(Record.ThumbnailPath, storage, null, null));
 			}
             return ret;
 		}

@@ -205,7 +205,7 @@ namespace ZALRELIN.Device.Android
         #endregion
     }
 
-    internal class Video : DataItem<Video.VideoRecord>, IVideo
+    internal class Video : DataItem<Video.VideoRecord>, IVideo, IAndroidFileMedia
     {
         private VideoFolder folder;
         private MediaAttributes attrs = MediaAttributes.Selected | MediaAttributes.CanPlayToAudio | MediaAttributes.CanPlayToVideo;
@@ -414,7 +414,7 @@ namespace ZALRELIN.Device.Android
             // A detached item has left its list, so its scan result is not loaded or committed.
             if (e.Result == SyncResult.Ok && ItemState != DataItemState.Detached)
             {
-                var result = e.SyncResult as IQResponsePacket;
+                var result = e.Response as IQResponsePacket;
                 if (result != null)
                 {
                     var media = result.GetResponse<MediaScanResponse>();

@@ -129,9 +129,11 @@ namespace ZALRELIN.Device.Backup
             switch (purpose)
             {
                 case PurposeOfPrepareSave.CheckChanges:
+                case PurposeOfPrepareSave.Overwrite:
                     return new DummyAsyncTask(true, completed, userState);
 
                 case PurposeOfPrepareSave.Sync:
+                case PurposeOfPrepareSave.Merge:
 
                     // Loads only when not yet synced; an already synced manager completes at once
                     // with success.
@@ -146,6 +148,7 @@ namespace ZALRELIN.Device.Backup
 
 
                 case PurposeOfPrepareSave.ClearBeforeSave:
+                case PurposeOfPrepareSave.Clear:
 
                     return this.ClearAll(completed, userState);
                 default:

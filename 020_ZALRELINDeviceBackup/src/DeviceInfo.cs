@@ -95,11 +95,11 @@ namespace ZALRELIN.Device.Backup {
         /// </summary>
         public new Version OSVersionCode {
             get {
-                return new Version(base.OSVersionCode);
+                return string.IsNullOrEmpty(base.OSVersionCode) ? null : new Version(base.OSVersionCode);
             }
             set {
                 // A null value throws here.
-                base.OSVersionCode = value.ToString(2);
+                base.OSVersionCode = value == null ? null : value.ToString(2);
             }
         }
 

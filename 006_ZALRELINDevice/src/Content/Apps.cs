@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace ZALRELIN.Device
 {
-	public interface IAppManager
+	public interface IAppManager : IMobileResManager
 	{
 		IAppItemList Applications { get; }
 		bool IsAllowUnMarketInstall { get; }
@@ -12,7 +12,7 @@ namespace ZALRELIN.Device
 		IAsyncTask ClearAll(SyncCompletedHandler completed, object userState);
 	}
 
-	public interface IAppItemList : IList<IDeviceAppItem>
+	public interface IAppItemList : IList<IDeviceAppItem>, IMobileReadSync
 	{
 		IDeviceAppItem Add(string fileName);
 		IDeviceAppItem Find(string packageName);
@@ -38,7 +38,7 @@ namespace ZALRELIN.Device
 		IAsyncTask Put(IFileProvider source, AppInstallMedia installMedia, AppInstallOptions options, SyncCompletedHandler completed, object userState);
 	}
 
-	public interface IAppListManager : IMobileReadSync
+	public interface IAppListManager : IMobileReadSync, IMobileResManager
 	{
 		IAppListItemList AppList { get; }
 		IAppItemList Applications { get; }
@@ -58,12 +58,12 @@ namespace ZALRELIN.Device
 		IAppListItem Find(string id);
 	}
 
-	public interface IAppDataItem : IDataItem
+	public interface IAppDataItem : IDataItem, IFileMedia
 	{
 		string Directory { get; }
 	}
 
-	public interface IAppDataItemList : IList<IAppDataItem>
+	public interface IAppDataItemList : IList<IAppDataItem>, IMobileWriteSync
 	{
 		IAppDataItem Add(string directory, string fullName, StoreMedium storeMedium);
 	}
@@ -84,7 +84,7 @@ namespace ZALRELIN.Device
 		IAsyncTask SetThumbnail(IFileProvider sourceStream, SyncCompletedHandler completed, object userState);
 	}
 
-	public interface IAppDocumentManager : IMobileReadSync
+	public interface IAppDocumentManager : IMobileReadSync, IMobileResManager
 	{
 		IAppDocumentList Apps { get; }
 		string[] SupportFileExtensions { get; }
@@ -99,7 +99,7 @@ namespace ZALRELIN.Device
 		string SandBoxName { get; }
 	}
 
-	public interface IAppDocumentList : IList<IAppDocumentItem>
+	public interface IAppDocumentList : IList<IAppDocumentItem>, IMobileSync
 	{
 		IAppDocumentItem Add(string appId, string appName, string sandboxName);
 		IAppDocumentItem Find(string appId);
@@ -127,8 +127,9 @@ namespace ZALRELIN.Device
 		IAsyncTask SetThumbnail(IFileProvider source, SyncCompletedHandler completed, object userState);
 	}
 
-	public interface IAppDocumentDomainList : IList<IAppDocumentDomain>
+	public interface IAppDocumentDomainList : IList<IAppDocumentDomain>, IMobileListSync
 	{
+		void RejectChanges();
 		IAppDocumentDomain AddFile(string domain);
 		IAppDocumentDomain Find(string domain);
 	}

@@ -9,26 +9,31 @@ namespace ZALRELIN.Device
 		string Title { get; }
 		string Url { get; }
 		BookmarkType Type { get; }
-		BookmarkSpecialType SpecialType { get; }
-		BookmarkKind Kind { get; }
-		int ChildrenCount { get; }
-		int Position { get; }
-		bool Read { get; }
+		BookmarkSpecialType SpecialType { get; set; }
+		BookmarkKind Kind { get; set; }
+		int ChildrenCount { get; set; }
+		int Position { get; set; }
+		bool Read { get; set; }
+		/// <summary>
+		/// The id of the folder holding the bookmark; 0 at the top.
+		/// </summary>
+		int ParentId { get; set; }
 	}
 
-	public interface IBookmarkList : IList<IBookmark>
+	public interface IBookmarkList : IList<IBookmark>, IMobileListSync
 	{
+		void RejectChanges();
 		IBookmark Add(string title, string url, int parentId, BookmarkType type);
 		IBookmark Find(int id);
 	}
 
-	public interface IBrowserMarkManager
+	public interface IBrowserMarkManager : IMobileResManager
 	{
 		IBookmarkList Bookmarks { get; }
 		IAsyncTask ClearAll(SyncCompletedHandler completed, object userState);
 	}
 
-	public interface IBrowserHistory : IDataItem, IIntIdKeyDataItem
+	public interface IBrowserHistory : IDataItem, IIntIdKeyDataItem, IMobileItemSync
 	{
 		bool LoadSuccessful { get; set; }
 		string Title { get; set; }
@@ -37,13 +42,14 @@ namespace ZALRELIN.Device
 		int VisitCount { get; }
 	}
 
-	public interface IBrowserHistoryList : IList<IBrowserHistory>
+	public interface IBrowserHistoryList : IList<IBrowserHistory>, IMobileListSync
 	{
+		void RejectChanges();
 		IBrowserHistory Add(string title, string url, DateTime visitTime);
 		IBrowserHistory Find(int id);
 	}
 
-	public interface IBrowserHistoryManager
+	public interface IBrowserHistoryManager : IMobileResManager
 	{
 		IBrowserHistoryList Histories { get; }
 		IStatItem StatItem { get; }

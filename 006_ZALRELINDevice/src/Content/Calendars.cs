@@ -52,7 +52,7 @@ namespace ZALRELIN.Device
 		ICalendarEvent Find(int id);
 	}
 
-	public interface ICalendarManager : IMobileReadSync
+	public interface ICalendarManager : IMobileReadSync, IMobileResManager
 	{
 		ICalendarList Calendars { get; }
 		ICalendarEventList Events { get; }

@@ -21,10 +21,11 @@ namespace ZALRELIN.Device
 
 	public interface ICallItemList : IList<ICallItem>
 	{
+		ICallItem Add(string number, DateTime time, TimeSpan duration, CallType calltype);
 		ICallItem Find(int id);
 	}
 
-	public interface ICallManager
+	public interface ICallManager : IMobileResManager
 	{
 		ICallItemList CallLog { get; }
 		CallCapacitabilities Capacitabilities { get; }
@@ -44,7 +45,7 @@ namespace ZALRELIN.Device
 		IBlockedCallItem Find(int id);
 	}
 
-	public interface IBlockedListManager
+	public interface IBlockedListManager : IMobileResManager
 	{
 		IBlockedCallList BlockedList { get; }
 		IAsyncTask ClearAll(SyncCompletedHandler completed, object userState);

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace ZALRELIN.Device
 {
-	public interface IWeChatManager
+	public interface IWeChatManager : IMobileResManager
 	{
 		IWeChatAccount Account { get; }
 		IAppDocumentDomainList AppFiles { get; }
@@ -16,6 +16,7 @@ namespace ZALRELIN.Device
 
 	public interface IWeChatAccount
 	{
+		string Id { get; set; }
 		string Name { get; set; }
 		string PhoneNumber { get; set; }
 	}
@@ -33,8 +34,9 @@ namespace ZALRELIN.Device
 		IWeChatMsgItemList WeChatMsgItems { get; }
 	}
 
-	public interface IWeChatThreadList : IList<IWeChatThread>
+	public interface IWeChatThreadList : IList<IWeChatThread>, IMobileListSync
 	{
+		void RejectChanges();
 		IWeChatThread Add(string chatid, DateTime modifytime, string strres, byte[] byres);
 		IWeChatThread Find(string chatid);
 	}
@@ -72,7 +74,7 @@ namespace ZALRELIN.Device
 		IWeChatMsgItem Find(Int64 servierid);
 	}
 
-	public interface IWeChatAttachment : IDataItem, IObjectIdKeyDataItem
+	public interface IWeChatAttachment : IDataItem, IObjectIdKeyDataItem, IFileMedia
 	{
 		string Extension { get; set; }
 		string FileName { get; set; }

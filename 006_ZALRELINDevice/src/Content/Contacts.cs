@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace ZALRELIN.Device
 {
-	public interface IContact : IDataItem, IIntIdKeyDataItem, IAccount
+	public interface IContact : IDataItem, IIntIdKeyDataItem, IAccount, IMobileDataItem
 	{
 		IContactAddressPropertyList Addresses { get; }
 		DateTime CreateTime { get; set; }
@@ -50,13 +50,15 @@ namespace ZALRELIN.Device
 
 	public interface IContactList : IList<IContact>
 	{
+		MobileSyncMethods SupportSyncMethods { get; }
+		object SyncRoot { get; }
 		IContact Add(string givenName, string middleName, string familyName);
 		IContact Add();
 		IContact Find(int id);
 		IContact FindByNumber(string number);
 	}
 
-	public interface IContactManager : IMobileReadSync, IMobilePrepareSaveSync
+	public interface IContactManager : IMobileReadSync, IMobilePrepareSaveSync, IMobileResManager
 	{
 		IContactAccountList Accounts { get; }
 		ContactCapacitabilities Capacitabibities { get; }
@@ -77,6 +79,7 @@ namespace ZALRELIN.Device
 
 	public interface IContactGroupList : IList<IContactGroup>
 	{
+		object SyncRoot { get; }
 		IContactGroup Add();
 		IContactGroup Add(string name);
 		IContactGroup Find(string name);
@@ -195,6 +198,10 @@ namespace ZALRELIN.Device
 
 	public interface IContactNormalPropertyList<T> : INamedPropertyList<T>
 	{
+		/// <summary>
+		/// Adds a property with the label name and the value.
+		/// </summary>
+		T Add(string name, string value);
 	}
 
 	public interface IContactNormalPropertyList : IContactNormalPropertyList<IContactNormalProperty>

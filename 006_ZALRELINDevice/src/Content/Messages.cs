@@ -61,7 +61,7 @@ namespace ZALRELIN.Device
 		ISmsThread Find(int id);
 	}
 
-	public interface ISmsManager
+	public interface ISmsManager : IMobileResManager
 	{
 		ISmsItemList AllSms { get; }
 		SmsCapacitabilities Capacitabilities { get; }

@@ -41,7 +41,7 @@ namespace ZALRELIN.Device
 		INoteFolder Find(int id);
 	}
 
-	public interface INotesManager : IMobileReadSync
+	public interface INotesManager : IMobileReadSync, IMobileResManager
 	{
 		INoteFolderList Folders { get; }
 		IStatItem StatItem { get; }

@@ -22,11 +22,12 @@ namespace ZALRELIN.Device
 		int RepeatInterval { get; set; }
 		ReminderRepeatWeekOfMonth RepeatWeekOfMonth { get; set; }
 		string Title { get; set; }
-		DayOfWeek RepeatWeekDay { get; }
+		DayOfWeek RepeatWeekDay { get; set; }
 	}
 
-	public interface IReminderList : IList<IReminder>
+	public interface IReminderList : IList<IReminder>, IMobileListSync
 	{
+		void RejectChanges();
 		/// <summary>
 		/// A new reminder (saved with the list).
 		/// </summary>
@@ -38,7 +39,7 @@ namespace ZALRELIN.Device
 		IReminder Find(int id);
 	}
 
-	public interface IReminderManager : IMobileReadSync
+	public interface IReminderManager : IMobileReadSync, IMobileResManager
 	{
 		IReminderList Reminders { get; }
 		IAsyncTask ClearAll(SyncCompletedHandler callback, object userState);
@@ -54,16 +55,17 @@ namespace ZALRELIN.Device
 		int Minutes { get; }
 		bool Snooze { get; }
 		bool Enabled { get; }
-		string UID { get; }
+		string UID { get; set; }
 	}
 
-	public interface IAlarmClockList : IList<IAlarmClock>
+	public interface IAlarmClockList : IList<IAlarmClock>, IMobileListSync
 	{
+		void RejectChanges();
 		IAlarmClock Add(string label, int hour, int minutes, AlarmRepeats repeats, bool snooze, bool vibrate);
 		IAlarmClock Find(int id);
 	}
 
-	public interface IAlarmClockManager
+	public interface IAlarmClockManager : IMobileResManager
 	{
 		IAlarmClockList Alarms { get; }
 		IAsyncTask ClearAll(SyncCompletedHandler callback, object userState);

@@ -16,7 +16,7 @@ namespace ZALRELIN.Device
 		IRingtone Add(string destFileName);
 	}
 
-	public interface IRingtoneManager : IMobileReadSync, IMobilePrepareSaveSync
+	public interface IRingtoneManager : IMobileReadSync, IMobilePrepareSaveSync, IMobileResManager
 	{
 		IRingtoneList Ringtones { get; }
 		IStatItem StatItem { get; }
@@ -37,14 +37,14 @@ namespace ZALRELIN.Device
 		IVoicemail Find(object id);
 	}
 
-	public interface IVoicemailManager
+	public interface IVoicemailManager : IMobileResManager
 	{
 		string[] SupportFileExtensions { get; }
 		IVoicemailList Voicemails { get; }
 		IAsyncTask ClearAll(SyncCompletedHandler completed, object userState);
 	}
 
-	public interface IRecordingManager : IMobileReadSync, IMobilePrepareSaveSync
+	public interface IRecordingManager : IMobileReadSync, IMobilePrepareSaveSync, IMobileResManager
 	{
 		IRecordingList Recordings { get; }
 		IStatItem StatItem { get; }

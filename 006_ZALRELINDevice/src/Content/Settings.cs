@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace ZALRELIN.Device
 {
-	public interface IWallpaper : IDataItem
+	public interface IWallpaper : IDataItem, IFileMedia
 	{
 		WallpaperType Type { get; set; }
 		WallpaperKind Kind { get; }
@@ -22,10 +22,11 @@ namespace ZALRELIN.Device
 
 	public interface IWallpaperList : IList<IWallpaper>
 	{
+		void RejectChanges();
 		IWallpaper Add(string fileName, WallpaperType wallpaperType);
 	}
 
-	public interface IWallpaperSetting
+	public interface IWallpaperSetting : IMobileResManager, IMobileSync
 	{
 		IWallpaperList Items { get; }
 	}
@@ -38,7 +39,7 @@ namespace ZALRELIN.Device
 		IWallpaperSetting WallpapaperSetting { get; }
 	}
 
-	public interface ISoundSetting
+	public interface ISoundSetting : IMobileResManager, IMobileSync
 	{
 		string AirDropRingtone { get; set; }
 		string CalendarAlartRingtone { get; set; }

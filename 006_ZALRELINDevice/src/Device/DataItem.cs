@@ -67,6 +67,8 @@ namespace ZALRELIN.Device
     /// </summary>
     public interface IMobileDataItem : IDataItem
     {
+        void BeginEdit();
+        void EndEdit();
     }
 
     /// <summary>

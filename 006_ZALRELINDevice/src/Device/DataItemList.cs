@@ -133,9 +133,22 @@ namespace ZALRELIN.Device
     /// </summary>
     /// <typeparam name="T">保存的项类型。</typeparam>
     /// <typeparam name="TI">对外的项接口类型。</typeparam>
-    public abstract class DataItemList<T, TI> : DataItemListInternal, IList<TI>
+    public abstract class DataItemList<T, TI> : DataItemListInternal, IList<TI>, ICollection
         where T : class, TI
     {
+        bool ICollection.IsSynchronized
+        {
+            get { return false; }
+        }
+
+        void ICollection.CopyTo(Array array, int index)
+        {
+            foreach (TI item in (IEnumerable<TI>)this)
+            {
+                array.SetValue(item, index++);
+            }
+        }
+
         private readonly List<T> items = new List<T>();
         private readonly List<T> deletedItems = new List<T>();
         private readonly object syncRoot = new object();

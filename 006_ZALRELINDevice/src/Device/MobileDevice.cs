@@ -117,6 +117,12 @@ namespace ZALRELIN.Device
         IStatItem Events { get; }
         IStatItem Playlists { get; }
         IStatItem Medias { get; }
+        IStatItem Books { get; }
+        IStatItem Cameras { get; }
+        IStatItem Recordings { get; }
+        IStatItem Ringtones { get; }
+        IStatItem UserData { get; }
+        IStatItem Pictures { get; }
     }
 
     /// <summary>

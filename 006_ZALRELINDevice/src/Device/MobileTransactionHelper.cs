@@ -16,7 +16,7 @@ namespace ZALRELIN.Device
         /// <summary>
         /// 按所给的每批项数提交，不带完成回调。
         /// </summary>
-        public static IAsyncTask Commit(IMobileTransaction transaction, int batchCount)
+        public static IAsyncTask Commit(this IMobileTransaction transaction, int batchCount)
         {
             return transaction.Commit(batchCount, null, null);
         }

@@ -229,6 +229,10 @@ namespace ZALRELIN.Device
 
 	public interface IPhotoList : IList<IPhoto>
 	{
+		IPhoto Add(string destFileName);
+
+		IPhoto Add(string destFileName, MediaType mediaType, DateTime createTime, DateTime modifiedTime);
+
 		IPhoto Find(object id);
 	}
 
@@ -248,7 +252,7 @@ namespace ZALRELIN.Device
 		IPhotoFolder Add(string path, MediaFolderCategory category);
 	}
 
-	public interface IPhotoManager : IMobileReadSync, IMediaCapacitability
+	public interface IPhotoManager : IMobileReadSync, IMediaCapacitability, IMobileResManager
 	{
 		IPhotoFolderList Folders { get; }
 
@@ -332,7 +336,7 @@ namespace ZALRELIN.Device
 		DateTime ModifiedTime { get; }
 	}
 
-	public interface IPlaylists : IList<IPlaylist>
+	public interface IPlaylists : IList<IPlaylist>, IMobileReadSync
 	{
 		IPlaylist Find(object id);
 	}
@@ -345,7 +349,7 @@ namespace ZALRELIN.Device
 	/// <summary>
 	/// Playlists come from IPlaylistManager.
 	/// </summary>
-	public interface IMusicManager : IMobileReadSync, IMediaCapacitability, IPlaylistManager
+	public interface IMusicManager : IMobileReadSync, IMediaCapacitability, IPlaylistManager, IMobileResManager
 	{
 		IAudioList Musics { get; }
 	}
@@ -372,12 +376,14 @@ namespace ZALRELIN.Device
 
 	public interface IVideoFolderList : IList<IVideoFolder>
 	{
+		IVideoFolder Add(string path, MediaFolderCategory category);
+
 		IVideoFolder CameraFolder { get; }
 
 		IVideoFolder Find(string path);
 	}
 
-	public interface IVideoManager : IMobileReadSync, IMediaCapacitability
+	public interface IVideoManager : IMobileReadSync, IMediaCapacitability, IMobileResManager
 	{
 		IVideoFolderList Folders { get; }
 	}

@@ -86,6 +86,7 @@ namespace ZALRELIN.Device
         private ProcessStartInfo startInfo;
         private ExecuteWait wait;
         private Process process;
+        private Process leftProcess;
         private int exitCode;
         private readonly StringBuilder errorOutput = new StringBuilder();
 
@@ -186,6 +187,8 @@ namespace ZALRELIN.Device
                 this.process = null;
                 if (!IsCompleted || p.HasExited)
                     p.Dispose();
+                else
+                    this.leftProcess = p;
             }
         }
 
@@ -197,6 +200,21 @@ namespace ZALRELIN.Device
             {
                 this.errorOutput.AppendLine(e.Data);
             }
+        }
+
+        /// <summary>
+        /// Ends the process a line handler left running when it completed the task early: killed
+        /// when kill is set, released in any case.
+        /// </summary>
+        public void CloseProcess(bool kill)
+        {
+            Process p = this.leftProcess;
+            this.leftProcess = null;
+            if (p == null)
+                return;
+            if (kill)
+                KillProcess(p);
+            p.Dispose();
         }
 
         protected override void OnCancel()

@@ -125,6 +125,11 @@ namespace ZALRELIN.Device
 
         public IAsyncTask Task { get { return this.task; } }
 
+        /// <summary>
+        /// How long the task worked; zero when the arguments come from no task.
+        /// </summary>
+        public TimeSpan ElapsedTime { get { return this.task == null ? TimeSpan.Zero : this.task.WorkingTime; } }
+
         public object SyncObject { get { return this.syncObject; } }
 
         public object Response { get { return this.response; } }

@@ -20,6 +20,27 @@ namespace System
 			return value == null ? null : value.ToUpper(CultureInfo.InvariantCulture);
 		}
 
+		/// <summary>The text without the prefix when it starts with it (ordinal); null stays null.</summary>
+		public static string RemoveStart(this string value, string prefix)
+		{
+			if (value == null || string.IsNullOrEmpty(prefix) || !value.StartsWith(prefix, StringComparison.Ordinal))
+				return value;
+			return value.Substring(prefix.Length);
+		}
+
+		/// <summary>The bytes written as hex digits in the text ("0a1B" gives 0x0A, 0x1B); null for null.</summary>
+		public static byte[] ToBinHex(this string hex)
+		{
+			if (hex == null)
+				return null;
+			if (hex.Length % 2 != 0)
+				throw new FormatException("A hex string has an even number of digits.");
+			byte[] bytes = new byte[hex.Length / 2];
+			for (int i = 0; i < bytes.Length; i++)
+				bytes[i] = byte.Parse(hex.Substring(i * 2, 2), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+			return bytes;
+		}
+
 		/// <summary>Replaces every literal occurrence of each of <paramref name="oldValues"/>; null stays null.</summary>
 		public static string SafeReplace(string value, string[] oldValues, string newValue)
 		{
@@ -47,7 +68,7 @@ namespace System
 		}
 
 		/// <summary>The string with its first character upper-cased (invariant culture).</summary>
-		public static string UpperFirstChar(string value)
+		public static string UpperFirstChar(this string value)
 		{
 			if (string.IsNullOrEmpty(value))
 				return value;
@@ -67,7 +88,7 @@ namespace System
 		}
 
 		/// <summary>The same cut as <see cref="TrimLength"/>; the name callers use for phone serial numbers in the log.</summary>
-		public static string AndroidTrimLength(string value, int length, bool ellipsis)
+		public static string AndroidTrimLength(this string value, int length, bool ellipsis)
 		{
 			return TrimLength(value, length, ellipsis);
 		}

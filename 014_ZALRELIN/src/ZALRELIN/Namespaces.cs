@@ -72,3 +72,70 @@ namespace DORLAVIO.IO { } // imported by 014's Main (outside code; no type of it
 namespace Syromex.Common.Foundation { } // imported by 014's SuitTrialItem (outside code; no type of it is used)
 namespace Syromex.Common.GUI { } // imported by 014's PhoneTransferMainControl (outside code; no type of it is used)
 namespace Syromex.CBS.SupportCenter { } // imported by 014's FeedbackPage (outside code; no type of it is used)
+namespace System.IO.VirtualFileSystem { } // imported by 010's AMDevice
+namespace ZALRELIN.Common.Async { } // imported by 010's WaitReadyTask
+namespace ZALRELIN.Common.Device.Data { } // imported by 010's WaitReadyTask
+namespace ZALRELIN.Common.Device.Data.DevicePower { } // imported by 010's WaitReadyTask
+namespace ZALRELIN.Common.Security { } // imported by 010's MDKBackupBuildTask
+namespace ZALRELIN.Common.Utilities { } // imported by 010's CustomRestoreMbdbBuildTask
+namespace ZALRELIN.Crypto { } // imported by 010's AMDevice
+namespace ZALRELIN.Data.Plist { } // imported by 010's IOSUSBConnection
+namespace ZALRELIN.Device.Content { } // imported by 010's IOSUSBConnection
+namespace ZALRELIN.Device.Data { } // imported by 010's CustomRestoreFilter, CustomRestoreMbdbBuildTask
+namespace ZALRELIN.Device.IOS.Calendar { } // imported by 010's CustomRestoreMbdbBuildTask
+namespace ZALRELIN.Device.IOS.Contacts { } // imported by 010's CustomRestoreMbdbBuildTask
+namespace ZALRELIN.Device.IOS.DeviceData { } // imported by 010's IOSUSBConnection
+namespace ZALRELIN.Device.IOS.MT.Video { } // imported by 010's WaitReadyTask
+namespace ZALRELIN.Device.IOS.Protocols.Data { } // imported by 010's WaitReadyTask
+namespace ZALRELIN.Device.Version3.Power { } // imported by 010's WaitReadyTask
+namespace ZALRELIN.Extensions { } // imported by 010's LockdownClient
+namespace ZALRELIN.IO.VFS { } // imported by 010's MDKBackupBuildTask
+namespace ZALRELIN.Networking { } // imported by 010's LockdownClient
+namespace ZALRELIN.Tasks.Data { } // imported by 010's BackupErrorCode
+namespace ZALRELIN.Virtual.Mobile { } // imported by 010's LockdownClient
+namespace ZALRELIN.VirtualFS { } // imported by 010's MBFileRecord
+namespace ZALRELIN.Common.Utility { } // imported by 018's BaseFolder
+namespace ZALRELIN.Device.Android.AppLinks { } // imported by 018's FileManager
+namespace ZALRELIN.Device.Android.BackupRestore { } // imported by 018's FileManager
+namespace ZALRELIN.Device.Android.Data { } // imported by 018's AppItem
+namespace ZALRELIN.Device.Android.Exceptions { } // imported by 018's AndroidDevice.2
+namespace ZALRELIN.Device.Android.Protocols.Debugging { } // imported by 018's Attachment, SmsThread
+namespace ZALRELIN.Device.Android.Protocols.Query { } // imported by 018's SmsItem, SmsItemList, SmsThreadList (the query classes live in ZALRELIN.Device.Android.Protocols)
+namespace ZALRELIN.Device.Android.Utility { } // imported by 018's DaemonManager
+namespace ZALRELIN.Device.Android.Utils { } // imported by 018's AlarmClockManager, AppItem
+namespace ZALRELIN.Device.Channel { } // imported by 018's ADBConnectTask
+namespace ZALRELIN.Device.IO { } // imported by 018's AndroidDirectoryInfo, AndroidFileInfo2, AndroidFileInfoList, DeviceObject, FileMediaConsumer, SendAppDataItem, ThumbnailMedia
+namespace ZALRELIN.Device.Interop.DBT { } // imported by 011's USBADBConnection
+namespace ZALRELIN.Device.Interop.DeviceTools { } // imported by 011's USBADBConnection
+namespace ZALRELIN.Device.Interop.MarsUsbNotification { } // imported by 011's USBADBConnection
+namespace ZALRELIN.Device.Interop.Tdi { } // imported by 011's USBADBConnection
+namespace ZALRELIN.Device.Interop2 { } // imported by 011's USBADBConnection
+namespace ZALRELIN.Device.Localization { } // imported by 018's ADBConnectTask, VideoManager
+namespace ZALRELIN.Device.Protocols { } // imported by 018's AndroidDeviceInfo, SessionManager
+namespace ZALRELIN.Device.Serialization { } // imported by 018's AppDataItem
+namespace ZALRELIN.Device.UI { } // imported by 011's USBADBConnection
+namespace ZALRELIN.FileFormats { } // imported by 011's USBADBConnection
+namespace ZALRELIN.Localization { } // imported by 018's AndroidDeviceInfo, RingtoneList
+namespace ZALRELIN.Net { } // imported by 018's ThumbnailMedia
+namespace ZALRELIN.Resource { } // imported by 011's ADB*Task files (ADBCreateDirectoryTask, ADBInstallTask, ADBStorageInfoTask, ...)
+namespace ZALRELIN.Settings { } // imported by 018's packet files CallLog, Contact, ContactGroupResponse, File
+namespace ZALRELIN.Threading { } // imported by 018's AndroidDevice.2 (016's "Threading.X" names mean types now in ZALRELIN.Tasks)
+namespace ZALRELIN.Properties.Localization { } // imported by 011's StartUpResult, WaitForDeviceTask, WirelessADBConnection
+namespace ZALRELIN.Utilities.IO { } // imported by 018's AndroidDevice.2
+namespace ZALRELIN.Utilities.CA { } // imported by 018's AndroidDevice.2
+namespace ZALRELIN.Collections.Generic { } // imported by 018's AndroidDevice.2
+namespace ZALRELIN.Core.Conversion { } // imported by 018's SendAppDataItem
+namespace ZALRELIN.Device.Utilities.Logs { } // imported by 018's CheckDefaultSmsTask
+namespace ZALRELIN.Suite.iTunes.DeviceConnection { } // imported by 018's VoicemailManager, WallpaperSettingManager
+namespace ZALRELIN.Key { } // imported by 014's OpenUSBDebugForm (no type of it is used)
+namespace ZALRELIN.Common.Util { } // imported by 014's RestoreListItem (no type of it is used)
+namespace ZALRELIN.UI.Resource { } // imported by 014's SetupAuthForm, SetupSleepForm (no type of it is used)
+namespace ZALRELIN.UI.GA { } // imported by 014's Transfer*ListItem files (no type of it is used)
+namespace ZALRELIN.UI.Widget.UIItems { } // imported by 014's Transfer*ListItem files, TransferAppItem (no type of it is used)
+namespace ZALRELIN.Forms { } // imported by 014's AddinProgram (no type of it is used)
+namespace ZALRELIN.Addins.Routing { } // imported by 014's Main (no type of it is used)
+namespace PermissionAuthority.Util.Config { } // imported by 014's ZalrelinConfig (outside code; no type of it is used)
+namespace Utilities { } // imported by 014's TrialInfoItem (outside code; no type of it is used)
+namespace DORLAVIO.Utilities { } // imported by 014's NavigaterControl (outside code; its BackupFileType is 014's own ZALRELIN.UI.Main.BackupFileType)
+namespace ZALRELIN.AssemblyContext { } // alias target in 018's AppItem ("using AssemblyContext = ZALRELIN.AssemblyContext;", not used there)
+namespace ZALRELIN.Device.Android.BaseDevice { } // imported by 018's Music, MusicCategory ("using BaseDevice;" inside namespace ZALRELIN.Device.Android)

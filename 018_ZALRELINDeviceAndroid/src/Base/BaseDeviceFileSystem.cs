@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using ZALRELIN.Common;
 using ZALRELIN.Device;
 
 namespace ZALRELIN.Device.Base

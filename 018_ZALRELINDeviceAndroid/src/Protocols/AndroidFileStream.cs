@@ -204,7 +204,7 @@ namespace ZALRELIN.Device.Android.Protocols {
 				stream.Dispose();
 				if (result != null) {
 					// A result still pending after the timeout is cancelled before throwing.
-					if (!result.IsCompleted) {
+					if (!((IAsyncTask)result).IsCompleted) {
 						result.Cancel();
 					}
 					if (result.Response != null) {

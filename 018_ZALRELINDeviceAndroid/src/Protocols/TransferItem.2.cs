@@ -72,7 +72,7 @@ namespace ZALRELIN.Device.Android.Protocols
                         }
                         else if (!distFile.Directory.Exists)
                         {
-                            distFile.Directory.Create();
+                            distFile.Parent.Create();
                         }
 
                         try
@@ -257,7 +257,7 @@ namespace ZALRELIN.Device.Android.Protocols
             if (result)
             {
                 var task = MediaOperator.GetMediaScannerTask(device.Session, DestPath, 
-                    OnScanCompleted);
+                    OnScanCompleted, null);
                 // The scan result is waited for for at most 5000 ms. A missing scan does not
                 // change the return value, which reflects the transfer alone.
                 WaitTaskDone(task, 5000, 0);
@@ -318,7 +318,7 @@ namespace ZALRELIN.Device.Android.Protocols
             {
                 // The scan is run only after a successful transfer, so no media entry points at a
                 // missing file.
-                media.Scan();
+                media.Scan(null, null);
                 IncStep();
             }
 

@@ -11,6 +11,7 @@ namespace ZALRELIN.Common
 		readonly object locker = new object();
 		readonly Action<object> callback;
 		readonly object state;
+		readonly int delay;
 		Timer timer;
 
 		public DelayExecutionHelper(int delay, Action<object> callback, object state)
@@ -19,6 +20,7 @@ namespace ZALRELIN.Common
 				throw new ArgumentNullException("callback");
 			this.callback = callback;
 			this.state = state;
+			this.delay = delay;
 			this.timer = new Timer(OnTimer, null, delay, Timeout.Infinite);
 		}
 
@@ -32,6 +34,18 @@ namespace ZALRELIN.Common
 				timer = null;
 			}
 			callback(state);
+		}
+
+		/// <summary>
+		/// Starts the delay over, if the callback has not started yet.
+		/// </summary>
+		public void ContinueDelay()
+		{
+			lock (locker)
+			{
+				if (timer != null)
+					timer.Change(delay, Timeout.Infinite);
+			}
 		}
 
 		/// <summary>Drops the callback if it has not started yet.</summary>

@@ -35,7 +35,7 @@ namespace ZALRELIN.Common
 		}
 
 		/// <summary>The 16 bytes of the Guid in network order.</summary>
-		public static byte[] GetBytes(Guid guid)
+		public static byte[] GetBytes(this Guid guid)
 		{
 			return SwapOrder(guid.ToByteArray());
 		}

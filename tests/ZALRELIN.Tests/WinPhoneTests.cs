@@ -1,0 +1,126 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using Xunit;
+using ZALRELIN.Device;
+using ZALRELIN.Device.WinPhone;
+using ZALRELIN.Device.WinPhone.Serialization;
+
+namespace ZALRELIN.Tests
+{
+	/// <summary>
+	/// The Windows Phone device's contacts, read from the cloud account's contact reply. The reply is
+	/// served here over local HTTP; the cloud manager's service address is pointed at it.
+	/// </summary>
+	public class WinPhoneTests
+	{
+		private const string Reply = @"{""data"":[
+			{""first_name"":""Ann"",""last_name"":""Lee"",""is_favorite"":true,
+			 ""phones"":{""personal"":""555-0101"",""business"":null,""mobile"":""555-0199""},
+			 ""emails"":{""account"":""ann@example.com"",""personal"":null,""business"":null,""other"":null},
+			 ""addresses"":{
+				""personal"":{""street"":""1 Main St"",""city"":""Springfield"",""state"":""IL"",""postal_code"":""62701"",""region"":""US""},
+				""business"":{""street"":null,""city"":""Chicago"",""state"":null,""postal_code"":null,""region"":null}}},
+			{""first_name"":""Bo"",""last_name"":null,""is_favorite"":false,
+			 ""phones"":{""personal"":null,""business"":""555-0300"",""mobile"":null},
+			 ""emails"":{""account"":null,""personal"":null,""business"":""bo@example.com"",""other"":null},
+			 ""addresses"":{
+				""personal"":{""street"":null,""city"":null,""state"":null,""postal_code"":null,""region"":null},
+				""business"":{""street"":null,""city"":null,""state"":null,""postal_code"":null,""region"":null}}}]}";
+
+		private static int FreePort()
+		{
+			TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+			l.Start();
+			int port = ((IPEndPoint)l.LocalEndpoint).Port;
+			l.Stop();
+			return port;
+		}
+
+		[Fact]
+		public void ContactsAreMadeFromTheCloudReplyOnceATokenIsSet()
+		{
+			int port = FreePort();
+			List<string> requests = new List<string>();
+			HttpListener server = new HttpListener();
+			server.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
+			server.Start();
+			Thread serving = new Thread(() =>
+			{
+				try
+				{
+					while (true)
+					{
+						HttpListenerContext ctx = server.GetContext();
+						lock (requests) requests.Add(ctx.Request.Url.PathAndQuery);
+						byte[] body = Encoding.UTF8.GetBytes(Reply);
+						ctx.Response.ContentType = "application/json";
+						ctx.Response.OutputStream.Write(body, 0, body.Length);
+						ctx.Response.Close();
+					}
+				}
+				catch (Exception)
+				{
+					// The listener was stopped.
+				}
+			});
+			serving.IsBackground = true;
+			serving.Start();
+
+			FieldInfo apiUrl = typeof(CloudServeManager).GetField("apiUrl", BindingFlags.NonPublic | BindingFlags.Static);
+			object oldUrl = apiUrl.GetValue(null);
+			apiUrl.SetValue(null, string.Format("http://127.0.0.1:{0}/v5.0/", port));
+			try
+			{
+				// The manager only keeps its device, so none is needed to read the reply.
+				var cloud = new CloudServeManager(null, null);
+				var manager = new ContactManager(null);
+
+				// Without a token nothing is asked of the service.
+				Assert.Null(cloud.LoadContent<ContactRecord>());
+				lock (requests) Assert.Empty(requests);
+
+				cloud.UpdateAccessToken("tok-123");
+				ContactRecord[] records = cloud.LoadContent<ContactRecord>();
+				lock (requests) Assert.Equal(new[] { "/v5.0/me/contacts?access_token=tok-123" }, requests.ToArray());
+
+				IContact[] contacts = records.Select(r => (IContact)new Contact(manager, r)).ToArray();
+				Assert.Equal(2, contacts.Length);
+
+				IContact ann = contacts[0];
+				Assert.Equal("Ann", ann.GivenName);
+				Assert.Equal("Lee", ann.FamilyName);
+				Assert.Equal("AnnLee", ann.FullName);
+				Assert.True(ann.Favorited);
+				// Numbers the reply leaves null are dropped; the others keep the reply's slot name.
+				Assert.Equal(new[] { "personal:555-0101", "mobile:555-0199" }, ann.PhoneNumbers.Select(p => p.Name + ":" + p.Value).ToArray());
+				Assert.Equal(new[] { "account:ann@example.com" }, ann.Emails.Select(p => p.Name + ":" + p.Value).ToArray());
+				// Only addresses with a street are kept; region is the country and state the province.
+				IAddressProperty home = Assert.Single(ann.Addresses);
+				Assert.Equal("personal", home.Name);
+				Assert.Equal("1 Main St", home.Street);
+				Assert.Equal("Springfield", home.City);
+				Assert.Equal("IL", home.Province);
+				Assert.Equal("US", home.Country);
+				Assert.Equal("62701", home.PostalCode);
+
+				IContact bo = contacts[1];
+				Assert.Equal("Bo", bo.FullName);
+				Assert.False(bo.Favorited);
+				Assert.Equal(new[] { "business:555-0300" }, bo.PhoneNumbers.Select(p => p.Name + ":" + p.Value).ToArray());
+				Assert.Equal(new[] { "business:bo@example.com" }, bo.Emails.Select(p => p.Name + ":" + p.Value).ToArray());
+				Assert.Empty(bo.Addresses);
+			}
+			finally
+			{
+				apiUrl.SetValue(null, oldUrl);
+				server.Stop();
+			}
+		}
+	}
+}
