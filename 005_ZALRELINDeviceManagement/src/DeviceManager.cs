@@ -125,6 +125,10 @@ namespace ZALRELIN.Device.Management
                 Symbian.SymbianUSBConnection symbianConnection = connection as Symbian.SymbianUSBConnection;
                 if (symbianConnection != null)
                     device = new Symbian.SymbianDevice(symbianConnection);
+                else if (connection is WinPhone.WPConnection)
+                    device = new WinPhone.WinPhoneBackupDevice((WinPhone.WPConnection)connection);
+                else if (connection is IOS.IOSUSBConnection)
+                    device = new IOS.IOSDevice((IOS.IOSUSBConnection)connection);
             }
             if (device == null)
             {

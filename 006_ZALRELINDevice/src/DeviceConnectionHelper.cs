@@ -27,6 +27,13 @@ namespace ZALRELIN.Device
             return This.BeginConnect(DeviceConnectionToStatus.Ready, IntPtr.Zero, ConnectionOptions.None, completed, userState);
         }
         /// <summary>
+        /// 异步连接设备，不等待结果。
+        /// </summary>
+        public static IAsyncTask BeginConnect(this IDeviceConnection This)
+        {
+            return This.BeginConnect(null, null);
+        }
+        /// <summary>
         /// 同步断开设备。(已过时，请改用DisConnect方法)
         /// </summary>
         [Obsolete]

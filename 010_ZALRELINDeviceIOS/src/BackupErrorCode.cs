@@ -2,7 +2,6 @@ namespace ZALRELIN.Device.IOS;
 
 using ZALRELIN.Common;
 using ZALRELIN.Data;
-using ZALRELIN.Device.IOS.Device;
 using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Tasks.Data;
 

@@ -34,6 +34,7 @@ public struct BackupDeviceInfo
 public enum CustomContentTypes : int
 {
     None = 0,
+    NONE = None,
     Contacts = 1,
     Messages = 2,
     Calendar = 4,

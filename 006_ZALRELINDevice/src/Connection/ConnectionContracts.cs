@@ -141,6 +141,11 @@ namespace ZALRELIN.Device
         {
             get { return this.cancelled; }
         }
+
+        public bool Cancelled
+        {
+            get { return this.cancelled; }
+        }
     }
     public delegate void DeviceConnectingEventHandler(object sender, DeviceConnectingEventArgs e);
 

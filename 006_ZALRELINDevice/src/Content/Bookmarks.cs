@@ -59,6 +59,7 @@ namespace ZALRELIN.Device
 
 	public interface IFavoriteFolder : IDataItem, IObjectIdKeyDataItem
 	{
+		string Title { get; }
 		object CoverMediaId { get; set; }
 		object DefaultFolderId { get; set; }
 		FavoriteSubClass SubClass { get; }

@@ -459,7 +459,9 @@ namespace ZALRELIN.Device
 		Daemon = 0x10,
 		EffectiveHelperUI = 0x20,
 		IsIllegal = 0x40,
-		NonExchange = 0x80
+		NonExchange = 0x80,
+		Encrypted = 0x100,
+		IsAppleApp = 0x200
 	}
 
 	public enum AppUninstallOptions

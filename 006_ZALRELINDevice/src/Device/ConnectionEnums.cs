@@ -123,6 +123,7 @@ namespace ZALRELIN.Device
         Problem_Reinstall = 17,
         Problem_UnsignedDriver = 18,
         Reinstall = 19,
+        Unknown = -1, // the expected interface is not found (USBDeviceBaseInfo.ExpectInterfaceStatus)
         Normal = Started,
         OK = Started,
         NoProblem = Started,

@@ -110,6 +110,13 @@ namespace ZALRELIN.Device
         WriteOnlySync = Save,
         DeleteSync = SaveItem,
         Delete = SaveItem,
+        // The macOS program's spellings (another version's SyncMethod/SyncMethods): WriteOnly is
+        // a list save without item saves.
+        WriteFlags = Save | SaveItem,
+        WriteOnly = Save,
+        FlagNeedNotifyBatchSaves = Save | SaveItem,
+        OnlySaveAll = Save,
+        IsTransaction = Transaction,
         All = -1L,
     }
     /// <summary>
@@ -323,5 +330,6 @@ namespace ZALRELIN.Device
         BrowserHistorySync = BrowserHistory,
         RecordingRes = Recording,
         AppPIMRes = AppPIM,
+        DaemonClient = A_USB, // the macOS program's spelling: an Android phone served by its daemon over USB
     }
 }

@@ -134,6 +134,12 @@ namespace ZALRELIN.Device
 		Video = 1L << 50,
 		Remove = 1L << 51,
 		CheckCopy = 1L << 52,
+		// The macOS program's spellings (another version's MediaCapacitabilities).
+		CanExistDuplicateAlbum = 1L << 53,
+		CanExistDuplicateFile = 1L << 54,
+		CanHaveFolder = Album,
+		CanHaveSpecialFolders = Camera,
+		SyncTo = Retrieve,
 	}
 
 	/// <summary>

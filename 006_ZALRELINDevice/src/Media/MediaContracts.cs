@@ -254,6 +254,7 @@ namespace ZALRELIN.Device
 
 	public interface IPhotoManager : IMobileReadSync, IMediaCapacitability, IMobileResManager
 	{
+		MobileSyncMethods SupportSyncMethods { get; }
 		IPhotoFolderList Folders { get; }
 
 		IFavoriteFolders FavoriteFolders { get; }
@@ -338,6 +339,7 @@ namespace ZALRELIN.Device
 
 	public interface IPlaylists : IList<IPlaylist>, IMobileReadSync
 	{
+		MobileSyncMethods SupportSyncMethods { get; }
 		IPlaylist Find(object id);
 	}
 
@@ -351,6 +353,7 @@ namespace ZALRELIN.Device
 	/// </summary>
 	public interface IMusicManager : IMobileReadSync, IMediaCapacitability, IPlaylistManager, IMobileResManager
 	{
+		MobileSyncMethods SupportSyncMethods { get; }
 		IAudioList Musics { get; }
 	}
 
@@ -385,6 +388,8 @@ namespace ZALRELIN.Device
 
 	public interface IVideoManager : IMobileReadSync, IMediaCapacitability, IMobileResManager
 	{
+		MobileSyncMethods SupportSyncMethods { get; }
+		int VideoCount { get; }
 		IVideoFolderList Folders { get; }
 	}
 

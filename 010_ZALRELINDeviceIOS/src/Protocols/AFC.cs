@@ -96,6 +96,8 @@ public enum AppleMobileServiceType : int
     /// </summary>
     Unknown = 0,
 
+    Unknow = Unknown,
+
     /// <summary>
     /// 苹果移动设备服务
     /// </summary>

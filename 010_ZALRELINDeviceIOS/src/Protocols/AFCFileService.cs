@@ -919,7 +919,7 @@ namespace ZALRELIN.Device.IOS.Protocols
                             using (Stream toStream = this.destStorage.Create(FileOptions.SequentialScan))
                             {
                                 // Reads from the device use a fixed 512 KB buffer.
-                                AsyncTask t1 = fromStream.CopyToAsync(toStream, 512 * 1024);
+                                AsyncTask t1 = StreamHelper.CopyToAsync(fromStream, toStream, 512 * 1024);
                                 bResult = base.ExecuteTask(t1);
                             }
                         }
@@ -1058,7 +1058,7 @@ namespace ZALRELIN.Device.IOS.Protocols
                                     // MB toward 2 MB for files between about 20 MB and 40 MB.
                                     bufferSize = Math.Max(bufferSize, Math.Min(2 * 1024 * 1024, (int)((fileLength / 20) / 4096) * 4096));
                                 }
-                                AsyncTask t1 = fromStream.CopyToAsync(toStream, bufferSize);
+                                AsyncTask t1 = StreamHelper.CopyToAsync(fromStream, toStream, bufferSize);
 
                                 // The copy task runs here with an argument of 1, whereas the
                                 // receive path calls ExecuteTask with no second argument.

@@ -1,6 +1,5 @@
 namespace ZALRELIN.Device.IOS.Protocols;
 
-using ZALRELIN.Device.IOS.Device;
 
 /// <summary>
 /// Raised when a device is connected.

@@ -348,6 +348,8 @@ public enum AFCErrorCode : int
 
     Unknown = 1,
 
+    UnknownError = Unknown,
+
     BadHeader = 2,
 
     NoResources = 3,

@@ -333,7 +333,7 @@ namespace ZALRELIN.Device.IOS.Protocols
             }
             try
             {
-                MbdbFileParser manifestDb = new MbdbFileParser(manifestDbFileInfo);
+                MbdbFileParser manifestDb = new MbdbFileParser(manifestDbFileInfo.GetProvider());
 
                 Dictionary<string, MBFileRecord> ms = new Dictionary<string, MBFileRecord>();
                 foreach (var item in manifestDb.Files)
@@ -512,7 +512,7 @@ namespace ZALRELIN.Device.IOS.Protocols
             {
                 try
                 {
-                    MbdbFileParser manifestDb = new MbdbFileParser(manifestDbFileInfo);
+                    MbdbFileParser manifestDb = new MbdbFileParser(manifestDbFileInfo.GetProvider());
 
                     Dictionary<string, MBFileRecord> ms = new Dictionary<string, MBFileRecord>();
                     foreach (MBFileRecord item in manifestDb.Files.Values)

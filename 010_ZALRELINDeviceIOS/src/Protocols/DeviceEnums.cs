@@ -209,7 +209,17 @@ namespace ZALRELIN.Device.IOS.Protocols
         [System.Reflection.Obfuscation]
         CONNREFUSED     =  3,
         [System.Reflection.Obfuscation]
-        BADVERSION      =  6
+        BADVERSION      =  6,
+        // Another version's spellings of the local results.
+        Ok              = OK,
+        OpenFailed      = -5,
+        BrowseFailed    = -6,
+        ReadSocketFailed = -7,
+        WriteSocketFailed = -8,
+        ConnectFailed   = -9,
+        RegisterFailed  = -10,
+        ListenFailed    = -11,
+        Failed          = -12
     }
 
 
@@ -348,7 +358,15 @@ namespace ZALRELIN.Device.IOS.Protocols
         CompleteUnlessOpen      = 0x02,
         AccessAfterFirstUserAuth= 0x03,
         Normal                  = 0x04,
-        Recovery                = 0x05
+        Recovery                = 0x05,
+        // Another version's names of the same classes.
+        No                      = Link,
+        Yes                     = Complete,
+        NSFileProtectionComplete = Complete,
+        ProtectionClass3        = AccessAfterFirstUserAuth,
+        ClassC                  = AccessAfterFirstUserAuth,
+        ProtectionClass4        = Normal,
+        ClassNone               = Normal
     }
 
     public enum MobileDataSync

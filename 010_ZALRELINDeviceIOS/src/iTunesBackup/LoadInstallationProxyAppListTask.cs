@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Common;
-using ZALRELIN.Application;
 using ZALRELIN.Serialization;
 
 namespace ZALRELIN.Device.IOS.iTunesBackup

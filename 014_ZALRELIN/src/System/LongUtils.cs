@@ -25,5 +25,13 @@ namespace System
 			}
 			return value.ToString("0.00", CultureInfo.InvariantCulture) + " " + BinaryUnits[unit];
 		}
+
+		/// <summary>
+		/// The name the program's UI uses for ToBinaryBytesString.
+		/// </summary>
+		public static string ToBytesString(this long bytes)
+		{
+			return ToBinaryBytesString(bytes);
+		}
 	}
 }

@@ -64,7 +64,7 @@ namespace ZALRELIN.Common
         /// </summary>
         /// <param name="url">The specified url</param>
         /// <param name="openInNewWindow">Open in new window flag</param>
-        public static bool OpenUrl(string url, bool openInNewWindow)
+        public static bool OpenUrl(string url, bool openInNewWindow = false)
         {
             return FileUtils.OpenUrl(url, openInNewWindow);
         }

@@ -1,0 +1,238 @@
+using System;
+using System.Collections.Generic;
+using ZALRELIN.Device.Base;
+
+namespace ZALRELIN.Device.IOS
+{
+    /// <summary>
+    /// The device's calendars and events with their alarms, read from Calendar.sqlitedb through
+    /// CalendarDB.
+    /// </summary>
+    internal class IOSCalendarManager : IOSContentManager, ICalendarManager
+    {
+        private readonly CalendarList calendars = new CalendarList();
+        private readonly EventList events = new EventList();
+
+        public IOSCalendarManager(IOSDevice device)
+            : base(device)
+        {
+        }
+
+        protected override CustomContentTypes ContentTypes
+        {
+            get { return CustomContentTypes.Calendar; }
+        }
+
+        public ICalendarList Calendars
+        {
+            get { return this.calendars; }
+        }
+
+        public ICalendarEventList Events
+        {
+            get { return this.events; }
+        }
+
+        protected override bool OnLoad(AsyncTask task)
+        {
+            string dbPath = this.GetDBFile("HomeDomain", "Library/Calendar/Calendar.sqlitedb");
+            List<Calendar> calendarItems = new List<Calendar>();
+            List<CalendarEvent> eventItems = new List<CalendarEvent>();
+            if (dbPath != null)
+            {
+                using (CalendarDB db = new CalendarDB(this.IOSVersion, dbPath))
+                {
+                    foreach (BaseCalendarRecord record in db.GetCalendarList())
+                    {
+                        calendarItems.Add(new Calendar(record));
+                    }
+                    Dictionary<int, CalendarEvent> byId = new Dictionary<int, CalendarEvent>();
+                    foreach (BaseCalendarEventRecord record in db.GetCalendarEventList())
+                    {
+                        CalendarEvent item = new CalendarEvent(record);
+                        eventItems.Add(item);
+                        byId[record.Id] = item;
+                    }
+                    foreach (BaseReminderItemRecord record in db.GetCalendarReminderList())
+                    {
+                        CalendarEvent item;
+                        if (byId.TryGetValue(record.calendarEventId, out item))
+                        {
+                            item.ReminderItems.AddRecord(record);
+                        }
+                    }
+                }
+            }
+            foreach (CalendarEvent item in eventItems)
+            {
+                item.ReminderItems.AcceptChanges();
+            }
+            this.calendars.Reload(calendarItems);
+            this.events.Reload(eventItems);
+            this.statItem.Set(eventItems.Count, 0);
+            return true;
+        }
+
+        internal class Calendar : DataItem<BaseCalendarRecord>, ICalendar
+        {
+            public Calendar()
+            {
+            }
+
+            public Calendar(BaseCalendarRecord record)
+                : base(record)
+            {
+            }
+
+            public int Id { get { return this.Record.id; } }
+            public string Title { get { return this.Record.title; } }
+            public string AccountName { get { return this.Record.accountName; } }
+            public string AccountType { get { return this.Record.accountType; } }
+        }
+
+        internal class CalendarList : IOSItemList<Calendar, ICalendar>, ICalendarList
+        {
+            public ICalendar Add()
+            {
+                Calendar calendar = new Calendar();
+                this.Add(calendar);
+                return calendar;
+            }
+
+            ICalendar ICalendarList.Find(int id)
+            {
+                return this.Find(id);
+            }
+        }
+
+        internal class CalendarEvent : DataItem<BaseCalendarEventRecord>, ICalendarEvent
+        {
+            private readonly AttendeeList attendees = new AttendeeList();
+            private readonly ReminderList reminders = new ReminderList();
+
+            public CalendarEvent()
+            {
+            }
+
+            public CalendarEvent(BaseCalendarEventRecord record)
+                : base(record)
+            {
+            }
+
+            internal ReminderList ReminderItems
+            {
+                get { return this.reminders; }
+            }
+
+            public int Id { get { return this.Record.Id; } }
+            public string AccountName { get { return this.Record.AccountName; } set { this.Record.AccountName = value; } }
+            public string AccountType { get { return this.Record.AccountType; } set { this.Record.AccountType = value; } }
+            public bool AllDay { get { return this.Record.AllDay; } set { this.Record.AllDay = value; } }
+            public ICalendarAttendeeList Attendees { get { return this.attendees; } }
+            public int CalendarId { get { return this.Record.CalendarId; } set { this.Record.CalendarId = value; } }
+            public string CalendarName { get { return this.Record.CalendarName; } set { this.Record.CalendarName = value; } }
+            public string Description { get { return this.Record.Description; } set { this.Record.Description = value; } }
+            public TimeSpan Duration { get { return this.Record.Duration; } set { this.Record.Duration = value; } }
+            public DateTime EndTime { get { return this.Record.EndTime; } set { this.Record.EndTime = value; } }
+            public bool HasAlarm { get { return this.Record.HasAlarm; } set { this.Record.HasAlarm = value; } }
+            public int Interval { get { return this.Record.Interval; } set { this.Record.Interval = value; } }
+            public CalendarEventTransparency IsTransparency { get { return this.Record.Transparency; } set { this.Record.Transparency = value; } }
+            public string Notes { get { return this.Record.Notes; } set { this.Record.Notes = value; } }
+            public DateTime OriginDate { get { return this.Record.OriginDate; } }
+            public int OriginID { get { return this.Record.OriginID; } }
+            public string Place { get { return this.Record.Place; } set { this.Record.Place = value; } }
+            public ICalendarReminderList Reminders { get { return this.reminders; } }
+            public CalendarEventRepeatType Repeat { get { return this.Record.Repeat; } set { this.Record.Repeat = value; } }
+            public int RepeatCount { get { return this.Record.RepeatCount; } set { this.Record.RepeatCount = value; } }
+            public DateTime RepeatUntilTime { get { return this.Record.RepeatUtilTime; } set { this.Record.RepeatUtilTime = value; } }
+            public DateTime StartTime { get { return this.Record.StartTime; } set { this.Record.StartTime = value; } }
+            public CalendarEventStatus Status { get { return this.Record.Status; } set { this.Record.Status = value; } }
+            public string TimeZone { get { return this.Record.TimeZone; } set { this.Record.TimeZone = value; } }
+            public string Title { get { return this.Record.Title; } set { this.Record.Title = value; } }
+            public CalendarEventVisibility Visibility { get { return this.Record.Visibility; } set { this.Record.Visibility = value; } }
+        }
+
+        internal class EventList : IOSItemList<CalendarEvent, ICalendarEvent>, ICalendarEventList
+        {
+            public ICalendarEvent Add()
+            {
+                CalendarEvent item = new CalendarEvent();
+                this.Add(item);
+                return item;
+            }
+
+            ICalendarEvent ICalendarEventList.Find(int id)
+            {
+                return this.Find(id);
+            }
+        }
+
+        internal class AttendeeRecord : DataRecord
+        {
+            public int id;
+            public string name;
+            public string email;
+        }
+
+        internal class Attendee : DataItem<AttendeeRecord>, ICalendarAttendeeItem
+        {
+            public int Id { get { return this.Record.id; } }
+            public string Email { get { return this.Record.email; } set { this.Record.email = value; } }
+            public string Name { get { return this.Record.name; } set { this.Record.name = value; } }
+        }
+
+        internal class AttendeeList : DataItemList<Attendee, ICalendarAttendeeItem>, ICalendarAttendeeList
+        {
+            public ICalendarAttendeeItem Add(string name, string email)
+            {
+                Attendee item = new Attendee();
+                item.Record.id = this.Count + 1;
+                item.Name = name;
+                item.Email = email;
+                this.Add(item);
+                return item;
+            }
+
+            ICalendarAttendeeItem ICalendarAttendeeList.Find(int id)
+            {
+                return this.Find(id);
+            }
+        }
+
+        internal class Reminder : DataItem<BaseReminderItemRecord>, ICalendarReminderItem
+        {
+            public Reminder()
+            {
+            }
+
+            public Reminder(BaseReminderItemRecord record)
+                : base(record)
+            {
+            }
+
+            public int Id { get { return this.Record.id; } }
+            public long Minutes { get { return this.Record.minutes; } set { this.Record.minutes = value; } }
+        }
+
+        internal class ReminderList : DataItemList<Reminder, ICalendarReminderItem>, ICalendarReminderList
+        {
+            internal void AddRecord(BaseReminderItemRecord record)
+            {
+                this.ListAdd(new Reminder(record));
+            }
+
+            public ICalendarReminderItem Add(long minutes)
+            {
+                Reminder item = new Reminder();
+                item.Minutes = minutes;
+                this.Add(item);
+                return item;
+            }
+
+            ICalendarReminderItem ICalendarReminderList.Find(int id)
+            {
+                return this.Find(id);
+            }
+        }
+    }
+}

@@ -1,0 +1,387 @@
+using System;
+using System.Collections.Generic;
+using ZALRELIN.Common;
+using ZALRELIN.Device.Base;
+using ZALRELIN.Device.Base.SMS;
+
+namespace ZALRELIN.Device.IOS
+{
+    /// <summary>
+    /// The device's messages (SMS and iMessage), read from sms.db through SMSDB5 (iOS 5) or
+    /// SMSDB6 (iOS 6 and later), grouped in the device's conversations. A computer cannot send
+    /// a message through the device.
+    /// </summary>
+    internal class IOSSmsManager : IOSContentManager, ISmsManager
+    {
+        private readonly SmsItemList allSms = new SmsItemList();
+        private readonly ThreadList threads;
+
+        public IOSSmsManager(IOSDevice device)
+            : base(device)
+        {
+            this.threads = new ThreadList(this);
+        }
+
+        protected override CustomContentTypes ContentTypes
+        {
+            get { return CustomContentTypes.Messages; }
+        }
+
+        public ISmsItemList AllSms
+        {
+            get { return this.allSms; }
+        }
+
+        public SmsCapacitabilities Capacitabilities
+        {
+            get { return SmsCapacitabilities.Read | SmsCapacitabilities.Thread; }
+        }
+
+        public int SMSCount
+        {
+            get { return this.allSms.Count; }
+        }
+
+        public ISmsThreadList Threads
+        {
+            get { return this.threads; }
+        }
+
+        public ISmsItem SendSms(string toNumber, string content, SmsType smsType, SyncCompletedHandler completed, out IAsyncTask task)
+        {
+            task = new DummyAsyncTask(false, "An iOS device does not send messages for the computer.", completed, null);
+            return null;
+        }
+
+        protected override bool OnLoad(AsyncTask task)
+        {
+            string dbPath = this.GetDBFile("HomeDomain", "Library/SMS/sms.db");
+            if (dbPath == null)
+            {
+                this.allSms.Reload(new SmsItem[0]);
+                this.threads.Reload(new Thread[0]);
+                this.statItem.Set(0, 0);
+                return true;
+            }
+            IList<IOSThreadRecord> threadRecords;
+            IList<IOSSmsRecord> itemRecords;
+            ISMSDB db = this.IOSVersion.Major >= 6
+                ? (ISMSDB)new SMSDB6(dbPath, this.IOSVersion, false)
+                : new SMSDB5(dbPath, this.IOSVersion, false);
+            using (db)
+            {
+                if (!db.Exists)
+                {
+                    return false;
+                }
+                threadRecords = db.GetThreads();
+                itemRecords = db.GetItems();
+            }
+
+            Dictionary<int, Thread> threadById = new Dictionary<int, Thread>();
+            List<Thread> threadItems = new List<Thread>();
+            foreach (IOSThreadRecord record in threadRecords)
+            {
+                Thread thread = new Thread(this, record);
+                threadItems.Add(thread);
+                threadById[record.id] = thread;
+                foreach (int id in record.Ids)
+                {
+                    threadById[id] = thread;
+                }
+            }
+            List<SmsItem> items = new List<SmsItem>();
+            Dictionary<Thread, List<SmsItem>> itemsByThread = new Dictionary<Thread, List<SmsItem>>();
+            foreach (IOSSmsRecord record in itemRecords)
+            {
+                if (task.IsCancelled)
+                {
+                    return false;
+                }
+                SmsItem item = new SmsItem(record);
+                items.Add(item);
+                Thread thread;
+                if (threadById.TryGetValue(record.chat_id, out thread))
+                {
+                    List<SmsItem> list;
+                    if (!itemsByThread.TryGetValue(thread, out list))
+                    {
+                        list = new List<SmsItem>();
+                        itemsByThread.Add(thread, list);
+                    }
+                    list.Add(item);
+                }
+            }
+            foreach (Thread thread in threadItems)
+            {
+                List<SmsItem> list;
+                thread.SmsItems.Reload(itemsByThread.TryGetValue(thread, out list) ? list : new List<SmsItem>());
+            }
+            this.threads.Reload(threadItems);
+            this.allSms.Reload(items);
+            this.statItem.Set(items.Count, 0);
+            return true;
+        }
+
+        internal class SmsItem : DataItem<IOSSmsRecord>, IIOSSmsItem
+        {
+            private readonly AttachmentList attachments = new AttachmentList();
+
+            public SmsItem()
+            {
+            }
+
+            public SmsItem(IOSSmsRecord record)
+                : base(record)
+            {
+            }
+
+            public int Id { get { return this.Record.id; } }
+            public IAttachmentList Attachments { get { return this.attachments; } }
+            public string Body { get { return this.Record.text; } set { this.Record.text = value; } }
+            public string ContactId
+            {
+                get { return this.Record.contactid.ToString(System.Globalization.CultureInfo.InvariantCulture); }
+                set { int id; this.Record.contactid = int.TryParse(value, out id) ? id : 0; }
+            }
+            public bool Locked { get { return this.Record.locked; } set { this.Record.locked = value; } }
+            public string Number { get { return this.Record.number; } set { this.Record.number = value; } }
+            public bool Read { get { return this.Record.read; } set { this.Record.read = value; } }
+            public SmsSendState SendState { get { return this.Record.sendstate; } set { this.Record.sendstate = value; } }
+            public SmsType SmsType { get { return this.Record.smstype; } set { this.Record.smstype = value; } }
+            public string Subject { get { return this.Record.subject; } set { this.Record.subject = value; } }
+            public int ThreadId { get { return this.Record.chat_id; } }
+            public DateTime Time { get { return this.Record.time; } set { this.Record.time = value; } }
+            public string UID { get { return this.Record.guid; } set { this.Record.guid = value; } }
+            public string MimeType { get { return this.Record.mimeType; } set { this.Record.mimeType = value; } }
+            public byte[] Payload { get { return this.Record.payload; } set { this.Record.payload = value; } }
+
+            public override string ToString()
+            {
+                return this.Body;
+            }
+        }
+
+        internal class SmsItemList : IOSItemList<SmsItem, ISmsItem>, ISmsItemList
+        {
+            private readonly Thread thread;
+
+            public SmsItemList()
+            {
+            }
+
+            public SmsItemList(Thread thread)
+            {
+                this.thread = thread;
+            }
+
+            public ISmsItem Add(SmsType smsType, string number, string body)
+            {
+                SmsItem item = new SmsItem();
+                item.SmsType = smsType;
+                item.Number = number;
+                item.Body = body;
+                item.Time = DateTime.Now;
+                item.SendState = SmsSendState.Sent;
+                if (this.thread != null)
+                {
+                    item.Record.chat_id = this.thread.Id;
+                }
+                this.Add(item);
+                return item;
+            }
+
+            ISmsItem ISmsItemList.Find(int id)
+            {
+                return this.Find(id);
+            }
+        }
+
+        internal class Thread : DataItem<IOSThreadRecord>, ISmsThread
+        {
+            private readonly IOSSmsManager owner;
+            private readonly SmsItemList items;
+
+            public Thread(IOSSmsManager owner, IOSThreadRecord record)
+                : base(record)
+            {
+                this.owner = owner;
+                this.items = new SmsItemList(this);
+            }
+
+            internal SmsItemList SmsItems
+            {
+                get { return this.items; }
+            }
+
+            public int Id { get { return this.Record.id; } }
+
+            public bool AllRead
+            {
+                get { return this.UnReadCount == 0; }
+            }
+
+            public string DisplayName
+            {
+                get
+                {
+                    if (!string.IsNullOrEmpty(this.Record.displayname))
+                    {
+                        return this.Record.displayname;
+                    }
+                    return this.Record.numbers != null ? string.Join(", ", this.Record.numbers) : string.Empty;
+                }
+            }
+
+            public ISmsItemList Items { get { return this.items; } }
+
+            public int MessageCount
+            {
+                get { return this.items.Count > 0 ? this.items.Count : this.Record.msgcount; }
+            }
+
+            public string[] Numbers { get { return this.Record.numbers ?? new string[0]; } }
+
+            public string Snippet { get { return this.Record.snippet; } }
+
+            public DateTime Time { get { return this.Record.time; } }
+
+            public int UnReadCount
+            {
+                get
+                {
+                    if (this.items.Count == 0)
+                    {
+                        return this.Record.unreadcount;
+                    }
+                    int unread = 0;
+                    foreach (ISmsItem item in this.items)
+                    {
+                        if (!item.Read && item.SendState == SmsSendState.Received)
+                        {
+                            unread++;
+                        }
+                    }
+                    return unread;
+                }
+            }
+
+            /// <summary>
+            /// The conversation's messages come with the manager's load.
+            /// </summary>
+            public IAsyncTask Load(SyncCompletedHandler completed, object userState)
+            {
+                return this.owner.Load(completed, userState);
+            }
+
+            public ISmsItem SendSms(string toNumber, string content, SmsType smsType, SyncCompletedHandler completed, out IAsyncTask task)
+            {
+                return this.owner.SendSms(toNumber, content, smsType, completed, out task);
+            }
+        }
+
+        internal class ThreadList : IOSItemList<Thread, ISmsThread>, ISmsThreadList
+        {
+            private readonly IOSSmsManager owner;
+
+            public ThreadList(IOSSmsManager owner)
+            {
+                this.owner = owner;
+            }
+
+            public ISmsThread Add(int id)
+            {
+                return this.Add(id, new string[0], DateTime.Now);
+            }
+
+            public ISmsThread Add(int id, string[] numbers, DateTime lastTime)
+            {
+                IOSThreadRecord record = new IOSThreadRecord();
+                record.id = id;
+                record.numbers = numbers;
+                record.time = lastTime;
+                record.numberInfos.Add(numbers);
+                Thread thread = new Thread(this.owner, record);
+                this.Add(thread);
+                return thread;
+            }
+
+            public ISmsThread Find(string[] numbers)
+            {
+                foreach (Thread thread in this)
+                {
+                    if (StringUtils.StringArrayEquals(thread.Numbers, numbers))
+                    {
+                        return thread;
+                    }
+                }
+                return null;
+            }
+
+            ISmsThread ISmsThreadList.Find(int id)
+            {
+                return this.Find(id);
+            }
+        }
+
+        internal class AttachmentRecord : DataRecord
+        {
+            public string id;
+            public string title;
+            public string fileName;
+            public string mimeType;
+            public MediaType mediaType;
+        }
+
+        internal class Attachment : DataItem<AttachmentRecord>, IAttachment
+        {
+            public object Id { get { return this.Record.id; } }
+            public string Title { get { return this.Record.title; } }
+            public string MimeType { get { return this.Record.mimeType; } }
+            public MediaType MediaType { get { return this.Record.mediaType; } }
+            public string Extension { get { return UnixPath.GetExtensionWithoutDot(this.Record.fileName); } }
+            public string FileName { get { return this.Record.fileName; } }
+
+            /// <summary>
+            /// The size and times of the attachment's file on this computer.
+            /// </summary>
+            public long Size
+            {
+                get { return System.IO.File.Exists(this.Record.fileName) ? new System.IO.FileInfo(this.Record.fileName).Length : 0; }
+            }
+
+            public DateTime AddedTime
+            {
+                get { return System.IO.File.Exists(this.Record.fileName) ? System.IO.File.GetCreationTime(this.Record.fileName) : DateTime.MinValue; }
+            }
+
+            public DateTime ModifiedTime
+            {
+                get { return System.IO.File.Exists(this.Record.fileName) ? System.IO.File.GetLastWriteTime(this.Record.fileName) : DateTime.MinValue; }
+            }
+        }
+
+        /// <summary>
+        /// The attachments of a message (files named on this computer).
+        /// </summary>
+        internal class AttachmentList : IOSItemList<Attachment, IAttachment>, IAttachmentList
+        {
+            public IAttachment Add(string title, string fileName, string mimeType, MediaType mediaType)
+            {
+                Attachment attachment = new Attachment();
+                attachment.Record.id = fileName;
+                attachment.Record.title = title;
+                attachment.Record.fileName = fileName;
+                attachment.Record.mimeType = mimeType;
+                attachment.Record.mediaType = mediaType;
+                this.Add(attachment);
+                return attachment;
+            }
+
+            IAttachment IAttachmentList.Find(object id)
+            {
+                return this.Find(id);
+            }
+        }
+    }
+}
