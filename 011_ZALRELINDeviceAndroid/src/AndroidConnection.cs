@@ -184,6 +184,7 @@ namespace ZALRELIN.Device.Android
                     case "tcpip":
                     case "usb":
                     case "root":
+                    case "unroot":
                     case "disable-verity":
                     case "enable-verity":
                         cmdType = CmdType.Service;

@@ -75,7 +75,7 @@ namespace ZALRELIN.Device.Transfer
         {
             return base.CanSave()
                 && destDevice.AlarmManager.Alarms != null
-                && (((IMobileReadSync)destDevice.AlarmManager.Alarms).SyncSupports & MobileSyncMethods.Save) == MobileSyncMethods.Save;
+                && (((IMobileReadSync)destDevice.AlarmManager.Alarms).SyncSupports & MobileSyncSupports.Write) == MobileSyncSupports.Write;
         }
 
         protected override void OnPrepareSave(object sender, SyncCompletedEventArgs e)
@@ -136,7 +136,7 @@ namespace ZALRELIN.Device.Transfer
                 {
                     // Fallback when InitTasks did not fill the list; this path takes every source
                     // alarm without the filter.
-                    transferItems = sourceDevice.AlarmManager.Alarms;
+                    transferItems = sourceDevice.AlarmManager.Alarms as ICollection;
                 }
 
                 Dictionary<string, IAlarmClock> uidItems = new Dictionary<string, IAlarmClock>();

@@ -86,7 +86,7 @@ namespace ZALRELIN.Device.Transfer
         {
             if(transferItems == null)
             {
-                transferItems = sourceDevice.AppManager.Applications;
+                transferItems = sourceDevice.AppManager.Applications as ICollection;
             }
 
             int count = 0;
@@ -245,7 +245,7 @@ namespace ZALRELIN.Device.Transfer
         {
             return base.CanSave() && DeviceConnectionHelper.IsAppCompatible(sourceDevice, destDevice)
                 && destDevice.AppManager.Applications != null
-                && (((IMobileReadSync)destDevice.AppManager.Applications).SyncSupports & MobileSyncMethods.Save) == MobileSyncMethods.Save;
+                && (((IMobileReadSync)destDevice.AppManager.Applications).SyncSupports & MobileSyncSupports.Write) == MobileSyncSupports.Write;
         }
 
         /// <summary>

@@ -5,6 +5,7 @@ using System.IO;
 
 namespace ZALRELIN.Device.Transfer
 {
+    using Threading = ZALRELIN.Device;
     /// <summary>
     /// Copies one app document file into a given app on the destination phone.
     /// </summary>

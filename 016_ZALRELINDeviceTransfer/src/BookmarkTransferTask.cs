@@ -71,7 +71,7 @@ namespace ZALRELIN.Device.Transfer
             // Saving needs per-item save support on the destination list; a destination that can
             // only save the whole list is refused here.
             return this.destDevice.BrowserMarkManager.Bookmarks != null
-                && (this.destDevice.BrowserMarkManager.Bookmarks.SyncSupports & MobileSyncMethods.SaveItem) == MobileSyncMethods.SaveItem;
+                && (this.destDevice.BrowserMarkManager.Bookmarks.SyncSupports & MobileSyncSupports.Write) == MobileSyncSupports.Write;
         }
 
         protected override void InitTasks()

@@ -46,7 +46,7 @@ namespace ZALRELIN.Device.Transfer
             if (!base.CanSave())
                 return false;
             return this.destDevice.BrowserHistoryManager.Histories != null
-                && (this.destDevice.BrowserHistoryManager.Histories.SyncSupports & MobileSyncMethods.SaveItem) == MobileSyncMethods.SaveItem;
+                && (this.destDevice.BrowserHistoryManager.Histories.SyncSupports & MobileSyncSupports.Write) == MobileSyncSupports.Write;
         }
 
         protected override void InitTasks()

@@ -455,7 +455,7 @@ namespace ZALRELIN.Device.Transfer
                 if (sync == null)
                     sync = this.SourceContentManager as IMobileReadSync;
 
-                can = sync != null && (sync.SyncSupports & SyncSupports.Read) == SyncSupports.Read;
+                can = sync != null && (sync.SyncSupports & MobileSyncSupports.Read) == MobileSyncSupports.Read;
             }
             return can;
         }
@@ -477,7 +477,7 @@ namespace ZALRELIN.Device.Transfer
 
                 if (sync != null)
                 {
-                    can = (sync.SyncSupports & SyncSupports.Write) == SyncSupports.Write;
+                    can = (sync.SyncSupports & MobileSyncSupports.Write) == MobileSyncSupports.Write;
                 }
             }
             return can;

@@ -77,11 +77,11 @@ namespace ZALRELIN.Device.Transfer
                     ISoundSetting sourceSounds = sourceDevice.Settings.SoundSetting;
                     // Source must support loading and destination must support saving before any
                     // value is copied.
-                    if (sourceSounds != null && (sourceSounds.SyncSupports & MobileReadSyncSupports.LoadItem) == MobileReadSyncSupports.LoadItem)
+                    if (sourceSounds != null && (sourceSounds.SyncSupports & MobileSyncSupports.Read) == MobileSyncSupports.Read)
                     {
                         ISoundSetting destSounds = destDevice.Settings.SoundSetting;
                         if (destSounds != null &&
-                            (destSounds.SyncSupports & MobileReadSyncSupports.SaveItem) == MobileReadSyncSupports.SaveItem)
+                            (destSounds.SyncSupports & MobileSyncSupports.Write) == MobileSyncSupports.Write)
                         {
                             IMobileAssignable assignable = destSounds as IMobileAssignable;
                             if (assignable != null)

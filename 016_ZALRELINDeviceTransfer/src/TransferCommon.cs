@@ -19,6 +19,7 @@ namespace ZALRELIN.Device.Transfer
         /// </summary>
         [Obfuscation]
         None = 0x00000000,
+        Unknow = None,
 
         /// <summary>
         /// -1 has every bit set, so a flag test such as HasFlag for Custom is true only when every
@@ -154,6 +155,12 @@ namespace ZALRELIN.Device.Transfer
         /// </summary>
         [Obfuscation]
         All = 0x07FFFFFF,
+
+        // The names 014's UI uses for the same kinds.
+        Contact = Contacts, Message = Messages, Calendars = Calendar, Reminder = Reminders,
+        Bookmarks = BrowserMark, History = BrowserHistory, Histories = BrowserHistory, Note = Notes,
+        Ringtone = Ringtones, VoiceMemos = Recordings, Audio = Music, Video = Videos, App = Apps,
+        Photo = Photos, Camera = CameraPhotos, CameraRoll = CameraPhotos, PhotoLibrary = Photos,
     }
 
     /// <summary>
@@ -173,7 +180,10 @@ namespace ZALRELIN.Device.Transfer
         Restore = 5,      // save 
         TransferFinish = 6,
         ClearCacheFiles = 7,
-        AllFinish = 8
+        AllFinish = 8,
+        // 014's UI names.
+        InitializeReadTask = Load, InitializeWriteTask = Transfer, PrepareToWrite = RestoreCheck,
+        PrepareToWriteDone = Restore, Finished = TransferFinish
     }
 
     /// <summary>
@@ -189,7 +199,9 @@ namespace ZALRELIN.Device.Transfer
         BackupContent,
         ContentForPrepareTransfer,
         BackupContentForPrepareTransfer,
-        ContentForPrepareTransferNoCheck
+        ContentForPrepareTransferNoCheck,
+        // 014's UI names: by file, or by the device's backup (its Udid).
+        File = Content, Udid = BackupContent
     }
 
 
@@ -247,7 +259,13 @@ namespace ZALRELIN.Device.Transfer
 		/// Each member is one bit, so this can be set together with ClearCacheFilesOnSuccess.
 		/// </summary>
 		[Obfuscation]
-		ClearCacheFilesOnCompleted = 1 << 9
+		ClearCacheFilesOnCompleted = 1 << 9,
+
+		// 014's UI names. ContactsDedupe is SkipDuplicate; the others are asked by the UI and read
+		// by no task of this version.
+		ContactsDedupe = SkipDuplicate,
+		MediaOverwrite = 1 << 10, ClearCallLog = 1 << 11, Gallery_AlbumLost = 1 << 12, Gallery_AlbumExists = 1 << 13,
+		Apps_SameVersion = 1 << 14, Apps_Install = 1 << 15, SkipOption = 1 << 16
     }
 
     /// <summary>
@@ -317,7 +335,9 @@ namespace ZALRELIN.Device.Transfer
         /// Finish
         /// </summary>
         [Obfuscation]
-        Success
+        Success,
+        // 014's UI names.
+        Begin = Start, Encoding = Converting, End = Success, Error = Failure
     }
 
     /// <summary>
@@ -330,6 +350,7 @@ namespace ZALRELIN.Device.Transfer
         /// </summary>
         [Obfuscation]
         None = 0,
+        Unknown = None,
 
         /// <summary>
         /// Must lock before save to backup,restore to device when source or dest is device.
@@ -372,7 +393,10 @@ namespace ZALRELIN.Device.Transfer
 		/// cleanup resource files
 		/// </summary>
 		[Obfuscation]
-		Cleanup = 109
+		Cleanup = 109,
+		// 014's UI names.
+		BackupDataConnlect = CheckingSource, BackupToDeviceSyncing = LoadingSource, BackupProcessed = Loaded,
+		RestoreToDeviceSyncing = Start
     }
 
     /// <summary>

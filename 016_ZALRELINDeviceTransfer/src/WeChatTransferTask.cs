@@ -94,8 +94,8 @@ namespace ZALRELIN.Device.Transfer
 		{
 			// Saving needs a destination thread list that reports SaveItem support.
 			return base.CanSave() && destDevice.WeChatManager.Threads != null &&
-				((destDevice.WeChatManager.Threads.SyncSupports & MobileReadSyncSupports.SaveItem) ==
-				MobileReadSyncSupports.SaveItem);
+				((destDevice.WeChatManager.Threads.SyncSupports & MobileSyncSupports.Write) ==
+				MobileSyncSupports.Write);
 		}
 
 		/// <summary>
