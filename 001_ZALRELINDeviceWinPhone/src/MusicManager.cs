@@ -62,12 +62,15 @@ namespace ZALRELIN.Device.WinPhone
             switch (purpose) {
                 case PurposeOfPrepareSave.ReadAndWrite:
                 case PurposeOfPrepareSave.Write:
+                case PurposeOfPrepareSave.Overwrite:
+                case PurposeOfPrepareSave.Merge:
                     // Skips reloading when the list is already loaded and reports success at once
                     // through a dummy task.
                     if (SyncState == SyncState.Loaded)
                         return new DummyAsyncTask(true, completed, userState);
                     return Load(completed, userState);
                 case PurposeOfPrepareSave.EraseAndWrite:
+                case PurposeOfPrepareSave.Clear:
                     return ClearAll(completed, userState);
                 default:
                     // Only the three listed purposes are accepted. Any other value throws.

@@ -162,11 +162,14 @@ namespace ZALRELIN.Device.WinPhone
             {
                 case PurposeOfPrepareSave.ForTest:
                 case PurposeOfPrepareSave.ForView:
+                case PurposeOfPrepareSave.Overwrite:
+                case PurposeOfPrepareSave.Merge:
                     // ForTest and ForView reuse the loaded data once a load has succeeded;
                     // otherwise they reload. Any other purpose value throws.
                     if (this.SyncState == SyncState.Succeed) { return new DummyAsyncTask(true, completed, userState); }
                     return Load(completed, userState);
                 case PurposeOfPrepareSave.ForReset:
+                case PurposeOfPrepareSave.Clear:
                     return ClearAll(completed, userState);
 
             }

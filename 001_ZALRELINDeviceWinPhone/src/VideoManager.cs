@@ -91,6 +91,8 @@ namespace ZALRELIN.Device.WinPhone
             {
                 case PurposeOfPrepareSave.BackupData:
                 case PurposeOfPrepareSave.ClearAndSaveData:
+                case PurposeOfPrepareSave.Overwrite:
+                case PurposeOfPrepareSave.Merge:
                     // When already Loaded, a completed task is returned so callers get the same
                     // callback path without reloading the device.
                     if (this.SyncState == SyncState.Loaded)
@@ -98,6 +100,7 @@ namespace ZALRELIN.Device.WinPhone
                     else
                         return this.Load(completed, userState);
                 case PurposeOfPrepareSave.ClearDataInDevice:
+                case PurposeOfPrepareSave.Clear:
                     return this.ClearAll(completed, userState);
                 default:
                     throw new ArgumentOutOfRangeException("Purpose");

@@ -9,6 +9,7 @@ namespace ZALRELIN.Addins
 		Auto,
 		Embed,
 		Modal,
-		Process
+		Process,
+		NativeOnly
 	}
 }

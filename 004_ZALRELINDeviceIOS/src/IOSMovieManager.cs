@@ -378,12 +378,17 @@ namespace ZALRELIN.Device.IOS
             {
                 case PurposeOfPrepareSave.SaveCurrentDeviceSetting:
                 case PurposeOfPrepareSave.SaveCurrentPodcastSubscriptionList:
+                case PurposeOfPrepareSave.Overwrite:
+                case PurposeOfPrepareSave.Merge:
+                case PurposeOfPrepareSave.PurposeOfPrepareSave_Transfer:
                     if (this.SyncState == SyncState.Connected)
                         return new DummyAsyncTask(true, completed, userState);
                     else
                         return Load(completed, userState);
                 // Restoring settings deletes every video first.
                 case PurposeOfPrepareSave.SaveRestoredDeviceSetting:
+                case PurposeOfPrepareSave.Clear:
+                case PurposeOfPrepareSave.PurposeOfPrepareSave_Transfer | PurposeOfPrepareSave.PurposeOfPrepareSave_Clean:
                     return ClearAll(completed, userState);
                 default:
                     throw new ArgumentOutOfRangeException("Purpose");

@@ -912,6 +912,8 @@ namespace ZALRELIN.Device.IOS
             {
                 case PurposeOfPrepareSave.Export:
                 case PurposeOfPrepareSave.Import:
+                case PurposeOfPrepareSave.Overwrite:
+                case PurposeOfPrepareSave.Merge:
 
                     if (this.SyncState == SyncState.Synced)
                     {
@@ -922,6 +924,7 @@ namespace ZALRELIN.Device.IOS
                         return Load(completed, userState);
                     }
                 case PurposeOfPrepareSave.RemoveAll:
+                case PurposeOfPrepareSave.Clear:
                     return ClearAll(completed, userState);
                 default:
                     throw new ArgumentOutOfRangeException("Purpose");

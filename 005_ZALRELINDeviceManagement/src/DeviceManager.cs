@@ -38,6 +38,9 @@ namespace ZALRELIN.Device.Management
             ConnectionHub.ConnectionInserted += OnConnectionInserted;
             ConnectionHub.ConnectionRemoved += OnConnectionRemoved;
             ConnectionHub.ConnectionDisposed += OnConnectionDisposed;
+            // iOS devices are also found through the device multiplexer service, so a device
+            // whose USB node is not enumerated on this host is listed too.
+            ConnectionFilter.WirelessConnectionScan += IOS.IOSMuxConnectionScan.Scan;
             // Connections the hub already holds are taken over, so the order of first use does
             // not matter.
             foreach (IDeviceConnection connection in ConnectionHub.Devices.ToArray())

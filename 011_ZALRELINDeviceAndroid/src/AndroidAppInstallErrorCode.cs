@@ -87,8 +87,30 @@ namespace ZALRELIN.Device.Android
         [Obfuscation(Feature = "renaming", Exclude = true)]
         VerificationTimeout,
         [Obfuscation(Feature = "renaming", Exclude = true)]
-        UnknownSources
+        UnknownSources,
         #endregion
+
+        /// <summary>
+        /// The phone-side helper app must be installed again (the user confirms on the phone).
+        /// </summary>
+        NeedRestoreApp,
+
+        // The names 014's UI uses for the pm error codes above.
+        InstallFailedAlreadyExists = AlreadyExists,
+        InstallFailedInvalidApk = InvalidApk,
+        InstallFailedInsufficientStorage = InsufficientStorage,
+        InstallFailedUpdateIncompatible = UpdateIncompatible,
+        InstallFailedSharedUserIncompatible = SharedUserIncompatible,
+        InstallFailedDexOpt = Dexopt,
+        InstallFailedOlderSdk = OlderSdk,
+        InstallFailedConflictingProvider = ConflictingProvider,
+        InstallFailedMissingFeature = FailedMissingFeature,
+        InstallFailedContainerError = ContainerError,
+        InstallFailedMediaUnavailable = MediaUnavailable,
+        InstallParseFailedUnexpectedException = UnexpectedException,
+        InstallParseFailedNoCertificates = NoCertificates,
+        InstallParseFailedInconsistentCertificates = InconsistentCertificate,
+        InstallParseFailedManifestMalformed = ManifestMalformed
     }
 
     [Obfuscation(Feature = "renaming", ApplyToMembers = false)]

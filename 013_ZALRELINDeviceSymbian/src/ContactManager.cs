@@ -116,14 +116,17 @@ namespace ZALRELIN.Device.Symbian
             switch (purpose)
             {
                 case PurposeOfPrepareSave.CopyTo:
+                case PurposeOfPrepareSave.Overwrite:
                     return new DummyAsyncTask(true, completed, userState);
                 case PurposeOfPrepareSave.MoveTo:
+                case PurposeOfPrepareSave.Merge:
                     {
                         if (SyncState == SyncState.OK)
                             return new DummyAsyncTask(true, completed, userState);
                         return Load(completed, userState);
                     }    
                 case PurposeOfPrepareSave.MoveFrom:
+                case PurposeOfPrepareSave.Clear:
                     return ClearAll(completed, userState);
                 default:
                     throw new ArgumentOutOfRangeException("Purpose");

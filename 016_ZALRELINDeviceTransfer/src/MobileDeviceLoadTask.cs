@@ -320,7 +320,7 @@ namespace ZALRELIN.Device.Transfer
                         {
                             if (task.CanLoad())
                             {
-                                if (this.loadKind == SyncLoadKind.ReLoad || !task.HasLoaded)
+                                if (this.loadKind == SyncLoadKind.Force || !task.HasLoaded)
                                 {
                                     if (task.SourceHaveLoadWays(MobileResLoadWays.Backup))
                                     {
@@ -456,7 +456,7 @@ namespace ZALRELIN.Device.Transfer
                             {
                                 if (task.CanLoad())
                                 {
-                                    if (this.loadKind == SyncLoadKind.ReLoad || !task.HasLoaded)
+                                    if (this.loadKind == SyncLoadKind.Force || !task.HasLoaded)
                                     {
                                         if (task.SourceHaveLoadWays(MobileResLoadWays.Backup))
                                         {
@@ -494,7 +494,7 @@ namespace ZALRELIN.Device.Transfer
                         {
                             if (task.CanLoad())
                             {
-                                if (this.loadKind == SyncLoadKind.ReLoad || !task.HasLoaded)
+                                if (this.loadKind == SyncLoadKind.Force || !task.HasLoaded)
                                 {
                                     // When no task loads by backup, any task that can load by
                                     // default is loaded directly. Otherwise only tasks without a
@@ -579,7 +579,7 @@ namespace ZALRELIN.Device.Transfer
                             {
                                 if (task.CanLoad())
                                 {
-                                    if (loadKind == SyncLoadKind.ReLoad || !task.HasLoaded)
+                                    if (loadKind == SyncLoadKind.Force || !task.HasLoaded)
                                     {
                                         if (task.SourceHaveLoadWays(MobileResLoadWays.Backup))
                                         {
@@ -680,7 +680,7 @@ namespace ZALRELIN.Device.Transfer
                             {
                                 if (task.CanLoad())
                                 {
-                                    if (loadKind == SyncLoadKind.ReLoad || !task.HasLoaded)
+                                    if (loadKind == SyncLoadKind.Force || !task.HasLoaded)
                                     {
                                         if (task.SourceHaveLoadWays(MobileResLoadWays.Backup))
                                         {
@@ -706,7 +706,7 @@ namespace ZALRELIN.Device.Transfer
                         {
                             if (task.CanLoad())
                             {
-                                if (loadKind == SyncLoadKind.ReLoad || !task.HasLoaded)
+                                if (loadKind == SyncLoadKind.Force || !task.HasLoaded)
                                 {
                                     if (!task.SourceHaveLoadWays(MobileResLoadWays.Backup))
                                     {
@@ -736,7 +736,7 @@ namespace ZALRELIN.Device.Transfer
                             {
                                 if (task.CanLoad())
                                 {
-                                    if (loadKind == SyncLoadKind.ReLoad || !task.HasLoaded)
+                                    if (loadKind == SyncLoadKind.Force || !task.HasLoaded)
                                     {
                                         if (task.SourceHaveLoadWays(MobileResLoadWays.Backup))
                                         {

@@ -40,7 +40,7 @@ namespace ZALRELIN.Device.Transfer
                         {
                             if (task.CanSave())
                             {
-                                if (this.loadKind == SyncLoadKind.ReLoad || !task.HasPrepareSave)
+                                if (this.loadKind == SyncLoadKind.Force || !task.HasPrepareSave)
                                 {
                                     if (task.DestHaveLoadWays(MobileResLoadWays.Backup))
                                     {
@@ -75,7 +75,7 @@ namespace ZALRELIN.Device.Transfer
                     {
                         if (task.CanSave())
                         {
-                            if (this.loadKind == SyncLoadKind.ReLoad || !task.HasPrepareSave)
+                            if (this.loadKind == SyncLoadKind.Force || !task.HasPrepareSave)
                             {
                                 // Tasks prepared here must be excluded from the backup pass,
                                 // otherwise they would be prepared twice.
@@ -154,7 +154,7 @@ namespace ZALRELIN.Device.Transfer
                         {
                             if (task.CanSave())
                             {
-                                if (loadKind == SyncLoadKind.ReLoad || !task.HasPrepareSave)
+                                if (loadKind == SyncLoadKind.Force || !task.HasPrepareSave)
                                 {
                                     if (task.DestHaveLoadWays(MobileResLoadWays.Backup))
                                     {

@@ -42,9 +42,12 @@ namespace ZALRELIN.Device.Android
 			{
 				case PurposeOfPrepareSave.Backup:
 				case PurposeOfPrepareSave.SaveSync:
+				case PurposeOfPrepareSave.Overwrite:
+				case PurposeOfPrepareSave.Merge:
 					return items.Load(completed, userState);
 				// A restore starts from an empty list instead of loading the current alarms.
 				case PurposeOfPrepareSave.Restore:
+				case PurposeOfPrepareSave.Clear:
 					return ClearAll(completed, userState);
 			}
 			// Any other purpose is rejected.

@@ -547,7 +547,7 @@ namespace ZALRELIN.Device.Android
 
     #region Music
     /**************************************************************************/
-    internal class MusicManager : IMusicManager
+    internal class MusicManager : IMusicManager, IMobilePrepareSaveSync
     {
         /// <summary>
         /// The full list, including flac, is used from OS version 3.1 onward. The list without flac
@@ -819,13 +819,18 @@ namespace ZALRELIN.Device.Android
             switch (purpose)
             {
                 case PurposeOfPrepareSave.None:
+                case PurposeOfPrepareSave.Overwrite:
                     return new DummyAsyncTask(true, completed, userState);
                 case PurposeOfPrepareSave.Load:
+                case PurposeOfPrepareSave.Merge:
+                case PurposeOfPrepareSave.PrepareSave:
                     if (SyncState == SyncState.LOADED)
                         return new DummyAsyncTask(true, completed, userState);
                     else
                         return this.Load(completed, userState);
                 case PurposeOfPrepareSave.CleanSave:
+                case PurposeOfPrepareSave.Clear:
+                case PurposeOfPrepareSave.CleanBeforeRestore:
                     return this.ClearAll(completed, userState);
             }
 

@@ -63,11 +63,13 @@ namespace ZALRELIN.Device.Android
 			switch (purpose)
 			{
 				case PurposeOfPrepareSave.Cancel:
+				case PurposeOfPrepareSave.Overwrite:
 					return new DummyAsyncTask(true, completed, userState);
 
 				// Reloads only when the list is not already Synced, so a loaded index is not read
 				// again.
 				case PurposeOfPrepareSave.KeepState:
+				case PurposeOfPrepareSave.Merge:
 					if (this.list.SyncState != SyncState.Synced)
 					{
 						return this.list.Load(completed, userState);
@@ -78,6 +80,7 @@ namespace ZALRELIN.Device.Android
 					}
 
 				case PurposeOfPrepareSave.Restore:
+				case PurposeOfPrepareSave.Clear:
 					return this.ClearAll(completed, userState);
 
 				default:

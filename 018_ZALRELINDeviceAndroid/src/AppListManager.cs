@@ -51,8 +51,11 @@ namespace ZALRELIN.Device.Android
 			{
 				case PurposeOfPrepareSave.Cancel:
 				case PurposeOfPrepareSave.KeepState:
+				case PurposeOfPrepareSave.Overwrite:
+				case PurposeOfPrepareSave.Merge:
 					return list.Load(completed, userState);
 				case PurposeOfPrepareSave.Restore:
+				case PurposeOfPrepareSave.Clear:
 					return ClearAll(completed, userState);
 
 				default:

@@ -209,8 +209,11 @@ namespace ZALRELIN.Device.Android
             switch (purpose)
             {
                 case PurposeOfPrepareSave.Sync:
+                case PurposeOfPrepareSave.Overwrite:
                     return new DummyAsyncTask(true, completed, userState);
                 case PurposeOfPrepareSave.Backup:
+                case PurposeOfPrepareSave.Merge:
+                case PurposeOfPrepareSave.ReadContent:
                     #region Backup
                     {
                         if (appList.SyncState == SyncState.Done)

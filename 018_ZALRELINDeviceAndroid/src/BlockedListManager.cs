@@ -48,14 +48,17 @@ namespace ZALRELIN.Device.Android
 			switch (purpose)
 			{
 				case PurposeOfPrepareSave.OtherSync:
+				case PurposeOfPrepareSave.Overwrite:
 					return new DummyAsyncTask(true, completed, userState);
 				case PurposeOfPrepareSave.Normal:
+				case PurposeOfPrepareSave.Merge:
 					if (this.list.SyncState == SyncState.Loaded)
 					{
 						return new DummyAsyncTask(true, completed, userState);
 					}
 					return this.list.Load(completed, userState);
 				case PurposeOfPrepareSave.ClearFirst:
+				case PurposeOfPrepareSave.Clear:
 					return ClearAll(completed, userState);
 				default:
 					throw new ArgumentOutOfRangeException("Purpose");

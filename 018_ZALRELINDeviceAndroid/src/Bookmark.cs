@@ -71,10 +71,12 @@ namespace ZALRELIN.Device.Android
 			switch (purpose)
 			{
 				case PurposeOfPrepareSave.MoveDown: 
+				case PurposeOfPrepareSave.Overwrite:
 					// MoveDown
 					return new DummyAsyncTask(true, completed, userState);
 
 				case PurposeOfPrepareSave.IntegrityForSave:
+				case PurposeOfPrepareSave.Merge:
 					// IntegrityForSave
 					if (this.bookmarks.SyncState ==SyncState.Synced)
 					{
@@ -83,6 +85,7 @@ namespace ZALRELIN.Device.Android
 					return this.bookmarks.Load(completed, userState);
 
 				case PurposeOfPrepareSave.SynchronizeFirst:
+				case PurposeOfPrepareSave.Clear:
 					// SynchronizeFirst
 					return this.ClearAll(completed, userState);
 

@@ -106,10 +106,13 @@ namespace ZALRELIN.Device.Android
 			switch (purpose)
 			{
 				case PurposeOfPrepareSave.MoveDown: 
+				case PurposeOfPrepareSave.Overwrite:
 					// MoveDown
 					return new DummyAsyncTask(true, completed, userState);
 
 				case PurposeOfPrepareSave.IntegrityForSave:
+				case PurposeOfPrepareSave.Merge:
+				case PurposeOfPrepareSave.Restore:
 					// IntegrityForSave
 					if (SyncState ==SyncState.Synced)
 					{
@@ -118,6 +121,8 @@ namespace ZALRELIN.Device.Android
 					return this.Load(completed, userState);
 
 				case PurposeOfPrepareSave.SynchronizeFirst:
+				case PurposeOfPrepareSave.Clear:
+				case PurposeOfPrepareSave.Backup:
 					// SynchronizeFirst
 					return this.ClearAll(completed, userState);
 

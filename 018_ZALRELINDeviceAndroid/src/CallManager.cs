@@ -98,12 +98,16 @@ namespace ZALRELIN.Device.Android
 			switch (purpose)
 			{
 				case PurposeOfPrepareSave.Append:
+				case PurposeOfPrepareSave.Overwrite:
 					return new DummyAsyncTask(true, completed, userState);
 				case PurposeOfPrepareSave.Merge:
+				case PurposeOfPrepareSave.Restore:
 					if (this.list.SyncState == SyncState.Value)
 						return new DummyAsyncTask(true, completed, userState);
 					return this.list.Load(completed, userState);
 				case PurposeOfPrepareSave.Replace:
+				case PurposeOfPrepareSave.Clear:
+				case PurposeOfPrepareSave.Backup:
 					return ClearAll(completed, userState);
 				default:
 					throw new ArgumentOutOfRangeException("Purpose");

@@ -108,12 +108,18 @@ namespace ZALRELIN.Device.Android
             switch (purpose)
             {
                 case PurposeOfPrepareSave.NewData:
+                case PurposeOfPrepareSave.Overwrite:
                     return new DummyAsyncTask(true, completed, userState); 
                 case PurposeOfPrepareSave.ExistData:
+                case PurposeOfPrepareSave.Merge:
+                case PurposeOfPrepareSave.Normal:
+                case PurposeOfPrepareSave.Trial:
                     if (this.SyncState == SyncState.Synced)
                         return new DummyAsyncTask(true, completed, userState); 
                     return Load(completed, userState);
                 case PurposeOfPrepareSave.ClearExist:
+                case PurposeOfPrepareSave.Clear:
+                case PurposeOfPrepareSave.Restore:
                     return ClearAll(completed, userState);
             }
             throw new ArgumentOutOfRangeException("Purpose");

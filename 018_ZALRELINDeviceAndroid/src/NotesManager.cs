@@ -84,8 +84,11 @@ namespace ZALRELIN.Device.Android
             {
                 case PurposeOfPrepareSave.Compare:
                 case PurposeOfPrepareSave.ToOtherDevice:
+                case PurposeOfPrepareSave.Overwrite:
+                case PurposeOfPrepareSave.Merge:
                     return this.Load(completed, userState);
                 case PurposeOfPrepareSave.ToSelfDevice:
+                case PurposeOfPrepareSave.Clear:
                     return ClearAll(completed, userState);
                 default:
                     throw new ArgumentOutOfRangeException("Purpose");

@@ -5,7 +5,7 @@ using ZALRELIN.Device.Android.Protocols.Packets;
 
 namespace ZALRELIN.Device.Android
 {
-    internal partial class PhotoManager : IPhotoManager, IMediaCapacitability
+    internal partial class PhotoManager : IPhotoManager, IMediaCapacitability, IMobilePrepareSaveSync
     {
         // Members
         private AndroidDevice device;
@@ -329,12 +329,17 @@ namespace ZALRELIN.Device.Android
             switch (purpose)
             {
                 case PurposeOfPrepareSave.Sync:
+                case PurposeOfPrepareSave.Overwrite:
                     transfering = true;
                     return new DummyAsyncTask(true, completed, userState);
                 case PurposeOfPrepareSave.SyncStatus:
+                case PurposeOfPrepareSave.Merge:
+                case PurposeOfPrepareSave.AddNew:
                     transfering = true;
                     return AsyncTask.NewTask(string.Empty, this.DoLoadForChange, completed, userState);
                 case PurposeOfPrepareSave.Delete:
+                case PurposeOfPrepareSave.Clear:
+                case PurposeOfPrepareSave.AddNewAfterDel:
                     transfering = true;
                     return ClearAll(completed, userState);
 

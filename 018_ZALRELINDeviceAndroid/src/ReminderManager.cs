@@ -68,8 +68,10 @@ namespace ZALRELIN.Device.Android
 			SyncCompletedHandler completed, object userState) {
 			switch (purpose) {
 				case PurposeOfPrepareSave.Push:
+				case PurposeOfPrepareSave.Overwrite:
 					return new DummyAsyncTask(true, completed, userState);
 				case PurposeOfPrepareSave.Pull:
+				case PurposeOfPrepareSave.Merge:
 					// A pull reloads only when the list is not already synchronized.
 					if (this.list.SyncState == SyncState.Synchronized) {
 						return new DummyAsyncTask(true, completed, userState);

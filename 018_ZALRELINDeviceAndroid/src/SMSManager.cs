@@ -215,10 +215,13 @@ namespace ZALRELIN.Device.Android
             switch (purpose)
             {
                 case PurposeOfPrepareSave.ForGetCount:
+                case PurposeOfPrepareSave.Overwrite:
                     {
                         return new DummyAsyncTask(true, completed, userState);
                     }
                 case PurposeOfPrepareSave.ForBrowse:
+                case PurposeOfPrepareSave.Merge:
+                case PurposeOfPrepareSave.Write:
                     {
                         if (threads.SyncState != SyncState.Valid)
                         {
@@ -231,6 +234,8 @@ namespace ZALRELIN.Device.Android
                         }
                     }
                 case PurposeOfPrepareSave.ForClearAll:
+                case PurposeOfPrepareSave.Clear:
+                case PurposeOfPrepareSave.WriteWithClean:
                     {
                         IAsyncTask task = ClearAll(completed, userState);
                         return task;
@@ -247,7 +252,7 @@ namespace ZALRELIN.Device.Android
         public IAsyncTask CheckSave(PurposeOfPrepareSave purpose, SyncCompletedHandler completed, object userState)
         {
             AsyncTask task = null;
-            if (purpose == PurposeOfPrepareSave.ForBackup)
+            if (purpose == PurposeOfPrepareSave.ForBackup || purpose == PurposeOfPrepareSave.None || purpose == PurposeOfPrepareSave.TransferCleanSms)
             {
                 task = new CheckDefaultSmsTask(this, saveSmsAppName, 
                     CheckDefaultSmsTask.SmsAppChangeType.Restore, completed, userState);

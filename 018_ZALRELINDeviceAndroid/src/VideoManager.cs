@@ -11,7 +11,7 @@ namespace ZALRELIN.Device.Android
     /// Keeps video folders in sync with the phone's media store and rescans the folders after a
     /// transfer.
     /// </summary>
-    class VideoManager : IVideoManager
+    class VideoManager : IVideoManager, IMobilePrepareSaveSync
     {
         private AndroidDevice device;
         private VideoFolderList folderList;
@@ -235,9 +235,12 @@ namespace ZALRELIN.Device.Android
             switch (purpose)
             {
                 case PurposeOfPrepareSave.AddTransferBegin:
+                case PurposeOfPrepareSave.Overwrite:
                     transfering = true;
                     return new DummyAsyncTask(true, completed,userState);
                 case PurposeOfPrepareSave.EditTransferBegin:
+                case PurposeOfPrepareSave.Merge:
+                case PurposeOfPrepareSave.PurposeOfPrepareSave_Transfer:
                     transfering = true;
                     // An edit transfer reuses data that is already loaded, and loads only when the
                     // last sync did not succeed.
@@ -245,6 +248,8 @@ namespace ZALRELIN.Device.Android
                         return new DummyAsyncTask(true, completed, userState);
                     return Load(completed, userState);
                 case PurposeOfPrepareSave.FullTransferBegin:
+                case PurposeOfPrepareSave.Clear:
+                case PurposeOfPrepareSave.PurposeOfPrepareSave_Transfer | PurposeOfPrepareSave.PurposeOfPrepareSave_Clean:
                     transfering = true;
                     // A full transfer first removes every video on the device.
                     return ClearAll(completed, userState);

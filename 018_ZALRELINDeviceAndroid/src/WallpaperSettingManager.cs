@@ -93,14 +93,17 @@ namespace ZALRELIN.Device.Android
                 // Opening needs nothing; a partial save needs the list loaded; a full overwrite
                 // clears everything first.
                 case PurposeOfPrepareSave.Open:
+                case PurposeOfPrepareSave.Overwrite:
                     return new DummyAsyncTask(true, completed, userState);
                 case PurposeOfPrepareSave.PrepareSave:
+                case PurposeOfPrepareSave.Merge:
                     if (this.items.SyncState == SyncState.Ready)
                     {
                         return new DummyAsyncTask(true, completed, userState);
                     }
                     return this.items.Load(completed, userState);
                 case PurposeOfPrepareSave.FullyOverwrite:
+                case PurposeOfPrepareSave.Clear:
                     return this.ClearAll(true, completed, userState);
                 default:
                     throw new ArgumentOutOfRangeException("Purpose");

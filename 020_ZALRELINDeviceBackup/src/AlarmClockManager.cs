@@ -46,10 +46,12 @@ namespace ZALRELIN.Device.Backup
             switch (purpose)
             {
                 case PurposeOfPrepareSave.ScanAll:
+                case PurposeOfPrepareSave.Overwrite:
                     return new DummyAsyncTask(true, completed, userState);
                 // Adding needs the current list, because new ids continue from the highest loaded
                 // id. Loading is skipped once the list is synchronized.
                 case PurposeOfPrepareSave.Add:
+                case PurposeOfPrepareSave.Merge:
                     if (items.SyncState == SyncState.Synchronized)
                     {
                         return new DummyAsyncTask(true, completed, userState);
@@ -57,6 +59,7 @@ namespace ZALRELIN.Device.Backup
                     return items.Load(completed, userState);
                 // A full sync replaces everything, so the list is cleared instead of being loaded.
                 case PurposeOfPrepareSave.Sync:
+                case PurposeOfPrepareSave.Clear:
                     return ClearAll(completed, userState);
                 default:
                     throw new ArgumentOutOfRangeException("Purpose");

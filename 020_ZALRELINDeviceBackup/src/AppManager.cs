@@ -30,9 +30,12 @@ namespace ZALRELIN.Device.Backup
             switch (purpose)
             {
                 case PurposeOfPrepareSave.ScanAll:
+                case PurposeOfPrepareSave.Overwrite:
                     return new DummyAsyncTask(true, completed, userState);
                 // Adding only loads the list if it has not been synchronized yet.
                 case PurposeOfPrepareSave.Add:
+                case PurposeOfPrepareSave.Merge:
+                case PurposeOfPrepareSave.ReadContent:
                     if (appItemList.SyncState == SyncState.Synchronized)
                     {
                         return new DummyAsyncTask(true, completed, userState);
@@ -40,6 +43,7 @@ namespace ZALRELIN.Device.Backup
                     return appItemList.Load(completed, userState);
                 // A sync clears everything instead of loading.
                 case PurposeOfPrepareSave.Sync:
+                case PurposeOfPrepareSave.Clear:
                     return ClearAll(completed, userState);
                 default:
                     throw new ArgumentOutOfRangeException("Purpose");

@@ -45,11 +45,13 @@ namespace ZALRELIN.Device.Backup
             switch(purpose)
             {
                 case PurposeOfPrepareSave.Backup:
+                case PurposeOfPrepareSave.Overwrite:
                 {
                     return new DummyAsyncTask(true, completed, userState);
                 }
 
                 case PurposeOfPrepareSave.Restore:
+                case PurposeOfPrepareSave.Merge:
                 {
                     if (blockedList.SyncState == SyncState.Saved)
                         return new DummyAsyncTask(true, completed, userState);

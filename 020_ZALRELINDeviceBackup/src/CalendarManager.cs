@@ -110,8 +110,11 @@ namespace ZALRELIN.Device.Backup
             switch (purpose)
             {
                 case PurposeOfPrepareSave.Save:
+                case PurposeOfPrepareSave.Overwrite:
                     return new DummyAsyncTask(true, completed, userState);
                 case PurposeOfPrepareSave.Load:
+                case PurposeOfPrepareSave.Merge:
+                case PurposeOfPrepareSave.Restore:
                     {
                         // This checks the manager-level state, so a failed earlier load (Error) or
                         // a never-loaded manager (or one reset to Loading) triggers a fresh load.
@@ -125,6 +128,8 @@ namespace ZALRELIN.Device.Backup
                         }
                     }
                 case PurposeOfPrepareSave.Reset:
+                case PurposeOfPrepareSave.Clear:
+                case PurposeOfPrepareSave.Backup:
                     return ClearAll(completed, userState);
                 default:
                     throw new ArgumentOutOfRangeException("Purpose");

@@ -7,7 +7,7 @@ namespace ZALRELIN.Device.Backup
     /// Call history side of a backup: one list stored in its own property-list file. Live-call
     /// features are not available on this device.
     /// </summary>
-    class CalllogManager : ICallManager
+    class CalllogManager : ICallManager, IMobilePrepareSaveSync
     {
         private BackupDevice device;
         private CallItemList callList;
@@ -43,8 +43,11 @@ namespace ZALRELIN.Device.Backup
             switch (purpose)
             {
                 case PurposeOfPrepareSave.Save:
+                case PurposeOfPrepareSave.Overwrite:
                     return new DummyAsyncTask(true, completed, userState);
                 case PurposeOfPrepareSave.Load:
+                case PurposeOfPrepareSave.Merge:
+                case PurposeOfPrepareSave.Restore:
                     {
                         // Only this list's own state decides; anything other than Synced reloads
                         // from the file.
@@ -58,6 +61,8 @@ namespace ZALRELIN.Device.Backup
                         }
                     }
                 case PurposeOfPrepareSave.Reset:
+                case PurposeOfPrepareSave.Clear:
+                case PurposeOfPrepareSave.Backup:
                     return ClearAll(completed, userState);
                 default:
                     throw new ArgumentOutOfRangeException("Purpose");

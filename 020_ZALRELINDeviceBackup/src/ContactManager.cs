@@ -134,6 +134,8 @@ namespace ZALRELIN.Device.Backup
 
                 case PurposeOfPrepareSave.Sync:
                 case PurposeOfPrepareSave.Merge:
+                case PurposeOfPrepareSave.Normal:
+                case PurposeOfPrepareSave.Trial:
 
                     // Loads only when not yet synced; an already synced manager completes at once
                     // with success.
@@ -149,6 +151,7 @@ namespace ZALRELIN.Device.Backup
 
                 case PurposeOfPrepareSave.ClearBeforeSave:
                 case PurposeOfPrepareSave.Clear:
+                case PurposeOfPrepareSave.Restore:
 
                     return this.ClearAll(completed, userState);
                 default:

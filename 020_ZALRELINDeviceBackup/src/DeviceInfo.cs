@@ -13,7 +13,7 @@ namespace ZALRELIN.Device.Backup {
     /// Device details read from and saved to "DeviceInfo.list" in the archive, with a few fields
     /// falling back to the base info.
     /// </summary>
-    internal class DeviceInfo : DeviceInfoContent, IDeviceInfo, IMobileAssignable, IMobileWriteSync {
+    internal class DeviceInfo : DeviceInfoContent, IDeviceInfo, IMobileAssignable, IMobileWriteSync, IBackupDeviceInfo {
         private const string DeviceInfoListFileName = "DeviceInfo.list";
 
         private BackupDevice device;

@@ -76,9 +76,11 @@ namespace ZALRELIN.Device.Backup
             switch (purpose)
             {
                 case PurposeOfPrepareSave.Cursoring:
+                case PurposeOfPrepareSave.Overwrite:
                     return new DummyAsyncTask(true, completed, userState);
 
                 case PurposeOfPrepareSave.Saving:
+                case PurposeOfPrepareSave.Merge:
 
                     if (this.SyncState == SyncState.Loaded)
                     {
@@ -90,6 +92,7 @@ namespace ZALRELIN.Device.Backup
                     }
 
                 case PurposeOfPrepareSave.ReSaving:
+                case PurposeOfPrepareSave.Clear:
                     return ClearAll(completed, userState);
 
                 default:

@@ -81,8 +81,10 @@ namespace ZALRELIN.Device.Backup
             switch (purpose)
             {
                 case PurposeOfPrepareSave.Sync:
+                case PurposeOfPrepareSave.Overwrite:
                     return new DummyAsyncTask(true, completed, userState);
                 case PurposeOfPrepareSave.Load:
+                case PurposeOfPrepareSave.Merge:
                     // Loads only when no earlier load has succeeded; otherwise a finished task is
                     // returned at once.
                     if (this.SyncState == SyncState.Succeed)

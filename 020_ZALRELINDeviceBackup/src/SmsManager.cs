@@ -6,7 +6,7 @@ namespace ZALRELIN.Device.Backup
 	/// <summary>
 	/// Message manager for the backup; sending is not supported and the all-messages view is null.
 	/// </summary>
-	class SMSManager : ISmsManager
+	class SMSManager : ISmsManager, IMobilePrepareSaveSync
 	{
         private BackupDevice device;
         private const SmsCapacitabilities capacitities = 
@@ -48,8 +48,11 @@ namespace ZALRELIN.Device.Backup
             switch (purpose)
             {
                 case PurposeOfPrepareSave.Sync:
+                case PurposeOfPrepareSave.Overwrite:
                     return new DummyAsyncTask(true, completed, userState);
                 case PurposeOfPrepareSave.Load:
+                case PurposeOfPrepareSave.Merge:
+                case PurposeOfPrepareSave.Write:
                     // Loads threads only when they are not already loaded.
                     if (threads.SyncState == SyncState.Succeed)
                     {
@@ -61,6 +64,7 @@ namespace ZALRELIN.Device.Backup
                         return task;
                     }
                 case PurposeOfPrepareSave.Clear:
+                case PurposeOfPrepareSave.WriteWithClean:
                     return this.ClearAll(completed, userState);
                 default:
                     throw new ArgumentOutOfRangeException("Purpose");

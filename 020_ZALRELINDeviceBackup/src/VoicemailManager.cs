@@ -58,12 +58,15 @@ namespace ZALRELIN.Device.Backup
             switch (purpose)
             {
                 case PurposeOfPrepareSave.Add:
+                case PurposeOfPrepareSave.Overwrite:
                     return new DummyAsyncTask(true, completed, userState);
                 case PurposeOfPrepareSave.Update:
+                case PurposeOfPrepareSave.Merge:
                     if(voicemailList.SyncState == SyncState.Completed)
 						return new DummyAsyncTask(true, completed, userState);
 					return voicemailList.Load(completed, userState);
                 case PurposeOfPrepareSave.Delete:
+                case PurposeOfPrepareSave.Clear:
                     {
                         return this.ClearAll(completed, userState);
                     }

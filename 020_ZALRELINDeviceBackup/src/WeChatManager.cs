@@ -67,13 +67,16 @@ namespace ZALRELIN.Device.Backup
             switch (purpose)
             {
                 case PurposeOfPrepareSave.Copy:
+                case PurposeOfPrepareSave.Overwrite:
                     return new DummyAsyncTask(true, completed, userState);
                 case PurposeOfPrepareSave.Attach:
+                case PurposeOfPrepareSave.Merge:
                     if (this.SyncState == SyncState.Loaded)
                         return new DummyAsyncTask(true, completed, userState);
                     else
                         return Load(completed, userState);
                 case PurposeOfPrepareSave.Restore:
+                case PurposeOfPrepareSave.Clear:
                     return ClearAll(completed, userState);
             }
             // Any purpose not handled above is rejected.

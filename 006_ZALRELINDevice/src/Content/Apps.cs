@@ -38,7 +38,7 @@ namespace ZALRELIN.Device
 		IAsyncTask Put(IFileProvider source, AppInstallMedia installMedia, AppInstallOptions options, SyncCompletedHandler completed, object userState);
 	}
 
-	public interface IAppListManager : IMobileReadSync, IMobileResManager
+	public interface IAppListManager : IMobileReadSync, IMobileResManager, IMobilePrepareSaveSync
 	{
 		IAppListItemList AppList { get; }
 		IAppItemList Applications { get; }

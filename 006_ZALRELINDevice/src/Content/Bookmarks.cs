@@ -27,7 +27,7 @@ namespace ZALRELIN.Device
 		IBookmark Find(int id);
 	}
 
-	public interface IBrowserMarkManager : IMobileResManager
+	public interface IBrowserMarkManager : IMobileResManager, IMobilePrepareSaveSync
 	{
 		IBookmarkList Bookmarks { get; }
 		IAsyncTask ClearAll(SyncCompletedHandler completed, object userState);
@@ -49,7 +49,7 @@ namespace ZALRELIN.Device
 		IBrowserHistory Find(int id);
 	}
 
-	public interface IBrowserHistoryManager : IMobileResManager
+	public interface IBrowserHistoryManager : IMobileResManager, IMobilePrepareSaveSync
 	{
 		IBrowserHistoryList Histories { get; }
 		IStatItem StatItem { get; }

@@ -52,7 +52,7 @@ namespace ZALRELIN.Device
 		ICalendarEvent Find(int id);
 	}
 
-	public interface ICalendarManager : IMobileReadSync, IMobileResManager
+	public interface ICalendarManager : IMobileReadSync, IMobileResManager, IMobilePrepareSaveSync
 	{
 		ICalendarList Calendars { get; }
 		ICalendarEventList Events { get; }

@@ -45,7 +45,7 @@ namespace ZALRELIN.Device
 		IBlockedCallItem Find(int id);
 	}
 
-	public interface IBlockedListManager : IMobileResManager
+	public interface IBlockedListManager : IMobileResManager, IMobilePrepareSaveSync
 	{
 		IBlockedCallList BlockedList { get; }
 		IAsyncTask ClearAll(SyncCompletedHandler completed, object userState);

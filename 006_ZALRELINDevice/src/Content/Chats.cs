@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace ZALRELIN.Device
 {
-	public interface IWeChatManager : IMobileResManager
+	public interface IWeChatManager : IMobileResManager, IMobilePrepareSaveSync
 	{
 		IWeChatAccount Account { get; }
 		IAppDocumentDomainList AppFiles { get; }

@@ -55,6 +55,7 @@ namespace ZALRELIN.Device
 
 	public interface ISmsThreadList : IList<ISmsThread>
 	{
+		object SyncRoot { get; }
 		ISmsThread Add(int id);
 		ISmsThread Add(int id, string[] numbers, DateTime lastTime);
 		ISmsThread Find(string[] numbers);

@@ -41,7 +41,7 @@ namespace ZALRELIN.Device
 		INoteFolder Find(int id);
 	}
 
-	public interface INotesManager : IMobileReadSync, IMobileResManager
+	public interface INotesManager : IMobileReadSync, IMobileResManager, IMobilePrepareSaveSync
 	{
 		INoteFolderList Folders { get; }
 		IStatItem StatItem { get; }

@@ -39,7 +39,7 @@ namespace ZALRELIN.Device
 		IReminder Find(int id);
 	}
 
-	public interface IReminderManager : IMobileReadSync, IMobileResManager
+	public interface IReminderManager : IMobileReadSync, IMobileResManager, IMobilePrepareSaveSync
 	{
 		IReminderList Reminders { get; }
 		IAsyncTask ClearAll(SyncCompletedHandler callback, object userState);
@@ -65,7 +65,7 @@ namespace ZALRELIN.Device
 		IAlarmClock Find(int id);
 	}
 
-	public interface IAlarmClockManager : IMobileResManager
+	public interface IAlarmClockManager : IMobileResManager, IMobilePrepareSaveSync
 	{
 		IAlarmClockList Alarms { get; }
 		IAsyncTask ClearAll(SyncCompletedHandler callback, object userState);

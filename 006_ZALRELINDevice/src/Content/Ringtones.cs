@@ -37,7 +37,7 @@ namespace ZALRELIN.Device
 		IVoicemail Find(object id);
 	}
 
-	public interface IVoicemailManager : IMobileResManager
+	public interface IVoicemailManager : IMobileResManager, IMobilePrepareSaveSync
 	{
 		string[] SupportFileExtensions { get; }
 		IVoicemailList Voicemails { get; }

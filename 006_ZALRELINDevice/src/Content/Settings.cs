@@ -26,7 +26,7 @@ namespace ZALRELIN.Device
 		IWallpaper Add(string fileName, WallpaperType wallpaperType);
 	}
 
-	public interface IWallpaperSetting : IMobileResManager, IMobileSync
+	public interface IWallpaperSetting : IMobileResManager, IMobileSync, IMobilePrepareSaveSync
 	{
 		IWallpaperList Items { get; }
 	}

@@ -16,6 +16,15 @@ namespace ZALRELIN.Device
     }
 
     /// <summary>
+    /// The information of a device opened from a backup file: its OSPlatform is the backup's, and
+    /// OriginalOSPlatform is the platform of the phone the backup was made from.
+    /// </summary>
+    public interface IBackupDeviceInfo : IDeviceInfo
+    {
+        MobilePlatformID OriginalOSPlatform { get; }
+    }
+
+    /// <summary>
     /// A backup file on the computer, listed for restore; Device opens it as a device.
     /// </summary>
     public interface IBackupFileInfo : IMutableFileInfo

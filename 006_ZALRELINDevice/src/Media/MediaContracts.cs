@@ -197,6 +197,51 @@ namespace ZALRELIN.Device
 		double Longitude { get; }
 	}
 
+	/// <summary>
+	/// What an iPhone's photo library records about a photo.
+	/// </summary>
+	[Flags]
+	public enum IOSPhotoState
+	{
+		None = 0,
+		/// <summary>
+		/// Edited on the phone: the edited picture is a separate, converted file.
+		/// </summary>
+		Edited = 0x1,
+		/// <summary>
+		/// Kept as a HEIC image.
+		/// </summary>
+		HEIC = 0x4,
+	}
+
+	/// <summary>
+	/// The files an iPhone keeps for one photo.
+	/// </summary>
+	public enum IOSPhotoFileType
+	{
+		/// <summary>
+		/// The edited rendition.
+		/// </summary>
+		Converted,
+		/// <summary>
+		/// The HEIF/HEIC original.
+		/// </summary>
+		HEIF,
+	}
+
+	/// <summary>
+	/// A photo on an iPhone, with its library state and the files kept for it.
+	/// </summary>
+	public interface IIOSPhoto : IPhoto
+	{
+		IOSPhotoState PhotoState { get; }
+
+		/// <summary>
+		/// The file of that kind, or null when the photo has none.
+		/// </summary>
+		IFileProvider GetFile(IOSPhotoFileType fileType);
+	}
+
 	public interface IAudio : IPlayableMedia
 	{
 	}
@@ -340,6 +385,7 @@ namespace ZALRELIN.Device
 	public interface IPlaylists : IList<IPlaylist>, IMobileReadSync
 	{
 		MobileSyncMethods SupportSyncMethods { get; }
+		IPlaylist Add(string name);
 		IPlaylist Find(object id);
 	}
 

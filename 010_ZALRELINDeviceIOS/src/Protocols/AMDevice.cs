@@ -1064,7 +1064,7 @@ namespace ZALRELIN.Device.IOS.Protocols
 
             // When simpleModel is known, the passed icon is replaced by a path on the drivers
             // database host, named after the model with spaces removed.
-            if (!string.IsNullOrEmpty(simpleModel))
+            if (!string.IsNullOrEmpty(simpleModel) && !string.IsNullOrEmpty(BaseConfig.Instance.Drivers.DriversDBUrl))
             {
                 //自动获取设备图标
                 Uri uri = new Uri(BaseConfig.Instance.Drivers.DriversDBUrl);

@@ -35,18 +35,27 @@ namespace DORLAVIO.Ctrls
 	{
 		private bool autoHeight;
 		private bool wordWrap = true;
-		private string markup;
-
 		/// <summary>
-		/// The label's text; simple HTML markup in it (e.g. font colours) is shown as plain text.
+		/// The label's text; simple HTML markup in it (e.g. font colours) is shown as plain text,
+		/// and the part inside <a>...</a>, if any, becomes the link area. The text read back is
+		/// the plain text the label shows.
 		/// </summary>
 		public override string Text
 		{
-			get { return this.markup ?? base.Text; }
+			get { return base.Text; }
 			set
 			{
-				this.markup = HtmlText.HasMarkup(value) ? value : null;
-				base.Text = HtmlText.Strip(value);
+				string plain = HtmlText.Strip(value);
+				base.Text = plain;
+				int start = value == null ? -1 : value.IndexOf("<a", StringComparison.OrdinalIgnoreCase);
+				int end = start < 0 ? -1 : value.IndexOf("</a>", start, StringComparison.OrdinalIgnoreCase);
+				if (end > start)
+				{
+					int linkStart = HtmlText.Strip(value.Substring(0, start)).Length;
+					int open = value.IndexOf('>', start) + 1;
+					int linkLength = HtmlText.Strip(value.Substring(open, end - open)).Length;
+					this.LinkArea = new LinkArea(linkStart, linkLength);
+				}
 			}
 		}
 

@@ -134,15 +134,19 @@ namespace MonoMac.AppKit
 
 		/// <summary>
 		/// Runs the application: launch methods of the delegate, then the main run loop until
-		/// Terminate or Stop.
+		/// Terminate or Stop. Without a delegate set, the [Register]ed delegate class of the
+		/// program (or of the assembly that calls Main, when the program is hosted) is made, as
+		/// the main nib would.
 		/// </summary>
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
 		public static void Main(string[] args)
 		{
+			Assembly caller = Assembly.GetCallingAssembly();
 			if (sharedApplication == null)
 				Init();
 			NSApplication app = sharedApplication;
 			if (app.Delegate == null)
-				app.Delegate = CreateNibDelegate();
+				app.Delegate = CreateNibDelegate(Assembly.GetEntryAssembly()) ?? CreateNibDelegate(caller);
 			if (app.MainMenu == null)
 				app.MainMenu = app.CreateMainMenu();
 
@@ -356,9 +360,8 @@ namespace MonoMac.AppKit
 		/// <summary>
 		/// The delegate object the main nib creates: the program's registered NSApplicationDelegate.
 		/// </summary>
-		private static NSApplicationDelegate CreateNibDelegate()
+		private static NSApplicationDelegate CreateNibDelegate(Assembly program)
 		{
-			Assembly program = Assembly.GetEntryAssembly();
 			if (program == null)
 				return null;
 			foreach (Type type in program.GetTypes())

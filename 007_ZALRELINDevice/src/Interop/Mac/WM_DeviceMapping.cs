@@ -456,6 +456,9 @@ namespace ZALRELIN.Device.Interop.Mac
 			// A null argument keeps the previously registered callback.
 			if(notif != null)
 				notification = notif;
+			// IOKit is macOS's; elsewhere there is nothing to listen to.
+			if(!ZALRELIN.Common.OSUtils.IsMacOSX)
+				return false;
 			lock(syncObect)
 			{
 				if(!listening)

@@ -320,10 +320,10 @@ namespace ZALRELIN.Configuration
                 set { WriteValue("BlackBerryBackupPath", value); }
             }
 
-            public string SamsungBackupPath
+            public string[] SamsungBackupPath
             {
-                get { return ReadValue("SamsungBackupPath", string.Empty); }
-                set { WriteValue("SamsungBackupPath", value); }
+                get { return ReadList("SamsungBackupPath", new string[0]); }
+                set { WriteList("SamsungBackupPath", value); }
             }
 
             /// <summary>

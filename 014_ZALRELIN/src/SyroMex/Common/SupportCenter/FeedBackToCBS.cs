@@ -294,6 +294,8 @@ namespace Syromex.Common.SupportCenter
         {
             if (e.Error != null || webClient.IsBusy)
             {
+                if (e.Error != null && sendEmailComplete != null)
+                    sendEmailComplete(false);
                 return;
             }
             OnDone(e.Result);

@@ -103,7 +103,7 @@ namespace ZALRELIN.UI.Connection
                 loader.UnHandleEvent();
             }
 
-            var loadTask = MobileTransferLoadManager.LoadContent(this.transferTask, loadKind, loadContentMode, OnLoadStat);
+            var loadTask = MobileTransferLoadManager.LoadContent(this.transferTask, loadKind, loadContentMode, OnLoadStat, null);
 
             loader = new Loader(this, loadTask);
 

@@ -11,7 +11,7 @@ using ZALRELIN.Device;
 using System.Reflection;
 using ZALRELIN.Device.Management;
 using ZALRELIN.UI.Properties;
-using ZALRELIN.Addins.AddinClient;
+using static ZALRELIN.Addins.AddinClient;
 
 namespace ZALRELIN.UI.Connection
 {
@@ -866,7 +866,7 @@ namespace ZALRELIN.UI.Connection
             imgLoading.Hide();
             if (e.Status == TaskCompletedStatus.Success)
             {
-                string iconLocation = e.SyncResult as string;
+                string iconLocation = e.SyncObject as string;
                 if (!String.IsNullOrEmpty(iconLocation))
                 {
                     // Removing before adding keeps exactly one handler, however many icons are

@@ -24,6 +24,7 @@ using Syromex.CBS;
 using Syromex.Common.Register;
 using Syromex.AppFramework.Foundation;
 using Syromex.AppFramework.Services;
+using FileUtils = ZALRELIN.Common.FileUtils;
 
 namespace ZALRELIN.UI.Connection {
     internal class PhoneTransferMainControl : GUserControl, IEntryPage {

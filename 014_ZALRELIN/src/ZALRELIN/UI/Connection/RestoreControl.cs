@@ -265,7 +265,7 @@ namespace ZALRELIN.UI.Connection
 
             if (File.Exists(mobileGoINI))
             {
-                ZalrelinConfig mobileGoConfig = new ZalrelinConfig( mobileGoINI, (MobilePlatformID)(MobilePlatformID.Android | MobilePlatformID.WindowsPhone | MobilePlatformID.IphoneFamily), "MobileGo", "MobileGo");
+                ZalrelinConfig mobileGoConfig = new ZalrelinConfig( mobileGoINI, (int)(MobilePlatformID.Android | MobilePlatformID.WindowsPhone | MobilePlatformID.IphoneFamily), "MobileGo", "MobileGo");
 
                 // Each configured directory may end in a suffix such as "(0)". Strip it so the
                 // base folder is stored: "Backup(1)" becomes "Backup" under the same parent. A '('
@@ -647,7 +647,7 @@ namespace ZALRELIN.UI.Connection
                         {
                             // Waits for the disconnect to finish so the backup is no longer in use
                             // when its files are deleted.
-                            device.Connection.DisConnect()?.WaitDone();
+                            device.Connection.DisConnect(null, null)?.WaitDone();
                         }
 
                         info.Delete();

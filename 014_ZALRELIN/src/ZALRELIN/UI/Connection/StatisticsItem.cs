@@ -377,7 +377,7 @@ namespace ZALRELIN.UI.Connection
 
         public enum StatLoadState
         {
-            None, Loading, Loaded, Cancelled, Failure
+            None, Loading, Loaded, Cancelled, Failure, Unloaded = None
         }
 
         private System.ComponentModel.IContainer components = null;

@@ -6,6 +6,7 @@ using ZALRELIN.Device;
 using ZALRELIN.UI.MessageBoxes;
 using DORLAVIO.Ctrls;
 using DORLAVIO.Localization;
+using Syromex.DraveBex.Common.MsgBox;
 
 namespace ZALRELIN.UI.Connection {
   /// <summary>

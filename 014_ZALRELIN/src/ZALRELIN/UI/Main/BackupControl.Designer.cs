@@ -2,6 +2,7 @@ namespace ZALRELIN.UI.Main
 {
     using System.ComponentModel;
     using System.Windows.Forms;
+    using ZALRELIN.UI.Connection;
 
     [ToolboxItem(false)]
     internal class BackupControl : BaseConnectControl

@@ -29,7 +29,6 @@ using ZALRELIN.Device.Transfer;
 using ZALRELIN.Device.Backup;
 using ZALRELIN.UI.Main;
 using ZALRELIN.UI.MessageBoxes;
-using ZALRELIN.UI.DeviceManager;
 
 using ME = SyroMex.DraveBexBackpMac.DraveBexConKit;
 
@@ -155,7 +154,7 @@ namespace ZALRELIN.UI.Main
             return false;
         }
 
-        public static bool GetDeviceLimit(string deviceID, ref Syromex.AppFramework.Foundation.WAFLicenseInfo wafLicenseInfo)
+        public static bool GetDeviceLimit(string deviceID, out Syromex.AppFramework.Foundation.WAFLicenseInfo wafLicenseInfo)
         {
             bool result = true;
             string purchageId = PurchaseId;
@@ -678,7 +677,7 @@ namespace ZALRELIN.UI.Main
             DeviceManager.CloseAllDevice(false);
             // Closes device connections and waits until the transfer cache files are cleared
             // before the process ends.
-            MobileDeviceTransferTask.ClearTransferCacheFiles(ExpectTaskState.Done, 0).WaitDone();
+            MobileDeviceTransferTask.ClearTransferCacheFiles(ExpectTaskState.Done, 0, null, null).WaitDone();
         }
 
         static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)

@@ -498,7 +498,7 @@ namespace ZALRELIN.UI.Main
             // navigateButton1
             // 
             this.navigateButton1.BackgroundSkin = "";
-            this.navigateButton1.BackupType = DORLAVIO.Utilities.BackupFileType.SyroMex;
+            this.navigateButton1.BackupType = BackupFileType.SyroMex;
             this.navigateButton1.GlyphSkin = "BtnSyroMexRestore";
             this.navigateButton1.Location = new System.Drawing.Point(30, 16);
             this.navigateButton1.Margin = new System.Windows.Forms.Padding(0, 0, 31, 18);
@@ -513,7 +513,7 @@ namespace ZALRELIN.UI.Main
             // navigateButton2
             // 
             this.navigateButton2.BackgroundSkin = "";
-            this.navigateButton2.BackupType = DORLAVIO.Utilities.BackupFileType.iCloud;
+            this.navigateButton2.BackupType = BackupFileType.iCloud;
             this.navigateButton2.GlyphSkin = "BtniCloudRestore";
             this.navigateButton2.Location = new System.Drawing.Point(151, 16);
             this.navigateButton2.Margin = new System.Windows.Forms.Padding(0, 0, 31, 18);
@@ -528,7 +528,7 @@ namespace ZALRELIN.UI.Main
             // navigateButton3
             // 
             this.navigateButton3.BackgroundSkin = "";
-            this.navigateButton3.BackupType = DORLAVIO.Utilities.BackupFileType.iTunesBackup;
+            this.navigateButton3.BackupType = BackupFileType.iTunesBackup;
             this.navigateButton3.GlyphSkin = "BtniTunesBackupRestore";
             this.navigateButton3.Location = new System.Drawing.Point(272, 16);
             this.navigateButton3.Margin = new System.Windows.Forms.Padding(0, 0, 31, 18);
@@ -543,7 +543,7 @@ namespace ZALRELIN.UI.Main
             // navigateButton5
             // 
             this.navigateButton5.BackgroundSkin = "";
-            this.navigateButton5.BackupType = DORLAVIO.Utilities.BackupFileType.Kies;
+            this.navigateButton5.BackupType = BackupFileType.Kies;
             this.navigateButton5.GlyphSkin = "BtnKiesRestore";
             this.navigateButton5.Location = new System.Drawing.Point(30, 106);
             this.navigateButton5.Margin = new System.Windows.Forms.Padding(0, 0, 31, 18);
@@ -558,7 +558,7 @@ namespace ZALRELIN.UI.Main
             // navigateButton6
             // 
             this.navigateButton6.BackgroundSkin = "";
-            this.navigateButton6.BackupType = DORLAVIO.Utilities.BackupFileType.BlackBerry;
+            this.navigateButton6.BackupType = BackupFileType.BlackBerry;
             this.navigateButton6.GlyphSkin = "BtnBlackBerryRestore";
             this.navigateButton6.Location = new System.Drawing.Point(151, 106);
             this.navigateButton6.Margin = new System.Windows.Forms.Padding(0, 0, 31, 18);
@@ -573,7 +573,7 @@ namespace ZALRELIN.UI.Main
             // navigateButton7
             // 
             this.navigateButton7.BackgroundSkin = "";
-            this.navigateButton7.BackupType = DORLAVIO.Utilities.BackupFileType.WindowPhone;
+            this.navigateButton7.BackupType = BackupFileType.WindowPhone;
             this.navigateButton7.GlyphSkin = "BtnWindowPhoneRestore";
             this.navigateButton7.Location = new System.Drawing.Point(272, 106);
             this.navigateButton7.Margin = new System.Windows.Forms.Padding(0, 0, 31, 18);

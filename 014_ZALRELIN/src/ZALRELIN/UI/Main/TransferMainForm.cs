@@ -19,6 +19,7 @@ using ZALRELIN.UI.Connection;
 using DORLAVIO.Ctrls;
 using DORLAVIO.Localization;
 using SyroMex.DraveBexBackpMac;
+using FileUtils = ZALRELIN.Common.FileUtils;
 namespace ZALRELIN.UI.Main;
 
 internal class TransferMainForm : GHostForm
@@ -476,7 +477,7 @@ internal class TransferMainForm : GHostForm
 		}
 		else if (OSUtils.IsMacOSX)
 		{
-			DraveBexConKit.BuyClickedFuctionID(Program.PurchaseId);
+			DraveBexConKit.BuyClickedFuctionID(Program.PurchaseId, 0);
 		}
 		else
 		{

@@ -4,6 +4,7 @@ namespace ZALRELIN.UI.MessageBoxes
     using System.Collections.Generic;
     using System.Windows.Forms;
     using DORLAVIO.Localization;
+    using Syromex.DraveBex.Common.MsgBox;
 
     /// <summary>
     /// Routes every overload into one Show that can fall back to the active form for its owner, and

@@ -6,13 +6,6 @@ using Syromex.CBS;
 
 namespace ZALRELIN.UI.Transfer
 {
-    internal enum RecommendType
-    {
-        Android,
-        iOS,
-        MGEF
-    }
-
     /// <summary>
     /// 推荐购买窗体
     /// </summary>

@@ -6,6 +6,7 @@ using ZALRELIN.UI.MessageBoxes;
 using ZALRELIN.UI.GA;
 using ZALRELIN.UI.Widget.UIItems;
 using DORLAVIO.Localization;
+using DeviceAppAttributes = ZALRELIN.Device.AppAttributes;
 
 namespace ZALRELIN.UI.Transfer
 {

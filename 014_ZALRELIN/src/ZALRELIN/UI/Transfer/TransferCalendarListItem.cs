@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using ZALRELIN.Device;
 using ZALRELIN.Device.Transfer;
 using ZALRELIN.UI.GA;
 using ZALRELIN.UI.Widget.UIItems;

@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Text;
 using System.Windows.Forms;
 using System.Drawing;
+using IMediaItemTransferTask = ZALRELIN.Device.Transfer.IFileMediaItemTransferTask;
 using ZALRELIN;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Transfer;
@@ -104,7 +105,6 @@ namespace ZALRELIN.UI.Transfer
             {
                 case TaskCompletedStatus.Failed:
                 // Aborted is shown the same as Failed. Other statuses leave Step as it is.
-                case TaskCompletedStatus.Aborted:
                     Step = DetialStepStates.Failed;
                     break;
                 case TaskCompletedStatus.Finish:

@@ -149,15 +149,15 @@ namespace ZALRELIN.UI.Transfer
             // decided by the child tasks added below, which depend on contentTypes.
             transferTask = new MobileDeviceTransferTask(sourceDevice, destDevice, TransferContentType.All
                                                             , options
-                                                            | TransferOptions.SkipOption);
+                                                            | TransferOptions.SkipOption, null, null);
             transferTask.ProgressChanged += new ProgressChangedEventHandler(OnTransferProgress);
             transferTask.StepChanged += new IAsyncTaskStepEventHandler(OnTransferStepChanged);
             transferTask.Completed += new SyncCompletedHandler(OnTransferCompleted);
 
             if ((contentTypes & TransferContentType.Contacts) == TransferContentType.Contacts)
             {
-                task = new ContactsTransferTask(sourceDevice, destDevice, options);
-                transferTask.Add(task);
+                task = new ContactsTransferTask(sourceDevice, destDevice, options, null, null);
+                transferTask.Tasks.Add(task);
 
                 // int.MaxValue means no limit on the number of contacts reported as succeeded; the
                 // limit of 5 applies only in the restricted mode.
@@ -173,8 +173,8 @@ namespace ZALRELIN.UI.Transfer
             {
                 if ((contentTypes & TransferContentType.BlockedList) == TransferContentType.BlockedList)
                 {
-                    task = new BlockedListTransferTask(sourceDevice, destDevice, options);
-                    transferTask.Add(task);
+                    task = new BlockedListTransferTask(sourceDevice, destDevice, options, null, null);
+                    transferTask.Tasks.Add(task);
 
                     TransferBlockedListItem item = new TransferBlockedListItem(task);
                     transferList.Nodes.Add(item);
@@ -182,8 +182,8 @@ namespace ZALRELIN.UI.Transfer
 
                 if ((contentTypes & TransferContentType.Messages) == TransferContentType.Messages)
                 {
-                    task = new MessagesTransferTask(sourceDevice, destDevice, options);
-                    transferTask.Add(task);
+                    task = new MessagesTransferTask(sourceDevice, destDevice, options, null, null);
+                    transferTask.Tasks.Add(task);
 
                     TransferSmsListItem item = new TransferSmsListItem(task);
                     transferList.Nodes.Add(item);
@@ -191,8 +191,8 @@ namespace ZALRELIN.UI.Transfer
 
                 if ((contentTypes & TransferContentType.CallLogs) == TransferContentType.CallLogs)
                 {
-                    task = new CalllogsTransferTask(sourceDevice, destDevice, options);
-                    transferTask.Add(task);
+                    task = new CalllogsTransferTask(sourceDevice, destDevice, options, null, null);
+                    transferTask.Tasks.Add(task);
 
                     TransferCallLogListItem item = new TransferCallLogListItem(task);
                     transferList.Nodes.Add(item);
@@ -200,8 +200,8 @@ namespace ZALRELIN.UI.Transfer
 
                 if ((contentTypes & TransferContentType.Calendars) == TransferContentType.Calendars)
                 {
-                    task = new CalendarsTransferTask(sourceDevice, destDevice, options);
-                    transferTask.Add(task);
+                    task = new CalendarsTransferTask(sourceDevice, destDevice, options, null, null);
+                    transferTask.Tasks.Add(task);
 
                     TransferCalendarListItem item = new TransferCalendarListItem(task);
                     transferList.Nodes.Add(item);
@@ -209,7 +209,7 @@ namespace ZALRELIN.UI.Transfer
 
                 if ((contentTypes & TransferContentType.Reminders) == TransferContentType.Reminders)
                 {
-                    task = new RemindersTransferTask(sourceDevice, destDevice, options);
+                    task = new RemindersTransferTask(sourceDevice, destDevice, options, null, null);
                     // Some categories are added through Tasks.Add and others through Add; the two
                     // may behave differently on the container, so keep the call each category
                     // already uses.
@@ -221,7 +221,7 @@ namespace ZALRELIN.UI.Transfer
 
                 if ((contentTypes & TransferContentType.Bookmarks) == TransferContentType.Bookmarks)
                 {
-                    task = new BookmarkTransferTask(sourceDevice, destDevice, options);
+                    task = new BookmarkTransferTask(sourceDevice, destDevice, options, null, null);
                     transferTask.Tasks.Add(task);
 
                     TransferBookmarkListItem item = new TransferBookmarkListItem(task);
@@ -230,7 +230,7 @@ namespace ZALRELIN.UI.Transfer
 
                 if ((contentTypes & TransferContentType.Histories) == TransferContentType.Histories)
                 {
-                    task = new BrowserHistoryTransferTask(sourceDevice, destDevice, options);
+                    task = new BrowserHistoryTransferTask(sourceDevice, destDevice, options, null, null);
                     transferTask.Tasks.Add(task);
 
                     TransferHistoryListItem item = new TransferHistoryListItem(task);
@@ -239,7 +239,7 @@ namespace ZALRELIN.UI.Transfer
 
                 if ((contentTypes & TransferContentType.Notes) == TransferContentType.Notes)
                 {
-                    task = new NotesTransferTask(sourceDevice, destDevice, options);
+                    task = new NotesTransferTask(sourceDevice, destDevice, options, null, null);
                     transferTask.Tasks.Add(task);
 
                     TransferNotesListItem item = new TransferNotesListItem(task);
@@ -248,7 +248,7 @@ namespace ZALRELIN.UI.Transfer
 
                 if ((contentTypes & TransferContentType.AlarmClock) == TransferContentType.AlarmClock)
                 {
-                    task = new AlarmClockTransferTask(sourceDevice, destDevice, options);
+                    task = new AlarmClockTransferTask(sourceDevice, destDevice, options, null, null);
                     transferTask.Tasks.Add(task);
 
                     TransferAlarmClockListItem item = new TransferAlarmClockListItem(task);
@@ -257,7 +257,7 @@ namespace ZALRELIN.UI.Transfer
 
                 if ((contentTypes & TransferContentType.Wallpaper) == TransferContentType.Wallpaper)
                 {
-                    task = new WallpaperSettingTransfer(sourceDevice, destDevice, options);
+                    task = new WallpaperSettingTransfer(sourceDevice, destDevice, options, null, null);
                     transferTask.Tasks.Add(task);
 
                     TransferWallpaperListItem item = new TransferWallpaperListItem(task);
@@ -266,7 +266,7 @@ namespace ZALRELIN.UI.Transfer
 
                 if ((contentTypes & TransferContentType.Ringtones) == TransferContentType.Ringtones)
                 {
-                    task = new RingtonesTransferTask(sourceDevice, destDevice, options);
+                    task = new RingtonesTransferTask(sourceDevice, destDevice, options, null, null);
                     transferTask.Tasks.Add(task);
 
                     TransferRingtoneListItem item = new TransferRingtoneListItem(task);
@@ -275,14 +275,14 @@ namespace ZALRELIN.UI.Transfer
                     // The sound-setting task runs with the ringtones but has no list item of its
                     // own, so its result appears in the totals and in the failed check, not as a
                     // separate row.
-                    task = new SoundSettingTransferTask(sourceDevice, destDevice, options);
+                    task = new SoundSettingTransferTask(sourceDevice, destDevice, options, null, null);
                     transferTask.Tasks.Add(task);
                 }
 
                 if ((contentTypes & TransferContentType.VoiceMemos) == TransferContentType.VoiceMemos)
                 {
-                    task = new RecordingsTransferTask(sourceDevice, destDevice, options);
-                    transferTask.Add(task);
+                    task = new RecordingsTransferTask(sourceDevice, destDevice, options, null, null);
+                    transferTask.Tasks.Add(task);
 
                     TransferRecordingListItem item = new TransferRecordingListItem(task);
                     transferList.Nodes.Add(item);
@@ -290,8 +290,8 @@ namespace ZALRELIN.UI.Transfer
 
                 if ((contentTypes & TransferContentType.Voicemail) == TransferContentType.Voicemail)
                 {
-                    task = new VoicemailTransferTask(sourceDevice, destDevice, options);
-                    transferTask.Add(task);
+                    task = new VoicemailTransferTask(sourceDevice, destDevice, options, null, null);
+                    transferTask.Tasks.Add(task);
 
                     TransferVoicemailListItem item = new TransferVoicemailListItem(task);
                     transferList.Nodes.Add(item);
@@ -299,8 +299,8 @@ namespace ZALRELIN.UI.Transfer
 
                 if ((contentTypes & TransferContentType.Audio) == TransferContentType.Audio)
                 {
-                    task = new MusicTransferTask(sourceDevice, destDevice, options);
-                    transferTask.Add(task);
+                    task = new MusicTransferTask(sourceDevice, destDevice, options, null, null);
+                    transferTask.Tasks.Add(task);
 
                     TransferAudioListItem item = new TransferAudioListItem(task);
                     transferList.Nodes.Add(item);
@@ -308,8 +308,8 @@ namespace ZALRELIN.UI.Transfer
 
                 if ((contentTypes & TransferContentType.Videos) == TransferContentType.Videos)
                 {
-                    task = new VideosTransferTask(sourceDevice, destDevice, options);
-                    transferTask.Add(task);
+                    task = new VideosTransferTask(sourceDevice, destDevice, options, null, null);
+                    transferTask.Tasks.Add(task);
 
                     TransferVideoListItem item = new TransferVideoListItem(task);
                     transferList.Nodes.Add(item);
@@ -320,11 +320,11 @@ namespace ZALRELIN.UI.Transfer
                 if ((contentTypes & (TransferContentType.Camera | TransferContentType.Photos))
                     == (TransferContentType.Camera | TransferContentType.Photos))
                 {
-                    task = new PhotosTransferTask(sourceDevice, destDevice, options);
+                    task = new PhotosTransferTask(sourceDevice, destDevice, options, null, null);
                     // Photos are never loaded as a package; the other load methods are still
                     // allowed.
                     task.DisableLoadWays = MobileResLoadWays.Package;
-                    transferTask.Add(task);
+                    transferTask.Tasks.Add(task);
 
                     TransferPhotoListItem item = new TransferPhotoListItem(task);
                     transferList.Nodes.Add(item);
@@ -332,8 +332,8 @@ namespace ZALRELIN.UI.Transfer
 
                 if ((contentTypes & TransferContentType.Apps) == TransferContentType.Apps)
                 {
-                    task = new AppsTransferTask(sourceDevice, destDevice, options);
-                    transferTask.Add(task);
+                    task = new AppsTransferTask(sourceDevice, destDevice, options, null, null);
+                    transferTask.Tasks.Add(task);
 
                     TransferAppListItem item = new TransferAppListItem(task);
                     transferList.Nodes.Add(item);
@@ -571,7 +571,6 @@ namespace ZALRELIN.UI.Transfer
                     label = "Suceess";
                     break;
                 case TaskCompletedStatus.Faulted:
-                case TaskCompletedStatus.Error:
                 default:
                     label = "Failed";
                     // A failure with at least one succeeded item is reported as "Part"; Faulted,

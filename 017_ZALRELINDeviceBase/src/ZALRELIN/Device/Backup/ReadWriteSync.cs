@@ -84,10 +84,15 @@ namespace ZALRELIN.Device.Backup
 		{
 			switch( purpose ) {
 				case PurposeOfPrepareSave.AutoDetect:
+				case PurposeOfPrepareSave.Overwrite:
 					// No preparation is done, and the task reports success at once.
 					return new DummyAsyncTask( true, completed, userState );
 
 				case PurposeOfPrepareSave.Pull:
+				case PurposeOfPrepareSave.Merge:
+				case PurposeOfPrepareSave.AddNew:
+				case PurposeOfPrepareSave.PrepareSave:
+				case PurposeOfPrepareSave.PurposeOfPrepareSave_Transfer:
 					// Loads only when the data is not already Completed, so a save after a load
 					// does not fetch again.
 					if( SyncState == SyncState.Completed ) {
@@ -97,6 +102,9 @@ namespace ZALRELIN.Device.Backup
 					}
 
 				case PurposeOfPrepareSave.Clear:
+				case PurposeOfPrepareSave.AddNewAfterDel:
+				case PurposeOfPrepareSave.CleanBeforeRestore:
+				case PurposeOfPrepareSave.PurposeOfPrepareSave_Transfer | PurposeOfPrepareSave.PurposeOfPrepareSave_Clean:
 					return ClearAll( completed, userState );
 
 				default:

@@ -10,7 +10,7 @@ namespace Syromex.DraveBex.Common.MsgBox
     /// Base skinned dialog. Subclasses pick the visible buttons, their results and labels in
     /// InitMessageStyle, which OnLoad runs after the box is sized to the message.
     /// </summary>
-    public class MessageForm : GHostForm
+    public partial class MessageForm : GHostForm
     {
         protected MessageBoxIcon icon;
         protected MessageBoxDefaultButton defaultButton;
