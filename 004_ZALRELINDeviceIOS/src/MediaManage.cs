@@ -110,6 +110,7 @@ namespace ZALRELIN.Device.IOS
 				case MediaCategoryType.Music:
 					return IOSMusicManager.supportFileExtensions;
 				case MediaCategoryType.Movie:
+				case MediaCategoryType.Video:
 					return IOSMovieManager.supportFileExtensions;
 				case MediaCategoryType.TVShow:
 				case MediaCategoryType.MusicVideo:
@@ -139,6 +140,7 @@ namespace ZALRELIN.Device.IOS
 					type = MediaType.Audio;
 					break;
 				case MediaCategoryType.Movie:
+				case MediaCategoryType.Video:
 				case MediaCategoryType.TVShow:
 				case MediaCategoryType.MusicVideo:
 				case MediaCategoryType.HomeVideos:

@@ -124,7 +124,7 @@ namespace ZALRELIN.Device.Transfer
 
             IAlarmClockManager destMedias = destDevice.AlarmManager;
 
-            bool supportSave = (destMedias.Alarms.SupportSyncMethods & MobileSyncMethods.Save) == MobileSyncMethods.Save;
+            bool supportSave = (destMedias.Alarms.SupportSyncMethods & MobileSyncMethods.SaveItem) == MobileSyncMethods.SaveItem;
 
             this.Step = ContentTransferStep.Start;
 
@@ -222,7 +222,7 @@ namespace ZALRELIN.Device.Transfer
                 // Devices that only support batch saving get one list save after the loop; the
                 // mask test is true only when BatchSave is set and Save is not.
                 if (!IsCancelled && !this.inTransaction
-                    && (destMedias.Alarms.SupportSyncMethods & (MobileSyncMethods.BatchSave | MobileSyncMethods.Save)) == MobileSyncMethods.BatchSave)
+                    && (destMedias.Alarms.SupportSyncMethods & (MobileSyncMethods.BatchSave | MobileSyncMethods.SaveItem)) == MobileSyncMethods.BatchSave)
                 {
                     curTask = ((IMobileListSync)destMedias.Alarms).Save(null, new SyncItemCompletedHandler(this.OnSaveItemCompleted), null);
                     if (curTask != null)

@@ -70,7 +70,7 @@ namespace ZALRELIN.Device.Transfer
                 MobileSyncMethods syncMethods = appDocumentManager.Apps.SupportSyncMethods;
                 // Batch save only when not in a transaction, the task is not cancelled, and the
                 // device supports BatchSave but not Save.
-                if (!task.IsCancelled && !inTransaction && (syncMethods & (MobileSyncMethods.BatchSave | MobileSyncMethods.Save)) == MobileSyncMethods.BatchSave)
+                if (!task.IsCancelled && !inTransaction && (syncMethods & (MobileSyncMethods.BatchSave | MobileSyncMethods.SaveItem)) == MobileSyncMethods.BatchSave)
                 {
                     IAsyncTask batchSave = IMobileSyncHelper.Save(appDocumentManager.Apps);
                     if (batchSave != null)

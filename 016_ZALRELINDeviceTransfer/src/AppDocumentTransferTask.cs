@@ -158,7 +158,7 @@ namespace ZALRELIN.Device.Transfer
                 }
 
                 if (!this.IsCancelled && !this.inTransaction
-                    && (methods & (MobileSyncMethods.BatchSave | MobileSyncMethods.Save)) == MobileSyncMethods.BatchSave
+                    && (methods & (MobileSyncMethods.BatchSave | MobileSyncMethods.SaveItem)) == MobileSyncMethods.BatchSave
                     && CanBatchSave(destSync))
                 {
                     this.curTask = IMobileSyncHelper.Save(destApps);

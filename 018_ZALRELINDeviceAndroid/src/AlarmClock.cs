@@ -255,7 +255,7 @@ namespace ZALRELIN.Device.Android
 
 		public MobileSyncMethods SupportSyncMethods
 		{
-			get { return MobileSyncMethods.Synchronous | MobileSyncMethods.Asynchronous; }
+			get { return MobileSyncMethods.Synchronous | MobileSyncMethods.Asynchronous | MobileSyncMethods.Save; }
 		}
 
 		public SyncState SyncState
@@ -265,7 +265,7 @@ namespace ZALRELIN.Device.Android
 		}
 		public MobileSyncSupports SyncSupports
 		{
-			get { return MobileSyncSupports.Write; }
+			get { return MobileSyncSupports.Write | MobileSyncSupports.Read; }
 		}
 		#endregion
     }

@@ -866,7 +866,7 @@ namespace ZALRELIN.Device.Android
 
         public MobileSyncSupports SyncSupports
         {
-            get { return MobileSyncSupports.Music | MobileSyncSupports.Playlist; }
+            get { return MobileSyncSupports.Music | MobileSyncSupports.Playlist | MobileSyncSupports.ReadWrite; }
         }
 
         #region IMusicManager Members

@@ -236,7 +236,7 @@ namespace ZALRELIN.Device.Android
 
 		public MobileSyncMethods SupportSyncMethods
 		{
-			get { return MobileSyncMethods.Synchronous | MobileSyncMethods.Asynchronous; }
+			get { return MobileSyncMethods.Synchronous | MobileSyncMethods.Asynchronous | MobileSyncMethods.Save; }
 		}
 
 		public SyncState SyncState

@@ -501,7 +501,7 @@ namespace ZALRELIN.Device.Android
             get
             {
                 return MobileSyncSupports.Append |
-                    MobileSyncSupports.Modify;
+                    MobileSyncSupports.Modify | MobileSyncSupports.Read;
             }
         }
         static string[] supportFileExtensions =

@@ -186,7 +186,7 @@ namespace ZALRELIN.Device.Android
         {
             get
             {
-                return MobileSyncMethods.FullSync;
+                return MobileSyncMethods.FullSync | MobileSyncMethods.Save;
             }
         }
 
@@ -210,7 +210,7 @@ namespace ZALRELIN.Device.Android
 
         public MobileSyncSupports SyncSupports
         {
-            get { return MobileSyncSupports.Put; }
+            get { return MobileSyncSupports.Put | MobileSyncSupports.Read; }
         }
     }
 }

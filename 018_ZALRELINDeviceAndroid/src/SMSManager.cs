@@ -223,7 +223,7 @@ namespace ZALRELIN.Device.Android
                 case PurposeOfPrepareSave.Merge:
                 case PurposeOfPrepareSave.Write:
                     {
-                        if (threads.SyncState != SyncState.Valid)
+                        if (threads.SyncState != SyncState.Valid && threads.SyncState != SyncState.Synced)
                         {
                             IAsyncTask task = threads.Load(completed, userState);
                             return task;
@@ -386,12 +386,12 @@ namespace ZALRELIN.Device.Android
         {
             get
             {
-                 if (sendingThread.Items.SyncState == SyncState.Valid)
+                 if (sendingThread.Items.SyncState == SyncState.Synced)
                 {
                     return sendingThread.Items.Count;
                 }
 
-                if (threads.StatState == SyncState.Valid)
+                if (threads.StatState == SyncState.Loaded)
                 {
                     return threads.StatItem.Count;
                 }

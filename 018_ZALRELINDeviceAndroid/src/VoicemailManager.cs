@@ -43,7 +43,7 @@ namespace ZALRELIN.Device.Android
 		public IAsyncTask ClearAll(bool needLoad, SyncCompletedHandler completed, object userState)
 		{
 			MultiAsyncTask task = new MultiAsyncTask(completed, userState);
-            if (needLoad && this.voicemailList.SyncState != SyncState.Ready)
+            if (needLoad && this.voicemailList.SyncState != SyncState.Ready && this.voicemailList.SyncState != SyncState.Completed)
             {
                 task.Add(this.voicemailList.GetLoadTask(null, null));
             }
@@ -92,7 +92,7 @@ namespace ZALRELIN.Device.Android
 					return new DummyAsyncTask(true, completed, userState);
 				case PurposeOfPrepareSave.PrepareSave:
 				case PurposeOfPrepareSave.Merge:
-                    if (this.voicemailList.SyncState == SyncState.Ready)
+                    if (this.voicemailList.SyncState == SyncState.Ready || this.voicemailList.SyncState == SyncState.Completed)
                     {
                         return new DummyAsyncTask(true, completed, userState);
                     }

@@ -124,7 +124,7 @@ namespace ZALRELIN.Device.Android
 		{
 			get
 			{
-				return MobileSyncMethods.FullCopy;
+				return MobileSyncMethods.FullCopy | MobileSyncMethods.Save;
 			}
 		}
 

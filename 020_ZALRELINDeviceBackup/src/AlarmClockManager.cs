@@ -52,7 +52,7 @@ namespace ZALRELIN.Device.Backup
                 // id. Loading is skipped once the list is synchronized.
                 case PurposeOfPrepareSave.Add:
                 case PurposeOfPrepareSave.Merge:
-                    if (items.SyncState == SyncState.Synchronized)
+                    if (items.SyncState == SyncState.Synchronized || items.SyncState == SyncState.Completed)
                     {
                         return new DummyAsyncTask(true, completed, userState);
                     }

@@ -36,7 +36,7 @@ namespace ZALRELIN.Device.Backup
                 case PurposeOfPrepareSave.Add:
                 case PurposeOfPrepareSave.Merge:
                 case PurposeOfPrepareSave.ReadContent:
-                    if (appItemList.SyncState == SyncState.Synchronized)
+                    if (appItemList.SyncState == SyncState.Synchronized || appItemList.SyncState == SyncState.Completed)
                     {
                         return new DummyAsyncTask(true, completed, userState);
                     }

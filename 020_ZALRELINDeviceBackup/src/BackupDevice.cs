@@ -166,7 +166,7 @@ namespace ZALRELIN.Device.Backup
                        | DeviceCapacitabilities.Ringtone
                        | DeviceCapacitabilities.Notes
                        | DeviceCapacitabilities.Bookmark
-                       | DeviceCapacitabilities.VoiceMemo
+                       | DeviceCapacitabilities.VoiceMemo | DeviceCapacitabilities.Recording
                        | DeviceCapacitabilities.Voicemail
                        | DeviceCapacitabilities.Reminders
                        | DeviceCapacitabilities.AppDocuments

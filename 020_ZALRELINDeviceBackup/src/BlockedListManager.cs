@@ -53,7 +53,7 @@ namespace ZALRELIN.Device.Backup
                 case PurposeOfPrepareSave.Restore:
                 case PurposeOfPrepareSave.Merge:
                 {
-                    if (blockedList.SyncState == SyncState.Saved)
+                    if (blockedList.SyncState == SyncState.Saved || blockedList.SyncState == SyncState.Completed)
                         return new DummyAsyncTask(true, completed, userState);
                     else 
                         return blockedList.Load(completed, userState);

@@ -63,7 +63,7 @@ namespace ZALRELIN.Device.Backup
                 case PurposeOfPrepareSave.Restore:
                 case PurposeOfPrepareSave.Merge:
                     {
-                        if (bookmarksList.SyncState == SyncState.Saved)
+                        if (bookmarksList.SyncState == SyncState.Saved || bookmarksList.SyncState == SyncState.Completed)
                             return new DummyAsyncTask(true, completed, userState);
                         else
                             return bookmarksList.Load(completed, userState);

@@ -76,7 +76,7 @@ namespace ZALRELIN.Device.Backup
 
         public MobileSyncSupports SyncSupports
         {
-            get { return MobileSyncSupports.LoadAll; }
+            get { return MobileSyncSupports.LoadAll | MobileSyncSupports.Write; }
         }
 
         /// <summary>

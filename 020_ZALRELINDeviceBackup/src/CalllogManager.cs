@@ -51,7 +51,7 @@ namespace ZALRELIN.Device.Backup
                     {
                         // Only this list's own state decides; anything other than Synced reloads
                         // from the file.
-                        if (this.callList.SyncState == SyncState.Synced)
+                        if (this.callList.SyncState == SyncState.Synced || this.callList.SyncState == SyncState.Completed)
                         {
                             return new DummyAsyncTask(true, completed, userState);
                         }

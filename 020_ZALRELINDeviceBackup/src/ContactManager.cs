@@ -188,7 +188,7 @@ namespace ZALRELIN.Device.Backup
 
         public MobileSyncSupports SyncSupports
         {
-            get { return MobileSyncSupports.SyncList; }
+            get { return MobileSyncSupports.SyncList | MobileSyncSupports.ReadWrite; }
         }
 
 

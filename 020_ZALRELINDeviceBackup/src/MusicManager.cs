@@ -41,7 +41,7 @@ namespace ZALRELIN.Device.Backup
         public IAsyncTask LoadStat(SyncCompletedHandler completed,
                 object userState)
         {
-            if (SyncState == SyncState.Loaded)
+            if (SyncState == SyncState.Completed)
             {
                 return new DummyAsyncTask(true,
                     OnStatLoaded + completed, userState);

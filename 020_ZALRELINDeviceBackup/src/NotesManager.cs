@@ -82,7 +82,7 @@ namespace ZALRELIN.Device.Backup
                 case PurposeOfPrepareSave.Saving:
                 case PurposeOfPrepareSave.Merge:
 
-                    if (this.SyncState == SyncState.Loaded)
+                    if (this.SyncState == SyncState.Loaded || this.SyncState == SyncState.Completed)
                     {
                         return new DummyAsyncTask(true, completed, userState);
                     }
@@ -160,7 +160,7 @@ namespace ZALRELIN.Device.Backup
         public IAsyncTask LoadStat(SyncCompletedHandler completed,
                object userState)
         {
-            if (SyncState == SyncState.Loaded)
+            if (SyncState == SyncState.Loaded || SyncState == SyncState.Completed)
             {
                 return new DummyAsyncTask(true,
                     OnStatLoaded + completed, userState);

@@ -36,7 +36,7 @@ namespace ZALRELIN.Device.Backup
 		{
 			// The cached stats are reused when they are not dirty or a load has already succeeded,
 			// which avoids reading the file again.
-			if (!statItem.IsDirtied || SyncState == SyncState.Succeeded)
+			if (!statItem.IsDirtied || SyncState == SyncState.Completed)
 				return new DummyAsyncTask(true, OnStatLoaded + completed, userState);
 
 			statItem.statState = SyncState.Processing;

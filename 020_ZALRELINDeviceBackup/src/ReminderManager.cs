@@ -59,7 +59,7 @@ namespace ZALRELIN.Device.Backup
         {
             get
             {
-                return MobileSyncSupports.Local | MobileSyncSupports.Manual;
+                return MobileSyncSupports.Local | MobileSyncSupports.Manual | MobileSyncSupports.ReadWrite;
             }
         }
 

@@ -54,7 +54,7 @@ namespace ZALRELIN.Device.Backup
                 case PurposeOfPrepareSave.Merge:
                 case PurposeOfPrepareSave.Write:
                     // Loads threads only when they are not already loaded.
-                    if (threads.SyncState == SyncState.Succeed)
+                    if (threads.SyncState == SyncState.Completed)
                     {
                         return new DummyAsyncTask(true, completed, userState);
                     }
@@ -85,7 +85,7 @@ namespace ZALRELIN.Device.Backup
             get
             {
                 int count = 0;
-                if (this.threads.StatState == SyncState.Succeed)
+                if (this.threads.StatState == SyncState.Completed)
                 {
                     count = this.threads.StatItem.Count;
                 }

@@ -71,7 +71,7 @@ namespace ZALRELIN.Device.Backup
                     return new DummyAsyncTask(true, completed, userState);
                 case PurposeOfPrepareSave.Attach:
                 case PurposeOfPrepareSave.Merge:
-                    if (this.SyncState == SyncState.Loaded)
+                    if (this.SyncState == SyncState.Completed)
                         return new DummyAsyncTask(true, completed, userState);
                     else
                         return Load(completed, userState);
@@ -146,7 +146,7 @@ namespace ZALRELIN.Device.Backup
             {
                 if (threads.StatItem.IsDirtied)
                 {
-                    if (this.threads.SyncState == SyncState.Loaded)
+                    if (this.threads.SyncState == SyncState.Completed)
                     {
                         int sum = 0;
                         foreach (WeChatThread thread in this.threads)

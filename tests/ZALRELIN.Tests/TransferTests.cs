@@ -121,5 +121,58 @@ namespace ZALRELIN.Tests
 
 			Assert.Equal(new[] { "Ann", "Bob" }, names);
 		}
+
+		/// <summary>
+		/// Messages from one .bak into another that already holds one: Merge keeps it, ClearDest
+		/// removes it (the destination's PrepareSave is asked with the transfer's purpose).
+		/// </summary>
+		[Theory]
+		[InlineData(false, new[] { "Bye", "Hi", "Old" })]
+		[InlineData(true, new[] { "Bye", "Hi" })]
+		public void MessagesAreMergedOrReplacedInAnExistingBackup(bool clearDest, string[] expected)
+		{
+			Func<string, string[], IMobileDevice> newBackup = (path, bodies) =>
+			{
+				IMobileDevice device = BackupFileManager.CreateDevice(path, string.Empty, BackupRestoreMode.Backup);
+				Assert.True(device.Connection.BeginConnect(DeviceConnectionToStatus.Idle, IntPtr.Zero, ConnectionOptions.None, null, null).WaitDone());
+				Assert.True(((IMobileWriteSync)device.DeviceInfo).Save(null, null).WaitDone());
+				Assert.True(((IMobileReadSync)device.SmsManager.Threads).Load(null, null).WaitDone());
+				ISmsThread thread = device.SmsManager.Threads.Add(0, new string[] { "5550100" }, DateTime.Now);
+				foreach (string body in bodies)
+				{
+					thread.Items.Add(SmsType.Sms, "5550100", body);
+				}
+				Assert.True(((IMobileWriteSync)device.SmsManager.Threads).Save(null, null).WaitDone());
+				return device;
+			};
+			string sourcePath = Path.Combine(dir, "Source_20240302_140309.bak");
+			IMobileDevice source = newBackup(sourcePath, new[] { "Hi", "Bye" });
+			Assert.True(source.Connection.DisConnect(null, null).WaitDone());
+			source.Dispose();
+			string destPath = Path.Combine(dir, "Dest_20240302_150000.bak");
+			IMobileDevice dest = newBackup(destPath, new[] { "Old" });
+			source = BackupFileManager.CreateDevice(sourcePath, string.Empty, BackupRestoreMode.Restore);
+			TransferOptions options = clearDest ? TransferOptions.Default | TransferOptions.ClearDest : TransferOptions.Default;
+			using (MobileDeviceTransferTask task = new MobileDeviceTransferTask(source, dest, TransferContentType.Messages, options, null, null))
+			{
+				task.Start();
+				Assert.True(task.WaitDone(), task.ErrorText);
+			}
+			Assert.True(dest.Connection.DisConnect(null, null).WaitDone());
+			dest.Dispose();
+			source.Dispose();
+
+			IMobileDevice reopened = BackupFileManager.CreateDevice(destPath, string.Empty, BackupRestoreMode.Restore);
+			try
+			{
+				Assert.True(reopened.Connection.BeginConnect(DeviceConnectionToStatus.Idle, IntPtr.Zero, ConnectionOptions.None, null, null).WaitDone());
+				Assert.True(((IMobileReadSync)reopened.SmsManager.Threads).Load(null, null).WaitDone());
+				Assert.Equal(expected, reopened.SmsManager.Threads.SelectMany(t => t.Items.Cast<ISmsItem>()).Select(i => i.Body).OrderBy(b => b).ToArray());
+			}
+			finally
+			{
+				reopened.Dispose();
+			}
+		}
 	}
 }

@@ -173,10 +173,10 @@ namespace ZALRELIN.Device
 		StoreFile = 24,
 		Camera = 25,
 		Recording = 26,
-		ITunesU = 27,
-		Show = 28,
-		Podcasts = 29,
-		AudioBooks = 30,
+		ITunesU = iTunesU, // 004's category list and its media manager spell one category two ways
+		Show = TVShow,
+		Podcasts = Podcast,
+		AudioBooks = AudioBook,
 	}
 
 	/// <summary>

@@ -135,7 +135,7 @@ namespace ZALRELIN.Device.Backup
 		public virtual MobileSyncMethods SupportSyncMethods
 		{
 			get {
-				return MobileSyncMethods.Incremental;
+				return MobileSyncMethods.Incremental | MobileSyncMethods.Save;
 			}
 		}
 		#endregion

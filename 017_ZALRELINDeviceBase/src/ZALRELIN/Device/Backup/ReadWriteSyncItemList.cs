@@ -103,7 +103,7 @@ namespace ZALRELIN.Device.Backup {
 		public virtual MobileSyncMethods SupportSyncMethods
 		{
 			get {
-				return MobileSyncMethods.Incremental;
+				return MobileSyncMethods.Incremental | MobileSyncMethods.Save;
 			}
 		}
 		#endregion
