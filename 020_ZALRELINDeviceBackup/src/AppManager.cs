@@ -7,7 +7,7 @@ namespace ZALRELIN.Device.Backup
     /// Installed app packages. ClearAll empties the list right away, before the task is returned,
     /// unlike the alarm manager, which clears in a callback.
     /// </summary>
-    internal class AppManager : IAppManager, IMobilePrepareSaveSync
+    internal class AppManager : IAppManager, IMobilePrepareSaveSync, IMediaCapacitability
     {
         BackupDevice device;
         AppItemList appItemList;

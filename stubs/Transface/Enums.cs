@@ -268,6 +268,10 @@ namespace MobileTrans.UI
 	/// </summary>
 	public enum LogoinAuthResult
 	{
+		/// <summary>
+		/// The Apple ID and password were not accepted.
+		/// </summary>
+		Failed,
 	}
 
 	/// <summary>
@@ -276,6 +280,10 @@ namespace MobileTrans.UI
 	/// </summary>
 	public enum DownloadBackupResult
 	{
+		/// <summary>
+		/// The backup was not downloaded (no signed-in account, or the service refused).
+		/// </summary>
+		Failed,
 	}
 
 	/// <summary>
@@ -284,5 +292,9 @@ namespace MobileTrans.UI
 	/// </summary>
 	public enum ParseBackupInfoResult
 	{
+		/// <summary>
+		/// The account's backup list could not be read.
+		/// </summary>
+		Failed,
 	}
 }

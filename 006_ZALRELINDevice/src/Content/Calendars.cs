@@ -6,9 +6,9 @@ namespace ZALRELIN.Device
 {
 	public interface ICalendar : IDataItem, IIntIdKeyDataItem
 	{
-		string Title { get; }
-		string AccountName { get; }
-		string AccountType { get; }
+		string Title { get; set; }
+		string AccountName { get; set; }
+		string AccountType { get; set; }
 	}
 
 	public interface ICalendarList : IList<ICalendar>

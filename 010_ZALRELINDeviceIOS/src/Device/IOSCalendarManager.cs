@@ -85,9 +85,9 @@ namespace ZALRELIN.Device.IOS
             }
 
             public int Id { get { return this.Record.id; } }
-            public string Title { get { return this.Record.title; } }
-            public string AccountName { get { return this.Record.accountName; } }
-            public string AccountType { get { return this.Record.accountType; } }
+            public string Title { get { return this.Record.title; } set { this.Record.title = value; } }
+            public string AccountName { get { return this.Record.accountName; } set { this.Record.accountName = value; } }
+            public string AccountType { get { return this.Record.accountType; } set { this.Record.accountType = value; } }
         }
 
         internal class CalendarList : IOSItemList<Calendar, ICalendar>, ICalendarList

@@ -116,7 +116,7 @@ namespace MobileTrans
 			
 			// 程序启动的时候打开日志收集程序
 
-			CheckUp.runCrashReporter ();
+			Product.Helper.CheckUp.runCrashReporter ();
 
 			// When the product is unlicensed, the main controller may be initialized later, by the
 			// first close of the register or launch window (RegisterWindowWillClose). The guard
@@ -692,7 +692,7 @@ namespace MobileTrans
 			if(traceLister != null)
 				Trace.Listeners.Remove (traceLister);
 
-			CheckUp.stopCrashReporter ();
+			Product.Helper.CheckUp.stopCrashReporter ();
 
 			return true;
 		}

@@ -33,6 +33,7 @@ namespace MobileTrans
         Continues = -1002,
         None = -1,
         Button1 = 0,
+        OK = Button1,
         Button2 = 1,
         Button3 = 2
     };

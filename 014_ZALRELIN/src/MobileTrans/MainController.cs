@@ -22,13 +22,6 @@ using ZALRELIN.Filters;
 using ZALRELIN.Control.SE;
 using ZALRELIN.Configuration;
 using ZALRELIN.Configuration.MT;
-using BackupFolderEnum = ZALRELIN.Device.Backup.Archive.BackupFolderEnum;
-using IOSBackupFileMetaData = ZALRELIN.Device.IOS.IOSBackupFileMetaData;
-using IOSBackupFileMetaDataV4 = ZALRELIN.Device.IOS.IOSBackupFileMetaDataV4;
-using BackupMetaData = ZALRELIN.Device.Backup.BackupMetaData;
-using BackupStatus = ZALRELIN.Device.Backup.BackupStatus;
-using BackupType = ZALRELIN.Device.Backup.BackupType;
-using ConnectionGuideModel = ZALRELIN.Device.IOS.ConnectionGuideModel;
 using ZALRELIN.Common;
 
 using MobileTrans.UI;
@@ -756,7 +749,7 @@ namespace MobileTrans
                                 {
                                     if (sourceDeviceControl.Device != null && device.DeviceInfo.OSPlatform == MobilePlatformID.iOS)
                                     {
-                                        DeviceConnectionHelper.Connect(device);
+                                        DeviceConnectionHelper.Connect(device.Connection);
                                         device.DeviceInfo.Load(null, null).WaitDone();
                                         if (device.Connection.DeviceInfo.PSN.ToLower() == sourceDeviceControl.Device.Connection.DeviceInfo.PSN.ToLower())
                                         {

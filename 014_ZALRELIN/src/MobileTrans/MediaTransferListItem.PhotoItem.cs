@@ -676,7 +676,7 @@ namespace MobileTrans
                     destDevice.PhotoManager.Folders.RejectChanges();
                     foreach (IPhotoFolder folder in destDevice.PhotoManager.Folders)
                         folder.Items.RejectChanges();
-                    IDataItemList si = destDevice.PhotoManager.FavoriteFolders;
+                    IDataItemList si = destDevice.PhotoManager.FavoriteFolders as IDataItemList;
                     if (si != null)
                         si.RejectChanges();
                 }

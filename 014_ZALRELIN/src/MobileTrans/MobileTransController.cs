@@ -4,7 +4,7 @@ using ZALRELIN.Configuration.MT;
 using MonoMac.Foundation;
 using ZALRELIN.Helper;
 using Product.Registration.Manager;
-using ZALRELIN.Configuration.MT.ZalrelinConfig;
+using static ZALRELIN.Configuration.MT.ZalrelinConfig;
 using MonoMac.AppKit;
 
 using MonoMac.CoreGraphics;

@@ -81,7 +81,7 @@ namespace MobileTrans
             
             // The result of the connect attempt is not used. The item is built even when the
             // connect fails.
-            bool bResult = DeviceConnectionHelper.Connect (device);
+            bool bResult = DeviceConnectionHelper.Connect (device.Connection);
 
             // This relies on backupFileInfo, which is set above. Moving this line earlier would
             // make GetTimeString fail with a null reference.

@@ -55,7 +55,7 @@ namespace MobileTrans
 					if (!item.IsSystem && !nonExchangeAble && !string.Equals(item.PackageName, MobileGoPackageName, System.StringComparison.OrdinalIgnoreCase))
 					{
 						var subItem = new TransferMediaDetailItem(this, subId, item.DisplayName, groupID, item);
-						needSpace += item.Size;
+						needSpace += ((IFileMedia)item).Size;
 						SubItems.Add(subItem);
 
 						totalCount++;
@@ -120,7 +120,7 @@ namespace MobileTrans
 					// Space that would be freed is counted only when the destination is to be
 					// cleaned first; otherwise DestTotalSize stays zero.
 					if (rootTask.CleanBeforeTransfer)
-						destReleaseSpace += destItem.Size;
+						destReleaseSpace += ((IFileMedia)destItem).Size;
 					//PackageName maybe empty...
 
 					if (!AppList.ContainsKey(destItem.PackageName))
@@ -147,7 +147,7 @@ namespace MobileTrans
 					var nonExchangeAble = (_item.AppAttributes & AppAttributes.NonExchange) == AppAttributes.NonExchange;
 					if (!_item.IsSystem && !nonExchangeAble)
 					{
-						releaseSpace += _item.Size;
+						releaseSpace += ((IFileMedia)_item).Size;
 						_item.Delete();
 						// for prepare save
 						curTask = ((IMobileItemSync)_item).Save();
@@ -186,7 +186,7 @@ namespace MobileTrans
 					do
 					{
 						//重命名为apkname
-						var file = PathUtils.ReplaceFileNameInvalidChars(app.Title + "_" + app.PackageName, '_') + "." + app.Extension;
+						var file = System.IO.PathUtils.ReplaceFileNameInvalidChars(((IFileMedia)app).Title + "_" + app.PackageName, '_') + "." + ((IFileMedia)app).Extension;
 						var destApp = destDevice.AppManager.Applications.Add(file);
 						curTask = ((IDeviceAppItem) destApp).Put(apkProvider, AppInstallMedia.Auto, AppInstallOptions.OverWrite,
 							OnAppInstallComplete);
@@ -257,7 +257,7 @@ namespace MobileTrans
 				curItem.FailToolTip = AndroidAppInstallFailDetail(e.ErrorCode, e.ErrorText);
 				//OutOfMemoryError
 				if (destDevice.DeviceInfo.OSPlatform == MobilePlatformID.Android &&
-				    e.ErrorCode == (int) AndroidAppInstallErrorCode.OutOfMemoryError)
+				    e.ErrorCode == (int) AndroidAppInstallErrorCode.InsufficientStorage)
 				{
 					var appName = string.Empty;
 					if (curItem != null)
@@ -278,25 +278,25 @@ namespace MobileTrans
 			var reason = string.Empty;
 			switch ((AndroidAppInstallErrorCode) errorCode)
 			{
-				case AndroidAppInstallErrorCode.InsufficentStorage: //内存不足
+				case AndroidAppInstallErrorCode.InsufficientStorage: //内存不足
 					reason = ML.GetText("INF_Failed_No_Space", "Failed_No_Space");
 					break;
-				case AndroidAppInstallErrorCode.MissingRequiredManifestComponent:
+				case AndroidAppInstallErrorCode.FailedMissingFeature:
 					reason = ML.GetText("INF_Failed_Miss_Component", "Failed_Miss_Component");
 					break;
 				case AndroidAppInstallErrorCode.ContainerError:
 					reason = ML.GetText("INF_Failed_Container_Error", "Failed_Container_Error");
 					break;
-				case AndroidAppInstallErrorCode.OldSdkError:
+				case AndroidAppInstallErrorCode.OlderSdk:
 					reason = ML.GetText("INF_Failed_Older_Sdk", "Failed_Older_Sdk");
 					break;
-				case AndroidAppInstallErrorCode.UserIncompatibleError:
+				case AndroidAppInstallErrorCode.SharedUserIncompatible:
 					reason = ML.GetText("INF_Failed_Shared_User_Incompatible", "Failed_Shared_User_Incompatible");
 					break;
-				case AndroidAppInstallErrorCode.UpdateIncompatibleError:
+				case AndroidAppInstallErrorCode.UpdateIncompatible:
 					reason = ML.GetText("INF_Failed_Update_Incompatible", "Failed_Update_Incompatible");
 					break;
-				case AndroidAppInstallErrorCode.DexoptError:
+				case AndroidAppInstallErrorCode.Dexopt:
 					reason = ML.GetText("INF_Failed_Dexopt", "Failed_Dexopt");
 					break;
 				case AndroidAppInstallErrorCode.AlreadyExists:
@@ -305,16 +305,16 @@ namespace MobileTrans
 				case AndroidAppInstallErrorCode.ConflictingProvider:
 					reason = ML.GetText("INF_Failed_Conflicting_Provider", "Failed_Conflicting_Provider");
 					break;
-				case AndroidAppInstallErrorCode.InconsistentCertificates:
+				case AndroidAppInstallErrorCode.InconsistentCertificate:
 					reason = ML.GetText("INF_Failed_Inconsistent_Certificates", "Failed_Inconsistent_Certificates");
 					break;
 				case AndroidAppInstallErrorCode.ManifestMalformed:
 					reason = ML.GetText("INF_Failed_Manifest_Malformed", "Failed_Manifest_Malformed");
 					break;
-				case AndroidAppInstallErrorCode.ManifestUnexpectedException:
+				case AndroidAppInstallErrorCode.UnexpectedException:
 					reason = ML.GetText("INF_Failed_Unexpected_Exception", "Failed_Unexpected_Exception");
 					break;
-				case AndroidAppInstallErrorCode.ManifestNoCertificates:
+				case AndroidAppInstallErrorCode.NoCertificates:
 					reason = ML.GetText("INF_Failed_No_Certificates", "Failed_No_Certificates");
 					break;
 				case AndroidAppInstallErrorCode.InvalidApk:

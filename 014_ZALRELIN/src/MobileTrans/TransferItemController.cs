@@ -91,7 +91,7 @@ namespace MobileTrans
 			// apps.
 			if (Device != null && OppositeDevice != null && whichItem == DeviceCapacitabilities.Apps && bOk != false)
 			{
-				bOk = ((srcOS == OppositeDevice.DeviceInfo.OSPlatform || OppositeDevice.DeviceInfo.OSPlatform == MobilePlatformID.BackupWin) && ((Device.AppManager.Capacitabilities & AppCapacitabilities.Read) == AppCapacitabilities.Read)
+				bOk = ((srcOS == OppositeDevice.DeviceInfo.OSPlatform || OppositeDevice.DeviceInfo.OSPlatform == MobilePlatformID.BackupWin) && ((Device.AppManager.GetCapacitabilities() & AppCapacitabilities.Read) == AppCapacitabilities.Read)
                                                                 && (((IMobileReadSync)OppositeDevice.AppManager.Applications).SyncSupports & SyncSupport.Write) == SyncSupport.Write);
 				if (!bOk)
 				{
@@ -102,7 +102,7 @@ namespace MobileTrans
 			{
 				if (bOk)
 				{
-					bOk = ((Device.AppManager.Capacitabilities & AppCapacitabilities.Read) == AppCapacitabilities.Read);
+					bOk = ((Device.AppManager.GetCapacitabilities() & AppCapacitabilities.Read) == AppCapacitabilities.Read);
 					if (!bOk)
 					{
 						SetTransferContentChecked(TransferContent.App, bOk);

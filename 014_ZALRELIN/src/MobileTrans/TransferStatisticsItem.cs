@@ -140,7 +140,7 @@ namespace MobileTrans
 				// Loads only when the device has every capability the item needs and the manager
 				// supports loading.
 				if(sourceManager != null && device != null && (DeviceCapaci & ItemCapacity) == ItemCapacity 
-						&& ((sourceManager.SyncSupports & (ZALRELIN.Device.SyncSupports.LoadSync)) == ZALRELIN.Device.SyncSupports.LoadSync))
+						&& ((sourceManager.SyncSupports & (ZALRELIN.Device.MobileSyncSupports.Load)) == ZALRELIN.Device.MobileSyncSupports.Load))
 				{
 					isSupported = true;
 					ZALRELIN.Device.IMobileStatistics sourceStat = sourceManager as ZALRELIN.Device.IMobileStatistics;

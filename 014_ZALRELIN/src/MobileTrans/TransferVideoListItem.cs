@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using ZALRELIN.Device;
 
 namespace MobileTrans
 {
@@ -152,8 +153,8 @@ namespace MobileTrans
             string sourceFileName = sourceMedia.FileName;
             string destFileName = sourceFileName;
 
-            bool isSameType = (destDevice.VideoManager.Capacitabilities & ZALRELIN.Device.MediaOperationCapacitability.MediaOperationCapacitability_Transfer) == ZALRELIN.Device.MediaOperationCapacitability.MediaOperationCapacitability_Transfer;
-            bool isFromiOSDevice = (sourceDevice.VideoManager.Capacitabilities & ZALRELIN.Device.MediaOperationCapacitability.MediaOperationCapacitability_Transfer) == ZALRELIN.Device.MediaOperationCapacitability.MediaOperationCapacitability_Transfer;
+            bool isSameType = (destDevice.VideoManager.Capacitabilities & ZALRELIN.Device.MediaCapacitability.CheckCopy) == ZALRELIN.Device.MediaCapacitability.CheckCopy;
+            bool isFromiOSDevice = (sourceDevice.VideoManager.Capacitabilities & ZALRELIN.Device.MediaCapacitability.CheckCopy) == ZALRELIN.Device.MediaCapacitability.CheckCopy;
 
             bool fromIosToIos = isFromiOSDevice && isSameType;
             // Only when both managers report the Transfer capability is the source file name kept;
@@ -196,7 +197,7 @@ namespace MobileTrans
             ZALRELIN.Device.IVideoManager destMovieMgr = destDevice.VideoManager;
             string maxAvailableStoragePath = ZALRELIN.Device.IStorageSpaceInfosHelper.GetMaxAvailableStorageRootPath(destDevice.StorageInfos);
             string sourceRootPath = sourceDevice.StorageInfos.Card.RootPath;
-            bool batchSave = (destMovieMgr.SupportSyncMethods & ZALRELIN.Device.SyncMethod.SyncMethod_Transaction) == ZALRELIN.Device.SyncMethod.SyncMethod_Transaction;
+            bool batchSave = (destMovieMgr.SupportSyncMethods & ZALRELIN.Device.MobileSyncMethods.Transaction) == ZALRELIN.Device.MobileSyncMethods.Transaction;
             ZALRELIN.Device.IMobileTransaction transaction = null;
             if (batchSave)
             {
@@ -204,14 +205,14 @@ namespace MobileTrans
                 // Batching needs both the Transaction sync method and the transaction interface.
                 batchSave = transaction != null;
             }
-            bool isSourceIOSPhone = (sourceMovieMgr.Capacitabilities & ZALRELIN.Device.MediaOperationCapacitability.MediaOperationCapacitability_Transfer) == ZALRELIN.Device.MediaOperationCapacitability.MediaOperationCapacitability_Transfer;
-            bool isDestIOSPhone = (destMovieMgr.Capacitabilities & ZALRELIN.Device.MediaOperationCapacitability.MediaOperationCapacitability_Transfer) == ZALRELIN.Device.MediaOperationCapacitability.MediaOperationCapacitability_Transfer;
+            bool isSourceIOSPhone = (sourceMovieMgr.Capacitabilities & ZALRELIN.Device.MediaCapacitability.CheckCopy) == ZALRELIN.Device.MediaCapacitability.CheckCopy;
+            bool isDestIOSPhone = (destMovieMgr.Capacitabilities & ZALRELIN.Device.MediaCapacitability.CheckCopy) == ZALRELIN.Device.MediaCapacitability.CheckCopy;
             bool isSameType = isSourceIOSPhone & isDestIOSPhone;
 
             ZALRELIN.Device.IVideoFolder cameraRoll = null;
             // The first Normal folder on the target is the fallback folder for non-camera videos
             // on targets without the Transfer capability.
-            long cameraRollID = 0;
+            object cameraRollID = null;
             foreach (ZALRELIN.Device.IVideoFolder dest in destMovieMgr.Folders)
             {
                 if (dest.Category == ZALRELIN.Device.MediaFolderCategory.MediaFolderCategory_Normal)
@@ -387,7 +388,7 @@ namespace MobileTrans
                 {
                     // Targets that have PreSave without Save need a final list save to write the
                     // pending changes.
-                    if ((destDevice.VideoManager.SupportSyncMethods & (ZALRELIN.Device.SyncMethod.SyncMethod_PreSave | ZALRELIN.Device.SyncMethod.SyncMethod_Save)) == ZALRELIN.Device.SyncMethod.SyncMethod_PreSave)
+                    if ((destDevice.VideoManager.SupportSyncMethods & (ZALRELIN.Device.MobileSyncMethods.SaveItem | ZALRELIN.Device.MobileSyncMethods.Save)) == ZALRELIN.Device.MobileSyncMethods.SaveItem)
                     {
                         ZALRELIN.Device.IAsyncTask task = (destDevice.VideoManager as ZALRELIN.Device.IMobileListSync).Save(OnBatchSave, null, null);
                         if (task != null)

@@ -129,7 +129,7 @@ namespace MobileTrans
             get
             {
                 if (device != null && device.CallManager != null)
-                    return device.CallManager.CallLog;
+                    return device.CallManager.CallLog as IMobileReadSync;
                 return null;
             }
         }
@@ -252,7 +252,7 @@ namespace MobileTrans
 
             // Apps are counted only when the manager has the SyncTo flag; the flag is read from
             // this item's device while the null check is on sourceDevice.
-            if (sourceDevice.AppManager != null && (device.AppManager.Capacitabilities & MediaCapacitabilities.SyncTo) == MediaCapacitabilities.SyncTo)
+            if (sourceDevice.AppManager != null && (device.AppManager.GetCapacitabilities() & MediaCapacitabilities.SyncTo) == MediaCapacitabilities.SyncTo)
             {
                 if (!LoadSourceStat(forceReload))
                 {
@@ -272,7 +272,7 @@ namespace MobileTrans
         /// </summary>
         protected override void OnStatLoad(IMobileReadSync sourceManager)
         {
-            if (device != null && device.AppManager != null && (device.AppManager.Capacitabilities & MediaCapacitabilities.SyncTo) == MediaCapacitabilities.SyncTo) 
+            if (device != null && device.AppManager != null && (device.AppManager.GetCapacitabilities() & MediaCapacitabilities.SyncTo) == MediaCapacitabilities.SyncTo) 
                 GetUserAppsCount();
 
             base.OnStatLoad(sourceManager);
