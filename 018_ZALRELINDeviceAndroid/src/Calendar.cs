@@ -8,7 +8,7 @@ namespace ZALRELIN.Device.Android
     /// Android calendar entry; state tracking comes from the base class, and saving goes through
     /// the owning manager's session.
     /// </summary>
-    class Calendar : Base.BaseCalendar<Calendar.CalRecord>, ICalendar
+    class Calendar : Base.BaseCalendar<Calendar.CalRecord>, ICalendar, IMobileItemSync
     {
         private CalendarManager owner;
 

@@ -9,7 +9,7 @@ using ZALRELIN.Common;
 
 namespace ZALRELIN.Device.Android
 {
-    class CalendarEvent : BaseCalendarEvent<CalendarEvent.CalRecord>, ICalendarEvent
+    class CalendarEvent : BaseCalendarEvent<CalendarEvent.CalRecord>, ICalendarEvent, IMobileItemSync
     {
         #region class defination
         public class CalRecord : BaseCalendarEventRecord

@@ -14,7 +14,7 @@ namespace ZALRELIN.Device.Android
     /// One text or picture message. Local ids come from the owner's maxId counter until the phone
     /// assigns the real id after an add.
     /// </summary>
-    class SmsItem : DataItem<SmsItem.SmsRecord>, ISmsItem, IRemapIntIdItem
+    class SmsItem : DataItem<SmsItem.SmsRecord>, ISmsItem, IRemapIntIdItem, IMobileItemSync
     {
         private SmsThread thread;
         private AttachmentList attachments;

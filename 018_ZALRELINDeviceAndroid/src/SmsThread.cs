@@ -12,7 +12,7 @@ namespace ZALRELIN.Device.Android
 	/// Mirrors one conversation on the phone; the Record holds the thread fields and Items holds
 	/// its messages. An Id of 0 means the thread has no id on the device.
 	/// </summary>
-	internal class SmsThread : DataItem<SmsThread.ThreadRecord>, ISmsThread, IRemapIntIdItem
+	internal class SmsThread : DataItem<SmsThread.ThreadRecord>, ISmsThread, IRemapIntIdItem, IMobileItemSync
 	{
 		public class ThreadRecord : DataRecord
 		{
