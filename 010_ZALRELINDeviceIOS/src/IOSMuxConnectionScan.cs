@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using ZALRELIN.Common;
 using ZALRELIN.Device.Connection;
 using ZALRELIN.Device.IOS.Protocols;
+using ZALRELIN.Serialization;
 
 namespace ZALRELIN.Device.IOS
 {
@@ -15,34 +16,66 @@ namespace ZALRELIN.Device.IOS
     /// </summary>
     internal static class IOSMuxConnectionScan
     {
-        private const int PullTimeout = 10000;
+        private const int ListTimeout = 10000;
 
         public static void Scan(IAsyncTaskExecution parentTask, IList<IWirelessConnectionInfo> list)
         {
+            // The listener follows the devices' arrivals and departures for their connections.
             if (!DeviceListener.Start(null))
             {
                 return;
             }
-            // The listener learns of devices as the service announces them; the list is asked
-            // for now so that a device already attached is seen by this scan.
-            IAsyncTask pull = DeviceListener.PullDevices(null, null);
-            bool pulled = parentTask != null ? parentTask.WaitTaskDone(pull, PullTimeout) : pull.WaitDone();
-            if (!pulled)
+            foreach (string udid in ListDevices())
             {
-                Loger.WriteLine("usbmuxd: the device list could not be read", LogLevel.NetError);
+                list.Add(new IOSMuxConnectionInfo(udid));
             }
-            AMDeviceId[] ids;
-            lock (DeviceListener.Devices.SyncRoot)
+        }
+
+        /// <summary>
+        /// The serial numbers (UDIDs) of the devices the multiplexer lists now. The list is asked
+        /// for on a connection of its own, so the listener's devices are not announced again.
+        /// When the service gives no list, the devices the listener knows are taken.
+        /// </summary>
+        private static List<string> ListDevices()
+        {
+            List<string> udids = new List<string>();
+            using (USBMuxdClient client = new USBMuxdClient(ListTimeout))
             {
-                ids = DeviceListener.Devices.ToArray();
-            }
-            foreach (AMDeviceId id in ids)
-            {
-                if (!string.IsNullOrEmpty(id.PSN))
+                usbmuxd_result result;
+                NSPropertyList reply;
+                if (client.Connect() && client.send_list_devices_packet()
+                    && client.usbmuxd_get_result(out result, out reply) && result == usbmuxd_result.OK
+                    && reply != null && reply.ContentDict != null)
                 {
-                    list.Add(new IOSMuxConnectionInfo(id.PSN));
+                    NSArray devices = reply.ContentDict.TryGetValue("DeviceList", (NSArray)null);
+                    if (devices != null)
+                    {
+                        foreach (object item in devices)
+                        {
+                            NSDictionary device = item as NSDictionary;
+                            NSDictionary properties = device != null ? device.TryGetDict("Properties", null) : null;
+                            string udid = properties != null ? properties.TryGetString("SerialNumber", null) : null;
+                            if (!string.IsNullOrEmpty(udid))
+                            {
+                                udids.Add(udid);
+                            }
+                        }
+                        return udids;
+                    }
                 }
             }
+            Loger.WriteLine("usbmuxd: no device list, the listener's devices are taken", LogLevel.NetInfo);
+            lock (DeviceListener.Devices.SyncRoot)
+            {
+                foreach (AMDeviceId id in DeviceListener.Devices)
+                {
+                    if (!string.IsNullOrEmpty(id.PSN))
+                    {
+                        udids.Add(id.PSN);
+                    }
+                }
+            }
+            return udids;
         }
     }
 
@@ -83,7 +116,43 @@ namespace ZALRELIN.Device.IOS
 
         public IDeviceConnection CreateConnection()
         {
-            return new IOSUSBConnection(new IOSMuxDeviceBaseInfo(this.udid));
+            return new IOSMuxConnection(new IOSMuxDeviceBaseInfo(this.udid));
+        }
+    }
+
+    /// <summary>
+    /// The connection of a device the multiplexer lists. It has no USB node on this host, so
+    /// there is no driver to install and no node to wait for: connecting waits for the device to
+    /// be ready through the multiplexer and lockdown. An iOS device is connected once it is
+    /// paired and unlocked (Escorted), ready when it can be paired, authorized once paired.
+    /// </summary>
+    internal sealed class IOSMuxConnection : IOSUSBConnection
+    {
+        public IOSMuxConnection(IOSMuxDeviceBaseInfo baseInfo)
+            : base(baseInfo)
+        {
+        }
+
+        public override AsyncTask GetBeginConnectTask(DeviceConnectionToStatus toStatus, IntPtr wndOwner, ConnectionOptions options, SyncCompletedHandler completed, object userState)
+        {
+            return this.GetConnectTask(toStatus, wndOwner, options, completed, userState);
+        }
+
+        public override AsyncTask GetWaitReadyTask(WaitReadyState expectState, nint wndOwner, ConnectionOptions options, SyncCompletedHandler completed, object userState)
+        {
+            if (expectState == WaitReadyState.Connected || expectState == WaitReadyState.PassLock)
+            {
+                expectState = WaitReadyState.Escorted;
+            }
+            else if (expectState == WaitReadyState.Authorized)
+            {
+                expectState = WaitReadyState.Paired;
+            }
+            else if (expectState == WaitReadyState.Ready)
+            {
+                expectState = WaitReadyState.Pairable;
+            }
+            return base.GetWaitReadyTask(expectState, wndOwner, options, completed, userState);
         }
     }
 
@@ -98,6 +167,18 @@ namespace ZALRELIN.Device.IOS
             : base("usbmuxd\\" + udid, string.Empty, "Apple", "Apple", string.Empty, MobilePlatformID.iOS, string.Empty, string.Empty, false)
         {
             this.PSN = udid;
+        }
+
+        /// <summary>
+        /// There are no USB interfaces of the device on this host to look for.
+        /// </summary>
+        public override bool GetExpectInterfaceCompat(out Guid classGuid, out int classId, out int subClassId, out int protId)
+        {
+            classGuid = Guid.Empty;
+            classId = -1;
+            subClassId = -1;
+            protId = -1;
+            return false;
         }
 
         public override void Refresh()

@@ -79,13 +79,15 @@ namespace ZALRELIN.Device.IOS
 
         /// <summary>
         /// Reads the calls of a CallHistory.storedata file. Columns a version lacks stay at their
-        /// defaults; ZDATE counts seconds from 2001.
+        /// defaults; ZDATE counts seconds from 2001. The store declares ZDATE as TIMESTAMP, so it
+        /// is read as a number through an expression column (ZDATE_SECONDS), which the provider
+        /// does not take for a date.
         /// </summary>
         internal static IList<BaseCalllogRecord> ReadCallHistoryStore(string path)
         {
             List<BaseCalllogRecord> records = new List<BaseCalllogRecord>();
             using (SqliteHelper helper = new SqliteHelper(path))
-            using (SQLiteDataReader reader = helper.ExecuteReader("SELECT * FROM ZCALLRECORD ORDER BY ZDATE DESC"))
+            using (SQLiteDataReader reader = helper.ExecuteReader("SELECT *, CAST(ZDATE AS REAL) AS ZDATE_SECONDS FROM ZCALLRECORD ORDER BY ZDATE DESC"))
             {
                 Dictionary<string, int> columns = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
                 for (int i = 0; i < reader.FieldCount; i++)
@@ -98,7 +100,7 @@ namespace ZALRELIN.Device.IOS
                     record.id = GetInt(reader, columns, "Z_PK");
                     record.uid = GetText(reader, columns, "ZUNIQUE_ID");
                     record.number = GetText(reader, columns, "ZADDRESS");
-                    record.time = DateTimeUtils.DateTimeFrom2001(GetDouble(reader, columns, "ZDATE"));
+                    record.time = DateTimeUtils.DateTimeFrom2001(GetDouble(reader, columns, "ZDATE_SECONDS"));
                     record.duration = TimeSpan.FromSeconds(GetDouble(reader, columns, "ZDURATION"));
                     bool originated = GetInt(reader, columns, "ZORIGINATED") != 0;
                     bool answered = GetInt(reader, columns, "ZANSWERED") != 0;

@@ -8,9 +8,11 @@ namespace ZALRELIN.Device.IOS
 {
     /// <summary>
     /// The device's contacts, read from its address book (AddressBook.sqlitedb, with the images
-    /// database and the accounts database) through ContactDB.
+    /// database and the accounts database) through ContactDB. Added, changed and removed
+    /// contacts and groups are written into the backed-up address book (IOSContactWriter) and
+    /// restored to the device on Save.
     /// </summary>
-    internal class IOSContactManager : IOSContentManager, IContactManager
+    internal class IOSContactManager : IOSWritableContentManager, IContactManager
     {
         private const string HomeDomain = "HomeDomain";
         private readonly ContactList contacts;
@@ -57,6 +59,96 @@ namespace ZALRELIN.Device.IOS
                     | ContactCapacitabilities.PhoneType | ContactCapacitabilities.EmailType | ContactCapacitabilities.AddressType
                     | ContactCapacitabilities.UrlType | ContactCapacitabilities.NickName | ContactCapacitabilities.Note;
             }
+        }
+
+        private const string AddressBookPath = "Library/AddressBook/AddressBook.sqlitedb";
+        private const string ImagesPath = "Library/AddressBook/AddressBookImages.sqlitedb";
+
+        protected override bool OnSave(AsyncTask task, ICollection<KeyValuePair<string, string>> files)
+        {
+            string addressBook = this.GetDBFile(HomeDomain, AddressBookPath);
+            if (addressBook == null)
+            {
+                task.ErrorText = "The device has no address book.";
+                return false;
+            }
+            List<Contact> changed = new List<Contact>();
+            foreach (Contact contact in this.contacts.GetChanges())
+            {
+                changed.Add(contact);
+            }
+            foreach (Contact contact in this.contacts)
+            {
+                if (contact.ItemState == DataItemState.NotChanged && contact.HasValueChanges)
+                {
+                    changed.Add(contact);
+                }
+            }
+            Group[] groupChanges = this.groups.GetChanges();
+            if (changed.Count == 0 && groupChanges.Length == 0)
+            {
+                return true;
+            }
+            string images = this.GetDBFile(HomeDomain, ImagesPath);
+            bool imagesChanged;
+            using (IOSContactWriter writer = new IOSContactWriter(addressBook, images))
+            {
+                writer.Begin();
+                foreach (Group group in groupChanges)
+                {
+                    switch (group.ItemState)
+                    {
+                        case DataItemState.New:
+                            writer.InsertGroup(group);
+                            break;
+                        case DataItemState.Modified:
+                            writer.UpdateGroup(group);
+                            break;
+                        case DataItemState.Deleted:
+                            writer.DeleteGroup(group);
+                            break;
+                    }
+                }
+                foreach (Contact contact in changed)
+                {
+                    if (task.IsCancelled)
+                    {
+                        return false;
+                    }
+                    switch (contact.ItemState)
+                    {
+                        case DataItemState.New:
+                            writer.InsertContact(contact);
+                            break;
+                        case DataItemState.Deleted:
+                            writer.DeleteContact(contact);
+                            break;
+                        default:
+                            writer.UpdateContact(contact);
+                            break;
+                    }
+                }
+                writer.Commit();
+                imagesChanged = writer.ImagesChanged;
+            }
+            files.Add(new KeyValuePair<string, string>(HomeDomain, AddressBookPath));
+            if (imagesChanged)
+            {
+                files.Add(new KeyValuePair<string, string>(HomeDomain, ImagesPath));
+            }
+            return true;
+        }
+
+        protected override void OnClear()
+        {
+            this.contacts.Clear();
+        }
+
+        protected override void OnAccepted()
+        {
+            this.groups.AcceptChanges();
+            this.contacts.AcceptChanges();
+            this.statItem.Set(this.contacts.Count, 0);
         }
 
         internal string GroupName(int groupId)
@@ -340,6 +432,57 @@ namespace ZALRELIN.Device.IOS
             {
                 return this.FullName;
             }
+
+            private IValueList[] ValueLists
+            {
+                get
+                {
+                    return new IValueList[]
+                    {
+                        this.phoneNumbers, this.emails, this.websites, this.sips, this.relatedNames, this.imAddresses,
+                        this.socialProfiles, this.nickNames, this.notes, this.dates, this.addresses, this.organizations, this.groups,
+                    };
+                }
+            }
+
+            /// <summary>
+            /// Whether a value of the contact was added, changed or removed.
+            /// </summary>
+            public bool HasValueChanges
+            {
+                get
+                {
+                    foreach (IValueList list in this.ValueLists)
+                    {
+                        if (list.HasChanges)
+                        {
+                            return true;
+                        }
+                    }
+                    return false;
+                }
+            }
+
+            /// <summary>
+            /// The contact's values are accepted with it.
+            /// </summary>
+            public override void AcceptChanges()
+            {
+                base.AcceptChanges();
+                foreach (IValueList list in this.ValueLists)
+                {
+                    list.AcceptChanges();
+                }
+            }
+
+            public override void RejectChanges()
+            {
+                base.RejectChanges();
+                foreach (IValueList list in this.ValueLists)
+                {
+                    list.RejectChanges();
+                }
+            }
         }
 
         internal class ContactList : IOSItemList<Contact, IContact>, IContactList
@@ -352,11 +495,11 @@ namespace ZALRELIN.Device.IOS
             }
 
             /// <summary>
-            /// The contacts are read from the device; they are not written back.
+            /// The contacts are read from the device and saved back as a whole list.
             /// </summary>
             public MobileSyncMethods SupportSyncMethods
             {
-                get { return MobileSyncMethods.Load; }
+                get { return MobileSyncMethods.Load | MobileSyncMethods.Save; }
             }
 
             public IContact Add()
@@ -569,7 +712,17 @@ namespace ZALRELIN.Device.IOS
             }
         }
 
-        internal abstract class PropertyList<T, TI> : DataItemList<T, TI>, IContactPropertyList<TI>
+        /// <summary>
+        /// A list of a contact's values, accepted and rejected with the contact.
+        /// </summary>
+        internal interface IValueList
+        {
+            bool HasChanges { get; }
+            void AcceptChanges();
+            void RejectChanges();
+        }
+
+        internal abstract class PropertyList<T, TI> : DataItemList<T, TI>, IContactPropertyList<TI>, IValueList
             where T : Property, TI
         {
             protected abstract T NewItem();

@@ -1,14 +1,15 @@
 using System;
+using System.Collections.Generic;
 using ZALRELIN.Common;
 
 namespace ZALRELIN.Device.IOS
 {
     /// <summary>
     /// A content list of an iOS device read from the device's database: Load brings the
-    /// database with a custom backup and reads it on a task. The lists are read only; changes to
-    /// them are not written back to the device.
+    /// database with a custom backup and reads it on a task. These lists are read only; the
+    /// lists that write their changes back derive from IOSWritableContentManager.
     /// </summary>
-    internal abstract class IOSContentManager : IMobileReadSync, IMobileStatistics
+    internal abstract class IOSContentManager : IMobileReadSync, IMobileStatistics, IMobilePrepareSaveSync
     {
         protected const string ReadOnlyText = "The device's content is read only.";
 
@@ -38,6 +39,15 @@ namespace ZALRELIN.Device.IOS
             AsyncTask task = AsyncTask.NewTask(this.GetType().Name + " load", this.DoLoad, null, completed, userState);
             task.Start();
             return task;
+        }
+
+        /// <summary>
+        /// Marks the sync state after a write: the list now matches the device.
+        /// </summary>
+        protected void SetSynced(bool ok)
+        {
+            this.syncState = ok ? SyncState.Completed : SyncState.Failed;
+            this.syncVersion++;
         }
 
         private bool DoLoad(AsyncTask task, object userState)
@@ -104,7 +114,7 @@ namespace ZALRELIN.Device.IOS
         /// Reading purposes load the list; purposes that change the device fail, the list being
         /// read only.
         /// </summary>
-        public IAsyncTask PrepareSave(PurposeOfPrepareSave purpose, SyncCompletedHandler completed, object userState)
+        public virtual IAsyncTask PrepareSave(PurposeOfPrepareSave purpose, SyncCompletedHandler completed, object userState)
         {
             switch (purpose)
             {
@@ -121,17 +131,177 @@ namespace ZALRELIN.Device.IOS
             }
         }
 
-        public IAsyncTask CheckSave(PurposeOfPrepareSave purpose, SyncCompletedHandler completed, object userState)
+        /// <summary>
+        /// A read-only list cannot be saved; the check after a transfer (None) finds nothing to
+        /// clean up.
+        /// </summary>
+        public virtual IAsyncTask CheckSave(PurposeOfPrepareSave purpose, SyncCompletedHandler completed, object userState)
         {
+            if (purpose == PurposeOfPrepareSave.None)
+            {
+                return new DummyAsyncTask(true, completed, userState);
+            }
             return new DummyAsyncTask(false, ReadOnlyText, completed, userState);
         }
 
         /// <summary>
         /// The device's content cannot be removed through its databases' copies.
         /// </summary>
-        public IAsyncTask ClearAll(SyncCompletedHandler completed, object userState)
+        public virtual IAsyncTask ClearAll(SyncCompletedHandler completed, object userState)
         {
             return new DummyAsyncTask(false, ReadOnlyText, completed, userState);
+        }
+    }
+
+    /// <summary>
+    /// A content list whose changes go back to the device: Save writes the list's added,
+    /// changed and removed items into the backed-up database (OnSave) and restores the changed
+    /// database files to the device. PrepareSave loads the list first; for Clear it also removes
+    /// every item, so the save that follows empties the device's list.
+    /// </summary>
+    internal abstract class IOSWritableContentManager : IOSContentManager, IMobileWriteSync
+    {
+        protected IOSWritableContentManager(IOSDevice device)
+            : base(device)
+        {
+        }
+
+        /// <summary>
+        /// Writes the list's changes into the backed-up databases; files gets the (domain,
+        /// relative path) of every database file changed.
+        /// </summary>
+        protected abstract bool OnSave(AsyncTask task, ICollection<KeyValuePair<string, string>> files);
+
+        /// <summary>
+        /// Removes every item of the list (the removals are written by the next save).
+        /// </summary>
+        protected abstract void OnClear();
+
+        /// <summary>
+        /// Accepts the list's changes once they are on the device.
+        /// </summary>
+        protected abstract void OnAccepted();
+
+        public override MobileSyncSupports SyncSupports
+        {
+            get { return MobileSyncSupports.Read | MobileSyncSupports.Write | MobileSyncSupports.Delete | MobileSyncSupports.Modify; }
+        }
+
+        public override IAsyncTask PrepareSave(PurposeOfPrepareSave purpose, SyncCompletedHandler completed, object userState)
+        {
+            AsyncTask task = AsyncTask.NewTask<PurposeOfPrepareSave>(this.GetType().Name + " prepare save", this.DoPrepareSave, purpose, completed, userState);
+            task.Start();
+            return task;
+        }
+
+        private bool DoPrepareSave(AsyncTask task, PurposeOfPrepareSave purpose)
+        {
+            if (this.SyncState != SyncState.Completed && !task.ExecuteTask(this.Load(null, null), 0.9))
+            {
+                return false;
+            }
+            if (purpose == PurposeOfPrepareSave.Clear)
+            {
+                this.OnClear();
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Nothing is to be checked before a save: the device takes what the backup service
+        /// restores.
+        /// </summary>
+        public override IAsyncTask CheckSave(PurposeOfPrepareSave purpose, SyncCompletedHandler completed, object userState)
+        {
+            return new DummyAsyncTask(true, completed, userState);
+        }
+
+        public override IAsyncTask ClearAll(SyncCompletedHandler completed, object userState)
+        {
+            AsyncTask task = AsyncTask.NewTask(this.GetType().Name + " clear", this.DoClearAll, null, completed, userState);
+            task.Start();
+            return task;
+        }
+
+        private bool DoClearAll(AsyncTask task, object userState)
+        {
+            return this.DoPrepareSave(task, PurposeOfPrepareSave.Clear) && this.DoSave(task, null);
+        }
+
+        public IAsyncTask Save(SyncCompletedHandler completed, object userState)
+        {
+            AsyncTask task = AsyncTask.NewTask(this.GetType().Name + " save", this.DoSave, null, completed, userState);
+            task.Start();
+            return task;
+        }
+
+        /// <summary>
+        /// Saves an item of the list: the list's changes go to the device together (one restore),
+        /// and the item's result is reported to completed.
+        /// </summary>
+        internal IAsyncTask SaveItem(IDataItem item, SyncItemCompletedHandler completed, object userState)
+        {
+            SyncItemAction action;
+            switch (item.ItemState)
+            {
+                case DataItemState.New:
+                    action = SyncItemAction.Add;
+                    break;
+                case DataItemState.Deleted:
+                    action = SyncItemAction.Delete;
+                    break;
+                case DataItemState.Modified:
+                    action = SyncItemAction.Modify;
+                    break;
+                default:
+                    action = SyncItemAction.NoAction;
+                    break;
+            }
+            AsyncTask task = AsyncTask.NewTask(this.GetType().Name + " save item", this.DoSave, null, delegate(object sender, SyncCompletedEventArgs e)
+            {
+                if (completed != null)
+                {
+                    completed(this, new SyncItemCompletedEventArgs(userState, item, e.IsSuccessCompleted ? SyncResult.Success : SyncResult.Failed,
+                        e.Task.ErrorCode, e.Task.ErrorText, action));
+                }
+            }, null);
+            task.Start();
+            return task;
+        }
+
+        private bool DoSave(AsyncTask task, object userState)
+        {
+            if (!this.device.BackupSource.Prepare(task, this.ContentTypes))
+            {
+                return false;
+            }
+            List<KeyValuePair<string, string>> files = new List<KeyValuePair<string, string>>();
+            bool ok;
+            try
+            {
+                ok = this.OnSave(task, files);
+            }
+            catch (Exception ex)
+            {
+                Loger.WriteLine(this.GetType().Name + " write error: ", ex);
+                task.ErrorText = ex.Message;
+                ok = false;
+            }
+            if (ok && files.Count > 0)
+            {
+                ok = this.device.BackupSource.Restore(task, files);
+            }
+            if (ok)
+            {
+                this.OnAccepted();
+            }
+            else
+            {
+                // The working copies no longer match the device: they are read again next time.
+                this.device.BackupSource.Discard(this.ContentTypes, files);
+            }
+            this.SetSynced(ok);
+            return ok;
         }
     }
 

@@ -42,6 +42,23 @@ namespace ZALRELIN.Device.IOS
             this.deviceInfo = new IOSDeviceInfo(this);
             this.backupSource = new IOSBackupSource(this.baseDevice);
             this.statistics = new IOSStatistics(this);
+            connection.FinalConnection += this.OnFinalConnect;
+        }
+
+        /// <summary>
+        /// The last step of connecting: the device is connected once lockdown gave its
+        /// information.
+        /// </summary>
+        private void OnFinalConnect(object sender, DeviceConnectionEventArgs e)
+        {
+            if (this.baseDevice.IsArrived && e.Task.ExecuteTask(this.deviceInfo.GetLoadTask(null, null), "LoadInfo", TaskStep.Step60, 0.5))
+            {
+                e.Status = DeviceConnectionStatus.Connected;
+            }
+            else
+            {
+                e.Status = DeviceConnectionStatus.Connecting;
+            }
         }
 
         internal AMDevice BaseDevice
@@ -282,6 +299,7 @@ namespace ZALRELIN.Device.IOS
                 return;
             }
             this.disposed = true;
+            this.connection.FinalConnection -= this.OnFinalConnect;
             this.backupSource.Dispose();
         }
     }
@@ -327,10 +345,18 @@ namespace ZALRELIN.Device.IOS
 
         public override IAsyncTask Load(SyncCompletedHandler callback, object userState)
         {
-            this.SyncState = SyncState.Pending;
-            AsyncTask task = AsyncTask.NewTask("Load iOS device info", this.DoLoad, null, callback, userState);
+            AsyncTask task = this.GetLoadTask(callback, userState);
             task.Start();
             return task;
+        }
+
+        /// <summary>
+        /// The load as a task not started yet (for a parent task to run).
+        /// </summary>
+        internal AsyncTask GetLoadTask(SyncCompletedHandler callback, object userState)
+        {
+            this.SyncState = SyncState.Pending;
+            return AsyncTask.NewTask("Load iOS device info", this.DoLoad, null, callback, userState);
         }
 
         private bool DoLoad(AsyncTask task, object userState)

@@ -8,10 +8,12 @@ namespace ZALRELIN.Device.IOS
 {
     /// <summary>
     /// The device's messages (SMS and iMessage), read from sms.db through SMSDB5 (iOS 5) or
-    /// SMSDB6 (iOS 6 and later), grouped in the device's conversations. A computer cannot send
-    /// a message through the device.
+    /// SMSDB6 (iOS 6 and later), grouped in the device's conversations. Added and removed
+    /// threads and messages are written into the backed-up sms.db through the same classes
+    /// (UpdateThread, UpdateMsg) and restored to the device on Save; attachments are not
+    /// written. A computer cannot send a message through the device.
     /// </summary>
-    internal class IOSSmsManager : IOSContentManager, ISmsManager
+    internal class IOSSmsManager : IOSWritableContentManager, ISmsManager
     {
         private readonly SmsItemList allSms = new SmsItemList();
         private readonly ThreadList threads;
@@ -53,9 +55,110 @@ namespace ZALRELIN.Device.IOS
             return null;
         }
 
+        private const string HomeDomain = "HomeDomain";
+        private const string SmsDBPath = "Library/SMS/sms.db";
+
+        private ISMSDB OpenDB(string dbPath)
+        {
+            return this.IOSVersion.Major >= 6
+                ? (ISMSDB)new SMSDB6(dbPath, this.IOSVersion, false)
+                : new SMSDB5(dbPath, this.IOSVersion, false);
+        }
+
+        protected override bool OnSave(AsyncTask task, ICollection<KeyValuePair<string, string>> files)
+        {
+            // Removed threads go first: a thread written anew for the same numbers then gets a
+            // chat of its own instead of the one being removed.
+            List<Thread> changed = new List<Thread>();
+            foreach (Thread thread in this.threads.GetChanges())
+            {
+                if (thread.ItemState == DataItemState.Deleted)
+                {
+                    changed.Insert(0, thread);
+                }
+                else
+                {
+                    changed.Add(thread);
+                }
+            }
+            foreach (Thread thread in this.threads)
+            {
+                if (thread.ItemState == DataItemState.NotChanged && thread.SmsItems.HasChanges)
+                {
+                    changed.Add(thread);
+                }
+            }
+            if (changed.Count == 0)
+            {
+                return true;
+            }
+            string dbPath = this.GetDBFile(HomeDomain, SmsDBPath);
+            if (dbPath == null)
+            {
+                task.ErrorText = "The device has no message database.";
+                return false;
+            }
+            List<IOSThreadRecord> known = new List<IOSThreadRecord>();
+            foreach (Thread thread in this.threads)
+            {
+                known.Add(thread.Record);
+            }
+            IOSDeviceInfo info = (IOSDeviceInfo)this.device.DeviceInfo;
+            IOSSmsWriteContext context = new IOSSmsWriteContext(known, info.PhoneNumber, info.Locale, this.device.BaseDevice.Info.TelephonyCapability);
+            using (ISMSDB db = this.OpenDB(dbPath))
+            {
+                if (!db.Exists)
+                {
+                    return false;
+                }
+                db.BeginUpdate();
+                foreach (Thread thread in changed)
+                {
+                    if (task.IsCancelled)
+                    {
+                        return false;
+                    }
+                    IOSSmsWriteThread writeThread = new IOSSmsWriteThread(thread, context);
+                    db.UpdateThread(writeThread);
+                    if (thread.ItemState == DataItemState.Deleted)
+                    {
+                        continue;
+                    }
+                    foreach (SmsItem item in thread.SmsItems.GetChanges())
+                    {
+                        db.UpdateMsg(new IOSSmsWriteItem(item, writeThread));
+                    }
+                }
+                db.EndUpdate();
+            }
+            files.Add(new KeyValuePair<string, string>(HomeDomain, SmsDBPath));
+            return true;
+        }
+
+        protected override void OnClear()
+        {
+            this.threads.Clear();
+        }
+
+        protected override void OnAccepted()
+        {
+            List<SmsItem> items = new List<SmsItem>();
+            foreach (Thread thread in this.threads)
+            {
+                thread.SmsItems.AcceptChanges();
+                foreach (ISmsItem item in thread.SmsItems)
+                {
+                    items.Add((SmsItem)item);
+                }
+            }
+            this.threads.AcceptChanges();
+            this.allSms.Reload(items);
+            this.statItem.Set(items.Count, 0);
+        }
+
         protected override bool OnLoad(AsyncTask task)
         {
-            string dbPath = this.GetDBFile("HomeDomain", "Library/SMS/sms.db");
+            string dbPath = this.GetDBFile(HomeDomain, SmsDBPath);
             if (dbPath == null)
             {
                 this.allSms.Reload(new SmsItem[0]);
@@ -65,10 +168,7 @@ namespace ZALRELIN.Device.IOS
             }
             IList<IOSThreadRecord> threadRecords;
             IList<IOSSmsRecord> itemRecords;
-            ISMSDB db = this.IOSVersion.Major >= 6
-                ? (ISMSDB)new SMSDB6(dbPath, this.IOSVersion, false)
-                : new SMSDB5(dbPath, this.IOSVersion, false);
-            using (db)
+            using (ISMSDB db = this.OpenDB(dbPath))
             {
                 if (!db.Exists)
                 {
@@ -159,6 +259,37 @@ namespace ZALRELIN.Device.IOS
             public override string ToString()
             {
                 return this.Body;
+            }
+
+            /// <summary>
+            /// Takes the content of a message of any device (its text, number, kind, time and
+            /// state, and an iPhone message's app data); the message keeps its own place: its row,
+            /// thread, handle and GUID stay this device's.
+            /// </summary>
+            public override void Assign(object source)
+            {
+                ISmsItem item = source as ISmsItem;
+                if (item == null || object.ReferenceEquals(item, this))
+                {
+                    return;
+                }
+                this.Body = item.Body;
+                this.Number = item.Number;
+                this.SmsType = item.SmsType;
+                this.Subject = item.Subject;
+                this.Time = item.Time;
+                this.Read = item.Read;
+                this.Locked = item.Locked;
+                this.SendState = item.SendState;
+                SmsItem iosItem = source as SmsItem;
+                if (iosItem != null)
+                {
+                    this.MimeType = iosItem.MimeType;
+                    this.Payload = iosItem.Payload;
+                    this.Record.readTime = iosItem.Record.readTime;
+                    this.Record.deliveredTime = iosItem.Record.deliveredTime;
+                }
+                this.OnItemChanged(DataItemAction.Modify);
             }
         }
 
@@ -277,6 +408,14 @@ namespace ZALRELIN.Device.IOS
             public ISmsItem SendSms(string toNumber, string content, SmsType smsType, SyncCompletedHandler completed, out IAsyncTask task)
             {
                 return this.owner.SendSms(toNumber, content, smsType, completed, out task);
+            }
+
+            /// <summary>
+            /// Saves the thread with the manager's other changes.
+            /// </summary>
+            public IAsyncTask Save(SyncItemCompletedHandler completed, object userState)
+            {
+                return this.owner.SaveItem(this, completed, userState);
             }
         }
 
