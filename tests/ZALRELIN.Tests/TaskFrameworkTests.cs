@@ -110,7 +110,8 @@ namespace ZALRELIN.Tests
             LoopTask child = new LoopTask();
             AsyncTask parent = AsyncTask.NewTask("parent", t => t.ExecuteTask(child, 0.5));
             parent.Start();
-            Thread.Sleep(100);
+            for (int i = 0; i < 500 && child.Rounds == 0; i++)
+                Thread.Sleep(10);
             parent.Cancel();
 
             Assert.False(parent.WaitDone(5000));
