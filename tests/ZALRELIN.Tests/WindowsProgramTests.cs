@@ -17,6 +17,7 @@ namespace ZALRELIN.Tests
 	/// The Windows program's start (ZALRELIN.UI.Main.Program) up to its main window. These tests
 	/// make windows: run them with a display (xvfb-run -a dotnet test).
 	/// </summary>
+	[Collection("Windows program")]
 	public class WindowsProgramTests
 	{
 		private static readonly object startLock = new object();
@@ -26,7 +27,7 @@ namespace ZALRELIN.Tests
 		/// Runs the program's own start steps that come before the main window is made, in
 		/// RunApp's order (the ones that hook process-wide handlers or open the log are left out).
 		/// </summary>
-		private static void StartProgram()
+		internal static void StartProgram()
 		{
 			lock (startLock)
 			{

@@ -1,6 +1,7 @@
 // Stand-in for DORLAVIO.Ctrls.GHostForm (the skinned window of the program's forms): a SkinForm
 // holding skinned controls, loading its texts when it loads and when the language changes, with
-// safe cross-thread calls and sheet dialogs (shown as ordinary modal dialogs).
+// safe cross-thread calls, sheet dialogs (shown as ordinary modal dialogs) and the system window
+// commands of its menu (Quit, Hide, Minimize, Zoom).
 using System;
 using System.ComponentModel;
 using System.Drawing;
@@ -74,8 +75,51 @@ namespace DORLAVIO.Ctrls
 		protected override void OnLoad(EventArgs e)
 		{
 			if (!this.DesignMode)
+			{
 				LoadLanguage(false);
+				HookSystemMenuItems(this.Controls);
+			}
 			base.OnLoad(e);
+		}
+
+		/// <summary>
+		/// Menu items tagged "MacSystemMenu_..." are the system's own window commands (the original
+		/// hands them to the macOS application menu, where the system carries them out); here the
+		/// window carries them out itself: Quit closes it, Hide and Minimize minimise it, Zoom
+		/// brings it to the front.
+		/// </summary>
+		private void HookSystemMenuItems(Control.ControlCollection controls)
+		{
+			foreach (Control control in controls)
+			{
+				MenuStrip menu = control as MenuStrip;
+				if (menu != null)
+					HookSystemMenuItems(menu.Items);
+			}
+		}
+
+		private void HookSystemMenuItems(ToolStripItemCollection items)
+		{
+			foreach (ToolStripItem item in items)
+			{
+				ToolStripMenuItem menuItem = item as ToolStripMenuItem;
+				if (menuItem == null)
+					continue;
+				switch (menuItem.Tag as string)
+				{
+					case "MacSystemMenu_Quit":
+						menuItem.Click += delegate { this.Close(); };
+						break;
+					case "MacSystemMenu_Hide":
+					case "MacSystemMenu_Minimize":
+						menuItem.Click += delegate { this.WindowState = FormWindowState.Minimized; };
+						break;
+					case "MacSystemMenu_Zoom":
+						menuItem.Click += delegate { this.Activate(); };
+						break;
+				}
+				HookSystemMenuItems(menuItem.DropDownItems);
+			}
 		}
 
 		/// <summary>

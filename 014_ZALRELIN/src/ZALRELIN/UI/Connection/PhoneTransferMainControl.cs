@@ -359,7 +359,7 @@ namespace ZALRELIN.UI.Connection {
         }
 
         private void OnSourceDeviceConnected(object sender, EventArgs e) {
-            this.LoadSourceContents(SyncLoadKind.NoLoad);
+            this.LoadSourceContents(SyncLoadKind.Normal);
         }
 
         private void OnSourceDeviceDisConnected(object sender, EventArgs e) {
@@ -389,7 +389,7 @@ namespace ZALRELIN.UI.Connection {
                 isOnline = e.NewDevice.Connection.IsOnline;
             }
             if (isOnline) {
-                this.LoadSourceContents(SyncLoadKind.NoLoad);
+                this.LoadSourceContents(SyncLoadKind.Normal);
             } else {
                 this.transferTask = null;
                 this.loadTask = null;
@@ -449,7 +449,7 @@ namespace ZALRELIN.UI.Connection {
         }
 
         /// <summary>
-        /// Force drops the current task and blanks the rows before reloading; NoLoad keeps what
+        /// Force drops the current task and blanks the rows before reloading; Normal keeps what
         /// exists. The content types come from the rows visible at call time.
         /// </summary>
         private void LoadSourceContents(SyncLoadKind loadKind) {

@@ -69,6 +69,7 @@ namespace ZALRELIN.UI.Connection
         {
             base.OnLoad(e);
             InitialBackupTypeMenu();
+            LoadBackupFiles();
         }
 
         protected override void OnLoadLanguage(EventArgs e)
@@ -147,6 +148,8 @@ namespace ZALRELIN.UI.Connection
                         break;
                 }
                 this.LoadTitles();
+                if (IsHandleCreated)
+                    LoadBackupFiles();
             }
         }
 
@@ -240,6 +243,7 @@ namespace ZALRELIN.UI.Connection
                     backupFiles = BackupFileManager.GetFiles();
                     break;
                 default:
+                    backupFiles = null;
                     break;
             }
             return backupFiles != null;

@@ -285,7 +285,7 @@ namespace ZALRELIN.UI.Main
 
         private static void InitDraveBex()
         {
-            if (!OSUtils.IsWindows)
+            if (OSUtils.IsMacOSX)
             {
                 AddinClient.AddinCaller = new DraveBexCommon.DraveBexAddinCaller();
             }

@@ -39,7 +39,7 @@ namespace ZALRELIN.UI.Transfer
 					// Keeps the most recent progress so that a caller who joins late can be
 					// brought up to date.
 					ProgressChangedEventHandler changeHandler = (object sender, ProgressChangedEventArgs e) => { loader.laste = e; };
-                    IAsyncTask loadTask = transferTask.LoadContent(ExpectTaskState.Completed,
+                    IAsyncTask loadTask = transferTask.LoadContent(ExpectTaskState.Started,
                         loadKind, loadMode,
                         MobileResLoadWay.None,
                         handler + completed, userState);

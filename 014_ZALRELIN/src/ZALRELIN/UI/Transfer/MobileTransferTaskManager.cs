@@ -47,9 +47,9 @@ namespace ZALRELIN.UI.Transfer
                 return task;
             }
 
-            // The parent task is created with All. The content it actually carries is decided by
-            // the sub-tasks added below.
-            task = new MobileDeviceTransferTask(sourceDevice, destDevice, TransferContentType.All, options, null, null);
+            // The parent task is created with Custom, so it builds no sub-task of its own. The
+            // content it actually carries is decided by the sub-tasks added below.
+            task = new MobileDeviceTransferTask(sourceDevice, destDevice, TransferContentType.Custom, options, null, null);
             IContentTransferTask subTask;
             if(Include(needTypes, TransferContentType.Contact))
             {

@@ -119,6 +119,9 @@ namespace ZALRELIN.UI.Transfer
 
         private void StartTransfer()
         {
+            // A click closes only through btnResult_Click (Mono applies a button's DialogResult
+            // before its Click handler runs, which would ask OnFormClosing's question twice).
+            btnResult.DialogResult = DialogResult.None;
             totalProgressbar.Value = 0;
             UpdateUI();
 
@@ -145,9 +148,10 @@ namespace ZALRELIN.UI.Transfer
                 options |= TransferOptions.Apps_Install;
             }
 
-            // The container task is created with TransferContentType.All; what actually runs is
-            // decided by the child tasks added below, which depend on contentTypes.
-            transferTask = new MobileDeviceTransferTask(sourceDevice, destDevice, TransferContentType.All
+            // The container task is created with TransferContentType.Custom, so it builds no child
+            // task itself; what actually runs is decided by the child tasks added below, which
+            // depend on contentTypes.
+            transferTask = new MobileDeviceTransferTask(sourceDevice, destDevice, TransferContentType.Custom
                                                             , options
                                                             | TransferOptions.SkipOption, null, null);
             transferTask.ProgressChanged += new ProgressChangedEventHandler(OnTransferProgress);

@@ -33,6 +33,7 @@ namespace Syromex.DraveBex.Common.MsgBox
             this.defaultButton = defaultButton;
             Text = caption;
             this.lblMessage.Text = message;
+            SetButtons(buttons);
         }
 
         /// <summary>
