@@ -148,6 +148,8 @@ namespace ZALRELIN.Tests
 						Thread.Sleep(100);
 					}
 				}
+				// A scan drops the gone phones from the hub, so later tests start with no device.
+				DeviceManager.ScanDevices(null, null).WaitDone(Wait);
 				foreach (string dir in this.dataDirs)
 				{
 					try
