@@ -77,7 +77,19 @@ namespace ZALRELIN.Device.Transfer
 
         protected override ICollection SourceRecords
         {
-            get { return GetMessages(this.sourceDevice.SmsManager.Threads); }
+            get
+            {
+                // A phone's threads read their messages on demand: those not read yet are read here.
+                foreach (ISmsThread thread in this.sourceDevice.SmsManager.Threads)
+                {
+                    IMobileReadSync items = thread.Items as IMobileReadSync;
+                    if (items != null && !IMobileReadSyncHelper.IsLoaded(items.SyncState))
+                    {
+                        items.Load(null, null).WaitDone();
+                    }
+                }
+                return GetMessages(this.sourceDevice.SmsManager.Threads);
+            }
         }
 
         protected override IEnumerable DestRecords

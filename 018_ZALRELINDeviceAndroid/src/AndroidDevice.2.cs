@@ -453,6 +453,9 @@ namespace ZALRELIN.Device.Android
 
         public void Start()
         {
+            if (this.State != AsyncTaskState.Ready)
+                return;
+            this.State = AsyncTaskState.Running;
             this.Start(0);
         }
 

@@ -6,7 +6,7 @@ namespace ZALRELIN.Device.Android
     /// <summary>
     /// Phone event list, loaded in pages; each reply handles one page.
     /// </summary>
-    class CalendarEventList : DataItemList<CalendarEvent, ICalendarEvent>, ICalendarEventList
+    class CalendarEventList : DataItemList<CalendarEvent, ICalendarEvent>, ICalendarEventList, IMobileListSync
     {
         private SyncState syncState;
         private CalendarManager owner;

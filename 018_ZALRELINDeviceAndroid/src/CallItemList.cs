@@ -6,7 +6,7 @@ using ZALRELIN.Device.Android.Protocols.Packets;
 
 namespace ZALRELIN.Device.Android
 {
-	internal class CallItemList : DataItemList<CallItem, ICallItem>, ICallItemList, IMobilePageReadSync
+	internal class CallItemList : DataItemList<CallItem, ICallItem>, ICallItemList, IMobilePageReadSync, IMobileListSync
 	{
 		private CallManager owner;
 		private SyncState syncState;

@@ -10,7 +10,7 @@ namespace ZALRELIN.Device.Android
     /// Contact list of one device; loaded page by page from the phone and written back as a batch
     /// of changed contacts. Loading also recounts the members of each group.
     /// </summary>
-    class ContactList : DataItemList<Contact, IContact>, IContactList
+    class ContactList : DataItemList<Contact, IContact>, IContactList, IMobileListSync
     {
         private ContactManager owner;
         private AndroidDevice device;

@@ -9,7 +9,7 @@ namespace ZALRELIN.Device.Android
     /// Messages of one thread. For the id-0 thread it loads every message instead of one thread's
     /// messages.
     /// </summary>
-    class SmsItemList : DataItemList<SmsItem, ISmsItem>, ISmsItemList
+    class SmsItemList : DataItemList<SmsItem, ISmsItem>, ISmsItemList, IMobileSync
     {
         private SmsThread thread;
         private SyncState syncState;

@@ -10,7 +10,7 @@ namespace ZALRELIN.Device.Android
     /// Thread list for the phone; besides the real threads it may hold one extra thread with id 0
     /// that collects messages not tied to any thread.
     /// </summary>
-    class SmsThreadList : DataItemList<SmsThread, ISmsThread>, ISmsThreadList, IMobileStatistics
+    class SmsThreadList : DataItemList<SmsThread, ISmsThread>, ISmsThreadList, IMobileStatistics, IMobileSync
     {
         private SMSManager owner;
         private SyncState syncState;

@@ -66,7 +66,9 @@ namespace ZALRELIN.Device
             {
                 return sync.Load(completed, userState);
             }
-            return new DummyAsyncTask(loaded, completed, userState);
+            DummyAsyncTask done = new DummyAsyncTask(loaded, completed, userState);
+            done.Start();
+            return done;
         }
     }
 
