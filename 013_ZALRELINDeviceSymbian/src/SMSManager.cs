@@ -223,6 +223,16 @@ namespace ZALRELIN.Device.Symbian
         {
             get { return ZALRELIN.Device.MobileSyncMethods.InSequence; }
         }
+
+        /// <summary>
+        /// The phone's messages are read only through the messaging SDK.
+        /// </summary>
+        public IAsyncTask Save(SyncCompletedHandler callback, object userState)
+        {
+            DummyAsyncTask task = new DummyAsyncTask(false, "The phone's messages are read only.", callback, userState);
+            task.Start();
+            return task;
+        }
         #endregion
 
         #region IMobileSync 成员

@@ -136,7 +136,7 @@ namespace ZALRELIN.Device.Transfer
                 {
                     // Fallback when InitTasks did not fill the list; this path takes every source
                     // alarm without the filter.
-                    transferItems = sourceDevice.AlarmManager.Alarms as ICollection;
+                    transferItems = sourceDevice.AlarmManager.Alarms;
                 }
 
                 Dictionary<string, IAlarmClock> uidItems = new Dictionary<string, IAlarmClock>();

@@ -86,7 +86,7 @@ namespace ZALRELIN.Device.Transfer
         {
             if(transferItems == null)
             {
-                transferItems = sourceDevice.AppManager.Applications as ICollection;
+                transferItems = sourceDevice.AppManager.Applications;
             }
 
             int count = 0;

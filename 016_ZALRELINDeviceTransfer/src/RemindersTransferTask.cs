@@ -148,7 +148,7 @@ namespace ZALRELIN.Device.Transfer
                         }
                         if (supportSmartSync)
                         {
-                            curTask = ((IMobileItemSync)destItem).Save(
+                            curTask = destItem.Save(
                                 new SyncItemCompletedHandler(this.OnSaveItemCompleted), null);
                             // A null task from Save would be passed straight to ExecuteTask here,
                             // because there is no null check on this path.

@@ -6,7 +6,7 @@ namespace ZALRELIN.Device.Base
 	/// <summary>
 	/// Adds the row's unique_identifier (UID) and UUID columns to the shared reminder fields.
 	/// </summary>
-	class BaseIOSReminder : BaseReminder<BaseIOSReminderRecord>, IIOSReminder
+	abstract class BaseIOSReminder : BaseReminder<BaseIOSReminderRecord>, IIOSReminder
 	{
 		public BaseIOSReminder()
 		{

@@ -13,6 +13,11 @@ namespace ZALRELIN.Device.Base
 		public BaseReminder(){}
 		public BaseReminder(T record) : base(record){}
 
+		/// <summary>
+		/// Saves the reminder to the device of the manager whose item it is.
+		/// </summary>
+		public abstract IAsyncTask Save(SyncItemCompletedHandler completed, object userState);
+
 		public int Id {get { return Record.id; } set { Record.id = value; }}
 		public string Title {get { return Record.title; } set { Record.title = value; }}
 		public string Description {get { return Record.description; } set { Record.description = value; }}

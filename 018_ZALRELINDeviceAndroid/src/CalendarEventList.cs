@@ -105,6 +105,11 @@ namespace ZALRELIN.Device.Android
             return Save(completed, null, userState);
         }
 
+        public IAsyncTask Save(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted)
+        {
+            return Save(allCompleted, itemCompleted, null);
+        }
+
         public IAsyncTask Save(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
         {
             syncState = SyncState.Saving;

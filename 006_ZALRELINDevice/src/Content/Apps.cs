@@ -12,14 +12,15 @@ namespace ZALRELIN.Device
 		IAsyncTask ClearAll(SyncCompletedHandler completed, object userState);
 	}
 
-	public interface IAppItemList : IList<IDeviceAppItem>, IMobileReadSync
+	public interface IAppItemList : IList<IDeviceAppItem>, ICollection, IMobileReadSync
 	{
+		new int Count { get; }
 		IDeviceAppItem Add(string fileName);
 		IDeviceAppItem Find(string packageName);
 		bool IsInstalled(IFileProvider source);
 	}
 
-	public interface IDeviceAppItem : IDataItem, IIntIdKeyDataItem
+	public interface IDeviceAppItem : IDataItem, IIntIdKeyDataItem, IFileMedia
 	{
 		AppAttributes AppAttributes { get; }
 		long CacheSize { get; }
@@ -70,17 +71,9 @@ namespace ZALRELIN.Device
 
 	public interface IAppDataAppItem : IDeviceAppItem
 	{
-		DateTime AddedTime { get; }
 		IAppDataItemList Appdatas { get; }
 		MediaAttributes Attributes { get; }
-		string Extension { get; }
-		string FileName { get; }
-		MediaType MediaType { get; }
 		string MimeType { get; }
-		DateTime ModifiedTime { get; }
-		string Path { get; }
-		string Title { get; set; }
-		IAsyncTask Get(IFileConsumer storage, SyncCompletedHandler completed, object userState);
 		IAsyncTask SetThumbnail(IFileProvider sourceStream, SyncCompletedHandler completed, object userState);
 	}
 

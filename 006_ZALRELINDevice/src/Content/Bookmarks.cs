@@ -67,8 +67,10 @@ namespace ZALRELIN.Device
 		IAsyncTask SetThumbnail(IFileProvider provider, SyncCompletedHandler completed, object userState);
 	}
 
-	public interface IFavoriteFolders : IList<IFavoriteFolder>
+	public interface IFavoriteFolders : IList<IFavoriteFolder>, IDataItemList, IMobileWriteSync
 	{
+		new int Count { get; }
+		new int SyncVersion { get; }
 		IFavoriteFolder Add(object defaultFolderId, FavoriteSubClass subClass, string name);
 		IFavoriteFolder Add(object defaultFolderId, string name);
 		IFavoriteFolder Find(object id);

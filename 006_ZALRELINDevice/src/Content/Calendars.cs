@@ -4,20 +4,21 @@ using System.Collections.Generic;
 
 namespace ZALRELIN.Device
 {
-	public interface ICalendar : IDataItem, IIntIdKeyDataItem
+	public interface ICalendar : IDataItem, IIntIdKeyDataItem, IMobileItemSync
 	{
 		string Title { get; set; }
 		string AccountName { get; set; }
 		string AccountType { get; set; }
 	}
 
-	public interface ICalendarList : IList<ICalendar>
+	public interface ICalendarList : IList<ICalendar>, IMobileWriteSync
 	{
+		void RejectChanges();
 		ICalendar Add();
 		ICalendar Find(int id);
 	}
 
-	public interface ICalendarEvent : IDataItem, IIntIdKeyDataItem
+	public interface ICalendarEvent : IDataItem, IIntIdKeyDataItem, IMobileItemSync
 	{
 		string AccountName { get; set; }
 		string AccountType { get; set; }
@@ -46,13 +47,18 @@ namespace ZALRELIN.Device
 		CalendarEventVisibility Visibility { get; set; }
 	}
 
-	public interface ICalendarEventList : IList<ICalendarEvent>
+	public interface ICalendarEventList : IList<ICalendarEvent>, IMobileListSync
 	{
+		void RejectChanges();
+		/// <summary>
+		/// Saves the list, reporting each item's result (Save(allCompleted, itemCompleted, null)).
+		/// </summary>
+		IAsyncTask Save(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted);
 		ICalendarEvent Add();
 		ICalendarEvent Find(int id);
 	}
 
-	public interface ICalendarManager : IMobileReadSync, IMobileResManager, IMobilePrepareSaveSync
+	public interface ICalendarManager : IMobileSync, IMobileResManager, IMobilePrepareSaveSync
 	{
 		ICalendarList Calendars { get; }
 		ICalendarEventList Events { get; }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace ZALRELIN.Device
 {
-	public interface ICallItem : IDataItem, IIntIdKeyDataItem, IRWIntIdKeyDataItem
+	public interface ICallItem : IDataItem, IIntIdKeyDataItem, IRWIntIdKeyDataItem, IMobileItemSync
 	{
 		string Number { get; }
 		DateTime Time { get; }
@@ -19,7 +19,7 @@ namespace ZALRELIN.Device
 		bool Read { get; }
 	}
 
-	public interface ICallItemList : IList<ICallItem>
+	public interface ICallItemList : IList<ICallItem>, IMobileSync
 	{
 		ICallItem Add(string number, DateTime time, TimeSpan duration, CallType calltype);
 		ICallItem Find(int id);

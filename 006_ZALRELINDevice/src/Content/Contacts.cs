@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace ZALRELIN.Device
 {
-	public interface IContact : IDataItem, IIntIdKeyDataItem, IAccount, IMobileDataItem
+	public interface IContact : IDataItem, IIntIdKeyDataItem, IAccount, IMobileDataItem, IMobileItemSync
 	{
 		IContactAddressPropertyList Addresses { get; }
 		DateTime CreateTime { get; set; }
@@ -48,9 +48,8 @@ namespace ZALRELIN.Device
 		string AccountType { get; set; }
 	}
 
-	public interface IContactList : IList<IContact>
+	public interface IContactList : IList<IContact>, IMobileSync
 	{
-		MobileSyncMethods SupportSyncMethods { get; }
 		object SyncRoot { get; }
 		IContact Add(string givenName, string middleName, string familyName);
 		IContact Add();
@@ -77,7 +76,7 @@ namespace ZALRELIN.Device
 		string Note { get; set; }
 	}
 
-	public interface IContactGroupList : IList<IContactGroup>
+	public interface IContactGroupList : IList<IContactGroup>, IMobileWriteSync
 	{
 		object SyncRoot { get; }
 		IContactGroup Add();

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace ZALRELIN.Device
 {
-	public interface ISmsItem : IDataItem, IIntIdKeyDataItem, IMsgItem
+	public interface ISmsItem : IDataItem, IIntIdKeyDataItem, IMsgItem, IMobileItemSync
 	{
 		IAttachmentList Attachments { get; }
 		string Body { get; set; }
@@ -19,13 +19,13 @@ namespace ZALRELIN.Device
 		DateTime Time { get; set; }
 	}
 
-	public interface ISmsItemList : IList<ISmsItem>
+	public interface ISmsItemList : IList<ISmsItem>, IMobileReadSync
 	{
 		ISmsItem Add(SmsType smsType, string number, string body);
 		ISmsItem Find(int id);
 	}
 
-	public interface ISmsThread : IDataItem, IIntIdKeyDataItem
+	public interface ISmsThread : IDataItem, IIntIdKeyDataItem, IMobileItemSync
 	{
 		bool AllRead { get; }
 		string DisplayName { get; }
@@ -53,8 +53,9 @@ namespace ZALRELIN.Device
 		new ISmsItem SendSms(string toNumber, string content, SmsType smsType, SyncCompletedHandler completed, out IAsyncTask task);
 	}
 
-	public interface ISmsThreadList : IList<ISmsThread>
+	public interface ISmsThreadList : IList<ISmsThread>, IMobileSync
 	{
+		void RejectChanges();
 		object SyncRoot { get; }
 		ISmsThread Add(int id);
 		ISmsThread Add(int id, string[] numbers, DateTime lastTime);
@@ -72,16 +73,9 @@ namespace ZALRELIN.Device
 		ISmsItem SendSms(string toNumber, string content, SmsType smsType, SyncCompletedHandler completed, out IAsyncTask task);
 	}
 
-	public interface IAttachment : IDataItem, IObjectIdKeyDataItem
+	public interface IAttachment : IDataItem, IObjectIdKeyDataItem, IFileMedia
 	{
-		string Title { get; }
 		string MimeType { get; }
-		MediaType MediaType { get; }
-		string Extension { get; }
-		string FileName { get; }
-		long Size { get; }
-		DateTime AddedTime { get; }
-		DateTime ModifiedTime { get; }
 	}
 
 	public interface IAttachmentList : IList<IAttachment>

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace ZALRELIN.Device
 {
-	public interface IReminder : IDataItem, IIntIdKeyDataItem
+	public interface IReminder : IDataItem, IIntIdKeyDataItem, IMobileItemSync
 	{
 		DateTime AddedTime { get; set; }
 		DateTime CompletionTime { get; set; }
@@ -58,8 +58,9 @@ namespace ZALRELIN.Device
 		string UID { get; set; }
 	}
 
-	public interface IAlarmClockList : IList<IAlarmClock>, IMobileListSync
+	public interface IAlarmClockList : IList<IAlarmClock>, ICollection, IMobileListSync
 	{
+		new int Count { get; }
 		void RejectChanges();
 		IAlarmClock Add(string label, int hour, int minutes, AlarmRepeats repeats, bool snooze, bool vibrate);
 		IAlarmClock Find(int id);

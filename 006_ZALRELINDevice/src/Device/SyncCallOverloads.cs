@@ -7,8 +7,7 @@ namespace ZALRELIN.Device
     /// <summary>
     /// The shorter calls the macOS program makes on the device contracts (another version's
     /// overloads): each hands on to the full member with the missing handlers and user state as
-    /// null. Content lists and items that save or reload through the sync contracts are reached
-    /// through the contract their object implements; an object without it is not supported.
+    /// null.
     /// </summary>
     public static class SyncCallOverloads
     {
@@ -31,21 +30,6 @@ namespace ZALRELIN.Device
         public static IAsyncTask Load(this IMobileReadSync sync, SyncCompletedHandler completed)
         {
             return sync.Load(completed, null);
-        }
-
-        public static IAsyncTask Load(this IStorageSpaceInfos infos, SyncCompletedHandler completed, object userState)
-        {
-            return As<IMobileReadSync>(infos).Load(completed, userState);
-        }
-
-        public static IAsyncTask Load(this ISmsThreadList threads, SyncCompletedHandler completed, object userState)
-        {
-            return As<IMobileReadSync>(threads).Load(completed, userState);
-        }
-
-        public static IAsyncTask Load(this ISmsItemList items, SyncCompletedHandler completed, object userState)
-        {
-            return As<IMobileReadSync>(items).Load(completed, userState);
         }
 
         public static IAsyncTask CheckSave(this IMobilePrepareSaveSync prepare, PurposeOfPrepareSave purpose, SyncCompletedHandler completed)
@@ -85,55 +69,6 @@ namespace ZALRELIN.Device
             return sync.Save(completed, null);
         }
 
-        public static IAsyncTask Save(this IMusicManager manager, SyncCompletedHandler completed)
-        {
-            return As<IMobileWriteSync>(manager).Save(completed, null);
-        }
-
-        public static IAsyncTask Save(this IPlaylists playlists)
-        {
-            return As<IMobileWriteSync>(playlists).Save(null, null);
-        }
-
-        public static IAsyncTask Save(this ICalendarList calendars)
-        {
-            return As<IMobileWriteSync>(calendars).Save(null, null);
-        }
-
-        public static IAsyncTask Save(this ICallItemList calls, SyncCompletedHandler completed)
-        {
-            return As<IMobileWriteSync>(calls).Save(completed, null);
-        }
-
-        public static IAsyncTask Save(this ISmsThreadList threads, SyncCompletedHandler completed, object userState)
-        {
-            return As<IMobileWriteSync>(threads).Save(completed, userState);
-        }
-
-        public static IAsyncTask Save(this IFavoriteFolders folders, SyncCompletedHandler completed, object userState)
-        {
-            return As<IMobileWriteSync>(folders).Save(completed, userState);
-        }
-
-        public static IAsyncTask Save(this IContactGroupList groups, SyncCompletedHandler completed, object userState)
-        {
-            return As<IMobileWriteSync>(groups).Save(completed, userState);
-        }
-
-        public static IAsyncTask Save(this ICalendarEventList events, SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted)
-        {
-            return As<IMobileListSync>(events).Save(allCompleted, itemCompleted, null);
-        }
-
-        public static IAsyncTask Save(this IPhotoManager manager, SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
-        {
-            return As<IMobileListSync>(manager).Save(allCompleted, itemCompleted, userState);
-        }
-
-        public static IAsyncTask Save(this IVideoManager manager, SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
-        {
-            return As<IMobileListSync>(manager).Save(allCompleted, itemCompleted, userState);
-        }
 
         #endregion
 
@@ -149,83 +84,10 @@ namespace ZALRELIN.Device
             return item.Save(completed, null);
         }
 
-        public static IAsyncTask Save(this ICalendar calendar)
-        {
-            return As<IMobileItemSync>(calendar).Save(null, null);
-        }
-
-        public static IAsyncTask Save(this ICalendarEvent calendarEvent, SyncItemCompletedHandler completed)
-        {
-            return As<IMobileItemSync>(calendarEvent).Save(completed, null);
-        }
-
-        public static IAsyncTask Save(this ICallItem call)
-        {
-            return As<IMobileItemSync>(call).Save(null, null);
-        }
-
-        public static IAsyncTask Save(this ISmsThread thread, SyncItemCompletedHandler completed, object userState)
-        {
-            return As<IMobileItemSync>(thread).Save(completed, userState);
-        }
-
-        public static IAsyncTask Save(this ISmsItem sms, SyncItemCompletedHandler completed, object userState)
-        {
-            return As<IMobileItemSync>(sms).Save(completed, userState);
-        }
-
-        public static IAsyncTask Save(this IContact contact, SyncItemCompletedHandler completed, object userState)
-        {
-            return As<IMobileItemSync>(contact).Save(completed, userState);
-        }
 
         public static IAsyncTask Put(this IDeviceAppItem app, IFileProvider source, AppInstallMedia installMedia, AppInstallOptions options, SyncCompletedHandler completed)
         {
             return app.Put(source, installMedia, options, completed, null);
-        }
-
-        #endregion
-
-        #region Undoing unsaved changes
-
-        public static void RejectChanges(this IPhotoList list)
-        {
-            As<IDataItemList>(list).RejectChanges();
-        }
-
-        public static void RejectChanges(this IPhotoFolderList list)
-        {
-            As<IDataItemList>(list).RejectChanges();
-        }
-
-        public static void RejectChanges(this IVideoList list)
-        {
-            As<IDataItemList>(list).RejectChanges();
-        }
-
-        public static void RejectChanges(this IVideoFolderList list)
-        {
-            As<IDataItemList>(list).RejectChanges();
-        }
-
-        public static void RejectChanges(this ICalendarList list)
-        {
-            As<IDataItemList>(list).RejectChanges();
-        }
-
-        public static void RejectChanges(this ICalendarEventList list)
-        {
-            As<IDataItemList>(list).RejectChanges();
-        }
-
-        public static void RejectChanges(this IPlaylists list)
-        {
-            As<IDataItemList>(list).RejectChanges();
-        }
-
-        public static void RejectChanges(this ISmsThreadList list)
-        {
-            As<IDataItemList>(list).RejectChanges();
         }
 
         #endregion

@@ -108,16 +108,6 @@ namespace ZALRELIN.Device
         /// Reads the storage figures as the kind asks; storages that are not read from the device
         /// complete at once.
         /// </summary>
-        public static IAsyncTask Load(this IStorageSpaceInfos infos, SyncLoadKind loadKind)
-        {
-            IMobileReadSync sync = infos as IMobileReadSync;
-            if (sync != null)
-            {
-                return IMobileReadSyncHelper.Load(sync, loadKind, null, null);
-            }
-            return new DummyAsyncTask(true, (SyncCompletedHandler)null, null);
-        }
-
         /// <summary>
         /// The storage of the medium: the phone memory, its card or the external card; null for
         /// other media.

@@ -24,7 +24,7 @@ namespace ZALRELIN.Device
 		StorageMountState MountState { get; }
 	}
 
-	public interface IStorageSpaceInfos
+	public interface IStorageSpaceInfos : IMobileReadSync
 	{
 		IStorageSpaceInfo Memory { get; }
 
@@ -274,6 +274,8 @@ namespace ZALRELIN.Device
 
 	public interface IPhotoList : IList<IPhoto>
 	{
+		void RejectChanges();
+
 		IPhoto Add(string destFileName);
 
 		IPhoto Add(string destFileName, MediaType mediaType, DateTime createTime, DateTime modifiedTime);
@@ -290,6 +292,8 @@ namespace ZALRELIN.Device
 
 	public interface IPhotoFolderList : IList<IPhotoFolder>
 	{
+		void RejectChanges();
+
 		IPhotoFolder CameraFolder { get; }
 
 		IPhotoFolder Find(string path);
@@ -297,9 +301,8 @@ namespace ZALRELIN.Device
 		IPhotoFolder Add(string path, MediaFolderCategory category);
 	}
 
-	public interface IPhotoManager : IMobileReadSync, IMediaCapacitability, IMobileResManager
+	public interface IPhotoManager : IMobileListSync, IMediaCapacitability, IMobileResManager
 	{
-		MobileSyncMethods SupportSyncMethods { get; }
 		IPhotoFolderList Folders { get; }
 
 		IFavoriteFolders FavoriteFolders { get; }
@@ -382,9 +385,9 @@ namespace ZALRELIN.Device
 		DateTime ModifiedTime { get; }
 	}
 
-	public interface IPlaylists : IList<IPlaylist>, IMobileReadSync
+	public interface IPlaylists : IList<IPlaylist>, IMobileSync
 	{
-		MobileSyncMethods SupportSyncMethods { get; }
+		void RejectChanges();
 		IPlaylist Add(string name);
 		IPlaylist Find(object id);
 	}
@@ -397,14 +400,15 @@ namespace ZALRELIN.Device
 	/// <summary>
 	/// Playlists come from IPlaylistManager.
 	/// </summary>
-	public interface IMusicManager : IMobileReadSync, IMediaCapacitability, IPlaylistManager, IMobileResManager
+	public interface IMusicManager : IMobileSync, IMediaCapacitability, IPlaylistManager, IMobileResManager
 	{
-		MobileSyncMethods SupportSyncMethods { get; }
 		IAudioList Musics { get; }
 	}
 
 	public interface IVideoList : IList<IVideo>
 	{
+		void RejectChanges();
+
 		/// <summary>
 		/// A new video for a file to be written at the path (saved with the list).
 		/// </summary>
@@ -425,6 +429,8 @@ namespace ZALRELIN.Device
 
 	public interface IVideoFolderList : IList<IVideoFolder>
 	{
+		void RejectChanges();
+
 		IVideoFolder Add(string path, MediaFolderCategory category);
 
 		IVideoFolder CameraFolder { get; }
@@ -432,9 +438,8 @@ namespace ZALRELIN.Device
 		IVideoFolder Find(string path);
 	}
 
-	public interface IVideoManager : IMobileReadSync, IMediaCapacitability, IMobileResManager
+	public interface IVideoManager : IMobileListSync, IMediaCapacitability, IMobileResManager
 	{
-		MobileSyncMethods SupportSyncMethods { get; }
 		int VideoCount { get; }
 		IVideoFolderList Folders { get; }
 	}

@@ -223,6 +223,7 @@ namespace ZALRELIN.Device.IOS
             public string displayName;
             public string version;
             public string dataPath;
+            public string path;
             public long size;
             public long dataSize;
             public AppAttributes attributes;
@@ -247,6 +248,7 @@ namespace ZALRELIN.Device.IOS
                 this.Record.displayName = app.name;
                 this.Record.version = app.versionname;
                 this.Record.dataPath = app.container;
+                this.Record.path = app.path;
                 this.Record.size = app.size;
                 this.Record.dataSize = app.datasize;
                 this.Record.attributes = app.attrs;
@@ -294,6 +296,46 @@ namespace ZALRELIN.Device.IOS
             {
                 return new DummyAsyncTask(false, "The device's app installer cannot clear app data.", completed, userState);
             }
+
+            #region the app as a file: its package (.ipa)
+
+            private const string NoPackageText = "The device does not give out its apps' packages.";
+
+            public string Title { get { return this.Record.displayName; } set { this.Record.displayName = value; } }
+            public long Size { get { return this.Record.size; } }
+            public string Path { get { return this.Record.path; } }
+            public string FileName { get { return this.Record.packageName + ".ipa"; } }
+            public string Extension { get { return "ipa"; } }
+            public MediaType MediaType { get { return MediaType.Application; } }
+            public StoreMedium StoreMedium { get { return StoreMedium.Memory; } }
+
+            /// <summary>
+            /// The installer reports no install or change times.
+            /// </summary>
+            public DateTime AddedTime { get { return DateTime.MinValue; } }
+            public DateTime ModifiedTime { get { return DateTime.MinValue; } }
+
+            public Stream Open(FileStreamAccess access, FileOptions options)
+            {
+                throw new IOException(NoPackageText);
+            }
+
+            public IAsyncTask Get(IFileConsumer storage, SyncCompletedHandler completed, object userState)
+            {
+                DummyAsyncTask task = new DummyAsyncTask(false, NoPackageText, completed, userState);
+                task.Start();
+                return task;
+            }
+
+            /// <summary>
+            /// Writing the app's package installs it.
+            /// </summary>
+            public IAsyncTask Put(IFileProvider source, SyncCompletedHandler completed, object userState)
+            {
+                return this.Put(source, AppInstallMedia.Auto, AppInstallOptions.None, completed, userState);
+            }
+
+            #endregion
 
             public IAsyncTask Put(IFileProvider source, AppInstallMedia installMedia, AppInstallOptions options, SyncCompletedHandler completed, object userState)
             {

@@ -10,12 +10,14 @@ namespace ZALRELIN.Device.IOS
     /// </summary>
     internal class IOSCalendarManager : IOSContentManager, ICalendarManager
     {
-        private readonly CalendarList calendars = new CalendarList();
-        private readonly EventList events = new EventList();
+        private readonly CalendarList calendars;
+        private readonly EventList events;
 
         public IOSCalendarManager(IOSDevice device)
             : base(device)
         {
+            this.calendars = new CalendarList(this);
+            this.events = new EventList(this);
         }
 
         protected override CustomContentTypes ContentTypes
@@ -88,10 +90,23 @@ namespace ZALRELIN.Device.IOS
             public string Title { get { return this.Record.title; } set { this.Record.title = value; } }
             public string AccountName { get { return this.Record.accountName; } set { this.Record.accountName = value; } }
             public string AccountType { get { return this.Record.accountType; } set { this.Record.accountType = value; } }
+
+            /// <summary>
+            /// Saves the calendar with its list's other changes.
+            /// </summary>
+            public IAsyncTask Save(SyncItemCompletedHandler completed, object userState)
+            {
+                return IOSContentManager.SaveItemOf(this, completed, userState);
+            }
         }
 
         internal class CalendarList : IOSItemList<Calendar, ICalendar>, ICalendarList
         {
+            public CalendarList(IOSCalendarManager owner)
+                : base(owner)
+            {
+            }
+
             public ICalendar Add()
             {
                 Calendar calendar = new Calendar();
@@ -150,10 +165,23 @@ namespace ZALRELIN.Device.IOS
             public string TimeZone { get { return this.Record.TimeZone; } set { this.Record.TimeZone = value; } }
             public string Title { get { return this.Record.Title; } set { this.Record.Title = value; } }
             public CalendarEventVisibility Visibility { get { return this.Record.Visibility; } set { this.Record.Visibility = value; } }
+
+            /// <summary>
+            /// Saves the event with its list's other changes.
+            /// </summary>
+            public IAsyncTask Save(SyncItemCompletedHandler completed, object userState)
+            {
+                return IOSContentManager.SaveItemOf(this, completed, userState);
+            }
         }
 
         internal class EventList : IOSItemList<CalendarEvent, ICalendarEvent>, ICalendarEventList
         {
+            public EventList(IOSCalendarManager owner)
+                : base(owner)
+            {
+            }
+
             public ICalendarEvent Add()
             {
                 CalendarEvent item = new CalendarEvent();

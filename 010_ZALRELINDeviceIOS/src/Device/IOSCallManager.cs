@@ -14,11 +14,12 @@ namespace ZALRELIN.Device.IOS
     /// </summary>
     internal class IOSCallManager : IOSContentManager, ICallManager
     {
-        private readonly CallList callLog = new CallList();
+        private readonly CallList callLog;
 
         public IOSCallManager(IOSDevice device)
             : base(device)
         {
+            this.callLog = new CallList(this);
         }
 
         protected override CustomContentTypes ContentTypes
@@ -158,10 +159,23 @@ namespace ZALRELIN.Device.IOS
             public string ServiceProvider { get { return this.Record.serviceprovider; } }
             public string UID { get { return this.Record.uid; } }
             public bool Read { get { return this.Record.read; } }
+
+            /// <summary>
+            /// Saves the call with its list's other changes.
+            /// </summary>
+            public IAsyncTask Save(SyncItemCompletedHandler completed, object userState)
+            {
+                return IOSContentManager.SaveItemOf(this, completed, userState);
+            }
         }
 
         internal class CallList : IOSItemList<CallItem, ICallItem>, ICallItemList
         {
+            public CallList(IOSCallManager owner)
+                : base(owner)
+            {
+            }
+
             public ICallItem Add(string number, DateTime time, TimeSpan duration, CallType calltype)
             {
                 BaseCalllogRecord record = new BaseCalllogRecord();

@@ -16,7 +16,7 @@ namespace ZALRELIN.Device.IOS
     {
         private const string HomeDomain = "HomeDomain";
         private readonly ContactList contacts;
-        private readonly GroupList groups = new GroupList();
+        private readonly GroupList groups;
         private readonly AccountList accounts = new AccountList();
         private readonly LabelList labels = new LabelList();
 
@@ -24,6 +24,7 @@ namespace ZALRELIN.Device.IOS
             : base(device)
         {
             this.contacts = new ContactList(this);
+            this.groups = new GroupList(this);
         }
 
         protected override CustomContentTypes ContentTypes
@@ -428,6 +429,14 @@ namespace ZALRELIN.Device.IOS
             public IContactNormalPropertyList RelatedNames { get { return this.relatedNames; } }
             public IContactIMPropertyList SocialProfiles { get { return this.socialProfiles; } }
 
+            /// <summary>
+            /// Saves the contact with its list's other changes.
+            /// </summary>
+            public IAsyncTask Save(SyncItemCompletedHandler completed, object userState)
+            {
+                return IOSContentManager.SaveItemOf(this, completed, userState);
+            }
+
             public override string ToString()
             {
                 return this.FullName;
@@ -490,16 +499,9 @@ namespace ZALRELIN.Device.IOS
             private readonly IOSContactManager owner;
 
             public ContactList(IOSContactManager owner)
+                : base(owner)
             {
                 this.owner = owner;
-            }
-
-            /// <summary>
-            /// The contacts are read from the device and saved back as a whole list.
-            /// </summary>
-            public MobileSyncMethods SupportSyncMethods
-            {
-                get { return MobileSyncMethods.Load | MobileSyncMethods.Save; }
             }
 
             public IContact Add()
@@ -917,6 +919,11 @@ namespace ZALRELIN.Device.IOS
 
         internal class GroupList : IOSItemList<Group, IContactGroup>, IContactGroupList
         {
+            public GroupList(IOSContactManager owner)
+                : base(owner)
+            {
+            }
+
             public IContactGroup Add()
             {
                 Group group = new Group();

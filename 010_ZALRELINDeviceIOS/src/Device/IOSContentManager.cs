@@ -93,6 +93,73 @@ namespace ZALRELIN.Device.IOS
             get { return MobileSyncSupports.Read; }
         }
 
+        /// <summary>
+        /// A read-only list is loaded only; a writable one is also saved as a whole (its items
+        /// go with the list's save).
+        /// </summary>
+        public virtual MobileSyncMethods SupportSyncMethods
+        {
+            get { return MobileSyncMethods.Load; }
+        }
+
+        /// <summary>
+        /// Writes the list's changes to the device; a read-only list has none it can write.
+        /// </summary>
+        protected virtual bool DoSave(AsyncTask task, object userState)
+        {
+            task.ErrorText = ReadOnlyText;
+            return false;
+        }
+
+        public IAsyncTask Save(SyncCompletedHandler completed, object userState)
+        {
+            AsyncTask task = AsyncTask.NewTask(this.GetType().Name + " save", this.DoSave, null, completed, userState);
+            task.Start();
+            return task;
+        }
+
+        /// <summary>
+        /// Saves an item of the list: the list's changes go to the device together (one restore),
+        /// and the item's result is reported to completed.
+        /// </summary>
+        internal IAsyncTask SaveItem(IDataItem item, SyncItemCompletedHandler completed, object userState)
+        {
+            SyncItemAction action = ActionOf(item.ItemState);
+            AsyncTask task = AsyncTask.NewTask(this.GetType().Name + " save item", this.DoSave, null, delegate(object sender, SyncCompletedEventArgs e)
+            {
+                if (completed != null)
+                {
+                    completed(this, new SyncItemCompletedEventArgs(userState, item, e.IsSuccessCompleted ? SyncResult.Success : SyncResult.Failed,
+                        e.Task.ErrorCode, e.Task.ErrorText, action));
+                }
+            }, null);
+            task.Start();
+            return task;
+        }
+
+        internal static SyncItemAction ActionOf(DataItemState state)
+        {
+            switch (state)
+            {
+                case DataItemState.New:
+                    return SyncItemAction.Add;
+                case DataItemState.Deleted:
+                    return SyncItemAction.Delete;
+                case DataItemState.Modified:
+                    return SyncItemAction.Modify;
+                default:
+                    return SyncItemAction.NoAction;
+            }
+        }
+
+        /// <summary>
+        /// Saves an item with the manager of the list it is in.
+        /// </summary>
+        internal static IAsyncTask SaveItemOf(IDataItem item, SyncItemCompletedHandler completed, object userState)
+        {
+            return ((IIOSItemList)((IDataItemInternal)item).OwnerList).Owner.SaveItem(item, completed, userState);
+        }
+
         public IStatItem StatItem
         {
             get { return this.statItem; }
@@ -187,6 +254,11 @@ namespace ZALRELIN.Device.IOS
             get { return MobileSyncSupports.Read | MobileSyncSupports.Write | MobileSyncSupports.Delete | MobileSyncSupports.Modify; }
         }
 
+        public override MobileSyncMethods SupportSyncMethods
+        {
+            get { return MobileSyncMethods.Load | MobileSyncMethods.Save; }
+        }
+
         public override IAsyncTask PrepareSave(PurposeOfPrepareSave purpose, SyncCompletedHandler completed, object userState)
         {
             AsyncTask task = AsyncTask.NewTask<PurposeOfPrepareSave>(this.GetType().Name + " prepare save", this.DoPrepareSave, purpose, completed, userState);
@@ -228,48 +300,7 @@ namespace ZALRELIN.Device.IOS
             return this.DoPrepareSave(task, PurposeOfPrepareSave.Clear) && this.DoSave(task, null);
         }
 
-        public IAsyncTask Save(SyncCompletedHandler completed, object userState)
-        {
-            AsyncTask task = AsyncTask.NewTask(this.GetType().Name + " save", this.DoSave, null, completed, userState);
-            task.Start();
-            return task;
-        }
-
-        /// <summary>
-        /// Saves an item of the list: the list's changes go to the device together (one restore),
-        /// and the item's result is reported to completed.
-        /// </summary>
-        internal IAsyncTask SaveItem(IDataItem item, SyncItemCompletedHandler completed, object userState)
-        {
-            SyncItemAction action;
-            switch (item.ItemState)
-            {
-                case DataItemState.New:
-                    action = SyncItemAction.Add;
-                    break;
-                case DataItemState.Deleted:
-                    action = SyncItemAction.Delete;
-                    break;
-                case DataItemState.Modified:
-                    action = SyncItemAction.Modify;
-                    break;
-                default:
-                    action = SyncItemAction.NoAction;
-                    break;
-            }
-            AsyncTask task = AsyncTask.NewTask(this.GetType().Name + " save item", this.DoSave, null, delegate(object sender, SyncCompletedEventArgs e)
-            {
-                if (completed != null)
-                {
-                    completed(this, new SyncItemCompletedEventArgs(userState, item, e.IsSuccessCompleted ? SyncResult.Success : SyncResult.Failed,
-                        e.Task.ErrorCode, e.Task.ErrorText, action));
-                }
-            }, null);
-            task.Start();
-            return task;
-        }
-
-        private bool DoSave(AsyncTask task, object userState)
+        protected override bool DoSave(AsyncTask task, object userState)
         {
             if (!this.device.BackupSource.Prepare(task, this.ContentTypes))
             {
@@ -306,11 +337,92 @@ namespace ZALRELIN.Device.IOS
     }
 
     /// <summary>
-    /// A list of read items: Load replaces the items with those read.
+    /// A list read and written with its manager.
     /// </summary>
-    internal class IOSItemList<T, TI> : DataItemList<T, TI>
+    internal interface IIOSItemList
+    {
+        IOSContentManager Owner { get; }
+    }
+
+    /// <summary>
+    /// A list of read items: Load replaces the items with those read. The list is read and saved
+    /// with its manager (the owner), whose sync state it shares.
+    /// </summary>
+    internal class IOSItemList<T, TI> : DataItemList<T, TI>, IIOSItemList
         where T : class, TI
     {
+        private readonly IOSContentManager owner;
+
+        public IOSItemList()
+        {
+        }
+
+        public IOSItemList(IOSContentManager owner)
+        {
+            this.owner = owner;
+        }
+
+        public IOSContentManager Owner
+        {
+            get { return this.owner; }
+        }
+
+        public SyncState SyncState
+        {
+            get { return this.owner.SyncState; }
+        }
+
+        public MobileSyncSupports SyncSupports
+        {
+            get { return this.owner.SyncSupports; }
+        }
+
+        public MobileSyncMethods SupportSyncMethods
+        {
+            get { return this.owner.SupportSyncMethods; }
+        }
+
+        public IAsyncTask Load(SyncCompletedHandler completed, object userState)
+        {
+            return this.owner.Load(completed, userState);
+        }
+
+        public IAsyncTask Save(SyncCompletedHandler completed, object userState)
+        {
+            return this.owner.Save(completed, userState);
+        }
+
+        public IAsyncTask Save(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted)
+        {
+            return this.Save(allCompleted, itemCompleted, null);
+        }
+
+        /// <summary>
+        /// Saves the list with its manager, then reports the result for each item that was changed.
+        /// </summary>
+        public IAsyncTask Save(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
+        {
+            List<IDataItem> changes = new List<IDataItem>();
+            List<SyncItemAction> actions = new List<SyncItemAction>();
+            foreach (T item in this.GetChanges())
+            {
+                changes.Add((IDataItem)item);
+                actions.Add(IOSContentManager.ActionOf(((IDataItem)item).ItemState));
+            }
+            return this.owner.Save(delegate(object sender, SyncCompletedEventArgs e)
+            {
+                for (int i = 0; itemCompleted != null && i < changes.Count; i++)
+                {
+                    itemCompleted(this, new SyncItemCompletedEventArgs(userState, changes[i], e.IsSuccessCompleted ? SyncResult.Success : SyncResult.Failed,
+                        e.Task.ErrorCode, e.Task.ErrorText, actions[i]));
+                }
+                if (allCompleted != null)
+                {
+                    allCompleted(sender, e);
+                }
+            }, userState);
+        }
+
         /// <summary>
         /// Replaces the items with the given ones, all unchanged.
         /// </summary>

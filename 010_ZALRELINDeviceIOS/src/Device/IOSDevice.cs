@@ -585,15 +585,53 @@ namespace ZALRELIN.Device.IOS
     }
 
     /// <summary>
-    /// The device's storage as AFC reports it (FSTotalBytes, FSFreeBytes).
+    /// The device's storage as AFC reports it (FSTotalBytes, FSFreeBytes), read anew on each
+    /// look; Load reads the totals and fails when the device gives none.
     /// </summary>
     internal class IOSStorageSpaceInfos : IStorageSpaceInfos
     {
         private readonly MemoryInfo memory;
+        private SyncState syncState = SyncState.NotLoaded;
+        private int syncVersion;
 
         public IOSStorageSpaceInfos(AMDevice device)
         {
             this.memory = new MemoryInfo(device);
+        }
+
+        public SyncState SyncState
+        {
+            get { return this.syncState; }
+        }
+
+        public int SyncVersion
+        {
+            get { return this.syncVersion; }
+        }
+
+        public MobileSyncSupports SyncSupports
+        {
+            get { return MobileSyncSupports.Read; }
+        }
+
+        public IAsyncTask Load(SyncCompletedHandler completed, object userState)
+        {
+            this.syncState = SyncState.Loading;
+            AsyncTask task = AsyncTask.NewTask("IOSStorageSpaceInfos load", this.DoLoad, null, completed, userState);
+            task.Start();
+            return task;
+        }
+
+        private bool DoLoad(AsyncTask task, object userState)
+        {
+            bool ok = this.memory.Total > 0;
+            if (!ok)
+            {
+                task.ErrorText = "The device reports no storage.";
+            }
+            this.syncState = ok ? SyncState.Completed : SyncState.Error;
+            this.syncVersion++;
+            return ok;
         }
 
         public IStorageSpaceInfo Memory

@@ -15,13 +15,14 @@ namespace ZALRELIN.Device.IOS
     /// </summary>
     internal class IOSSmsManager : IOSWritableContentManager, ISmsManager
     {
-        private readonly SmsItemList allSms = new SmsItemList();
+        private readonly SmsItemList allSms;
         private readonly ThreadList threads;
 
         public IOSSmsManager(IOSDevice device)
             : base(device)
         {
             this.threads = new ThreadList(this);
+            this.allSms = new SmsItemList(this, null);
         }
 
         protected override CustomContentTypes ContentTypes
@@ -262,6 +263,14 @@ namespace ZALRELIN.Device.IOS
             }
 
             /// <summary>
+            /// Saves the message with its list's other changes.
+            /// </summary>
+            public IAsyncTask Save(SyncItemCompletedHandler completed, object userState)
+            {
+                return IOSContentManager.SaveItemOf(this, completed, userState);
+            }
+
+            /// <summary>
             /// Takes the content of a message of any device (its text, number, kind, time and
             /// state, and an iPhone message's app data); the message keeps its own place: its row,
             /// thread, handle and GUID stay this device's.
@@ -297,11 +306,8 @@ namespace ZALRELIN.Device.IOS
         {
             private readonly Thread thread;
 
-            public SmsItemList()
-            {
-            }
-
-            public SmsItemList(Thread thread)
+            public SmsItemList(IOSSmsManager owner, Thread thread)
+                : base(owner)
             {
                 this.thread = thread;
             }
@@ -337,7 +343,7 @@ namespace ZALRELIN.Device.IOS
                 : base(record)
             {
                 this.owner = owner;
-                this.items = new SmsItemList(this);
+                this.items = new SmsItemList(owner, this);
             }
 
             internal SmsItemList SmsItems
@@ -424,6 +430,7 @@ namespace ZALRELIN.Device.IOS
             private readonly IOSSmsManager owner;
 
             public ThreadList(IOSSmsManager owner)
+                : base(owner)
             {
                 this.owner = owner;
             }
@@ -475,7 +482,9 @@ namespace ZALRELIN.Device.IOS
         internal class Attachment : DataItem<AttachmentRecord>, IAttachment
         {
             public object Id { get { return this.Record.id; } }
-            public string Title { get { return this.Record.title; } }
+            public string Title { get { return this.Record.title; } set { this.Record.title = value; } }
+            public string Path { get { return this.Record.fileName; } }
+            public StoreMedium StoreMedium { get { return StoreMedium.Internal; } }
             public string MimeType { get { return this.Record.mimeType; } }
             public MediaType MediaType { get { return this.Record.mediaType; } }
             public string Extension { get { return UnixPath.GetExtensionWithoutDot(this.Record.fileName); } }
@@ -497,6 +506,25 @@ namespace ZALRELIN.Device.IOS
             public DateTime ModifiedTime
             {
                 get { return System.IO.File.Exists(this.Record.fileName) ? System.IO.File.GetLastWriteTime(this.Record.fileName) : DateTime.MinValue; }
+            }
+
+            public System.IO.Stream Open(FileStreamAccess access, System.IO.FileOptions options)
+            {
+                return new MutableFileInfo(this.Record.fileName).Open(access, options);
+            }
+
+            public IAsyncTask Get(IFileConsumer storage, SyncCompletedHandler completed, object userState)
+            {
+                AsyncTask task = IFileProviderHelper.CopyToAsync(new FileProvider(this.Record.fileName), storage, completed, userState);
+                task.Start();
+                return task;
+            }
+
+            public IAsyncTask Put(IFileProvider source, SyncCompletedHandler completed, object userState)
+            {
+                AsyncTask task = IFileProviderHelper.CopyToAsync(source, new FileConsumer(this.Record.fileName), completed, userState);
+                task.Start();
+                return task;
             }
         }
 

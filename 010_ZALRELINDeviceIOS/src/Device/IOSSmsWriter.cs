@@ -396,6 +396,29 @@ namespace ZALRELIN.Device.IOS
                 return item;
             }
 
+            /// <summary>
+            /// The messages are read and their state kept by the manager's thread.
+            /// </summary>
+            public SyncState SyncState
+            {
+                get { return this.owner.thread.SmsItems.SyncState; }
+            }
+
+            public int SyncVersion
+            {
+                get { return this.owner.thread.SmsItems.SyncVersion; }
+            }
+
+            public MobileSyncSupports SyncSupports
+            {
+                get { return this.owner.thread.SmsItems.SyncSupports; }
+            }
+
+            public IAsyncTask Load(SyncCompletedHandler completed, object userState)
+            {
+                return this.owner.thread.SmsItems.Load(completed, userState);
+            }
+
             public ISmsItem Find(int id)
             {
                 foreach (ISmsItem item in this)

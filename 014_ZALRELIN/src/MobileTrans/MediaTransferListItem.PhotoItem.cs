@@ -676,7 +676,7 @@ namespace MobileTrans
                     destDevice.PhotoManager.Folders.RejectChanges();
                     foreach (IPhotoFolder folder in destDevice.PhotoManager.Folders)
                         folder.Items.RejectChanges();
-                    IDataItemList si = destDevice.PhotoManager.FavoriteFolders as IDataItemList;
+                    IDataItemList si = destDevice.PhotoManager.FavoriteFolders;
                     if (si != null)
                         si.RejectChanges();
                 }

@@ -23,7 +23,7 @@ namespace MobileTrans
 			get {
 				if(device != null && device.SmsManager != null)
 				{
-					return device.SmsManager.Threads as IMobileReadSync;
+					return device.SmsManager.Threads;
 				} 
 				return null;
 			} 
@@ -64,7 +64,7 @@ namespace MobileTrans
 				((ICollection)device.SmsManager.Threads).CopyTo(archives, 0); 
 				foreach (ISmsThread thread in archives) 
 				{
-					if(((IMobileReadSync)thread.Items).SyncState == ZALRELIN.Device.SyncState.NotLoad || ((IMobileReadSync)thread.Items).SyncState == ZALRELIN.Device.SyncState.ContentLoaded)
+					if(thread.Items.SyncState == ZALRELIN.Device.SyncState.NotLoad || thread.Items.SyncState == ZALRELIN.Device.SyncState.ContentLoaded)
 					{
 						// Each thread's messages are loaded one by one and waited for, so this
 						// blocks the calling thread.

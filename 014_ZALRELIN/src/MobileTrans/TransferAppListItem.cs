@@ -55,7 +55,7 @@ namespace MobileTrans
 					if (!item.IsSystem && !nonExchangeAble && !string.Equals(item.PackageName, MobileGoPackageName, System.StringComparison.OrdinalIgnoreCase))
 					{
 						var subItem = new TransferMediaDetailItem(this, subId, item.DisplayName, groupID, item);
-						needSpace += ((IFileMedia)item).Size;
+						needSpace += item.Size;
 						SubItems.Add(subItem);
 
 						totalCount++;
@@ -120,7 +120,7 @@ namespace MobileTrans
 					// Space that would be freed is counted only when the destination is to be
 					// cleaned first; otherwise DestTotalSize stays zero.
 					if (rootTask.CleanBeforeTransfer)
-						destReleaseSpace += ((IFileMedia)destItem).Size;
+						destReleaseSpace += destItem.Size;
 					//PackageName maybe empty...
 
 					if (!AppList.ContainsKey(destItem.PackageName))
@@ -147,7 +147,7 @@ namespace MobileTrans
 					var nonExchangeAble = (_item.AppAttributes & AppAttributes.NonExchange) == AppAttributes.NonExchange;
 					if (!_item.IsSystem && !nonExchangeAble)
 					{
-						releaseSpace += ((IFileMedia)_item).Size;
+						releaseSpace += _item.Size;
 						_item.Delete();
 						// for prepare save
 						curTask = ((IMobileItemSync)_item).Save();
@@ -186,7 +186,7 @@ namespace MobileTrans
 					do
 					{
 						//重命名为apkname
-						var file = System.IO.PathUtils.ReplaceFileNameInvalidChars(((IFileMedia)app).Title + "_" + app.PackageName, '_') + "." + ((IFileMedia)app).Extension;
+						var file = System.IO.PathUtils.ReplaceFileNameInvalidChars(app.Title + "_" + app.PackageName, '_') + "." + app.Extension;
 						var destApp = destDevice.AppManager.Applications.Add(file);
 						curTask = ((IDeviceAppItem) destApp).Put(apkProvider, AppInstallMedia.Auto, AppInstallOptions.OverWrite,
 							OnAppInstallComplete);

@@ -119,7 +119,7 @@ namespace MobileTrans
         {
             StepState = StepStates.Start;
             bool result = true;
-            MobileSyncMethods methods = ((IMobileSync)destDevice.CalendarManager).SupportSyncMethods;
+            MobileSyncMethods methods = destDevice.CalendarManager.SupportSyncMethods;
             // Transactions are used only when the destination is write-only sync and also exposes
             // IMobileTransaction; otherwise batchCount keeps its default of 100 and goes unused.
             bool batchTransaction = ((MobileSyncMethods.WriteOnlySync & methods) == MobileSyncMethods.WriteOnlySync);

@@ -94,7 +94,7 @@ namespace MobileTrans
             }
 
             StepState = StepStates.Start;
-            bool singleSave = ((MobileSyncMethods.SingleItemsSync & ((IMobileSync)destDevice.CallManager.CallLog).SupportSyncMethods) == MobileSyncMethods.SingleItemsSync);
+            bool singleSave = ((MobileSyncMethods.SingleItemsSync & destDevice.CallManager.CallLog.SupportSyncMethods) == MobileSyncMethods.SingleItemsSync);
             ICallManager srccalllog = sourceDevice.CallManager;
 
             // Cancellation or either device going offline stops the copy at once, leaving entries
@@ -127,7 +127,7 @@ namespace MobileTrans
             }
             // Bulk save happens only when the destination supports multi-item sync and not
             // single-item sync; supporting both means entries were already saved one by one.
-            if (((MobileSyncMethods.MultiItemsSync | MobileSyncMethods.SingleItemsSync) & ((IMobileSync)destDevice.CallManager.CallLog).SupportSyncMethods) == MobileSyncMethods.MultiItemsSync)
+            if (((MobileSyncMethods.MultiItemsSync | MobileSyncMethods.SingleItemsSync) & destDevice.CallManager.CallLog.SupportSyncMethods) == MobileSyncMethods.MultiItemsSync)
             {
                 IAsyncTask task_batch_save = destDevice.CallManager.CallLog.Save(OnBatchSave);
                 curTask = task_batch_save;

@@ -849,12 +849,12 @@ namespace MobileTrans
 
     private void LoadDestDeviceFreeSpace()
     {
-      if (((IMobileReadSync)this.destDevice.StorageInfos).SyncState != SyncState.Done)
+      if (this.destDevice.StorageInfos.SyncState != SyncState.Done)
       {
         this.curTask = this.destDevice.StorageInfos.Load((SyncCompletedHandler) null, (object) null);
         this.curTask.WaitDone();
         this.curTask = (IAsyncTask) null;
-        if (((IMobileReadSync)this.destDevice.StorageInfos).SyncState == SyncState.Error)
+        if (this.destDevice.StorageInfos.SyncState == SyncState.Error)
         {
           PhoneTransferTrace.Log("First time to load device storage infos error, load again...");
           this.curTask = this.destDevice.StorageInfos.Load((SyncCompletedHandler) null, (object) null);
@@ -862,7 +862,7 @@ namespace MobileTrans
           this.curTask = (IAsyncTask) null;
         }
       }
-      if (((IMobileReadSync)this.destDevice.StorageInfos).SyncState == SyncState.Done)
+      if (this.destDevice.StorageInfos.SyncState == SyncState.Done)
       {
         this.destFreeSpace = this.destDevice.StorageInfos.Card.Available;
       }
@@ -1123,7 +1123,7 @@ namespace MobileTrans
 
     private void LoadSourceDeviceStorageInfos()
     {
-      if (((IMobileReadSync)this.sourceDevice.StorageInfos).SyncState == SyncState.Done)
+      if (this.sourceDevice.StorageInfos.SyncState == SyncState.Done)
         return;
       this.curTask = this.sourceDevice.StorageInfos.Load((SyncCompletedHandler) null, (object) null);
       this.curTask.WaitDone();

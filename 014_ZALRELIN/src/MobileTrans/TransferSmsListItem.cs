@@ -84,7 +84,7 @@ namespace MobileTrans {
 			}
 			// Source threads are loaded only when not already fully synced; statistics are used
 			// when the list offers them.
-			if (this.sourceDevice.SmsManager != null && ((IMobileReadSync)this.sourceDevice.SmsManager.Threads).SyncState != SyncState.Completed) {
+			if (this.sourceDevice.SmsManager != null && this.sourceDevice.SmsManager.Threads.SyncState != SyncState.Completed) {
 				if (this.rootTask.IsCanceled) {
 					return;
 				}
@@ -173,7 +173,7 @@ namespace MobileTrans {
 			bool flag = true;
 
 			
-			if (this.sourceDevice.SmsManager != null && ((IMobileReadSync)this.sourceDevice.SmsManager.Threads).SyncState != SyncState.Completed) {
+			if (this.sourceDevice.SmsManager != null && this.sourceDevice.SmsManager.Threads.SyncState != SyncState.Completed) {
 				if (this.rootTask.IsCanceled) {
 					return false;
 				}
@@ -214,7 +214,7 @@ namespace MobileTrans {
 			ISmsThreadList dThreads = this.destDevice.SmsManager.Threads;
 			bool isAndroidDest = this.destDevice.DeviceInfo.OSPlatform == MobilePlatformID.Android;
 			bool isWPSource = this.sourceDevice.DeviceInfo.OSPlatform == MobilePlatformID.WinPhone;
-			MobileSyncMethods methods = ((IMobileSync)dManager.Threads).SupportSyncMethods;
+			MobileSyncMethods methods = dManager.Threads.SupportSyncMethods;
 			bool isItemSaveSupported = (methods & MobileSyncMethods.ItemSync) == MobileSyncMethods.ItemSync;
 			bool isBatchModeSupported = (methods & MobileSyncMethods.BatchSync) == MobileSyncMethods.BatchSync;
 			bool isRENVATECSaved = false;
@@ -242,7 +242,7 @@ namespace MobileTrans {
 						return false;
 					}
 					smsThread = sManager.Threads[i];
-					if (((IMobileReadSync)smsThread.Items).SyncState != SyncState.Completed) {
+					if (smsThread.Items.SyncState != SyncState.Completed) {
 						PhoneTransferTrace.Log("[PT] TransferSms:  smsThread.Items.Load");
 						this.curTask = smsThread.Items.Load (null, null);
 						this.curTask.WaitDone ();
@@ -561,7 +561,7 @@ namespace MobileTrans {
 				{
 					IAttachment key = keyValuePair.Key;
 					IAttachment value = keyValuePair.Value;
-					flag = this.TransferAttachment(key as IFileMedia, value as IFileMedia, inTransaction);
+					flag = this.TransferAttachment(key, value, inTransaction);
 					// An attachment whose upload fails or cannot start is removed from the
 					// destination item.
 					if (!flag)

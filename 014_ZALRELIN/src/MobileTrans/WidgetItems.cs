@@ -129,7 +129,7 @@ namespace MobileTrans
             get
             {
                 if (device != null && device.CallManager != null)
-                    return device.CallManager.CallLog as IMobileReadSync;
+                    return device.CallManager.CallLog;
                 return null;
             }
         }

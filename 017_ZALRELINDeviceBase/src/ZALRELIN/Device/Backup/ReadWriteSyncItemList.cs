@@ -31,6 +31,10 @@ namespace ZALRELIN.Device.Backup {
 			return Save( callback, null, userState );
 		}
 
+		public IAsyncTask Save(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted) {
+			return Save(allCompleted, itemCompleted, null);
+		}
+
 		internal AsyncTask GetSaveTask(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, Object userState) {
 			return new AsyncTask( SaveWork, itemCompleted, allCompleted, userState );
 		}
