@@ -229,9 +229,7 @@ namespace ZALRELIN.Device.Symbian
         /// </summary>
         public IAsyncTask Save(SyncCompletedHandler callback, object userState)
         {
-            DummyAsyncTask task = new DummyAsyncTask(false, "The phone's messages are read only.", callback, userState);
-            task.Start();
-            return task;
+            return new DummyAsyncTask(false, "The phone's messages are read only.", callback, userState);
         }
         #endregion
 

@@ -82,7 +82,7 @@ namespace ZALRELIN.Device.Backup {
     /// <summary>
     /// Plain account record; Sync is kept only in memory.
     /// </summary>
-    internal class ContactAccount : IContactAccount {
+    internal class ContactAccount : IContactAccount, IMobileAssignable {
         protected string name;
         protected string type;
         protected int sync;

@@ -12,7 +12,7 @@ namespace ZALRELIN.Device
 		IAsyncTask ClearAll(SyncCompletedHandler completed, object userState);
 	}
 
-	public interface IAppItemList : IList<IDeviceAppItem>, ICollection, IMobileReadSync
+	public interface IAppItemList : IList<IDeviceAppItem>, ICollection, IMobileSync
 	{
 		new int Count { get; }
 		IDeviceAppItem Add(string fileName);

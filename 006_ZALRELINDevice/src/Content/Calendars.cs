@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace ZALRELIN.Device
 {
-	public interface ICalendar : IDataItem, IIntIdKeyDataItem, IMobileItemSync
+	public interface ICalendar : IDataItem, IIntIdKeyDataItem, IMobileItemSync, IMobileAssignable
 	{
 		string Title { get; set; }
 		string AccountName { get; set; }
@@ -18,7 +18,7 @@ namespace ZALRELIN.Device
 		ICalendar Find(int id);
 	}
 
-	public interface ICalendarEvent : IDataItem, IIntIdKeyDataItem, IMobileItemSync
+	public interface ICalendarEvent : IDataItem, IIntIdKeyDataItem, IMobileItemSync, IMobileAssignable
 	{
 		string AccountName { get; set; }
 		string AccountType { get; set; }

@@ -48,7 +48,7 @@ namespace ZALRELIN.Device
 		string AccountType { get; set; }
 	}
 
-	public interface IContactList : IList<IContact>, IMobileSync
+	public interface IContactList : IList<IContact>, IMobileListSync
 	{
 		object SyncRoot { get; }
 		IContact Add(string givenName, string middleName, string familyName);

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace ZALRELIN.Device
 {
-	public interface ISmsItem : IDataItem, IIntIdKeyDataItem, IMsgItem, IMobileItemSync
+	public interface ISmsItem : IDataItem, IIntIdKeyDataItem, IMsgItem, IMobileItemSync, IMobileAssignable
 	{
 		IAttachmentList Attachments { get; }
 		string Body { get; set; }
@@ -25,7 +25,7 @@ namespace ZALRELIN.Device
 		ISmsItem Find(int id);
 	}
 
-	public interface ISmsThread : IDataItem, IIntIdKeyDataItem, IMobileItemSync
+	public interface ISmsThread : IDataItem, IIntIdKeyDataItem, IMobileItemSync, IMobileAssignable
 	{
 		bool AllRead { get; }
 		string DisplayName { get; }

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace ZALRELIN.Device
 {
-	public interface INoteItem : IDataItem, IIntIdKeyDataItem
+	public interface INoteItem : IDataItem, IIntIdKeyDataItem, IMobileAssignable
 	{
 		DateTime AddedTime { get; set; }
 		INoteAttachmentList Attachments { get; }
@@ -24,7 +24,7 @@ namespace ZALRELIN.Device
 		INoteItem Find(int id);
 	}
 
-	public interface INoteFolder : IDataItem, IBaseFolder
+	public interface INoteFolder : IDataItem, IBaseFolder, IMobileAssignable
 	{
 		int Id { get; set; }
 		MediaAttributes Attributes { get; }

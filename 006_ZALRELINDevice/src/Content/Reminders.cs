@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace ZALRELIN.Device
 {
-	public interface IReminder : IDataItem, IIntIdKeyDataItem, IMobileItemSync
+	public interface IReminder : IDataItem, IIntIdKeyDataItem, IMobileItemSync, IMobileAssignable
 	{
 		DateTime AddedTime { get; set; }
 		DateTime CompletionTime { get; set; }

@@ -15,8 +15,11 @@ namespace ZALRELIN.Device
         MTP = 5,
         UMS = 6,
         Backup = 7,
-        BackupConnection = 8,
-        BackupFile = 9,
+        // A backup file being written is named BackupConnection by the backup device and
+        // MassStorage, VirtualBackup or Backup by the programs; one being read, RestoreConnection
+        // and BackupFile.
+        BackupConnection = Backup,
+        BackupFile = RestoreConnection,
         CDKey = 10,
         Capture = 11,
         DataTransfer = 12,
@@ -24,7 +27,7 @@ namespace ZALRELIN.Device
         IP_TF = 14,
         IosBackupMode = 15,
         Lockdown = 16,
-        MassStorage = 17,
+        MassStorage = Backup,
         Mydrivers = 18,
         NCM = 19,
         NormalConnection = 20,
@@ -35,7 +38,7 @@ namespace ZALRELIN.Device
         Res = 25,
         RestoreConnection = 26,
         Sync = 27,
-        VirtualBackup = 28,
+        VirtualBackup = Backup,
         WPD = 29,
         WinUSB = 30,
         WirelessADB = WifiADB,

@@ -97,7 +97,7 @@ namespace ZALRELIN.Device
         ItemSync = SaveItem,
         SingleItemsSync = SaveItem,
         ObjectSync = SaveItem,
-        MultiItemsSync = SaveItem,
+        MultiItemsSync = Save,
         MultiSync = SaveItem,
         Update = SaveItem,
         Add = SaveItem,

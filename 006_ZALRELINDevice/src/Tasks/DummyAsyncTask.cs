@@ -3,8 +3,8 @@ using System;
 namespace ZALRELIN.Device
 {
     /// <summary>
-    /// A task with nothing to do: started, it completes at once with the given success. Used
-    /// where an operation has nothing to load or save.
+    /// A task with nothing to do: it completes as it is made, with the given success (so a caller
+    /// may wait on it without starting it). Used where an operation has nothing to load or save.
     /// </summary>
     public class DummyAsyncTask : BaseAsyncTask
     {
@@ -19,10 +19,8 @@ namespace ZALRELIN.Device
         }
 
         public DummyAsyncTask(bool success, string errorText, SyncCompletedHandler completed, object userState)
-            : base(completed, userState)
+            : this(success, errorText, completed, null, userState)
         {
-            IsSuccess = success;
-            ErrorText = errorText;
         }
 
         private SyncItemCompletedHandler itemCompleted;
@@ -31,9 +29,17 @@ namespace ZALRELIN.Device
         /// For a save of one item: its end is reported to the item handler (with no action).
         /// </summary>
         public DummyAsyncTask(bool success, SyncItemCompletedHandler itemCompleted, object userState)
-            : this(success, String.Empty, null, userState)
+            : this(success, String.Empty, null, itemCompleted, userState)
         {
+        }
+
+        private DummyAsyncTask(bool success, string errorText, SyncCompletedHandler completed, SyncItemCompletedHandler itemCompleted, object userState)
+            : base(completed, userState)
+        {
+            IsSuccess = success;
+            ErrorText = errorText;
             this.itemCompleted = itemCompleted;
+            Start();
         }
 
         protected override void OnCompleted(SyncCompletedEventArgs e)

@@ -322,9 +322,7 @@ namespace ZALRELIN.Device.IOS
 
             public IAsyncTask Get(IFileConsumer storage, SyncCompletedHandler completed, object userState)
             {
-                DummyAsyncTask task = new DummyAsyncTask(false, NoPackageText, completed, userState);
-                task.Start();
-                return task;
+                return new DummyAsyncTask(false, NoPackageText, completed, userState);
             }
 
             /// <summary>
@@ -379,6 +377,20 @@ namespace ZALRELIN.Device.IOS
             public MobileSyncSupports SyncSupports
             {
                 get { return this.owner.SyncSupports; }
+            }
+
+            /// <summary>
+            /// The list is read as a whole; apps are installed one at a time (Put), not by a save
+            /// of the list.
+            /// </summary>
+            public MobileSyncMethods SupportSyncMethods
+            {
+                get { return MobileSyncMethods.Load; }
+            }
+
+            public IAsyncTask Save(SyncCompletedHandler completed, object userState)
+            {
+                return new DummyAsyncTask(false, "Apps are installed one at a time.", completed, userState);
             }
 
             /// <summary>

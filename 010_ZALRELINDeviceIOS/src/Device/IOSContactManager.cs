@@ -187,7 +187,8 @@ namespace ZALRELIN.Device.IOS
                 }
                 foreach (DBContactAccount account in db.GetAccounts(SelectDataKind.All))
                 {
-                    string name = !string.IsNullOrEmpty(account.AccountName) ? account.AccountName : account.Name;
+                    // The phone's own (local) store has no name.
+                    string name = !string.IsNullOrEmpty(account.AccountName) ? account.AccountName : account.Name ?? string.Empty;
                     accountNames[account.Id] = name;
                     this.accounts.Add(new Account(name, account.AccountIdentifier, account.Type == 0 ? AccountKind.Local : AccountKind.Online, true));
                 }

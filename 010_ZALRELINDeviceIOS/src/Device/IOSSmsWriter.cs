@@ -127,6 +127,14 @@ namespace ZALRELIN.Device.IOS
             get { return this.thread; }
         }
 
+        /// <summary>
+        /// Takes another thread's content into the manager's thread.
+        /// </summary>
+        public void Assign(object source)
+        {
+            this.thread.Assign(source);
+        }
+
         private IOSThreadRecord ThreadRecord
         {
             get { return this.thread.Record; }
@@ -448,6 +456,14 @@ namespace ZALRELIN.Device.IOS
         {
             this.item = item;
             this.thread = thread;
+        }
+
+        /// <summary>
+        /// Takes another message's content into the manager's message.
+        /// </summary>
+        public void Assign(object source)
+        {
+            this.item.Assign(source);
         }
 
         private IOSSmsRecord SmsRecord
