@@ -440,9 +440,21 @@ namespace ZALRELIN.Device.IOS
                 return this.Add(id, new string[0], DateTime.Now);
             }
 
+            /// <summary>
+            /// A new conversation. The id given is the source device's; where this device's
+            /// threads use it, the thread takes one above all of theirs (its chat row's id).
+            /// </summary>
             public ISmsThread Add(int id, string[] numbers, DateTime lastTime)
             {
                 IOSThreadRecord record = new IOSThreadRecord();
+                foreach (Thread known in this.GetChanges())
+                {
+                    id = Math.Max(id, known.Id + 1);
+                }
+                foreach (Thread known in this)
+                {
+                    id = Math.Max(id, known.Id + 1);
+                }
                 record.id = id;
                 record.numbers = numbers;
                 record.time = lastTime;
