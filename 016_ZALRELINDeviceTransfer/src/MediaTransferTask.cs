@@ -236,11 +236,13 @@ namespace ZALRELIN.Device.Transfer
 
         /// <summary>
         /// A name for the copy that no file of the destination list has yet (or the name of the
-        /// same file already there, with skipDup set, when duplicates are skipped).
+        /// same file already there, with skipDup set, when duplicates are skipped; or the name of
+        /// the destination file it is to be written over, given as overwritten, when overwriting).
         /// </summary>
-        private static string GetDestFileName(MediaTarget target, IFileMedia sourceMedia, string fileName, bool skipDuplicate, out bool skipDup)
+        private static string GetDestFileName(MediaTarget target, IFileMedia sourceMedia, string fileName, bool skipDuplicate, bool overwrite, out bool skipDup, out IFileMedia overwritten)
         {
             skipDup = false;
+            overwritten = null;
             List<IFileMedia> existing = new List<IFileMedia>(target.Items);
             if (skipDuplicate)
             {
@@ -251,6 +253,14 @@ namespace ZALRELIN.Device.Transfer
                         skipDup = true;
                         return fileName;
                     }
+                }
+            }
+            foreach (IFileMedia dest in existing)
+            {
+                if (overwrite && string.Equals(dest.FileName, fileName, StringComparison.OrdinalIgnoreCase))
+                {
+                    overwritten = dest;
+                    return fileName;
                 }
             }
             bool taken = true;
@@ -314,12 +324,14 @@ namespace ZALRELIN.Device.Transfer
                         fileName = Path.ChangeExtension(fileName, encodeParams.FormatExt);
                     }
                     bool skipDup;
-                    fileName = GetDestFileName(target, sourceMedia, fileName, this.SkipDuplicate && !this.ClearDest, out skipDup);
+                    IFileMedia overwritten;
+                    fileName = GetDestFileName(target, sourceMedia, fileName, this.SkipDuplicate && !this.ClearDest,
+                        (this.options & TransferOptions.MediaOverwrite) == TransferOptions.MediaOverwrite, out skipDup, out overwritten);
                     if (skipDup)
                     {
                         this.duplicatedCount++;
                     }
-                    result &= task.Transfer(target, fileName, skipDup ? null : taskEncodeParams, skipDup, this.inTransaction);
+                    result &= task.Transfer(target, fileName, skipDup ? null : taskEncodeParams, skipDup, this.inTransaction, overwritten);
                 }
 
                 if (!this.IsCancelled && !this.inTransaction && (methods & MobileSyncMethods.SaveItem) != MobileSyncMethods.SaveItem)
@@ -364,7 +376,11 @@ namespace ZALRELIN.Device.Transfer
             this.destManager = destManager;
         }
 
-        internal bool Transfer(MediaTransferTask.MediaTarget target, string destFileName, IEncodeParams encodeParams, bool skipDup, bool inTransaction)
+        /// <summary>
+        /// Copies the file into a new file of the target, or into the destination file given to be
+        /// written over.
+        /// </summary>
+        internal bool Transfer(MediaTransferTask.MediaTarget target, string destFileName, IEncodeParams encodeParams, bool skipDup, bool inTransaction, IFileMedia overwritten)
         {
             StartWorking();
             IFileMedia sourceMedia = this.SourceMedia;
@@ -374,8 +390,8 @@ namespace ZALRELIN.Device.Transfer
                 FireCompleted(false);
                 return false;
             }
-            IFileMedia destMedia = null;
-            if (!skipDup)
+            IFileMedia destMedia = overwritten;
+            if (!skipDup && destMedia == null)
             {
                 destMedia = target.Add(sourceMedia, destFileName);
                 if (destMedia == null)

@@ -101,7 +101,7 @@ namespace ZALRELIN.Device.Transfer
         /// <summary>
         /// Empty the destination's content of this kind before writing.
         /// </summary>
-        public bool ClearDest
+        public virtual bool ClearDest
         {
             get { return HasOption(TransferOptions.ClearDest); }
         }

@@ -219,6 +219,14 @@ namespace ZALRELIN.Device.Transfer
             get { return this.destDevice.CallManager.CallLog; }
         }
 
+        /// <summary>
+        /// The destination's call log is emptied first when ClearDest or ClearCallLog asks.
+        /// </summary>
+        public override bool ClearDest
+        {
+            get { return base.ClearDest || (this.options & TransferOptions.ClearCallLog) == TransferOptions.ClearCallLog; }
+        }
+
         protected override string GetRecordKey(object record)
         {
             ICallItem item = (ICallItem)record;
@@ -314,6 +322,8 @@ namespace ZALRELIN.Device.Transfer
             if (added != null)
             {
                 AssignFrom(added, sourceCalendar);
+                // Saved before its Id is given to the events: the device gives the calendar its id.
+                ExecuteTask(added.Save(), 0);
             }
             return added;
         }

@@ -261,8 +261,9 @@ namespace ZALRELIN.Device.Transfer
 		[Obfuscation]
 		ClearCacheFilesOnCompleted = 1 << 9,
 
-		// 014's UI names. ContactsDedupe is SkipDuplicate; the others are asked by the UI and read
-		// by no task of this version.
+		// 014's UI names. ContactsDedupe is SkipDuplicate; MediaOverwrite has media copies write
+		// over a destination file of the same name, ClearCallLog has the call-log copy empty the
+		// destination's call log first.
 		ContactsDedupe = SkipDuplicate,
 		MediaOverwrite = 1 << 10, ClearCallLog = 1 << 11, Gallery_AlbumLost = 1 << 12, Gallery_AlbumExists = 1 << 13,
 		Apps_SameVersion = 1 << 14, Apps_Install = 1 << 15, SkipOption = 1 << 16

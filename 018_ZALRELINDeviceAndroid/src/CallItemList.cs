@@ -42,15 +42,18 @@ namespace ZALRELIN.Device.Android
 		}
 
 		/// <summary>
-		/// A successful response replaces the whole list; each item is accepted at once so freshly
-		/// loaded rows do not count as changes.
+		/// A load's first page replaces the whole list and later pages add to it; each item is
+		/// accepted at once so freshly loaded rows do not count as changes.
 		/// </summary>
 		private void OnLoadCalllogs(object sender, IQResponseEventArgs e)
 		{
 			if (e.State == IQResponseType.response)
 			{
-				base.ListClear();
 				CallLogResponse response = e.GetResponse<CallLogResponse>();
+				if (response.IsFirstPage)
+				{
+					base.ListClear();
+				}
 				if (response.items != null)
 				{
 					foreach (CallLogNode node in response.items)

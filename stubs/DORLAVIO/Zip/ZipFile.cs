@@ -44,6 +44,7 @@ namespace DORLAVIO.Zip
 	{
 		private readonly Sharp.ZipFile inner;
 		private readonly List<string> pendingFiles = new List<string>();
+		private readonly Dictionary<string, Sharp.ZipEntry> pendingEntries = new Dictionary<string, Sharp.ZipEntry>();
 		private string password;
 		private int compressLevel = 5;
 
@@ -118,9 +119,17 @@ namespace DORLAVIO.Zip
 			}
 		}
 
+		/// <summary>
+		/// The named entry, one added by the update under way included; null when there is none.
+		/// </summary>
 		public ZipEntry GetEntry(string name)
 		{
-			Sharp.ZipEntry entry = inner.GetEntry(name);
+			Sharp.ZipEntry entry;
+			lock (pendingFiles)
+			{
+				pendingEntries.TryGetValue(name, out entry);
+			}
+			entry = entry ?? inner.GetEntry(name);
 			return entry == null ? null : new ZipEntry(entry);
 		}
 
@@ -179,6 +188,10 @@ namespace DORLAVIO.Zip
 
 		public bool Delete(string entryName)
 		{
+			lock (pendingFiles)
+			{
+				pendingEntries.Remove(entryName);
+			}
 			return inner.Delete(entryName);
 		}
 
@@ -221,6 +234,10 @@ namespace DORLAVIO.Zip
 				entry.DateTime = dateTime.Value;
 			}
 			inner.Add(new PendingDataSource(tempFile), entry);
+			lock (pendingFiles)
+			{
+				pendingEntries[entryName] = entry;
+			}
 		}
 
 		private void DeletePendingFiles()
@@ -238,6 +255,7 @@ namespace DORLAVIO.Zip
 					}
 				}
 				pendingFiles.Clear();
+				pendingEntries.Clear();
 			}
 		}
 
