@@ -43,7 +43,7 @@ namespace ZALRELIN.Tests
 		/// <summary>
 		/// Running stand-in phones behind one multiplexer, and the program's devices for them.
 		/// </summary>
-		private sealed class Phones : IDisposable
+		internal sealed class Phones : IDisposable
 		{
 			private readonly Process process;
 			private readonly string[] dataDirs;
