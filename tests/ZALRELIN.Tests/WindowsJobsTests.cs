@@ -64,7 +64,7 @@ namespace ZALRELIN.Tests
 		/// on each timer tick until all of them are closed. answer runs posted, so a window it opens
 		/// in turn gets answered too.
 		/// </summary>
-		private static void Answer(Action show, Action<Form> answer)
+		internal static void Answer(Action show, Action<Form> answer)
 		{
 			HashSet<Form> before = new HashSet<Form>(Application.OpenForms.Cast<Form>());
 			HashSet<Form> busy = new HashSet<Form>();

@@ -1,5 +1,6 @@
 // Stand-in for DORLAVIO.Ctrls.GPageControl, GWizardControl and GWizardPage (the skinned page
-// containers): a panel that shows one of its pages at a time, filling it.
+// containers): a panel that shows one of its pages at a time, filling it. Skinned controls put in
+// it directly are pages too.
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -86,7 +87,19 @@ namespace DORLAVIO.Ctrls
 		{
 			page.Dock = DockStyle.Fill;
 			page.Visible = page == (this.activePage as Control);
-			this.Controls.Add(page);
+			if (page.Parent != this)
+				this.Controls.Add(page);
+		}
+
+		/// <summary>
+		/// A skinned control put in the control directly (GControls.Add) is one of its pages.
+		/// </summary>
+		protected override void OnControlAdded(ControlEventArgs e)
+		{
+			base.OnControlAdded(e);
+			GControl page = e.Control as GControl;
+			if (page != null && !this.pages.Contains(page))
+				this.pages.Add(page);
 		}
 
 		internal void OnPageRemoved(Control page)
