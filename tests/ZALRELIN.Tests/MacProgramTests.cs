@@ -5,6 +5,8 @@ using System.Reflection;
 using System.Threading;
 using MonoMac.AppKit;
 using Xunit;
+using ZALRELIN.Device;
+using ZALRELIN.Device.Management;
 
 namespace ZALRELIN.Tests
 {
@@ -59,6 +61,12 @@ namespace ZALRELIN.Tests
 				Assert.True(appThread.IsAlive, "Main returned before it was told to quit");
 				Assert.IsType<MobileTransExe::MobileTrans.AppDelegate>(app.Delegate);
 				Assert.Contains(app.Windows, window => window.IsVisible);
+				// The platforms the start lets the connection hub take: Android, iPhone and Windows
+				// Phone, not Symbian.
+				Assert.True(ConnectionFilter.IsSupportPlatform(MobilePlatformID.Android));
+				Assert.True(ConnectionFilter.IsSupportPlatform(MobilePlatformID.iOS));
+				Assert.True(ConnectionFilter.IsSupportPlatform(MobilePlatformID.WindowsPhone), "Windows Phone is refused");
+				Assert.False(ConnectionFilter.IsSupportPlatform(MobilePlatformID.Symbian), "Symbian is taken");
 
 				app.BeginInvokeOnMainThread(() => app.Terminate(app));
 				Assert.True(appThread.Join(30000), "Main did not return after Terminate");
