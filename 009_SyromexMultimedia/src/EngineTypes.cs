@@ -318,17 +318,25 @@ namespace Syromex.Multimedia
 	}
 
 	/// <summary>
-	/// Tags written into the output; each is a zero-terminated wide string.
+	/// Tags written into the output; each is a zero-terminated wide string in a buffer of 256
+	/// characters.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
 	public struct MetaDataInfo
 	{
+		[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
 		public char[] Title;
+		[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
 		public char[] Artist;
+		[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
 		public char[] Album;
+		[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
 		public char[] TrackNumber;
+		[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
 		public char[] Year;
+		[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
 		public char[] Genre;
+		[MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)]
 		public char[] Publisher;
 	}
 

@@ -98,9 +98,10 @@ namespace ZALRELIN.Device
 	}
 
 	/// <summary>
-	/// A file on the computer that can be read and written.
+	/// A file on the computer that can be read and written; handed by reference to another
+	/// process (the converter writes its output into one).
 	/// </summary>
-	public class MutableFileInfo : IMutableFileInfo, IFileProvider, IFileConsumer
+	public class MutableFileInfo : MarshalByRefObject, IMutableFileInfo, IFileProvider, IFileConsumer
 	{
 		private readonly FileInfo info;
 
