@@ -119,6 +119,7 @@ namespace ZALRELIN.Device.Transfer
 
         /// <summary>
         /// Converts the source into a file of the transfer cache; null when the conversion failed.
+        /// The converter process reads local files, so the source is copied into the cache first.
         /// </summary>
         private IFileProvider Convert(IFileProvider source, string destName, IEncodeParams encodeParams)
         {
@@ -126,13 +127,27 @@ namespace ZALRELIN.Device.Transfer
             string folder = BaseConfig.Instance.WorkingDirectory.TransferCachePath;
             Directory.CreateDirectory(folder);
             string extension = string.IsNullOrEmpty(encodeParams.FormatExt) ? Path.GetExtension(destName) : "." + encodeParams.FormatExt.TrimStart('.');
-            this.convertedFile = Path.Combine(folder, Guid.NewGuid().ToString("N") + extension);
+            string name = Guid.NewGuid().ToString("N");
+            FileProvider localSource = new FileProvider(Path.Combine(folder, name + "-source" + Path.GetExtension(source.Name)));
+            ConvertSettings settings = new ConvertSettings(encodeParams);
+            settings.OutputLocation = folder;
 
             DateTime start = DateTime.Now;
-            ConversionTaskItem conversion = new ConversionTaskItem(source, this.convertedFile, new ConvertSettings(encodeParams));
-            this.curTask = conversion;
-            bool ok = ExecuteTask(conversion, 0.5);
-            this.curTask = null;
+            ConversionTaskItem conversion;
+            bool ok;
+            try
+            {
+                source.CopyTo(localSource);
+                conversion = new ConversionTaskItem(localSource, name + extension, settings);
+                this.convertedFile = conversion.OutputFileName;
+                this.curTask = conversion;
+                ok = ExecuteTask(conversion, 0.5);
+            }
+            finally
+            {
+                this.curTask = null;
+                File.Delete(localSource.FullName);
+            }
             this.convertElapsedTime = DateTime.Now - start;
             if (!ok || !File.Exists(this.convertedFile))
             {
