@@ -139,27 +139,28 @@ namespace ZALRELIN.Tests
 			Assert.DoesNotContain(server, ConverterProcesses());
 		}
 
+		/// <summary>
+		/// A video and a song the destination phone can't play are converted as the copy path
+		/// converts them (ConversionTaskItem from a local file into the transfer cache): in the
+		/// converter process, to the phone's size, codecs and rates, with progress coming back to
+		/// the program; the converter ends when released.
+		/// </summary>
 		[Fact]
-		public void ConversionWithoutTheMediaEngineFailsAndReleasesTheConverter()
+		public void ConvertsAVideoAndASongInTheConverterProcess()
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "conversion-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(dir);
-			string input = Path.Combine(dir, "clip.mov");
-			File.WriteAllBytes(input, new byte[4096]);
-			ConvertSettings settings = new ConvertSettings(EPEncodeParams.Build(new Size(320, 240), MediaType.Video, MobilePlatformID.Android));
-			settings.OutputLocation = Path.Combine(dir, "out");
+			string video = Path.Combine(dir, "clip.avi");
+			string song = Path.Combine(dir, "song.wav");
+			Run("ffmpeg", "-v error -f lavfi -i testsrc=size=640x480:rate=25:duration=3 -f lavfi -i sine=duration=3 -c:v mpeg4 -c:a libmp3lame \"" + video + "\"");
+			Run("ffmpeg", "-v error -f lavfi -i sine=frequency=660:duration=3:sample_rate=22050 \"" + song + "\"");
 			HashSet<int> before = new HashSet<int>(ConverterProcesses());
 
-			using (ConversionTaskItem item = new ConversionTaskItem(input, settings))
-			{
-				Assert.Equal(Path.Combine(dir, "out", "clip.mp4"), item.OutputFileName);
-				item.Start();
-				item.WaitDone(60000);
-				Assert.True(item.IsCompleted);
-				// The native engine is not installed here: the conversion fails, so callers fall
-				// back to the original file.
-				Assert.False(item.IsSuccess);
-			}
+			string convertedVideo = Convert(video, EPEncodeParams.Build(new Size(240, 320), MediaType.Video, MobilePlatformID.Android), dir);
+			Assert.Equal(Path.Combine(dir, "out", "clip.mp4"), convertedVideo);
+			Assert.Equal("h264,320,240\naac,44100,2", Run("ffprobe", "-v error -show_entries stream=codec_name,width,height,sample_rate,channels -of csv=p=0 \"" + convertedVideo + "\""));
+			string convertedSong = Convert(song, EPEncodeParams.BuildAudioEncodeParams(MobilePlatformID.Android), dir);
+			Assert.Equal("mp3,44100,2,128000", Run("ffprobe", "-v error -show_entries stream=codec_name,sample_rate,channels,bit_rate -of csv=p=0 \"" + convertedSong + "\""));
 
 			Stopwatch watch = Stopwatch.StartNew();
 			while (ConverterProcesses().Any(id => !before.Contains(id)) && watch.ElapsedMilliseconds < 20000)
@@ -167,6 +168,68 @@ namespace ZALRELIN.Tests
 				Thread.Sleep(100);
 			}
 			Assert.DoesNotContain(ConverterProcesses(), id => !before.Contains(id));
+		}
+
+		private static string Convert(string input, IEncodeParams encodeParams, string dir)
+		{
+			ConvertSettings settings = new ConvertSettings(encodeParams);
+			settings.OutputLocation = Path.Combine(dir, "out");
+			int progress = 0;
+			using (ConversionTaskItem item = new ConversionTaskItem(new FileProvider(input), Path.GetFileName(input), settings))
+			{
+				item.ProgressChanged += (sender, e) => Interlocked.Increment(ref progress);
+				item.Start();
+				Assert.True(item.WaitDone(120000));
+				Assert.True(item.IsSuccess, item.ErrorText);
+				Assert.True(progress > 0);
+				return item.OutputFileName;
+			}
+		}
+
+		/// <summary>
+		/// A HEIC photo becomes a JPEG as the copy path turns it (HEIF.ConvertTo from the photo's
+		/// stream into a cache file), one the program opens as a picture with the photo's pixels.
+		/// </summary>
+		[Fact]
+		public void TurnsAHeicPhotoIntoAJpeg()
+		{
+			string jpeg = Path.Combine(Path.GetTempPath(), "heic-" + Guid.NewGuid().ToString("N") + ".jpg");
+			// 64x48, red, green, blue and white quarters (written by ImageMagick with libheif).
+			byte[] heic = System.Convert.FromBase64String("AAAAHGZ0eXBoZWljAAAAAG1pZjFoZWljbWlhZgAAAaptZXRhAAAAAAAAACFoZGxyAAAAAAAAAABwaWN0AAAAAAAAAAAAAAAAAAAAAA5waXRtAAAAAAACAAAAEGlkYXQAAAAAAEAAMAAAADhpbG9jAQAAAERAAAIAAQAAAAAAAAHOAAEAAAAAAAAAqQACAAEAAAAAAAAAAQAAAAAAAAAIAAAAOGlpbmYAAAAAAAIAAAAVaW5mZQIAAAEAAQAAaHZjMQAAAAAVaW5mZQIAAAAAAgAAZ3JpZAAAAADVaXBycAAAALNpcGNvAAAAc2h2Y0MBA3AAAAAAAAAAAAAe8AD8/fj4AAAPAyAAAQAYQAEMAf//A3AAAAMAkAAAAwAAAwAeugJAIQABACdCAQEDcAAAAwCQAAADAAADAB6gIIEFlurkprmwIAAAAwAgAAADACEiAAEABkQBwXPAiQAAABRpc3BlAAAAAAAAAEAAAABAAAAAFGlzcGUAAAAAAAAAQAAAADAAAAAQcGl4aQAAAAADCAgIAAAAGmlwbWEAAAAAAAAAAgABAoECAAICA4QAAAAaaXJlZgAAAAAAAAAOZGltZwACAAEAAQAAALFtZGF0AAAApSgBrxOA5TH3/8ONP+n+T/XcmZOoMQv/M+PvD67/CXLEG46eJ+UhP99tP9ediCjQmef/mzt3cwjgok9RBQ3nS9rPiKnw5sH3k/OxNoH3dnoW29wP/F7oACa+LTs1hOMClBxzrwODACoWTT8QA7Y+lcS+jVF+GC/fttYXDKBvhloAF0f415YAnGBQOjYGu0/FxsNxcEBz/Mt6GtaWkag5AOW/PlV/VA==");
+			using (MemoryStream stream = new MemoryStream(heic))
+			{
+				Assert.True(HEIF.ConvertTo(new StreamProvider(stream, false), new FileConsumer(jpeg), ImageFormat.Jpeg));
+			}
+			using (Bitmap picture = new Bitmap(jpeg))
+			{
+				Assert.Equal(ImageFormat.Jpeg, picture.RawFormat);
+				Assert.Equal(new Size(64, 48), picture.Size);
+				Color[] expected = { Color.Red, Color.Lime, Color.Blue, Color.White };
+				Point[] points = { new Point(8, 8), new Point(56, 8), new Point(8, 40), new Point(56, 40) };
+				for (int i = 0; i < points.Length; i++)
+				{
+					Color pixel = picture.GetPixel(points[i].X, points[i].Y);
+					Assert.True(Math.Abs(pixel.R - expected[i].R) < 16 && Math.Abs(pixel.G - expected[i].G) < 16 && Math.Abs(pixel.B - expected[i].B) < 16, pixel.ToString());
+				}
+			}
+			File.Delete(jpeg);
+		}
+
+		/// <summary>
+		/// Runs a tool of Debian's ffmpeg; its trimmed output.
+		/// </summary>
+		private static string Run(string tool, string arguments)
+		{
+			ProcessStartInfo info = new ProcessStartInfo(tool, arguments);
+			info.UseShellExecute = false;
+			info.RedirectStandardOutput = true;
+			using (Process process = Process.Start(info))
+			{
+				string output = process.StandardOutput.ReadToEnd();
+				process.WaitForExit();
+				Assert.Equal(0, process.ExitCode);
+				return output.Trim();
+			}
 		}
 
 		/// <summary>
