@@ -11,8 +11,9 @@
  *   CMAudioPFilterBuilder IAudioFilterBuilder, IAudioProcess, IAudioFade
  * Media are probed with Debian's libavformat; a work task runs Debian's ffmpeg, which decodes the
  * selected tracks, scales and resamples them as the filters say and encodes them to the channels'
- * codecs and bit rates; its -progress output becomes the converter callback's PROGRESSUPDATE
- * (10,000,000 units a second), then TASKFINISH, or an *_EXCEPTION when it fails. Sources given as
+ * codecs and bit rates (the container follows the output file's extension); its -progress output
+ * becomes the converter callback's PROGRESSUPDATE (10,000,000 units a second), then TASKFINISH, or
+ * an *_EXCEPTION when it fails. Pause, resume and stop signal ffmpeg. Sources given as
  * IComFileProvider are read into a temporary file first; with an IComDirectoryConsumer the result
  * is written into the file it creates. Members nothing calls answer E_NOTIMPL; so do the other
  * components of the engine (player, slide decoder, thumbnails).
