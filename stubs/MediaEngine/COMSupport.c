@@ -394,8 +394,8 @@ static char *provider_to_file(ComFile *provider)
 		ext = NULL;
 	const char *dir = getenv("TMPDIR");
 	snprintf(tmpl, sizeof(tmpl), "%s/media-source-XXXXXX%s", dir != NULL && *dir ? dir : "/tmp", ext != NULL ? ext : "");
-	free(name);
 	int fd = mkstemps(tmpl, ext != NULL ? (int)strlen(ext) : 0);
+	free(name);
 	if (fd < 0)
 		return NULL;
 	int64_t pos;
