@@ -351,27 +351,7 @@ namespace ZALRELIN.Device.Base
                         // ignored.
                         if (calendarId!=0)
                         {
-                            foreach (ICalendarEvent ce in eventList.FindAll(t => t.CalendarId == oldId))
-                            {
-                                long eventId = UpdateCalendarEvent(calendarId, ce);
-
-                                if (eventId != 0)
-                                {
-                                    UpdateRecurrence(eventId, ce);
-                                    UpdateAlarm(eventId, ce);
-                                    UpdateOccurrenceCache(calendarId,eventId, ce);
-                                    long locationId = UpdateLocation(eventId, ce);
-
-                                    // A Location row is written for every event, even one with no
-                                    // place; only a positive row id is linked back.
-                                    if (locationId > 0)
-                                    {
-                                        // Both values are row ids of type long, so formatting them
-                                        // into the SQL only puts digits there.
-                                        SQLHelper.ExecuteNonQuery(string.Format("UPDATE CalendarItem SET location_id={0} WHERE ROWID={1}", locationId, eventId));
-                                    }
-                                }
-                            }
+                            InsertEvents(calendarId, eventList.FindAll(t => t.CalendarId == oldId));
                         }
                     }
                 }
@@ -387,6 +367,73 @@ namespace ZALRELIN.Device.Base
             {
                 SQLHelper.Close();
             }
+        }
+
+        /// <summary>
+        /// Inserts events into a calendar the database has already.
+        /// </summary>
+        public bool SaveEvents(long calendarId, IEnumerable<ICalendarEvent> events)
+        {
+            try
+            {
+                InsertEvents(calendarId, events);
+                return true;
+            }
+            catch (Exception ex)
+            {
+                System.Diagnostics.Trace.WriteLine(ex);
+                return false;
+            }
+            finally
+            {
+                SQLHelper.Close();
+            }
+        }
+
+        private void InsertEvents(long calendarId, IEnumerable<ICalendarEvent> events)
+        {
+            foreach (ICalendarEvent ce in events)
+            {
+                long eventId = UpdateCalendarEvent(calendarId, ce);
+
+                if (eventId != 0)
+                {
+                    UpdateRecurrence(eventId, ce);
+                    UpdateAlarm(eventId, ce);
+                    UpdateOccurrenceCache(calendarId,eventId, ce);
+                    long locationId = UpdateLocation(eventId, ce);
+
+                    // A Location row is written for every event, even one with no
+                    // place; only a positive row id is linked back.
+                    if (locationId > 0)
+                    {
+                        // Both values are row ids of type long, so formatting them
+                        // into the SQL only puts digits there.
+                        SQLHelper.ExecuteNonQuery(string.Format("UPDATE CalendarItem SET location_id={0} WHERE ROWID={1}", locationId, eventId));
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Removes an event with its alarms, repeat rule, place and cached occurrences.
+        /// </summary>
+        public void DeleteEvent(int eventId)
+        {
+            SQLiteParameter id = new SQLiteParameter("@id", eventId);
+            SQLHelper.ExecuteNonQuery(osVersion.Major >= 9 ? "delete from Alarm where calendaritem_owner_id = @id" : "delete from Alarm where owner_id = @id", id);
+            SQLHelper.ExecuteNonQuery("delete from Recurrence where owner_id = @id", id);
+            SQLHelper.ExecuteNonQuery("delete from Location where item_owner_id = @id", id);
+            SQLHelper.ExecuteNonQuery("delete from OccurrenceCache where event_id = @id", id);
+            SQLHelper.ExecuteNonQuery("delete from CalendarItem where ROWID = @id", id);
+        }
+
+        /// <summary>
+        /// Removes a calendar that holds no events any more.
+        /// </summary>
+        public void DeleteCalendar(int calendarId)
+        {
+            SQLHelper.ExecuteNonQuery("delete from Calendar where ROWID = @id and not exists (select 1 from CalendarItem where calendar_id = @id)", new SQLiteParameter("@id", calendarId));
         }
 
         /// <summary>

@@ -124,8 +124,9 @@ namespace ZALRELIN.Device.Base
 						    new SQLiteParameter("@allday",false),
 						    new SQLiteParameter("@uid",item.UID),
 						    new SQLiteParameter("@uuid",item.UUID),
-						    new SQLiteParameter("@reminderlistid",item.List),
-						    new SQLiteParameter("@recurrences",item)
+						    new SQLiteParameter("@reminderlistid",GetListId(item.List)),
+						    new SQLiteParameter("@recurrences",item.Repeat != ReminderRepeatType.NoRepeat),
+						    new SQLiteParameter("@priority",(int)item.Priority)
                         });
                         break;
                     }
@@ -164,6 +165,38 @@ namespace ZALRELIN.Device.Base
         private int GetLastInsertRowId()
         {
             return (int)helper.GetLastInsertRowId();
+        }
+
+        /// <summary>
+        /// The row of the reminder list with the title, made when missing; "Reminders" (the name
+        /// Fill shows for the default list) is the default list.
+        /// </summary>
+        private int GetListId(string title)
+        {
+            if (string.IsNullOrEmpty(title))
+            {
+                title = "Reminders";
+            }
+            var list = helper.ExecuteDataItem<ReminderListItem>(RemindersSql.SelectReminderList, new SQLiteParameter("@title", title));
+            if (list == null && title == "Reminders")
+            {
+                list = helper.ExecuteDataItem<ReminderListItem>(RemindersSql.SelectReminderList, new SQLiteParameter("@title", "DEFAULT_TASK_CALENDAR_NAME"))
+                    ?? helper.ExecuteDataItem<ReminderListItem>(RemindersSql.SelectReminderList, new SQLiteParameter("@title", "Default"));
+            }
+            if (list != null)
+            {
+                return list.ROWID;
+            }
+            helper.ExecuteNonQuery(RemindersSql.InsertRemindersList, new SQLiteParameter("@title", title), new SQLiteParameter("@uuid", Guid.NewGuid().ToString().ToUpper()));
+            return GetLastInsertRowId();
+        }
+
+        class ReminderListItem
+        {
+            [Obfuscation]
+            public int ROWID;
+            [Obfuscation]
+            public string title;
         }
 
         internal int UpdateTableByDataItem(string tableName, IDataItem dataItem, object currentObj)

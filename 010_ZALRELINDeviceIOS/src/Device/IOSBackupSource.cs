@@ -99,6 +99,23 @@ namespace ZALRELIN.Device.IOS
         }
 
         /// <summary>
+        /// Where the working folder keeps a file (its backed-up copy, or a file new to the device
+        /// written there for a restore); its folder is made.
+        /// </summary>
+        public string GetNewFile(string domain, string relativePath)
+        {
+            string local = this.GetFile(domain, relativePath);
+            if (local != null)
+            {
+                return local;
+            }
+            string key = MbdbFileParser.ComputeKey(domain, relativePath);
+            string dir = Path.Combine(this.Folder, key.Substring(0, 2));
+            Directory.CreateDirectory(dir);
+            return Path.Combine(dir, key);
+        }
+
+        /// <summary>
         /// The options of a restore of some files: the files are written, everything else on the
         /// device stays, and the device restarts to take them (the options the program's custom
         /// restores use).

@@ -6,16 +6,21 @@ namespace ZALRELIN.Device.IOS
 {
     /// <summary>
     /// The device's calendars and events with their alarms, read from Calendar.sqlitedb through
-    /// CalendarDB.
+    /// CalendarDB (the events of its calendars; the reminders in the same file are the reminder
+    /// manager's). Added and removed events, and added calendars, are written into the backed-up
+    /// database and restored to the device on Save; clearing removes the events.
     /// </summary>
-    internal class IOSCalendarManager : IOSContentManager, ICalendarManager
+    internal class IOSCalendarManager : IOSWritableContentManager, ICalendarManager
     {
-        private readonly CalendarList calendars = new CalendarList();
-        private readonly EventList events = new EventList();
+        internal const string CalendarPath = "Library/Calendar/Calendar.sqlitedb";
+        private readonly CalendarList calendars;
+        private readonly EventList events;
 
         public IOSCalendarManager(IOSDevice device)
             : base(device)
         {
+            this.calendars = new CalendarList(this);
+            this.events = new EventList(this);
         }
 
         protected override CustomContentTypes ContentTypes
@@ -33,27 +38,109 @@ namespace ZALRELIN.Device.IOS
             get { return this.events; }
         }
 
+        protected override bool OnSave(AsyncTask task, ICollection<KeyValuePair<string, string>> files)
+        {
+            Calendar[] calendarChanges = this.calendars.GetChanges();
+            CalendarEvent[] eventChanges = this.events.GetChanges();
+            if (calendarChanges.Length == 0 && eventChanges.Length == 0)
+            {
+                return true;
+            }
+            string dbPath = this.GetDBFile("HomeDomain", CalendarPath);
+            if (dbPath == null)
+            {
+                task.ErrorText = "The device has no calendar database.";
+                return false;
+            }
+            using (CalendarDB db = new CalendarDB(this.IOSVersion, dbPath))
+            {
+                List<ICalendar> newCalendars = new List<ICalendar>();
+                List<ICalendarEvent> newEvents = new List<ICalendarEvent>();
+                foreach (CalendarEvent item in eventChanges)
+                {
+                    if (item.ItemState == DataItemState.Deleted)
+                    {
+                        db.DeleteEvent(item.Id);
+                    }
+                    else if (item.ItemState == DataItemState.New)
+                    {
+                        newEvents.Add(item);
+                    }
+                }
+                foreach (Calendar calendar in calendarChanges)
+                {
+                    if (calendar.ItemState == DataItemState.New)
+                    {
+                        newCalendars.Add(calendar);
+                    }
+                    else if (calendar.ItemState == DataItemState.Deleted)
+                    {
+                        db.DeleteCalendar(calendar.Id);
+                    }
+                }
+                if (newCalendars.Count > 0 && !db.SaveCalendar(new CalendarList(newCalendars), new EventList(newEvents)))
+                {
+                    return false;
+                }
+                foreach (Calendar calendar in this.calendars)
+                {
+                    if (calendar.ItemState != DataItemState.New)
+                    {
+                        List<ICalendarEvent> calendarEvents = newEvents.FindAll(e => e.CalendarId == calendar.Id);
+                        if (calendarEvents.Count > 0 && !db.SaveEvents(calendar.Id, calendarEvents))
+                        {
+                            return false;
+                        }
+                    }
+                }
+            }
+            files.Add(new KeyValuePair<string, string>("HomeDomain", CalendarPath));
+            return true;
+        }
+
+        protected override void OnClear()
+        {
+            this.events.Clear();
+        }
+
+        /// <summary>
+        /// The written database gives the new calendars' and events' ids: it is read again.
+        /// </summary>
+        protected override void OnAccepted()
+        {
+            this.OnLoad(null);
+        }
+
         protected override bool OnLoad(AsyncTask task)
         {
-            string dbPath = this.GetDBFile("HomeDomain", "Library/Calendar/Calendar.sqlitedb");
+            string dbPath = this.GetDBFile("HomeDomain", CalendarPath);
             List<Calendar> calendarItems = new List<Calendar>();
             List<CalendarEvent> eventItems = new List<CalendarEvent>();
             if (dbPath != null)
             {
                 using (CalendarDB db = new CalendarDB(this.IOSVersion, dbPath))
                 {
+                    Dictionary<int, Calendar> calendarById = new Dictionary<int, Calendar>();
                     foreach (BaseCalendarRecord record in db.GetCalendarList())
                     {
-                        calendarItems.Add(new Calendar(record));
+                        Calendar calendar = new Calendar(record);
+                        calendarItems.Add(calendar);
+                        calendarById[record.id] = calendar;
                     }
                     Dictionary<int, CalendarEvent> byId = new Dictionary<int, CalendarEvent>();
                     foreach (BaseCalendarEventRecord record in db.GetCalendarEventList())
                     {
+                        // Rows of other lists (reminders) and a second row of an event (more
+                        // places or rules joined) are not events of the calendars.
+                        if (!calendarById.ContainsKey(record.CalendarId) || byId.ContainsKey(record.Id))
+                        {
+                            continue;
+                        }
                         CalendarEvent item = new CalendarEvent(record);
                         eventItems.Add(item);
                         byId[record.Id] = item;
                     }
-                    foreach (BaseReminderItemRecord record in db.GetCalendarReminderList())
+                    foreach (BaseReminderItemRecord record in db.GetCalendarReminderList() ?? new BaseReminderItemRecord[0])
                     {
                         CalendarEvent item;
                         if (byId.TryGetValue(record.calendarEventId, out item))
@@ -88,13 +175,53 @@ namespace ZALRELIN.Device.IOS
             public string Title { get { return this.Record.title; } set { this.Record.title = value; } }
             public string AccountName { get { return this.Record.accountName; } set { this.Record.accountName = value; } }
             public string AccountType { get { return this.Record.accountType; } set { this.Record.accountType = value; } }
+
+            /// <summary>
+            /// Takes the title and account of a calendar of any device; the calendar keeps its id.
+            /// </summary>
+            public override void Assign(object source)
+            {
+                ICalendar item = source as ICalendar;
+                if (item == null || object.ReferenceEquals(item, this))
+                {
+                    return;
+                }
+                this.Title = item.Title;
+                this.AccountName = item.AccountName;
+                this.AccountType = item.AccountType;
+                this.OnItemChanged(DataItemAction.Modify);
+            }
         }
 
-        internal class CalendarList : IOSItemList<Calendar, ICalendar>, ICalendarList
+        /// <summary>
+        /// The calendars; a new calendar has a negative id (its events name it by that) until it
+        /// is written.
+        /// </summary>
+        internal class CalendarList : IOSSyncItemList<Calendar, ICalendar>, ICalendarList
         {
+            private int newIds;
+
+            public CalendarList(IOSCalendarManager owner)
+                : base(owner)
+            {
+            }
+
+            /// <summary>
+            /// The given calendars, for the database to write.
+            /// </summary>
+            public CalendarList(IEnumerable<ICalendar> items)
+                : base(null)
+            {
+                foreach (ICalendar item in items)
+                {
+                    this.ListAdd((Calendar)item);
+                }
+            }
+
             public ICalendar Add()
             {
                 Calendar calendar = new Calendar();
+                calendar.Record.id = -(++this.newIds);
                 this.Add(calendar);
                 return calendar;
             }
@@ -150,10 +277,62 @@ namespace ZALRELIN.Device.IOS
             public string TimeZone { get { return this.Record.TimeZone; } set { this.Record.TimeZone = value; } }
             public string Title { get { return this.Record.Title; } set { this.Record.Title = value; } }
             public CalendarEventVisibility Visibility { get { return this.Record.Visibility; } set { this.Record.Visibility = value; } }
+
+            /// <summary>
+            /// Takes the content, times, repeat rule and alarms of an event of any device; the
+            /// event keeps its id and calendar.
+            /// </summary>
+            public override void Assign(object source)
+            {
+                ICalendarEvent item = source as ICalendarEvent;
+                if (item == null || object.ReferenceEquals(item, this))
+                {
+                    return;
+                }
+                this.Title = item.Title;
+                this.Place = item.Place;
+                this.Description = item.Description;
+                this.Notes = item.Notes;
+                this.AllDay = item.AllDay;
+                this.StartTime = item.StartTime;
+                this.EndTime = item.EndTime;
+                this.Duration = item.Duration;
+                this.TimeZone = item.TimeZone;
+                this.HasAlarm = item.HasAlarm;
+                this.Repeat = item.Repeat;
+                this.RepeatCount = item.RepeatCount;
+                this.RepeatUntilTime = item.RepeatUntilTime;
+                this.Interval = item.Interval;
+                this.Status = item.Status;
+                this.Visibility = item.Visibility;
+                this.IsTransparency = item.IsTransparency;
+                foreach (ICalendarReminderItem reminder in item.Reminders)
+                {
+                    this.reminders.Add(reminder.Minutes);
+                }
+                this.OnItemChanged(DataItemAction.Modify);
+            }
         }
 
-        internal class EventList : IOSItemList<CalendarEvent, ICalendarEvent>, ICalendarEventList
+        internal class EventList : IOSSyncItemList<CalendarEvent, ICalendarEvent>, ICalendarEventList
         {
+            public EventList(IOSCalendarManager owner)
+                : base(owner)
+            {
+            }
+
+            /// <summary>
+            /// The given events, for the database to write.
+            /// </summary>
+            public EventList(IEnumerable<ICalendarEvent> items)
+                : base(null)
+            {
+                foreach (ICalendarEvent item in items)
+                {
+                    this.ListAdd((CalendarEvent)item);
+                }
+            }
+
             public ICalendarEvent Add()
             {
                 CalendarEvent item = new CalendarEvent();

@@ -10,15 +10,19 @@ namespace ZALRELIN.Device.IOS
 {
     /// <summary>
     /// The device's call history: call_history.db through CallLogDB7 up to iOS 7, the
-    /// CallHistory.storedata store (ZCALLRECORD) from iOS 8.
+    /// CallHistory.storedata store (ZCALLRECORD) from iOS 8. Added and removed calls are written
+    /// into the backed-up database and restored to the device on Save.
     /// </summary>
-    internal class IOSCallManager : IOSContentManager, ICallManager
+    internal class IOSCallManager : IOSWritableContentManager, ICallManager
     {
-        private readonly CallList callLog = new CallList();
+        private const string StorePath = "Library/CallHistoryDB/CallHistory.storedata";
+        private const string DB7Path = "Library/CallHistory/call_history.db";
+        private readonly CallList callLog;
 
         public IOSCallManager(IOSDevice device)
             : base(device)
         {
+            this.callLog = new CallList(this);
         }
 
         protected override CustomContentTypes ContentTypes
@@ -33,7 +37,98 @@ namespace ZALRELIN.Device.IOS
 
         public CallCapacitabilities Capacitabilities
         {
-            get { return CallCapacitabilities.Load; }
+            get { return CallCapacitabilities.Load | CallCapacitabilities.ClearItems; }
+        }
+
+        protected override bool OnSave(AsyncTask task, ICollection<KeyValuePair<string, string>> files)
+        {
+            CallItem[] changes = this.callLog.GetChanges();
+            if (changes.Length == 0)
+            {
+                return true;
+            }
+            if (this.IOSVersion.Major >= 8)
+            {
+                string store = this.GetDBFile("HomeDomain", StorePath);
+                if (store == null)
+                {
+                    task.ErrorText = "The device has no call history.";
+                    return false;
+                }
+                WriteCallHistoryStore(store, changes);
+                files.Add(new KeyValuePair<string, string>("HomeDomain", StorePath));
+            }
+            else
+            {
+                string db = this.GetDBFile("WirelessDomain", DB7Path);
+                if (db == null)
+                {
+                    task.ErrorText = "The device has no call history.";
+                    return false;
+                }
+                using (CallLogDB7 callDB = new CallLogDB7(db, this.IOSVersion, false))
+                {
+                    string country = ((IOSDeviceInfo)this.device.DeviceInfo).Locale;
+                    foreach (CallItem item in changes)
+                    {
+                        callDB.UpdateCallItem(item, country);
+                    }
+                    callDB.Commit();
+                }
+                files.Add(new KeyValuePair<string, string>("WirelessDomain", DB7Path));
+            }
+            return true;
+        }
+
+        protected override void OnClear()
+        {
+            this.callLog.Clear();
+        }
+
+        protected override void OnAccepted()
+        {
+            this.callLog.AcceptChanges();
+            this.statItem.Set(this.callLog.Count, 0);
+        }
+
+        /// <summary>
+        /// Writes added and removed calls into a CallHistory.storedata file: a new call is a
+        /// ZCALLRECORD row under the next key of the store's CallRecord entity.
+        /// </summary>
+        internal static void WriteCallHistoryStore(string path, IEnumerable<CallItem> changes)
+        {
+            using (SqliteHelper helper = new SqliteHelper(path))
+            {
+                helper.ExecuteNonQuery("BEGIN");
+                foreach (CallItem item in changes)
+                {
+                    if (item.ItemState == DataItemState.Deleted)
+                    {
+                        helper.ExecuteNonQuery("DELETE FROM ZCALLRECORD WHERE Z_PK = @pk", new SQLiteParameter("@pk", item.Id));
+                    }
+                    else if (item.ItemState == DataItemState.New)
+                    {
+                        int pk = Math.Max(helper.ExecuteIntScalar("SELECT Z_MAX FROM Z_PRIMARYKEY WHERE Z_NAME = 'CallRecord'"),
+                            helper.ExecuteIntScalar("SELECT ifnull(max(Z_PK), 0) FROM ZCALLRECORD")) + 1;
+                        helper.ExecuteNonQuery("INSERT INTO ZCALLRECORD (Z_PK, Z_ENT, Z_OPT, ZANSWERED, ZCALLTYPE, ZDISCONNECTED_CAUSE, ZNUMBER_AVAILABILITY, ZORIGINATED, ZREAD, ZDATE, ZDURATION, ZADDRESS, ZLOCATION, ZNAME, ZSERVICE_PROVIDER, ZUNIQUE_ID) " +
+                            "VALUES (@pk, (SELECT Z_ENT FROM Z_PRIMARYKEY WHERE Z_NAME = 'CallRecord'), 1, @answered, 1, 0, 0, @originated, @read, @date, @duration, @address, @location, @name, @provider, @uid)",
+                            new SQLiteParameter("@pk", pk),
+                            new SQLiteParameter("@answered", item.CallType == CallType.Incoming || item.CallType == CallType.Outgoing ? 1 : 0),
+                            new SQLiteParameter("@originated", item.CallType == CallType.Outgoing || item.CallType == CallType.Unanswered ? 1 : 0),
+                            new SQLiteParameter("@read", item.Read ? 1 : 0),
+                            new SQLiteParameter("@date", item.Time.ToEpoch2001()),
+                            new SQLiteParameter("@duration", item.Duration.TotalSeconds),
+                            new SQLiteParameter("@address", item.Number),
+                            new SQLiteParameter("@location", item.Location),
+                            new SQLiteParameter("@name", item.ContactName),
+                            new SQLiteParameter("@provider", item.ServiceProvider ?? "com.apple.Telephony"),
+                            new SQLiteParameter("@uid", Guid.NewGuid().ToString().ToUpperInvariant()));
+                        helper.ExecuteNonQuery("UPDATE Z_PRIMARYKEY SET Z_MAX = @pk WHERE Z_NAME = 'CallRecord'", new SQLiteParameter("@pk", pk));
+                        item.Id = pk;
+                    }
+                }
+                helper.ExecuteNonQuery("COMMIT");
+            }
         }
 
         /// <summary>
@@ -160,8 +255,13 @@ namespace ZALRELIN.Device.IOS
             public bool Read { get { return this.Record.read; } }
         }
 
-        internal class CallList : IOSItemList<CallItem, ICallItem>, ICallItemList
+        internal class CallList : IOSSyncItemList<CallItem, ICallItem>, ICallItemList
         {
+            public CallList(IOSCallManager owner)
+                : base(owner)
+            {
+            }
+
             public ICallItem Add(string number, DateTime time, TimeSpan duration, CallType calltype)
             {
                 BaseCalllogRecord record = new BaseCalllogRecord();
@@ -169,6 +269,7 @@ namespace ZALRELIN.Device.IOS
                 record.time = time;
                 record.duration = duration;
                 record.calltype = calltype;
+                record.read = true;
                 CallItem item = new CallItem(record);
                 this.Add(item);
                 return item;

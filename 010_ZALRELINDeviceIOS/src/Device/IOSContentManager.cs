@@ -241,22 +241,7 @@ namespace ZALRELIN.Device.IOS
         /// </summary>
         internal IAsyncTask SaveItem(IDataItem item, SyncItemCompletedHandler completed, object userState)
         {
-            SyncItemAction action;
-            switch (item.ItemState)
-            {
-                case DataItemState.New:
-                    action = SyncItemAction.Add;
-                    break;
-                case DataItemState.Deleted:
-                    action = SyncItemAction.Delete;
-                    break;
-                case DataItemState.Modified:
-                    action = SyncItemAction.Modify;
-                    break;
-                default:
-                    action = SyncItemAction.NoAction;
-                    break;
-            }
+            SyncItemAction action = ActionOf(item);
             AsyncTask task = AsyncTask.NewTask(this.GetType().Name + " save item", this.DoSave, null, delegate(object sender, SyncCompletedEventArgs e)
             {
                 if (completed != null)
@@ -267,6 +252,57 @@ namespace ZALRELIN.Device.IOS
             }, null);
             task.Start();
             return task;
+        }
+
+        /// <summary>
+        /// What saving the item does on the device.
+        /// </summary>
+        internal static SyncItemAction ActionOf(IDataItem item)
+        {
+            switch (item.ItemState)
+            {
+                case DataItemState.New:
+                    return SyncItemAction.Add;
+                case DataItemState.Deleted:
+                    return SyncItemAction.Delete;
+                case DataItemState.Modified:
+                    return SyncItemAction.Modify;
+                default:
+                    return SyncItemAction.NoAction;
+            }
+        }
+
+        /// <summary>
+        /// Saves the list's changes (one restore) and reports the result of each changed item to
+        /// itemCompleted.
+        /// </summary>
+        internal IAsyncTask Save(IDataItem[] changes, SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
+        {
+            SyncItemAction[] actions = Array.ConvertAll(changes, ActionOf);
+            return this.Save(delegate(object sender, SyncCompletedEventArgs e)
+            {
+                if (itemCompleted != null)
+                {
+                    for (int i = 0; i < changes.Length; i++)
+                    {
+                        itemCompleted(this, new SyncItemCompletedEventArgs(userState, changes[i], e.IsSuccessCompleted ? SyncResult.Success : SyncResult.Failed,
+                            e.Task.ErrorCode, e.Task.ErrorText, actions[i]));
+                    }
+                }
+                if (allCompleted != null)
+                {
+                    allCompleted(sender, e);
+                }
+            }, userState);
+        }
+
+        /// <summary>
+        /// The local path a file new to the device is written to before the restore that brings
+        /// it to the device.
+        /// </summary>
+        protected string GetNewFile(string domain, string relativePath)
+        {
+            return this.device.BackupSource.GetNewFile(domain, relativePath);
         }
 
         private bool DoSave(AsyncTask task, object userState)
@@ -327,6 +363,56 @@ namespace ZALRELIN.Device.IOS
                 }
             }
             this.IncVersion();
+        }
+    }
+
+    /// <summary>
+    /// The list of a content list whose changes go back to the device: its state, load and
+    /// save are its manager's, which saves the whole list with one restore.
+    /// </summary>
+    internal class IOSSyncItemList<T, TI> : IOSItemList<T, TI>, IMobileListSync
+        where T : class, TI
+    {
+        private readonly IOSWritableContentManager owner;
+
+        public IOSSyncItemList(IOSWritableContentManager owner)
+        {
+            this.owner = owner;
+        }
+
+        internal IOSWritableContentManager Owner
+        {
+            get { return this.owner; }
+        }
+
+        public SyncState SyncState
+        {
+            get { return this.owner.SyncState; }
+        }
+
+        public MobileSyncSupports SyncSupports
+        {
+            get { return this.owner.SyncSupports; }
+        }
+
+        public MobileSyncMethods SupportSyncMethods
+        {
+            get { return MobileSyncMethods.Load | MobileSyncMethods.Save; }
+        }
+
+        public IAsyncTask Load(SyncCompletedHandler completed, object userState)
+        {
+            return this.owner.Load(completed, userState);
+        }
+
+        public IAsyncTask Save(SyncCompletedHandler completed, object userState)
+        {
+            return this.owner.Save(completed, userState);
+        }
+
+        public IAsyncTask Save(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
+        {
+            return this.owner.Save(Array.ConvertAll(this.GetChanges(), item => (IDataItem)item), allCompleted, itemCompleted, userState);
         }
     }
 }

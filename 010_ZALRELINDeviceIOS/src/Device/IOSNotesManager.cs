@@ -8,11 +8,14 @@ namespace ZALRELIN.Device.IOS
 {
     /// <summary>
     /// The device's notes (iOS 9 and later: NoteStore.sqlite of the notes app group, through
-    /// NotesDB9), by folder, with their attachments taken from the backup.
+    /// NotesDB9), by folder, with their attachments taken from the backup. Added folders and
+    /// added and removed notes (their text) are written into the backed-up store and restored to
+    /// the device on Save; clearing removes the notes.
     /// </summary>
-    internal class IOSNotesManager : IOSContentManager, INotesManager
+    internal class IOSNotesManager : IOSWritableContentManager, INotesManager
     {
         internal const string NotesGroupDomain = "AppDomainGroup-group.com.apple.notes";
+        private const string NoteStorePath = "NoteStore.sqlite";
         private readonly FolderList folders;
 
         public IOSNotesManager(IOSDevice device)
@@ -31,11 +34,78 @@ namespace ZALRELIN.Device.IOS
             get { return this.folders; }
         }
 
+        protected override bool OnSave(AsyncTask task, ICollection<KeyValuePair<string, string>> files)
+        {
+            bool changed = this.folders.HasChanges;
+            foreach (Folder folder in this.folders)
+            {
+                changed |= folder.NoteItems.HasChanges;
+            }
+            if (!changed)
+            {
+                return true;
+            }
+            string dbPath = this.GetDBFile(NotesGroupDomain, NoteStorePath);
+            if (dbPath == null)
+            {
+                task.ErrorText = "The device has no notes store.";
+                return false;
+            }
+            using (NotesDB9 db = new NotesDB9(dbPath, this.IOSVersion, false))
+            {
+                foreach (Folder folder in this.folders.GetChanges())
+                {
+                    if (folder.ItemState == DataItemState.New)
+                    {
+                        folder.Id = db.GetMaxPK() + 1;
+                    }
+                    db.UpdateFolder(folder);
+                }
+                foreach (Folder folder in this.folders)
+                {
+                    foreach (NoteItem note in folder.NoteItems.GetChanges())
+                    {
+                        if (task.IsCancelled)
+                        {
+                            return false;
+                        }
+                        if (note.ItemState == DataItemState.New)
+                        {
+                            note.FolderId = folder.Id;
+                            note.Record.id = db.GetMaxPK() + 1;
+                            note.Title = note.Title ?? string.Empty;
+                            note.Content = note.Content ?? string.Empty;
+                        }
+                        db.UpdateItem(note);
+                    }
+                }
+                db.Commit();
+            }
+            files.Add(new KeyValuePair<string, string>(NotesGroupDomain, NoteStorePath));
+            return true;
+        }
+
+        protected override void OnClear()
+        {
+            foreach (Folder folder in this.folders)
+            {
+                folder.NoteItems.Clear();
+            }
+        }
+
+        /// <summary>
+        /// The written store gives the new folders' and notes' places: it is read again.
+        /// </summary>
+        protected override void OnAccepted()
+        {
+            this.OnLoad(null);
+        }
+
         protected override bool OnLoad(AsyncTask task)
         {
             List<Folder> folderItems = new List<Folder>();
             int count = 0;
-            string dbPath = this.GetDBFile(NotesGroupDomain, "NoteStore.sqlite");
+            string dbPath = this.GetDBFile(NotesGroupDomain, NoteStorePath);
             if (dbPath == null && this.IOSVersion.Major < 9)
             {
                 Loger.WriteLine("iOS notes before iOS 9 (notes.sqlite) are not read.", LogLevel.Error);
@@ -59,7 +129,7 @@ namespace ZALRELIN.Device.IOS
                         List<NoteItem> notes = new List<NoteItem>();
                         foreach (BaseNoteRecord noteRecord in db.GetItems(folder))
                         {
-                            if (task.IsCancelled)
+                            if (task != null && task.IsCancelled)
                             {
                                 return false;
                             }
@@ -119,11 +189,12 @@ namespace ZALRELIN.Device.IOS
             public MediaFolderCategory Category { get { return this.Record.category; } }
         }
 
-        internal class FolderList : IOSItemList<Folder, INoteFolder>, INoteFolderList
+        internal class FolderList : IOSSyncItemList<Folder, INoteFolder>, INoteFolderList
         {
             private readonly IOSNotesManager owner;
 
             public FolderList(IOSNotesManager owner)
+                : base(owner)
             {
                 this.owner = owner;
             }
@@ -146,7 +217,7 @@ namespace ZALRELIN.Device.IOS
 
         internal class NoteItem : DataItem<BaseNoteRecord>, INoteItem
         {
-            private readonly int folderId;
+            private int folderId;
             private readonly AttachmentList attachments = new AttachmentList();
             private string author;
 
@@ -170,10 +241,31 @@ namespace ZALRELIN.Device.IOS
             public string Author { get { return this.author; } set { this.author = value; } }
             public string Content { get { return this.Record.content; } set { this.Record.content = value; } }
             public bool Encryption { get { return this.Record.encryption; } set { this.Record.encryption = value; } }
-            public int FolderId { get { return this.folderId; } }
+            public int FolderId { get { return this.folderId; } internal set { this.folderId = value; } }
             public DateTime ModifiedTime { get { return this.Record.modifiedTime; } set { this.Record.modifiedTime = value; } }
             public string Summary { get { return this.Record.summary; } set { this.Record.summary = value; } }
             public string Title { get { return this.Record.title; } set { this.Record.title = value; } }
+
+            /// <summary>
+            /// Takes the text and times of a note of any device; the note keeps its id and
+            /// folder.
+            /// </summary>
+            public override void Assign(object source)
+            {
+                INoteItem item = source as INoteItem;
+                if (item == null || object.ReferenceEquals(item, this))
+                {
+                    return;
+                }
+                this.Title = item.Title;
+                this.Content = item.Content;
+                this.Summary = item.Summary;
+                this.Author = item.Author;
+                this.AddedTime = item.AddedTime;
+                this.ModifiedTime = item.ModifiedTime;
+                this.Encryption = item.Encryption;
+                this.OnItemChanged(DataItemAction.Modify);
+            }
         }
 
         internal class NoteList : IOSItemList<NoteItem, INoteItem>, INoteItemList
