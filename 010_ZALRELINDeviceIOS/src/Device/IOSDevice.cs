@@ -28,6 +28,12 @@ namespace ZALRELIN.Device.IOS
         private IOSCalendarManager calendarManager;
         private IOSNotesManager notesManager;
         private IOSAppManager appManager;
+        private IOSReminderManager reminderManager;
+        private IOSBlockedListManager blockedListManager;
+        private IOSBookmarkManager bookmarkManager;
+        private IOSBrowserHistoryManager browserHistoryManager;
+        private IOSVoicemailManager voicemailManager;
+        private IOSAlarmManager alarmManager;
         private readonly object syncObject = new object();
         private bool disposed;
 
@@ -99,7 +105,9 @@ namespace ZALRELIN.Device.IOS
             get
             {
                 return DeviceCapacitabilities.Contact | DeviceCapacitabilities.SMS | DeviceCapacitabilities.CallLog
-                    | DeviceCapacitabilities.Calendar | DeviceCapacitabilities.Notes | DeviceCapacitabilities.Apps;
+                    | DeviceCapacitabilities.Calendar | DeviceCapacitabilities.Notes | DeviceCapacitabilities.Apps
+                    | DeviceCapacitabilities.Reminders | DeviceCapacitabilities.Blocked | DeviceCapacitabilities.Bookmark
+                    | DeviceCapacitabilities.BrowserHistory | DeviceCapacitabilities.Voicemail | DeviceCapacitabilities.AlarmClock;
             }
         }
 
@@ -241,22 +249,106 @@ namespace ZALRELIN.Device.IOS
             }
         }
 
+        public IReminderManager ReminderManager
+        {
+            get
+            {
+                lock (this.syncObject)
+                {
+                    if (this.reminderManager == null)
+                    {
+                        this.reminderManager = new IOSReminderManager(this);
+                    }
+                    return this.reminderManager;
+                }
+            }
+        }
+
+        public IBlockedListManager BlockedListManager
+        {
+            get
+            {
+                lock (this.syncObject)
+                {
+                    if (this.blockedListManager == null)
+                    {
+                        this.blockedListManager = new IOSBlockedListManager(this);
+                    }
+                    return this.blockedListManager;
+                }
+            }
+        }
+
+        public IBrowserMarkManager BrowserMarkManager
+        {
+            get
+            {
+                lock (this.syncObject)
+                {
+                    if (this.bookmarkManager == null)
+                    {
+                        this.bookmarkManager = new IOSBookmarkManager(this);
+                    }
+                    return this.bookmarkManager;
+                }
+            }
+        }
+
+        public IBrowserHistoryManager BrowserHistoryManager
+        {
+            get
+            {
+                lock (this.syncObject)
+                {
+                    if (this.browserHistoryManager == null)
+                    {
+                        this.browserHistoryManager = new IOSBrowserHistoryManager(this);
+                    }
+                    return this.browserHistoryManager;
+                }
+            }
+        }
+
+        public IVoicemailManager VoicemailManager
+        {
+            get
+            {
+                lock (this.syncObject)
+                {
+                    if (this.voicemailManager == null)
+                    {
+                        this.voicemailManager = new IOSVoicemailManager(this);
+                    }
+                    return this.voicemailManager;
+                }
+            }
+        }
+
+        public IAlarmClockManager AlarmManager
+        {
+            get
+            {
+                lock (this.syncObject)
+                {
+                    if (this.alarmManager == null)
+                    {
+                        this.alarmManager = new IOSAlarmManager(this);
+                    }
+                    return this.alarmManager;
+                }
+            }
+        }
+
         // Content this device does not offer.
         public IPhotoManager PhotoManager { get { return null; } }
         public IMusicManager MusicManager { get { return null; } }
         public IVideoManager VideoManager { get { return null; } }
         public IMediaLibManager MediaManager { get { return null; } }
-        public IBlockedListManager BlockedListManager { get { return null; } }
         public IRingtoneManager RingtoneManager { get { return null; } }
-        public IBrowserMarkManager BrowserMarkManager { get { return null; } }
-        public IBrowserHistoryManager BrowserHistoryManager { get { return null; } }
         public IRecordingManager RecordingManager { get { return null; } }
-        public IVoicemailManager VoicemailManager { get { return null; } }
-        public IReminderManager ReminderManager { get { return null; } }
         public IAppDocumentManager AppDocumentManager { get { return null; } }
         public IWhatsappManager WhatsappManager { get { return null; } }
         public IWeChatManager WeChatManager { get { return null; } }
-        public IAlarmClockManager AlarmManager { get { return null; } }
         public IAppListManager AppListManager { get { return null; } }
 
         /// <summary>
