@@ -10,8 +10,8 @@ namespace ZALRELIN.Device.IOS
     /// The device's messages (SMS and iMessage), read from sms.db through SMSDB5 (iOS 5) or
     /// SMSDB6 (iOS 6 and later), grouped in the device's conversations. Added and removed
     /// threads and messages are written into the backed-up sms.db through the same classes
-    /// (UpdateThread, UpdateMsg) and restored to the device on Save; attachments are not
-    /// written. A computer cannot send a message through the device.
+    /// (UpdateThread, UpdateMsg) and restored to the device on Save, a new message's attachment
+    /// files with it (UpdateAttachment). A computer cannot send a message through the device.
     /// </summary>
     internal class IOSSmsManager : IOSWritableContentManager, ISmsManager
     {
@@ -56,6 +56,7 @@ namespace ZALRELIN.Device.IOS
         }
 
         private const string HomeDomain = "HomeDomain";
+        private const string MediaDomain = "MediaDomain";
         private const string SmsDBPath = "Library/SMS/sms.db";
 
         private ISMSDB OpenDB(string dbPath)
@@ -126,13 +127,66 @@ namespace ZALRELIN.Device.IOS
                     }
                     foreach (SmsItem item in thread.SmsItems.GetChanges())
                     {
-                        db.UpdateMsg(new IOSSmsWriteItem(item, writeThread));
+                        bool isNew = item.ItemState == DataItemState.New;
+                        if (isNew)
+                        {
+                            PlaceAttachments(item);
+                        }
+                        IOSSmsWriteItem writeItem = new IOSSmsWriteItem(item, writeThread);
+                        db.UpdateMsg(writeItem);
+                        if (isNew)
+                        {
+                            this.WriteAttachments(db, item, writeItem, files);
+                        }
                     }
                 }
                 db.EndUpdate();
             }
             files.Add(new KeyValuePair<string, string>(HomeDomain, SmsDBPath));
             return true;
+        }
+
+        /// <summary>
+        /// Gives a new message's attachment files their GUIDs and their places on the device
+        /// (~/Library/SMS/Attachments/xx/yy/GUID/name).
+        /// </summary>
+        private static void PlaceAttachments(SmsItem item)
+        {
+            foreach (Attachment attachment in item.AttachmentItems)
+            {
+                if (attachment.ItemState != DataItemState.New || !System.IO.File.Exists(attachment.LocalPath))
+                {
+                    continue;
+                }
+                string guid = System.Guid.NewGuid().ToString().ToUpperInvariant();
+                string hex = guid.Replace("-", string.Empty).ToLowerInvariant();
+                string name = string.IsNullOrEmpty(attachment.FileName) ? guid : attachment.FileName;
+                attachment.UID = guid;
+                attachment.Path = UnixPath.Combine(IOSSMSDBGeneral.VarMobilePath, "Library/SMS/Attachments/" + hex.Substring(0, 2) + "/" + hex.Substring(2, 2) + "/" + guid + "/" + name);
+            }
+        }
+
+        /// <summary>
+        /// Writes a new message's attachment rows and puts their files into the backup folder,
+        /// where the restore takes them from.
+        /// </summary>
+        private void WriteAttachments(ISMSDB db, SmsItem item, IOSSmsWriteItem writeItem, ICollection<KeyValuePair<string, string>> files)
+        {
+            foreach (Attachment attachment in item.AttachmentItems)
+            {
+                if (attachment.ItemState != DataItemState.New || string.IsNullOrEmpty(attachment.Path))
+                {
+                    continue;
+                }
+                attachment.WriteItem = writeItem;
+                db.UpdateAttachment(attachment);
+                string relative = attachment.Path.Substring(IOSSMSDBGeneral.VarMobilePath.Length).TrimStart('/');
+                string local = this.GetNewFile(MediaDomain, relative);
+                System.IO.File.Copy(attachment.LocalPath, local, true);
+                System.IO.File.Delete(attachment.LocalPath);
+                attachment.LocalPath = local;
+                files.Add(new KeyValuePair<string, string>(MediaDomain, relative));
+            }
         }
 
         protected override void OnClear()
@@ -217,6 +271,22 @@ namespace ZALRELIN.Device.IOS
                 List<SmsItem> list;
                 thread.SmsItems.Reload(itemsByThread.TryGetValue(thread, out list) ? list : new List<SmsItem>());
             }
+            // A message's files are its attachment rows, found in the backup's media domain.
+            using (ISMSDB db = this.OpenDB(dbPath))
+            {
+                foreach (SmsItem item in items)
+                {
+                    List<Attachment> attachments = new List<Attachment>();
+                    foreach (IOSAttachmentRecord record in db.GetAttachments(new IOSSmsWriteItem(item, null), this.device.BackupSource.Folder, true))
+                    {
+                        if (!string.IsNullOrEmpty(record.path))
+                        {
+                            attachments.Add(new Attachment(record, attachments.Count));
+                        }
+                    }
+                    item.AttachmentItems.Reload(attachments);
+                }
+            }
             this.threads.Reload(threadItems);
             this.allSms.Reload(items);
             this.statItem.Set(items.Count, 0);
@@ -226,6 +296,11 @@ namespace ZALRELIN.Device.IOS
         internal class SmsItem : DataItem<IOSSmsRecord>, IIOSSmsItem
         {
             private readonly AttachmentList attachments = new AttachmentList();
+
+            internal AttachmentList AttachmentItems
+            {
+                get { return this.attachments; }
+            }
 
             public SmsItem()
             {
@@ -463,63 +538,145 @@ namespace ZALRELIN.Device.IOS
             }
         }
 
-        internal class AttachmentRecord : DataRecord
+        /// <summary>
+        /// A message's attachment: a file of the device (its path under ~/Library/SMS), read from
+        /// its backed-up copy; a new one's file is taken by Put and written into the backup
+        /// folder, under a new GUID, when its message is saved. An attachment without a path is
+        /// text of the message (a part between its files).
+        /// </summary>
+        internal class Attachment : DataItem<IOSAttachmentRecord>, IBaseIOSAttachment, IFileMedia
         {
-            public string id;
-            public string title;
-            public string fileName;
-            public string mimeType;
-            public MediaType mediaType;
-        }
+            private int index;
 
-        internal class Attachment : DataItem<AttachmentRecord>, IAttachment
-        {
-            public object Id { get { return this.Record.id; } }
-            public string Title { get { return this.Record.title; } }
-            public string MimeType { get { return this.Record.mimeType; } }
-            public MediaType MediaType { get { return this.Record.mediaType; } }
-            public string Extension { get { return UnixPath.GetExtensionWithoutDot(this.Record.fileName); } }
-            public string FileName { get { return this.Record.fileName; } }
+            public Attachment()
+            {
+            }
+
+            public Attachment(IOSAttachmentRecord record, int index)
+                : base(record)
+            {
+                this.index = index;
+            }
 
             /// <summary>
-            /// The size and times of the attachment's file on this computer.
+            /// The message as the database's writer takes it (set when the message is written).
             /// </summary>
+            internal IBaseIOSSmsItem WriteItem { get; set; }
+
+            object IObjectIdKeyDataItem.Id { get { return this.Record.guid ?? this.Record.localPath; } }
+            public int Id { get { return this.Record.id; } set { this.Record.id = value; } }
+            public string Title { get { return this.Record.text; } set { this.Record.text = value; } }
+            string ITitledObject.Title { get { return this.Record.text; } }
+            public string MimeType { get { return this.Record.mimeType; } }
+            public MediaType MediaType { get { return this.Record.mediaType; } }
+            public string FileName { get { return this.Record.fileName; } }
+            public DateTime AddedTime { get { return this.Record.createTime; } }
+            public DateTime ModifiedTime { get { return this.Record.modifiedTime; } }
+            public string UID { get { return this.Record.guid; } set { this.Record.guid = value; } }
+            public string Guid { get { return this.Record.guid; } }
+            public IBaseIOSSmsItem SmsItem { get { return this.WriteItem; } }
+            public int Index { get { return this.index; } }
+            public string Path { get { return this.Record.path; } set { this.Record.path = value; } }
+            public bool IsFile { get { return !string.IsNullOrEmpty(this.Record.path) || !string.IsNullOrEmpty(this.Record.localPath); } }
+            public StoreMedium StoreMedium { get { return StoreMedium.Memory; } }
+
+            public string Extension
+            {
+                get { return string.IsNullOrEmpty(this.Record.extension) ? UnixPath.GetExtensionWithoutDot(this.Record.fileName) : this.Record.extension; }
+            }
+
+            /// <summary>
+            /// The local copy of the file.
+            /// </summary>
+            internal string LocalPath
+            {
+                get { return this.Record.localPath; }
+                set { this.Record.localPath = value; }
+            }
+
+            public long LocalFileSize
+            {
+                get { return System.IO.File.Exists(this.Record.localPath) ? new System.IO.FileInfo(this.Record.localPath).Length : 0; }
+            }
+
             public long Size
             {
-                get { return System.IO.File.Exists(this.Record.fileName) ? new System.IO.FileInfo(this.Record.fileName).Length : 0; }
+                get { return this.Record.fileSize > 0 ? this.Record.fileSize : this.LocalFileSize; }
             }
 
-            public DateTime AddedTime
+            public System.IO.Stream Open(FileStreamAccess access, System.IO.FileOptions options)
             {
-                get { return System.IO.File.Exists(this.Record.fileName) ? System.IO.File.GetCreationTime(this.Record.fileName) : DateTime.MinValue; }
+                if (access != FileStreamAccess.Read)
+                {
+                    return System.IO.File.Create(this.NewLocalPath());
+                }
+                if (!System.IO.File.Exists(this.Record.localPath))
+                {
+                    throw new MobileFileNotFoundException(this.FileName);
+                }
+                return new System.IO.FileStream(this.Record.localPath, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.Read, 4096, options);
             }
 
-            public DateTime ModifiedTime
+            public IAsyncTask Get(IFileConsumer storage, SyncCompletedHandler completed, object userState)
             {
-                get { return System.IO.File.Exists(this.Record.fileName) ? System.IO.File.GetLastWriteTime(this.Record.fileName) : DateTime.MinValue; }
+                if (!System.IO.File.Exists(this.Record.localPath))
+                {
+                    return new DummyAsyncTask(false, "The attachment is not in the backup.", completed, userState);
+                }
+                AsyncTask task = IFileProviderHelper.CopyToAsync(new FileProvider(this.Record.localPath), storage, completed, userState);
+                task.Start();
+                return task;
+            }
+
+            /// <summary>
+            /// Takes the file of a new attachment; it goes to the device with its message.
+            /// </summary>
+            public IAsyncTask Put(IFileProvider source, SyncCompletedHandler completed, object userState)
+            {
+                AsyncTask task = IFileProviderHelper.CopyToAsync(source, new FileConsumer(this.NewLocalPath()), completed, userState);
+                task.Start();
+                return task;
+            }
+
+            private string NewLocalPath()
+            {
+                if (string.IsNullOrEmpty(this.Record.localPath) || (this.ItemState == DataItemState.New && string.IsNullOrEmpty(this.Record.path)))
+                {
+                    this.Record.localPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ZALRELIN-iOS-attachment-" + System.Guid.NewGuid().ToString("N"));
+                }
+                return this.Record.localPath;
             }
         }
 
         /// <summary>
-        /// The attachments of a message (files named on this computer).
+        /// The attachments of a message.
         /// </summary>
         internal class AttachmentList : IOSItemList<Attachment, IAttachment>, IAttachmentList
         {
             public IAttachment Add(string title, string fileName, string mimeType, MediaType mediaType)
             {
                 Attachment attachment = new Attachment();
-                attachment.Record.id = fileName;
-                attachment.Record.title = title;
-                attachment.Record.fileName = fileName;
+                attachment.Record.text = title;
+                attachment.Record.fileName = UnixPath.GetFileName((fileName ?? string.Empty).Replace('\\', '/'));
+                attachment.Record.extension = UnixPath.GetExtensionWithoutDot(attachment.Record.fileName);
                 attachment.Record.mimeType = mimeType;
                 attachment.Record.mediaType = mediaType;
+                attachment.Record.createTime = DateTime.Now;
+                attachment.Record.modifiedTime = attachment.Record.createTime;
                 this.Add(attachment);
                 return attachment;
             }
 
             IAttachment IAttachmentList.Find(object id)
             {
-                return this.Find(id);
+                foreach (Attachment attachment in this)
+                {
+                    if (object.Equals(((IObjectIdKeyDataItem)attachment).Id, id))
+                    {
+                        return attachment;
+                    }
+                }
+                return null;
             }
         }
     }

@@ -411,20 +411,53 @@ namespace ZALRELIN.Device.IOS
     }
 
     /// <summary>
-    /// A message of the manager as the message database's writer takes it. Its attachments are
-    /// not written (the writer is given none), so a message keeps its text only.
+    /// A message of the manager as the message database's writer takes it, with its attachments
+    /// as the message's text holds them: a text part (the body, when it names no file) then its
+    /// files.
     /// </summary>
     internal sealed class IOSSmsWriteItem : IBaseIOSSmsItem
     {
         private const string VarMobile = "/var/mobile/";
         private readonly IOSSmsManager.SmsItem item;
         private readonly IOSSmsWriteThread thread;
-        private readonly IOSSmsManager.AttachmentList attachments = new IOSSmsManager.AttachmentList();
+        private readonly WriteAttachmentList attachments = new WriteAttachmentList();
 
         public IOSSmsWriteItem(IOSSmsManager.SmsItem item, IOSSmsWriteThread thread)
         {
             this.item = item;
             this.thread = thread;
+            if (item.AttachmentItems.Count > 0 && !string.IsNullOrEmpty(item.Body) && item.Body.IndexOf((char)65532) < 0)
+            {
+                this.attachments.Add(item.Body, null, "text/plain", MediaType.None);
+            }
+            foreach (IAttachment attachment in item.AttachmentItems)
+            {
+                this.attachments.Add(attachment);
+            }
+        }
+
+        /// <summary>
+        /// The parts of a message being written.
+        /// </summary>
+        private sealed class WriteAttachmentList : List<IAttachment>, IAttachmentList
+        {
+            /// <summary>
+            /// A text part.
+            /// </summary>
+            public IAttachment Add(string title, string fileName, string mimeType, MediaType mediaType)
+            {
+                IOSSmsManager.Attachment part = new IOSSmsManager.Attachment();
+                part.Title = title;
+                part.Record.mimeType = mimeType;
+                part.Record.mediaType = mediaType;
+                this.Add(part);
+                return part;
+            }
+
+            public IAttachment Find(object id)
+            {
+                return this.Find(part => object.Equals(((IObjectIdKeyDataItem)part).Id, id));
+            }
         }
 
         private IOSSmsRecord SmsRecord
