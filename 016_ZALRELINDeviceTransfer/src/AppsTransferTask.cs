@@ -124,7 +124,14 @@ namespace ZALRELIN.Device.Transfer
                         task.Skip(installed);
                         continue;
                     }
-                    result &= task.Transfer(this.inTransaction);
+                    if (!task.Transfer(this.inTransaction))
+                    {
+                        result = false;
+                        if (string.IsNullOrEmpty(this.ErrorText))
+                        {
+                            this.ErrorText = task.ErrorText;
+                        }
+                    }
                 }
             }
             finally

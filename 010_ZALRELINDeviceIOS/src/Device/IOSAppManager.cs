@@ -12,7 +12,8 @@ namespace ZALRELIN.Device.IOS
 {
     /// <summary>
     /// The device's user apps as the app installer lists them. Packages (.ipa) are installed by
-    /// copying them to the device's PublicStaging folder and asking the installer; apps are
+    /// copying them to the device's PublicStaging folder and asking the installer; an app's
+    /// package is had by asking the installer to archive it (ApplicationArchives); apps are
     /// removed through the installer too.
     /// </summary>
     internal class IOSAppManager : IAppManager, IMobileReadSync
@@ -195,6 +196,7 @@ namespace ZALRELIN.Device.IOS
                         if (status.ContainsKey("Error"))
                         {
                             Loger.WriteLine(string.Format("Install failed: {0} {1}", status.TryGetString("Error"), status.TryGetString("ErrorDescription", string.Empty)), LogLevel.Error);
+                            task.ErrorText = (status.TryGetString("Error") + " " + status.TryGetString("ErrorDescription", string.Empty)).Trim();
                             return false;
                         }
                         int percent = status.TryGetValue("PercentComplete", -1);
@@ -216,19 +218,50 @@ namespace ZALRELIN.Device.IOS
             }
         }
 
+        /// <summary>
+        /// Archives the app on the device (the installer's Archive) and copies the archive, the
+        /// app's package, into storage; the archive is removed from the device afterwards.
+        /// </summary>
+        internal bool GetPackage(AsyncTask task, string bundleId, IFileConsumer storage)
+        {
+            BackupAppTask archive = new BackupAppTask(this.device.BaseDevice, bundleId, null, null);
+            if (!task.ExecuteTask(archive, 0.5))
+            {
+                if (string.IsNullOrEmpty(task.ErrorText))
+                {
+                    task.ErrorText = "The device did not archive the app.";
+                }
+                return false;
+            }
+            AFCFileService files = this.device.BaseDevice.FileService;
+            if (files == null)
+            {
+                return false;
+            }
+            try
+            {
+                return task.ExecuteTask(files.GetFileTask(archive.AppArchivesPath, storage, null, null), 0.5);
+            }
+            finally
+            {
+                files.DeleteFile(archive.AppArchivesPath);
+            }
+        }
+
         internal class AppRecord : DataRecord
         {
             public int id;
             public string packageName;
             public string displayName;
             public string version;
+            public string path;
             public string dataPath;
             public long size;
             public long dataSize;
             public AppAttributes attributes;
         }
 
-        internal class AppItem : DataItem<AppRecord>, IDeviceAppItem
+        internal class AppItem : DataItem<AppRecord>, IAppDataAppItem
         {
             private readonly IOSAppManager owner;
             private readonly Dictionary<string, string> permissions = new Dictionary<string, string>();
@@ -246,6 +279,7 @@ namespace ZALRELIN.Device.IOS
                 this.Record.packageName = app.appid;
                 this.Record.displayName = app.name;
                 this.Record.version = app.versionname;
+                this.Record.path = app.path;
                 this.Record.dataPath = app.container;
                 this.Record.size = app.size;
                 this.Record.dataSize = app.datasize;
@@ -286,6 +320,42 @@ namespace ZALRELIN.Device.IOS
             /// iOS grants permissions at run time; the installer lists none.
             /// </summary>
             public IDictionary<string, string> Permissions { get { return this.permissions; } }
+
+            /// <summary>
+            /// The app's data files are not reached over the installer.
+            /// </summary>
+            public IAppDataItemList Appdatas { get { return null; } }
+
+            /// <summary>
+            /// The installer reports no install or update times.
+            /// </summary>
+            public DateTime AddedTime { get { return DateTime.MinValue; } }
+            public DateTime ModifiedTime { get { return DateTime.MinValue; } }
+            public MediaAttributes Attributes { get { return MediaAttributes.None; } }
+            public string Extension { get { return "ipa"; } }
+            public string FileName { get { return this.Record.packageName + ".ipa"; } }
+            public MediaType MediaType { get { return MediaType.Application; } }
+            public string MimeType { get { return "application/octet-stream"; } }
+            public string Path { get { return this.Record.path; } }
+            public string Title { get { return this.Record.displayName; } set { this.Record.displayName = value; } }
+
+            /// <summary>
+            /// The app's package, as the device archives it.
+            /// </summary>
+            public IAsyncTask Get(IFileConsumer storage, SyncCompletedHandler completed, object userState)
+            {
+                AsyncTask task = AsyncTask.NewTask<IFileConsumer>("Archive iOS app", (t, s) => this.owner.GetPackage(t, this.PackageName, s), storage, completed, userState);
+                task.Start();
+                return task;
+            }
+
+            /// <summary>
+            /// An app's icon is part of its package.
+            /// </summary>
+            public IAsyncTask SetThumbnail(IFileProvider sourceStream, SyncCompletedHandler completed, object userState)
+            {
+                return new DummyAsyncTask(false, "An iOS app's icon is part of its package.", completed, userState);
+            }
 
             /// <summary>
             /// The installer cannot clear an app's data.
