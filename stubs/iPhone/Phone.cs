@@ -369,5 +369,13 @@ namespace StandIn.Phone
 		{
 			get { return Path.Combine(this.dataDir, "lockdown", "apps.plist"); }
 		}
+
+		public void SaveApps(NSArray apps)
+		{
+			lock (this.syncObject)
+			{
+				Plist.SaveXml(apps, this.AppsPath);
+			}
+		}
 	}
 }

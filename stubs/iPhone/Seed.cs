@@ -1,8 +1,9 @@
 // Stand-in phone (see iPhone.csproj): what the phone holds at its first start, made from seed.json:
 // the lockdown values, the media folders, the apps, and the phone's databases in Apple's schema
 // (the tables and columns the program reads): the address book (AddressBook.sqlitedb with its
-// images database), the messages (sms.db, the iOS 10 schema) and the call history
-// (CallHistory.storedata), put into the backup store under their domains.
+// images database), the messages (sms.db, the iOS 10 schema, with their attachments' files) and
+// the call history (CallHistory.storedata), put into the backup store under their domains; the
+// other records are in SeedRecords.cs.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -13,10 +14,15 @@ using Newtonsoft.Json.Linq;
 
 namespace StandIn.Phone
 {
-	internal class Seed
+	internal partial class Seed
 	{
 		private static readonly DateTime Epoch2001 = new DateTime(2001, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 		private readonly JObject seed;
+
+		/// <summary>
+		/// The files of the messages' attachments (MediaDomain path, content).
+		/// </summary>
+		private readonly Dictionary<string, byte[]> attachmentFiles = new Dictionary<string, byte[]>();
 
 		private Seed(JObject seed)
 		{
@@ -221,6 +227,8 @@ namespace StandIn.Phone
 				string calls = Path.Combine(temp, "CallHistory.storedata");
 				this.BuildCallHistory(calls);
 				store.PutFile("HomeDomain", "Library/CallHistoryDB/CallHistory.storedata", calls, null);
+
+				this.BuildRecords(store, temp);
 			}
 			finally
 			{
@@ -443,13 +451,30 @@ namespace StandIn.Phone
 						bool fromMe = (bool?)message["fromMe"] ?? false;
 						bool read = (bool?)message["read"] ?? true;
 						long date = (long)Seconds2001((string)message["date"]);
+						JArray attachments = (JArray)message["attachments"] ?? new JArray();
+						string text = (string)message["text"] + new string('\uFFFC', attachments.Count);
 						long id = Insert(db, "INSERT INTO message (guid, text, handle_id, service, account, account_guid, date, date_read, date_delivered, is_delivered, is_finished, is_from_me, is_read, is_sent, version, type, was_data_detected) " +
 							"VALUES (@guid, @text, @handle, @service, @account, @accountGuid, @date, @dateRead, @dateDelivered, 1, 1, @fromMe, @read, @sent, 10, 0, 1)",
-							"@guid", NewGuid(), "@text", (string)message["text"], "@handle", handle, "@service", service,
+							"@guid", NewGuid(), "@text", text, "@handle", handle, "@service", service,
 							"@account", "P:" + ownNumber, "@accountGuid", accountGuid, "@date", date,
 							"@dateRead", read && !fromMe ? date + 60 : 0, "@dateDelivered", fromMe ? date + 2 : 0,
 							"@fromMe", fromMe ? 1 : 0, "@read", fromMe || read ? 1 : 0, "@sent", fromMe ? 1 : 0);
 						Execute(db, "INSERT INTO chat_message_join (chat_id, message_id) VALUES (@chat, @message)", "@chat", chat, "@message", id);
+						// Each attachment's file is under ~/Library/SMS/Attachments/xx/yy/GUID/ in the
+						// media domain.
+						foreach (JObject attachment in attachments)
+						{
+							string guid = NewGuid();
+							string hex = guid.Replace("-", string.Empty).ToLowerInvariant();
+							string name = (string)attachment["name"];
+							string relative = "Library/SMS/Attachments/" + hex.Substring(0, 2) + "/" + hex.Substring(2, 2) + "/" + guid + "/" + name;
+							byte[] content = System.Text.Encoding.UTF8.GetBytes((string)attachment["text"] ?? name);
+							this.attachmentFiles[relative] = content;
+							long attachmentId = Insert(db, "INSERT INTO attachment (guid, created_date, start_date, filename, uti, mime_type, transfer_state, is_outgoing, transfer_name, total_bytes) VALUES (@guid, @date, @date, @filename, @uti, @mime, 5, @fromMe, @name, @size)",
+								"@guid", guid, "@date", date, "@filename", "~/" + relative, "@uti", (string)attachment["uti"] ?? "public.jpeg", "@mime", (string)attachment["mime"],
+								"@fromMe", fromMe ? 1 : 0, "@name", name, "@size", content.Length);
+							Execute(db, "INSERT INTO message_attachment_join (message_id, attachment_id) VALUES (@message, @attachment)", "@message", id, "@attachment", attachmentId);
+						}
 					}
 				}
 			}

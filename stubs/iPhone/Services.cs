@@ -1,10 +1,14 @@
 // Stand-in phone (see iPhone.csproj): the services lockdown starts, and the two small ones: the
 // app installer (com.apple.mobile.installation_proxy: Browse and Lookup over the phone's app
-// list) and the notification proxy (com.apple.mobile.notification_proxy: posted notifications
-// go to the observers on other connections).
+// list; Archive makes an app's package under the media folder's ApplicationArchives, Install
+// takes a package from the media folder into the list, Uninstall and RemoveArchive remove) and
+// the notification proxy (com.apple.mobile.notification_proxy: posted notifications go to the
+// observers on other connections).
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
+using System.Text.RegularExpressions;
 using Claunia.PropertyList;
 
 namespace StandIn.Phone
@@ -67,6 +71,19 @@ namespace StandIn.Phone
 						break;
 					case "Lookup":
 						Lookup(phone, packets, options);
+						break;
+					case "Archive":
+						Archive(phone, packets, Plist.GetString(request, "ApplicationIdentifier"));
+						break;
+					case "RemoveArchive":
+						File.Delete(ArchivePath(phone, Plist.GetString(request, "ApplicationIdentifier")));
+						Complete(packets);
+						break;
+					case "Install":
+						Install(phone, packets, Plist.GetString(request, "PackagePath"));
+						break;
+					case "Uninstall":
+						Uninstall(phone, packets, Plist.GetString(request, "ApplicationIdentifier"));
 						break;
 					default:
 						{
@@ -174,6 +191,173 @@ namespace StandIn.Phone
 			reply["LookupResult"] = result;
 			reply["Status"] = new NSString("Complete");
 			packets.SendXml(reply);
+		}
+
+		private static readonly Regex bundleInfoEntry = new Regex(@"^Payload/[^/]+\.app/Info\.plist$", RegexOptions.IgnoreCase);
+
+		private static void Complete(PlistStream packets)
+		{
+			NSDictionary done = new NSDictionary();
+			done["Status"] = new NSString("Complete");
+			packets.SendXml(done);
+		}
+
+		private static void Fail(PlistStream packets, string error, string description)
+		{
+			NSDictionary reply = new NSDictionary();
+			reply["Error"] = new NSString(error);
+			reply["ErrorDescription"] = new NSString(description);
+			packets.SendXml(reply);
+		}
+
+		private static void Progress(PlistStream packets, string status, int percent)
+		{
+			NSDictionary reply = new NSDictionary();
+			reply["PercentComplete"] = new NSNumber(percent);
+			reply["Status"] = new NSString(status);
+			packets.SendXml(reply);
+		}
+
+		private static string ArchivePath(Phone phone, string bundleId)
+		{
+			return Path.Combine(phone.MediaDir, "ApplicationArchives", bundleId + ".zip");
+		}
+
+		private static NSDictionary FindApp(NSArray apps, string bundleId)
+		{
+			foreach (NSObject item in apps)
+			{
+				NSDictionary app = item as NSDictionary;
+				if (app != null && Plist.GetString(app, "CFBundleIdentifier") == bundleId)
+				{
+					return app;
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// The app's package (Payload/NAME.app with its Info.plist) into ApplicationArchives;
+		/// system apps are not archived.
+		/// </summary>
+		private static void Archive(Phone phone, PlistStream packets, string bundleId)
+		{
+			NSDictionary app = FindApp(phone.LoadApps(), bundleId);
+			if (app == null)
+			{
+				Fail(packets, "ApplicationNotFound", "No app " + bundleId + " is installed.");
+				return;
+			}
+			if (Plist.GetString(app, "ApplicationType") != "User")
+			{
+				Fail(packets, "APIInternalError", "A system app is not archived.");
+				return;
+			}
+			string path = ArchivePath(phone, bundleId);
+			if (File.Exists(path))
+			{
+				Fail(packets, "AlreadyArchived", "The app is archived already.");
+				return;
+			}
+			Progress(packets, "ArchivingApplication", 20);
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			NSDictionary info = new NSDictionary();
+			foreach (string key in new[] { "CFBundleIdentifier", "CFBundleDisplayName", "CFBundleName", "CFBundleVersion", "CFBundleShortVersionString" })
+			{
+				info[key] = new NSString(Plist.GetString(app, key));
+			}
+			string bundle = "Payload/" + Plist.GetString(app, "CFBundleName") + ".app/";
+			using (ZipArchive zip = ZipFile.Open(path, ZipArchiveMode.Create))
+			{
+				using (Stream entry = zip.CreateEntry(bundle + "Info.plist").Open())
+				{
+					byte[] data = BinaryPropertyListWriter.WriteToArray(info);
+					entry.Write(data, 0, data.Length);
+				}
+				using (StreamWriter entry = new StreamWriter(zip.CreateEntry(bundle + Plist.GetString(app, "CFBundleName")).Open()))
+				{
+					entry.Write("The program of " + bundleId + ".");
+				}
+			}
+			Progress(packets, "ArchivingApplication", 100);
+			Complete(packets);
+		}
+
+		/// <summary>
+		/// Installs a package of the media folder: its Info.plist's app goes into the app list,
+		/// in place of an app of the same identifier.
+		/// </summary>
+		private static void Install(Phone phone, PlistStream packets, string packagePath)
+		{
+			string path = Path.Combine(phone.MediaDir, (packagePath ?? string.Empty).TrimStart('/'));
+			NSDictionary info = null;
+			try
+			{
+				using (ZipArchive zip = ZipFile.OpenRead(path))
+				{
+					foreach (ZipArchiveEntry entry in zip.Entries)
+					{
+						if (bundleInfoEntry.IsMatch(entry.FullName))
+						{
+							using (Stream input = entry.Open())
+							using (MemoryStream buffer = new MemoryStream())
+							{
+								input.CopyTo(buffer);
+								info = PropertyListParser.Parse(buffer.ToArray()) as NSDictionary;
+							}
+						}
+					}
+				}
+			}
+			catch (IOException)
+			{
+			}
+			catch (InvalidDataException)
+			{
+			}
+			string bundleId = Plist.GetString(info, "CFBundleIdentifier");
+			if (string.IsNullOrEmpty(bundleId))
+			{
+				Fail(packets, "PackageExtractionFailed", "The package holds no app.");
+				return;
+			}
+			Progress(packets, "InstallingApplication", 50);
+			NSArray apps = phone.LoadApps();
+			NSDictionary old = FindApp(apps, bundleId);
+			if (old != null)
+			{
+				apps.Remove(old);
+			}
+			string name = Plist.GetString(info, "CFBundleName");
+			NSDictionary app = new NSDictionary();
+			foreach (string key in new[] { "CFBundleIdentifier", "CFBundleDisplayName", "CFBundleName", "CFBundleVersion", "CFBundleShortVersionString" })
+			{
+				app[key] = new NSString(Plist.GetString(info, key));
+			}
+			app["ApplicationType"] = new NSString("User");
+			app["Path"] = new NSString("/private/var/containers/Bundle/Application/" + Guid.NewGuid().ToString().ToUpperInvariant() + "/" + name + ".app");
+			app["Container"] = new NSString("/private/var/mobile/Containers/Data/Application/" + Guid.NewGuid().ToString().ToUpperInvariant());
+			app["StaticDiskUsage"] = new NSNumber(new FileInfo(path).Length);
+			app["DynamicDiskUsage"] = new NSNumber(0);
+			app["Entitlements"] = new NSDictionary();
+			app["GroupContainers"] = new NSDictionary();
+			apps.Add(app);
+			phone.SaveApps(apps);
+			Complete(packets);
+		}
+
+		private static void Uninstall(Phone phone, PlistStream packets, string bundleId)
+		{
+			NSArray apps = phone.LoadApps();
+			NSDictionary app = FindApp(apps, bundleId);
+			if (app == null)
+			{
+				Fail(packets, "ApplicationNotFound", "No app " + bundleId + " is installed.");
+				return;
+			}
+			apps.Remove(app);
+			phone.SaveApps(apps);
+			Complete(packets);
 		}
 
 		#endregion
