@@ -727,7 +727,7 @@ namespace ZALRELIN.Device.Transfer
             this.Name = ML.GetText("INF_BACKUP_VOICEMAIL", "Voicemail");
             if (sourceDevice != null)
             {
-                this.sourceReadSync = sourceDevice.VoicemailManager as IMobileReadSync;
+                this.sourceReadSync = sourceDevice.VoicemailManager as IMobileReadSync ?? sourceDevice.VoicemailManager.Voicemails as IMobileReadSync;
             }
         }
 

@@ -171,6 +171,7 @@ namespace ZALRELIN.Device.Backup
                        | DeviceCapacitabilities.Reminders
                        | DeviceCapacitabilities.AppDocuments
                        | DeviceCapacitabilities.AlarmsClock
+                       | DeviceCapacitabilities.BrowserHistory | DeviceCapacitabilities.Blocked
                        ;
             }
         }

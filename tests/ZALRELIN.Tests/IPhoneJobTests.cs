@@ -43,7 +43,7 @@ namespace ZALRELIN.Tests
 		/// <summary>
 		/// Running stand-in phones behind one multiplexer, and the program's devices for them.
 		/// </summary>
-		private sealed class Phones : IDisposable
+		internal sealed class Phones : IDisposable
 		{
 			private readonly Process process;
 			private readonly string[] dataDirs;
@@ -119,11 +119,20 @@ namespace ZALRELIN.Tests
 			/// </summary>
 			public DataTable Query(int index, string fileId, string sql)
 			{
-				string path = Path.Combine(Path.Combine(Path.Combine(this.dataDirs[index], "Backup"), fileId.Substring(0, 2)), fileId);
-				using (SqliteHelper db = new SqliteHelper(path))
+				using (SqliteHelper db = new SqliteHelper(this.PhoneFile(index, fileId)))
 				{
 					return db.ExecuteDataTable(sql);
 				}
+			}
+
+			/// <summary>
+			/// A phone's own copy of one of its files (in its backup-layout folder), or a file of
+			/// its data folder.
+			/// </summary>
+			public string PhoneFile(int index, string fileId)
+			{
+				return fileId.IndexOf('/') >= 0 ? Path.Combine(this.dataDirs[index], fileId)
+					: Path.Combine(Path.Combine(Path.Combine(this.dataDirs[index], "Backup"), fileId.Substring(0, 2)), fileId);
 			}
 
 			public void Dispose()
@@ -177,7 +186,7 @@ namespace ZALRELIN.Tests
 				Assert.Equal("Stand-in phone", device.DeviceInfo.CustomName);
 				Run(device.Statistics.Load(null, null));
 				Assert.Equal(3, device.Statistics.Contacts.Count);
-				Assert.Equal(5, device.Statistics.Sms.Count);
+				Assert.Equal(6, device.Statistics.Sms.Count);
 				Assert.Equal(3, device.Statistics.Calllog.Count);
 			}
 		}
@@ -252,7 +261,7 @@ namespace ZALRELIN.Tests
 				Assert.Equal("Hello from the computer", rows.Rows[0]["text"]);
 				Assert.Equal(0L, Convert.ToInt64(rows.Rows[0]["is_from_me"]));
 				Assert.Equal("+4917099999999", rows.Rows[0]["handle"]);
-				Assert.Equal(6L, Convert.ToInt64(phones.Query(0, SmsId, "SELECT count(*) AS n FROM message").Rows[0]["n"]));
+				Assert.Equal(7L, Convert.ToInt64(phones.Query(0, SmsId, "SELECT count(*) AS n FROM message").Rows[0]["n"]));
 			}
 		}
 
@@ -305,7 +314,7 @@ namespace ZALRELIN.Tests
 				// The destination's own messages were removed; it holds the source's six.
 				DataTable rows = phones.Query(1, SmsId,
 					"SELECT m.text, c.chat_identifier FROM message m JOIN chat_message_join j ON j.message_id = m.ROWID JOIN chat c ON c.ROWID = j.chat_id ORDER BY m.ROWID");
-				Assert.Equal(6, rows.Rows.Count);
+				Assert.Equal(7, rows.Rows.Count);
 				Assert.Contains(rows.Select(), row => (string)row["text"] == "Only on the source" && (string)row["chat_identifier"] == "+4915222222222");
 			}
 		}

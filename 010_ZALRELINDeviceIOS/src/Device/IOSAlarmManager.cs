@@ -54,7 +54,7 @@ namespace ZALRELIN.Device.IOS
 
         protected override bool OnSave(AsyncTask task, ICollection<KeyValuePair<string, string>> files)
         {
-            Alarm[] changes = this.alarms.GetChanges();
+            Alarm[] changes = DeletedFirst(this.alarms.GetChanges());
             if (changes.Length == 0)
             {
                 return true;

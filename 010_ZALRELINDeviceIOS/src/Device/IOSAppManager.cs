@@ -98,7 +98,7 @@ namespace ZALRELIN.Device.IOS
         }
 
         /// <summary>
-        /// Removes every user app from the device.
+        /// Removes every user app from the device (the list is read first when it is not yet).
         /// </summary>
         public IAsyncTask ClearAll(SyncCompletedHandler completed, object userState)
         {
@@ -109,6 +109,10 @@ namespace ZALRELIN.Device.IOS
 
         private bool DoClearAll(AsyncTask task, object userState)
         {
+            if (this.syncState != SyncState.Completed && !this.DoLoad(task, userState))
+            {
+                return false;
+            }
             bool ok = true;
             foreach (AppItem app in this.applications.ToArray())
             {

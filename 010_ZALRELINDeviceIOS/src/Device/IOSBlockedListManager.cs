@@ -55,7 +55,7 @@ namespace ZALRELIN.Device.IOS
 
         protected override bool OnSave(AsyncTask task, ICollection<KeyValuePair<string, string>> files)
         {
-            BlockedItem[] changes = this.blockedList.GetChanges();
+            BlockedItem[] changes = DeletedFirst(this.blockedList.GetChanges());
             if (changes.Length == 0)
             {
                 return true;

@@ -58,7 +58,7 @@ namespace ZALRELIN.Device.IOS
 
         protected override bool OnSave(AsyncTask task, ICollection<KeyValuePair<string, string>> files)
         {
-            Bookmark[] changes = this.bookmarks.GetChanges();
+            Bookmark[] changes = DeletedFirst(this.bookmarks.GetChanges());
             if (changes.Length == 0)
             {
                 return true;

@@ -59,7 +59,7 @@ namespace ZALRELIN.Device.IOS
 
         protected override bool OnSave(AsyncTask task, ICollection<KeyValuePair<string, string>> files)
         {
-            History[] changes = this.histories.GetChanges();
+            History[] changes = DeletedFirst(this.histories.GetChanges());
             if (changes.Length == 0)
             {
                 return true;

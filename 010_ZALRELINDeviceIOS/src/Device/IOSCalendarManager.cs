@@ -52,6 +52,22 @@ namespace ZALRELIN.Device.IOS
                 task.ErrorText = "The device has no calendar database.";
                 return false;
             }
+            // An event of a calendar the device does not know goes into its first calendar.
+            Calendar first = null;
+            foreach (Calendar calendar in this.calendars)
+            {
+                if (first == null && calendar.ItemState != DataItemState.New)
+                {
+                    first = calendar;
+                }
+            }
+            foreach (CalendarEvent item in eventChanges)
+            {
+                if (item.ItemState == DataItemState.New && first != null && this.calendars.Find(item.CalendarId) == null)
+                {
+                    item.CalendarId = first.Id;
+                }
+            }
             using (CalendarDB db = new CalendarDB(this.IOSVersion, dbPath))
             {
                 List<ICalendar> newCalendars = new List<ICalendar>();

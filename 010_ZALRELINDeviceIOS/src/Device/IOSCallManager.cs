@@ -42,7 +42,7 @@ namespace ZALRELIN.Device.IOS
 
         protected override bool OnSave(AsyncTask task, ICollection<KeyValuePair<string, string>> files)
         {
-            CallItem[] changes = this.callLog.GetChanges();
+            CallItem[] changes = DeletedFirst(this.callLog.GetChanges());
             if (changes.Length == 0)
             {
                 return true;

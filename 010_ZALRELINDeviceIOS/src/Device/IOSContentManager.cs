@@ -255,6 +255,18 @@ namespace ZALRELIN.Device.IOS
         }
 
         /// <summary>
+        /// The changes with the removed items first, so an item added again in their place is not
+        /// taken for one still there.
+        /// </summary>
+        protected static T[] DeletedFirst<T>(T[] changes) where T : IDataItem
+        {
+            List<T> ordered = new List<T>(changes.Length);
+            ordered.AddRange(Array.FindAll(changes, item => item.ItemState == DataItemState.Deleted));
+            ordered.AddRange(Array.FindAll(changes, item => item.ItemState != DataItemState.Deleted));
+            return ordered.ToArray();
+        }
+
+        /// <summary>
         /// What saving the item does on the device.
         /// </summary>
         internal static SyncItemAction ActionOf(IDataItem item)

@@ -209,9 +209,20 @@ namespace ZALRELIN.Device.IOS
                 return folder;
             }
 
+            /// <summary>
+            /// The folder with the id (a folder is not an int-keyed item, so the list's Find does
+            /// not know it).
+            /// </summary>
             INoteFolder INoteFolderList.Find(int id)
             {
-                return this.Find(id);
+                foreach (Folder folder in this)
+                {
+                    if (folder.Id == id)
+                    {
+                        return folder;
+                    }
+                }
+                return null;
             }
         }
 

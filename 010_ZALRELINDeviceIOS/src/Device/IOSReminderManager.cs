@@ -50,7 +50,7 @@ namespace ZALRELIN.Device.IOS
 
         protected override bool OnSave(AsyncTask task, ICollection<KeyValuePair<string, string>> files)
         {
-            Reminder[] changes = this.reminders.GetChanges();
+            Reminder[] changes = DeletedFirst(this.reminders.GetChanges());
             if (changes.Length == 0)
             {
                 return true;

@@ -70,7 +70,7 @@ namespace ZALRELIN.Device.IOS
 
         protected override bool OnSave(AsyncTask task, ICollection<KeyValuePair<string, string>> files)
         {
-            Voicemail[] changes = this.voicemails.GetChanges();
+            Voicemail[] changes = DeletedFirst(this.voicemails.GetChanges());
             if (changes.Length == 0)
             {
                 return true;
