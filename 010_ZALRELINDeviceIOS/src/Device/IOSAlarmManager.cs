@@ -145,7 +145,7 @@ namespace ZALRELIN.Device.IOS
             }
         }
 
-        internal class AlarmList : IOSSyncItemList<Alarm, IAlarmClock>, IAlarmClockList
+        internal class AlarmList : IOSItemList<Alarm, IAlarmClock>, IAlarmClockList
         {
             private readonly IOSAlarmManager owner;
 

@@ -330,28 +330,8 @@ namespace ZALRELIN.Device.IOS
             /// </summary>
             public IAppDataItemList Appdatas { get { return null; } }
 
-            /// <summary>
-            /// The installer reports no install or update times.
-            /// </summary>
-            public DateTime AddedTime { get { return DateTime.MinValue; } }
-            public DateTime ModifiedTime { get { return DateTime.MinValue; } }
             public MediaAttributes Attributes { get { return MediaAttributes.None; } }
-            public string Extension { get { return "ipa"; } }
-            public string FileName { get { return this.Record.packageName + ".ipa"; } }
-            public MediaType MediaType { get { return MediaType.Application; } }
             public string MimeType { get { return "application/octet-stream"; } }
-            public string Path { get { return this.Record.path; } }
-            public string Title { get { return this.Record.displayName; } set { this.Record.displayName = value; } }
-
-            /// <summary>
-            /// The app's package, as the device archives it.
-            /// </summary>
-            public IAsyncTask Get(IFileConsumer storage, SyncCompletedHandler completed, object userState)
-            {
-                AsyncTask task = AsyncTask.NewTask<IFileConsumer>("Archive iOS app", (t, s) => this.owner.GetPackage(t, this.PackageName, s), storage, completed, userState);
-                task.Start();
-                return task;
-            }
 
             /// <summary>
             /// An app's icon is part of its package.
@@ -368,6 +348,62 @@ namespace ZALRELIN.Device.IOS
             {
                 return new DummyAsyncTask(false, "The device's app installer cannot clear app data.", completed, userState);
             }
+
+            #region the app as a file: its package (.ipa)
+
+            public string Title { get { return this.Record.displayName; } set { this.Record.displayName = value; } }
+            public long Size { get { return this.Record.size; } }
+            public string Path { get { return this.Record.path; } }
+            public string FileName { get { return this.Record.packageName + ".ipa"; } }
+            public string Extension { get { return "ipa"; } }
+            public MediaType MediaType { get { return MediaType.Application; } }
+            public StoreMedium StoreMedium { get { return StoreMedium.Memory; } }
+
+            /// <summary>
+            /// The installer reports no install or change times.
+            /// </summary>
+            public DateTime AddedTime { get { return DateTime.MinValue; } }
+            public DateTime ModifiedTime { get { return DateTime.MinValue; } }
+
+            /// <summary>
+            /// The app's package, as the device archives it, read from a copy on this computer
+            /// (removed when the stream is closed).
+            /// </summary>
+            public Stream Open(FileStreamAccess access, FileOptions options)
+            {
+                if (access != FileStreamAccess.Read)
+                {
+                    throw new IOException("An app's package is written by installing it (Put).");
+                }
+                string copy = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ZALRELIN-iOS-app-" + Guid.NewGuid().ToString("N") + ".ipa");
+                IAsyncTask task = this.Get(new FileConsumer(copy), null, null);
+                if (!task.WaitDone() || !task.IsSuccess)
+                {
+                    File.Delete(copy);
+                    throw new IOException(task.ErrorText);
+                }
+                return new FileStream(copy, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, options | FileOptions.DeleteOnClose);
+            }
+
+            /// <summary>
+            /// The app's package, as the device archives it.
+            /// </summary>
+            public IAsyncTask Get(IFileConsumer storage, SyncCompletedHandler completed, object userState)
+            {
+                AsyncTask task = AsyncTask.NewTask<IFileConsumer>("Archive iOS app", (t, s) => this.owner.GetPackage(t, this.PackageName, s), storage, completed, userState);
+                task.Start();
+                return task;
+            }
+
+            /// <summary>
+            /// Writing the app's package installs it.
+            /// </summary>
+            public IAsyncTask Put(IFileProvider source, SyncCompletedHandler completed, object userState)
+            {
+                return this.Put(source, AppInstallMedia.Auto, AppInstallOptions.None, completed, userState);
+            }
+
+            #endregion
 
             public IAsyncTask Put(IFileProvider source, AppInstallMedia installMedia, AppInstallOptions options, SyncCompletedHandler completed, object userState)
             {

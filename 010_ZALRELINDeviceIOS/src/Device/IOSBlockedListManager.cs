@@ -110,7 +110,7 @@ namespace ZALRELIN.Device.IOS
             }
         }
 
-        internal class BlockedCallList : IOSSyncItemList<BlockedItem, IBlockedCallItem>, IBlockedCallList
+        internal class BlockedCallList : IOSItemList<BlockedItem, IBlockedCallItem>, IBlockedCallList
         {
             public BlockedCallList(IOSBlockedListManager owner)
                 : base(owner)

@@ -118,7 +118,7 @@ namespace ZALRELIN.Device.IOS
         /// The bookmarks; a new entry has a negative id (what it holds names it by that) until it
         /// is written.
         /// </summary>
-        internal class BookmarkList : IOSSyncItemList<Bookmark, IBookmark>, IBookmarkList
+        internal class BookmarkList : IOSItemList<Bookmark, IBookmark>, IBookmarkList
         {
             private int newIds;
 

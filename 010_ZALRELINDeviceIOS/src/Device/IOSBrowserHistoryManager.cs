@@ -125,7 +125,7 @@ namespace ZALRELIN.Device.IOS
             }
         }
 
-        internal class HistoryList : IOSSyncItemList<History, IBrowserHistory>, IBrowserHistoryList
+        internal class HistoryList : IOSItemList<History, IBrowserHistory>, IBrowserHistoryList
         {
             private readonly IOSBrowserHistoryManager owner;
 

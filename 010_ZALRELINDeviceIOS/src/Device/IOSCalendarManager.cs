@@ -207,13 +207,21 @@ namespace ZALRELIN.Device.IOS
                 this.AccountType = item.AccountType;
                 this.OnItemChanged(DataItemAction.Modify);
             }
+
+            /// <summary>
+            /// Saves the calendar with its list's other changes.
+            /// </summary>
+            public IAsyncTask Save(SyncItemCompletedHandler completed, object userState)
+            {
+                return IOSContentManager.SaveItemOf(this, completed, userState);
+            }
         }
 
         /// <summary>
         /// The calendars; a new calendar has a negative id (its events name it by that) until it
         /// is written.
         /// </summary>
-        internal class CalendarList : IOSSyncItemList<Calendar, ICalendar>, ICalendarList
+        internal class CalendarList : IOSItemList<Calendar, ICalendar>, ICalendarList
         {
             private int newIds;
 
@@ -226,7 +234,7 @@ namespace ZALRELIN.Device.IOS
             /// The given calendars, for the database to write.
             /// </summary>
             public CalendarList(IEnumerable<ICalendar> items)
-                : base(null)
+                : base()
             {
                 foreach (ICalendar item in items)
                 {
@@ -328,9 +336,17 @@ namespace ZALRELIN.Device.IOS
                 }
                 this.OnItemChanged(DataItemAction.Modify);
             }
+
+            /// <summary>
+            /// Saves the event with its list's other changes.
+            /// </summary>
+            public IAsyncTask Save(SyncItemCompletedHandler completed, object userState)
+            {
+                return IOSContentManager.SaveItemOf(this, completed, userState);
+            }
         }
 
-        internal class EventList : IOSSyncItemList<CalendarEvent, ICalendarEvent>, ICalendarEventList
+        internal class EventList : IOSItemList<CalendarEvent, ICalendarEvent>, ICalendarEventList
         {
             public EventList(IOSCalendarManager owner)
                 : base(owner)
@@ -341,7 +357,7 @@ namespace ZALRELIN.Device.IOS
             /// The given events, for the database to write.
             /// </summary>
             public EventList(IEnumerable<ICalendarEvent> items)
-                : base(null)
+                : base()
             {
                 foreach (ICalendarEvent item in items)
                 {

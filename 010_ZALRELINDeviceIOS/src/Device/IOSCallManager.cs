@@ -253,9 +253,17 @@ namespace ZALRELIN.Device.IOS
             public string ServiceProvider { get { return this.Record.serviceprovider; } }
             public string UID { get { return this.Record.uid; } }
             public bool Read { get { return this.Record.read; } }
+
+            /// <summary>
+            /// Saves the call with its list's other changes.
+            /// </summary>
+            public IAsyncTask Save(SyncItemCompletedHandler completed, object userState)
+            {
+                return IOSContentManager.SaveItemOf(this, completed, userState);
+            }
         }
 
-        internal class CallList : IOSSyncItemList<CallItem, ICallItem>, ICallItemList
+        internal class CallList : IOSItemList<CallItem, ICallItem>, ICallItemList
         {
             public CallList(IOSCallManager owner)
                 : base(owner)

@@ -189,7 +189,7 @@ namespace ZALRELIN.Device.IOS
             public MediaFolderCategory Category { get { return this.Record.category; } }
         }
 
-        internal class FolderList : IOSSyncItemList<Folder, INoteFolder>, INoteFolderList
+        internal class FolderList : IOSItemList<Folder, INoteFolder>, INoteFolderList
         {
             private readonly IOSNotesManager owner;
 

@@ -103,6 +103,14 @@ namespace ZALRELIN.Device.IOS
             }
 
             /// <summary>
+            /// Saves the reminder with its list's other changes.
+            /// </summary>
+            public override IAsyncTask Save(SyncItemCompletedHandler completed, object userState)
+            {
+                return IOSContentManager.SaveItemOf(this, completed, userState);
+            }
+
+            /// <summary>
             /// Takes the content, times and repeat rule of a reminder of any device; the reminder
             /// keeps its id.
             /// </summary>
@@ -134,7 +142,7 @@ namespace ZALRELIN.Device.IOS
             }
         }
 
-        internal class ReminderList : IOSSyncItemList<Reminder, IReminder>, IReminderList
+        internal class ReminderList : IOSItemList<Reminder, IReminder>, IReminderList
         {
             public ReminderList(IOSReminderManager owner)
                 : base(owner)

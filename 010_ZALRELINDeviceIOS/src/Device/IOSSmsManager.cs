@@ -15,13 +15,14 @@ namespace ZALRELIN.Device.IOS
     /// </summary>
     internal class IOSSmsManager : IOSWritableContentManager, ISmsManager
     {
-        private readonly SmsItemList allSms = new SmsItemList();
+        private readonly SmsItemList allSms;
         private readonly ThreadList threads;
 
         public IOSSmsManager(IOSDevice device)
             : base(device)
         {
             this.threads = new ThreadList(this);
+            this.allSms = new SmsItemList(this, null);
         }
 
         protected override CustomContentTypes ContentTypes
@@ -337,6 +338,14 @@ namespace ZALRELIN.Device.IOS
             }
 
             /// <summary>
+            /// Saves the message with its list's other changes.
+            /// </summary>
+            public IAsyncTask Save(SyncItemCompletedHandler completed, object userState)
+            {
+                return IOSContentManager.SaveItemOf(this, completed, userState);
+            }
+
+            /// <summary>
             /// Takes the content of a message of any device (its text, number, kind, time and
             /// state, and an iPhone message's app data); the message keeps its own place: its row,
             /// thread, handle and GUID stay this device's.
@@ -372,11 +381,8 @@ namespace ZALRELIN.Device.IOS
         {
             private readonly Thread thread;
 
-            public SmsItemList()
-            {
-            }
-
-            public SmsItemList(Thread thread)
+            public SmsItemList(IOSSmsManager owner, Thread thread)
+                : base(owner)
             {
                 this.thread = thread;
             }
@@ -412,7 +418,7 @@ namespace ZALRELIN.Device.IOS
                 : base(record)
             {
                 this.owner = owner;
-                this.items = new SmsItemList(this);
+                this.items = new SmsItemList(owner, this);
             }
 
             internal SmsItemList SmsItems
@@ -499,6 +505,7 @@ namespace ZALRELIN.Device.IOS
             private readonly IOSSmsManager owner;
 
             public ThreadList(IOSSmsManager owner)
+                : base(owner)
             {
                 this.owner = owner;
             }

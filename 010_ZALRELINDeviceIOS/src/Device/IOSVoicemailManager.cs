@@ -231,7 +231,7 @@ namespace ZALRELIN.Device.IOS
             }
         }
 
-        internal class VoicemailList : IOSSyncItemList<Voicemail, IVoicemail>, IVoicemailList
+        internal class VoicemailList : IOSItemList<Voicemail, IVoicemail>, IVoicemailList
         {
             public VoicemailList(IOSVoicemailManager owner)
                 : base(owner)
