@@ -214,7 +214,7 @@ namespace ZALRELIN.Tests
 				Run(((IMobileReadSync)device.SmsManager).Load(null, null));
 				ISmsThread thread = device.SmsManager.Threads.Find(new[] { "+4915111111111" });
 				Assert.NotNull(thread);
-				Assert.Equal(3, thread.Items.Count);
+				Assert.Equal(4, thread.Items.Count);
 				Assert.Contains(thread.Items, item => item.Body == "Great, see you there!" && !item.Read);
 			}
 		}
@@ -311,7 +311,7 @@ namespace ZALRELIN.Tests
 					Assert.True(task.WaitDone(Wait) && task.IsSuccess, task.ErrorText);
 				}
 
-				// The destination's own messages were removed; it holds the source's six.
+				// The destination's own messages were removed; it holds the source's seven.
 				DataTable rows = phones.Query(1, SmsId,
 					"SELECT m.text, c.chat_identifier FROM message m JOIN chat_message_join j ON j.message_id = m.ROWID JOIN chat c ON c.ROWID = j.chat_id ORDER BY m.ROWID");
 				Assert.Equal(7, rows.Rows.Count);

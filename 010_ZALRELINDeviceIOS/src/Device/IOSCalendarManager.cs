@@ -52,7 +52,8 @@ namespace ZALRELIN.Device.IOS
                 task.ErrorText = "The device has no calendar database.";
                 return false;
             }
-            // An event of a calendar the device does not know goes into its first calendar.
+            // An event of a calendar the device does not know goes into the calendar of its
+            // calendar's name, else into the first calendar.
             Calendar first = null;
             foreach (Calendar calendar in this.calendars)
             {
@@ -65,7 +66,15 @@ namespace ZALRELIN.Device.IOS
             {
                 if (item.ItemState == DataItemState.New && first != null && this.calendars.Find(item.CalendarId) == null)
                 {
-                    item.CalendarId = first.Id;
+                    ICalendar named = null;
+                    foreach (Calendar calendar in this.calendars)
+                    {
+                        if (named == null && calendar.ItemState != DataItemState.New && string.Equals(calendar.Title, item.CalendarName, StringComparison.CurrentCultureIgnoreCase))
+                        {
+                            named = calendar;
+                        }
+                    }
+                    item.CalendarId = (named ?? first).Id;
                 }
             }
             using (CalendarDB db = new CalendarDB(this.IOSVersion, dbPath))
@@ -303,8 +312,8 @@ namespace ZALRELIN.Device.IOS
             public CalendarEventVisibility Visibility { get { return this.Record.Visibility; } set { this.Record.Visibility = value; } }
 
             /// <summary>
-            /// Takes the content, times, repeat rule and alarms of an event of any device; the
-            /// event keeps its id and calendar.
+            /// Takes the content, times, repeat rule and alarms of an event of any device, and the
+            /// name of its calendar; the event keeps its id and calendar.
             /// </summary>
             public override void Assign(object source)
             {
@@ -314,6 +323,7 @@ namespace ZALRELIN.Device.IOS
                     return;
                 }
                 this.Title = item.Title;
+                this.CalendarName = item.CalendarName;
                 this.Place = item.Place;
                 this.Description = item.Description;
                 this.Notes = item.Notes;
