@@ -12,7 +12,8 @@ namespace ZALRELIN.Device.IOS
 {
     /// <summary>
     /// The device's user apps as the app installer lists them. Packages (.ipa) are installed by
-    /// copying them to the device's PublicStaging folder and asking the installer; apps are
+    /// copying them to the device's PublicStaging folder and asking the installer; an app's
+    /// package is had by asking the installer to archive it (ApplicationArchives); apps are
     /// removed through the installer too.
     /// </summary>
     internal class IOSAppManager : IAppManager, IMobileReadSync
@@ -97,7 +98,7 @@ namespace ZALRELIN.Device.IOS
         }
 
         /// <summary>
-        /// Removes every user app from the device.
+        /// Removes every user app from the device (the list is read first when it is not yet).
         /// </summary>
         public IAsyncTask ClearAll(SyncCompletedHandler completed, object userState)
         {
@@ -108,6 +109,10 @@ namespace ZALRELIN.Device.IOS
 
         private bool DoClearAll(AsyncTask task, object userState)
         {
+            if (this.syncState != SyncState.Completed && !this.DoLoad(task, userState))
+            {
+                return false;
+            }
             bool ok = true;
             foreach (AppItem app in this.applications.ToArray())
             {
@@ -195,6 +200,7 @@ namespace ZALRELIN.Device.IOS
                         if (status.ContainsKey("Error"))
                         {
                             Loger.WriteLine(string.Format("Install failed: {0} {1}", status.TryGetString("Error"), status.TryGetString("ErrorDescription", string.Empty)), LogLevel.Error);
+                            task.ErrorText = (status.TryGetString("Error") + " " + status.TryGetString("ErrorDescription", string.Empty)).Trim();
                             return false;
                         }
                         int percent = status.TryGetValue("PercentComplete", -1);
@@ -216,20 +222,50 @@ namespace ZALRELIN.Device.IOS
             }
         }
 
+        /// <summary>
+        /// Archives the app on the device (the installer's Archive) and copies the archive, the
+        /// app's package, into storage; the archive is removed from the device afterwards.
+        /// </summary>
+        internal bool GetPackage(AsyncTask task, string bundleId, IFileConsumer storage)
+        {
+            BackupAppTask archive = new BackupAppTask(this.device.BaseDevice, bundleId, null, null);
+            if (!task.ExecuteTask(archive, 0.5))
+            {
+                if (string.IsNullOrEmpty(task.ErrorText))
+                {
+                    task.ErrorText = "The device did not archive the app.";
+                }
+                return false;
+            }
+            AFCFileService files = this.device.BaseDevice.FileService;
+            if (files == null)
+            {
+                return false;
+            }
+            try
+            {
+                return task.ExecuteTask(files.GetFileTask(archive.AppArchivesPath, storage, null, null), 0.5);
+            }
+            finally
+            {
+                files.DeleteFile(archive.AppArchivesPath);
+            }
+        }
+
         internal class AppRecord : DataRecord
         {
             public int id;
             public string packageName;
             public string displayName;
             public string version;
-            public string dataPath;
             public string path;
+            public string dataPath;
             public long size;
             public long dataSize;
             public AppAttributes attributes;
         }
 
-        internal class AppItem : DataItem<AppRecord>, IDeviceAppItem
+        internal class AppItem : DataItem<AppRecord>, IAppDataAppItem
         {
             private readonly IOSAppManager owner;
             private readonly Dictionary<string, string> permissions = new Dictionary<string, string>();
@@ -247,8 +283,8 @@ namespace ZALRELIN.Device.IOS
                 this.Record.packageName = app.appid;
                 this.Record.displayName = app.name;
                 this.Record.version = app.versionname;
-                this.Record.dataPath = app.container;
                 this.Record.path = app.path;
+                this.Record.dataPath = app.container;
                 this.Record.size = app.size;
                 this.Record.dataSize = app.datasize;
                 this.Record.attributes = app.attrs;
@@ -290,6 +326,22 @@ namespace ZALRELIN.Device.IOS
             public IDictionary<string, string> Permissions { get { return this.permissions; } }
 
             /// <summary>
+            /// The app's data files are not reached over the installer.
+            /// </summary>
+            public IAppDataItemList Appdatas { get { return null; } }
+
+            public MediaAttributes Attributes { get { return MediaAttributes.None; } }
+            public string MimeType { get { return "application/octet-stream"; } }
+
+            /// <summary>
+            /// An app's icon is part of its package.
+            /// </summary>
+            public IAsyncTask SetThumbnail(IFileProvider sourceStream, SyncCompletedHandler completed, object userState)
+            {
+                return new DummyAsyncTask(false, "An iOS app's icon is part of its package.", completed, userState);
+            }
+
+            /// <summary>
             /// The installer cannot clear an app's data.
             /// </summary>
             public IAsyncTask ClearAppdata(SyncCompletedHandler completed, object userState)
@@ -298,8 +350,6 @@ namespace ZALRELIN.Device.IOS
             }
 
             #region the app as a file: its package (.ipa)
-
-            private const string NoPackageText = "The device does not give out its apps' packages.";
 
             public string Title { get { return this.Record.displayName; } set { this.Record.displayName = value; } }
             public long Size { get { return this.Record.size; } }
@@ -315,14 +365,32 @@ namespace ZALRELIN.Device.IOS
             public DateTime AddedTime { get { return DateTime.MinValue; } }
             public DateTime ModifiedTime { get { return DateTime.MinValue; } }
 
+            /// <summary>
+            /// The app's package, as the device archives it, read from a copy on this computer
+            /// (removed when the stream is closed).
+            /// </summary>
             public Stream Open(FileStreamAccess access, FileOptions options)
             {
-                throw new IOException(NoPackageText);
+                if (access != FileStreamAccess.Read)
+                {
+                    throw new IOException("An app's package is written by installing it (Put).");
+                }
+                string copy = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "ZALRELIN-iOS-app-" + Guid.NewGuid().ToString("N") + ".ipa");
+                IAsyncTask task = this.Get(new FileConsumer(copy), null, null);
+                if (!task.WaitDone() || !task.IsSuccess)
+                {
+                    File.Delete(copy);
+                    throw new IOException(task.ErrorText);
+                }
+                return new FileStream(copy, FileMode.Open, FileAccess.Read, FileShare.Read, 4096, options | FileOptions.DeleteOnClose);
             }
 
+            /// <summary>
+            /// The app's package, as the device archives it.
+            /// </summary>
             public IAsyncTask Get(IFileConsumer storage, SyncCompletedHandler completed, object userState)
             {
-                DummyAsyncTask task = new DummyAsyncTask(false, NoPackageText, completed, userState);
+                AsyncTask task = AsyncTask.NewTask<IFileConsumer>("Archive iOS app", (t, s) => this.owner.GetPackage(t, this.PackageName, s), storage, completed, userState);
                 task.Start();
                 return task;
             }
