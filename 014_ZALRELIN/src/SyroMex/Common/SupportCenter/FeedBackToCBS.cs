@@ -286,8 +286,8 @@ namespace Syromex.Common.SupportCenter
         {
             Uri u = new Uri(url);
             webClient.Encoding = System.Text.Encoding.GetEncoding("UTF-8");
-            webClient.DownloadStringAsync(u);
             webClient.DownloadStringCompleted += new DownloadStringCompletedEventHandler(webClient_DownloadStringCompleted);
+            webClient.DownloadStringAsync(u);
         }
 
         private void webClient_DownloadStringCompleted(object sender, DownloadStringCompletedEventArgs e)
