@@ -133,9 +133,29 @@ namespace ZALRELIN.Device.IOS
         {
         }
 
+        /// <summary>
+        /// Connects as USBConnectTask does, without its driver steps: BeginConnected first,
+        /// Connected once online, EndConnected always.
+        /// </summary>
         public override AsyncTask GetBeginConnectTask(DeviceConnectionToStatus toStatus, IntPtr wndOwner, ConnectionOptions options, SyncCompletedHandler completed, object userState)
         {
-            return this.GetConnectTask(toStatus, wndOwner, options, completed, userState);
+            return new AsyncTask(delegate(AsyncTask task, object state)
+            {
+                this.OnBeginConnected(task);
+                try
+                {
+                    return task.ExecuteTask(this.GetConnectTask(toStatus, wndOwner, options, null, null), string.Empty, null, 1D);
+                }
+                finally
+                {
+                    DeviceConnectingEventArgs e = new DeviceConnectingEventArgs(task, this.Status, task.IsCancelled);
+                    if (this.IsOnline)
+                    {
+                        this.OnConnected(e);
+                    }
+                    this.OnEndConnected(e);
+                }
+            }, null, completed, userState);
         }
 
         public override AsyncTask GetWaitReadyTask(WaitReadyState expectState, nint wndOwner, ConnectionOptions options, SyncCompletedHandler completed, object userState)

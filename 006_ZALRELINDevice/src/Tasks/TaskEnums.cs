@@ -127,7 +127,8 @@ namespace ZALRELIN.Device
 
     /// <summary>
     /// A step reported by a task through StepChanged. Numeric steps of a caller's own
-    /// (TaskStep.None + n) stay below the named ones.
+    /// (TaskStep.None + n) stay below the named ones. Exec_70 is the adb connection's "NeedAuth"
+    /// step (ADBConnectTask): the same step as NeedAuth once cast to ConnectionStep.
     /// </summary>
     public enum TaskStep
     {
@@ -141,7 +142,7 @@ namespace ZALRELIN.Device
         Exec_40 = 1040,
         Exec_50 = 1050,
         Exec_60 = 1060,
-        Exec_70 = 1070,
+        Exec_70 = NeedAuth,
         Exec_100 = 1100,
         StepDone = 2000,
         Finished,

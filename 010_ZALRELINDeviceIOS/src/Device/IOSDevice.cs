@@ -602,16 +602,16 @@ namespace ZALRELIN.Device.IOS
         }
 
         /// <summary>
-        /// iOS devices have no memory card.
+        /// iOS devices have no memory card: an empty, unmounted one.
         /// </summary>
         public IStorageSpaceInfo Card
         {
-            get { return null; }
+            get { return new StorageSpaceInfo(0, 0, 0, string.Empty, StoreMedium.Card, StorageMountState.Unmounted); }
         }
 
         public IStorageSpaceInfo ExternalCard
         {
-            get { return null; }
+            get { return new StorageSpaceInfo(0, 0, 0, string.Empty, StoreMedium.ExternalCard, StorageMountState.Unmounted); }
         }
 
         /// <summary>

@@ -53,14 +53,26 @@ namespace DORLAVIO.Ctrls
 			get { return this.owner.Controls[index]; }
 		}
 
+		/// <summary>
+		/// Adds as Windows Forms does (the first added is in front), except that a skinned image
+		/// filling its container is the skin's background: it goes behind the other controls.
+		/// </summary>
 		public void Add(Control value)
 		{
 			this.owner.Controls.Add(value);
+			foreach (Control control in this.owner.Controls)
+			{
+				if (control is GImage && control.Dock == DockStyle.Fill)
+				{
+					control.SendToBack();
+					break;
+				}
+			}
 		}
 
 		public void Add<T>(T value) where T : class, GControl
 		{
-			this.owner.Controls.Add((Control)(object)value);
+			this.Add((Control)(object)value);
 		}
 
 		public void Remove(Control value)
@@ -371,7 +383,8 @@ namespace DORLAVIO.Ctrls
 		/// <summary>
 		/// Queues the method on the control's user-interface thread. A control without a window
 		/// yet uses the nearest parent with one, or runs the method at once when there is none.
-		/// Nothing runs for a disposed control.
+		/// Nothing runs for a disposed control. A queued method's exception goes to the program's
+		/// Application.ThreadException handling, as an exception of the message loop does.
 		/// </summary>
 		public static IAsyncResult SafeBeginInvoke(Control control, Delegate method, object[] args)
 		{
@@ -387,8 +400,15 @@ namespace DORLAVIO.Ctrls
 			{
 				return target.BeginInvoke(new MethodInvoker(delegate
 				{
-					if (!control.IsDisposed)
-						method.DynamicInvoke(args);
+					try
+					{
+						if (!control.IsDisposed)
+							method.DynamicInvoke(args);
+					}
+					catch (Exception e)
+					{
+						Application.OnThreadException(e is System.Reflection.TargetInvocationException && e.InnerException != null ? e.InnerException : e);
+					}
 				}));
 			}
 			catch (InvalidOperationException)
