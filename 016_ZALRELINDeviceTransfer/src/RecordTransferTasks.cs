@@ -488,7 +488,8 @@ namespace ZALRELIN.Device.Transfer
             : base(sourceDevice, destDevice, transferItems, TransferContentType.BlockedList, options, completed, userState)
         {
             this.Name = ML.GetText("INF_BACKUP_BLOCKEDLIST", "Blocked List");
-            if (sourceDevice != null)
+            // As the other record tasks, the read hook is taken from a source that declares blocked lists.
+            if (DeviceConnectionHelper.IsCompatible(sourceDevice, DeviceCapacitabilities.BlockedRes))
             {
                 this.sourceReadSync = sourceDevice.BlockedListManager as IMobileReadSync ?? sourceDevice.BlockedListManager.BlockedList as IMobileReadSync;
             }

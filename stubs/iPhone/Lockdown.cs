@@ -2,7 +2,8 @@
 // lists behind a 4-byte big-endian length; each reply names its request ("Request") and either
 // succeeds or carries "Error". The phone runs lockdown without SSL: StartSession answers
 // EnableSessionSSL false and services start with EnableServiceSSL false. A session needs a host
-// the phone trusts (one that paired); pairing is granted at once (the trust dialog answered yes).
+// the phone trusts (one that paired); pairing is granted at once (the trust dialog answered yes),
+// or, while the phone holds its trust dialog (Phone.HoldTrust), answered PairingDialogResponsePending.
 using System;
 using System.IO;
 using Claunia.PropertyList;

@@ -63,6 +63,12 @@ namespace StandIn.Phone
 
 		public BackupStore Store { get; private set; }
 
+		/// <summary>
+		/// Whether the phone shows "Trust this computer?" without an answer yet: a host it does
+		/// not trust is answered PairingDialogResponsePending until the phone is told to trust.
+		/// </summary>
+		public volatile bool HoldTrust;
+
 		public string MediaDir { get; private set; }
 
 		private string DevicePlistPath
@@ -272,6 +278,10 @@ namespace StandIn.Phone
 			lock (this.syncObject)
 			{
 				NSDictionary host = Plist.Load(this.HostPath(hostId));
+				if (host == null && this.HoldTrust)
+				{
+					return "PairingDialogResponsePending";
+				}
 				escrowBag = host != null ? Plist.GetData(host, "EscrowBag") : null;
 				if (escrowBag == null)
 				{

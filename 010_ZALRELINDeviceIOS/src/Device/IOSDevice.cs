@@ -94,12 +94,16 @@ namespace ZALRELIN.Device.IOS
             get { return null; }
         }
 
+        /// <summary>
+        /// What the device serves. Notes is left out: it is the same bit as ReadContentNoteSync,
+        /// which promises a reminder manager, and this device has none.
+        /// </summary>
         public DeviceCapacitabilities Capacitabilities
         {
             get
             {
                 return DeviceCapacitabilities.Contact | DeviceCapacitabilities.SMS | DeviceCapacitabilities.CallLog
-                    | DeviceCapacitabilities.Calendar | DeviceCapacitabilities.Notes | DeviceCapacitabilities.Apps;
+                    | DeviceCapacitabilities.Calendar | DeviceCapacitabilities.Apps;
             }
         }
 

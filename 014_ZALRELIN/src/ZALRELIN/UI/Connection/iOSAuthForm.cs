@@ -27,8 +27,10 @@ namespace ZALRELIN.UI.Connection {
     /// </summary>
     public static void Show(IGControl owner, IMobileDevice device, string messageText) {
       if (instance != null && instance.Visible) {
+        // Closing clears instance (OnFormClosed) and disposes the window, so the new one is
+        // queued on the owner.
         instance.Close();
-        instance.SafeBeginInvoke(new MethodInvoker(delegate() {
+        ((Control)owner).BeginInvoke(new MethodInvoker(delegate() {
           DoShow(owner, device, messageText);
         }));
       }
