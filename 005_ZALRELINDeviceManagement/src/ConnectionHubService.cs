@@ -76,8 +76,9 @@ namespace ZALRELIN.Device.Management
                     foreach (IDeviceConnection connection2 in this)
                     {
                         // Usb connections are skipped, so a wireless info never matches a USB
-                        // connection even when it names the same device.
-                        if ((connection2.Mode != DeviceConnectionMode.USB) && nodeInfo.IsEqual(connection2))
+                        // connection even when it names the same device; an info of a USB
+                        // connection (a phone the multiplexer lists) matches its own.
+                        if ((connection2.Mode != DeviceConnectionMode.USB || nodeInfo.Mode == DeviceConnectionMode.USB) && nodeInfo.IsEqual(connection2))
                         {
                             return connection2;
                         }

@@ -41,11 +41,31 @@ namespace ZALRELIN.Device.Management
             // iOS devices are also found through the device multiplexer service, so a device
             // whose USB node is not enumerated on this host is listed too.
             ConnectionFilter.WirelessConnectionScan += IOS.IOSMuxConnectionScan.Scan;
+            // Phones the multiplexer reports plugged in later are found by a wireless scan; the
+            // connection of a phone it reports unplugged is lost.
+            IOS.Protocols.DeviceListener.Attached += OnMuxDeviceAttached;
+            IOS.Protocols.DeviceListener.Detached += OnMuxDeviceDetached;
             // Connections the hub already holds are taken over, so the order of first use does
             // not matter.
             foreach (IDeviceConnection connection in ConnectionHub.Devices.ToArray())
             {
                 OnConnectionInserted(connection);
+            }
+        }
+
+        private static void OnMuxDeviceAttached(IOS.Protocols.AMDeviceListChangeEventArgs e)
+        {
+            ConnectionHub.WirelessScan(null, null);
+        }
+
+        private static void OnMuxDeviceDetached(IOS.Protocols.AMDeviceListChangeEventArgs e)
+        {
+            foreach (IDeviceConnection connection in ConnectionHub.Devices.ToArray())
+            {
+                if (connection is IOS.IOSMuxConnection && string.Equals(connection.DeviceInfo.PSN, e.Id.PSN, StringComparison.OrdinalIgnoreCase))
+                {
+                    ((IConnectionPlugManager)connection).OnLosted();
+                }
             }
         }
 

@@ -17,10 +17,21 @@ namespace ZALRELIN.Device.IOS
     internal static class IOSMuxConnectionScan
     {
         private const int ListTimeout = 10000;
+        private const int ListenRetry = 2000;
+        private static System.Threading.Timer listenTimer;
 
         public static void Scan(IAsyncTaskExecution parentTask, IList<IWirelessConnectionInfo> list)
         {
-            // The listener follows the devices' arrivals and departures for their connections.
+            // The listener follows the devices' arrivals and departures for their connections. The
+            // multiplexer may come up only when a phone is plugged in (or go away), so from the
+            // first scan on the listener is started again whenever it is not running.
+            lock (typeof(IOSMuxConnectionScan))
+            {
+                if (listenTimer == null)
+                {
+                    listenTimer = new System.Threading.Timer(delegate { DeviceListener.Start(null); }, null, ListenRetry, ListenRetry);
+                }
+            }
             if (!DeviceListener.Start(null))
             {
                 return;

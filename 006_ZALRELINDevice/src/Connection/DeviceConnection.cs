@@ -11,7 +11,7 @@ namespace ZALRELIN.Device.Connection
     /// <summary>
     /// 设备连接。
     /// </summary>
-    public abstract class DeviceConnection : Common.MarshalByRefServiceContainer, IDeviceConnection, IDeviceConnectionInner
+    public abstract class DeviceConnection : Common.MarshalByRefServiceContainer, IDeviceConnection, IDeviceConnectionInner, IConnectionPlugManager
     {
         /// <summary>
         /// 连接/断开同步对象。

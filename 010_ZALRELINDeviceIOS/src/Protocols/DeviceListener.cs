@@ -125,12 +125,12 @@ namespace ZALRELIN.Device.IOS.Protocols
                     WaitAsyncTask startWaitTask = new WaitAsyncTask();
 
                     AsyncTask task = AsyncTask.NewTask("usbmuxd monitor", DoMonitor, startWaitTask, null, null);
-                    task.StartInThread();
 
-                    // monitorTask is assigned before waiting on the start event so that a
-                    // concurrent Start sees it as running; DoMonitor clears it again in its
-                    // finally block when listening fails.
+                    // monitorTask is assigned before the monitor starts so that a concurrent
+                    // Start sees it as running; DoMonitor clears it again in its finally block
+                    // when listening fails, which may happen before StartInThread returns.
                     monitorTask = task;
+                    task.StartInThread();
 
                     // wait for monitor start
                     if (parentTask != null)

@@ -129,6 +129,7 @@ namespace MobileTrans
 			ZALRELIN.Device.Management.DeviceManager.UnsupportDeviceInserted += OnUnsupportDeviceInserted;
             ZALRELIN.Device.Management.DeviceManager.UnsupportDeviceRemoved += OnUnsupportDeviceRemoved;
             ZALRELIN.Device.Management.DeviceManager.RegisterUSBDevicesNotify(new HandleRef(this, IntPtr.Zero));
+            ZALRELIN.Device.Management.DeviceManager.ScanDevices(null, null);
 
 
             transUI.InstallDeamonWindow.WillClose += new EventHandler(ModalWindowWillClose);
