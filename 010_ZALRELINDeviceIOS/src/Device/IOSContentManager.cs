@@ -300,6 +300,27 @@ namespace ZALRELIN.Device.IOS
             return this.DoPrepareSave(task, PurposeOfPrepareSave.Clear) && this.DoSave(task, null);
         }
 
+        /// <summary>
+        /// The changes with the removed items first, so an item added again in their place is not
+        /// taken for one still there.
+        /// </summary>
+        protected static T[] DeletedFirst<T>(T[] changes) where T : IDataItem
+        {
+            List<T> ordered = new List<T>(changes.Length);
+            ordered.AddRange(Array.FindAll(changes, item => item.ItemState == DataItemState.Deleted));
+            ordered.AddRange(Array.FindAll(changes, item => item.ItemState != DataItemState.Deleted));
+            return ordered.ToArray();
+        }
+
+        /// <summary>
+        /// The local path a file new to the device is written to before the restore that brings
+        /// it to the device.
+        /// </summary>
+        protected string GetNewFile(string domain, string relativePath)
+        {
+            return this.device.BackupSource.GetNewFile(domain, relativePath);
+        }
+
         protected override bool DoSave(AsyncTask task, object userState)
         {
             if (!this.device.BackupSource.Prepare(task, this.ContentTypes))
