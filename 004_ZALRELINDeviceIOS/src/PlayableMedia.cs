@@ -8,7 +8,7 @@ namespace ZALRELIN.Device.IOS
   /// Track on the device, wrapping a Media row in a MediaRecord. The attrs flags track what is
   /// pending (New, Uploading, Delete) and are cleared once a save or upload completes.
   /// </summary>
-  internal class PlayableMedia : DataItem<PlayableMedia.MediaRecord>, IIOSMedia
+  internal class PlayableMedia : DataItem<PlayableMedia.MediaRecord>, IIOSMedia, IAudio
   {
     public class MediaRecord : DataRecord
     {

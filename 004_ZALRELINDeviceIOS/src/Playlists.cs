@@ -5,7 +5,7 @@ using ZALRELIN.Common;
 
 namespace ZALRELIN.Device.IOS
 {
-  internal class Playlists : DataItemList<Playlist, IPlaylist>, IPlaylists
+  internal class Playlists : DataItemList<Playlist, IPlaylist>, IPlaylists, IMobileListSync
   {
     IOSLibManageBase mediaMgr;
 
@@ -248,6 +248,7 @@ namespace ZALRELIN.Device.IOS
               item.AcceptChanges();
             }
             playlists.ListAdd(playlist);
+            playlist.Parent = playlists;
             playlist.AcceptChanges();
           }
 

@@ -43,6 +43,27 @@ namespace ZALRELIN.Device.IOS
             deviceInfo.BaseDevice = baseDevice;
         }
 
+        /// <summary>
+        /// The media library of an iOS device: its media folder, reached over AFC, is the
+        /// player's drive (rooted at a working folder of the device in the iOS cache), its
+        /// library kept in iTunes_Control.
+        /// </summary>
+        public PodDevice(IOSDevice device)
+        {
+            if (device == null)
+                throw new ArgumentNullException("device");
+            this.connection = (IUSBDeviceConnection)device.Connection;
+
+            IUSBDeviceBaseInfo baseInfo = connection.DeviceInfo;
+            string root = PathUtils.Combine(iPodConfig.LocalTempPath, baseInfo.PSN, "Device");
+            Directory.CreateDirectory(root);
+            baseDevice = new iPod.iPodDevice(root, device.BaseDevice.Info.ProductType, baseInfo.PSN, new IOSMediaFileSystem(device.BaseDevice, root), "iTunes_Control");
+            baseDevice.Connect();
+            fileManager = new IOSFileManager(baseDevice.FileSystem);
+            deviceInfo = new PodDeviceInfo(this, baseInfo);
+            deviceInfo.BaseDevice = baseDevice;
+        }
+
         public IUSBDeviceConnection Connection
         {
             get { return connection; }

@@ -532,7 +532,9 @@ namespace ZALRELIN.Device.Transfer
     }
 
     /// <summary>
-    /// Copies the source's songs into the destination's music list.
+    /// Copies the source's songs into the destination's music list; a copied song joins the
+    /// destination's playlists of the titles of the source's playlists that hold it (a playlist
+    /// the destination lacks is made there).
     /// </summary>
     public class MusicTransferTask : MediaListTransferTask
     {
@@ -574,8 +576,78 @@ namespace ZALRELIN.Device.Transfer
                 audio.Artist = source.Artist;
                 audio.Genre = source.Genre;
                 audio.Year = source.Year;
+                AddToPlaylists(source, audio);
             }
             return audio;
+        }
+
+        private void AddToPlaylists(IPlayableMedia source, IAudio copy)
+        {
+            IPlaylists sourceLists = this.sourceDevice.MusicManager.Playlists;
+            IPlaylists destLists = this.destDevice.MusicManager.Playlists;
+            if (sourceLists == null || destLists == null)
+            {
+                return;
+            }
+            foreach (IPlaylist list in sourceLists)
+            {
+                bool holds = false;
+                foreach (IPlaylistItem item in list.Items)
+                {
+                    holds |= object.Equals(item.MediaId, source.Id) || string.Equals(Convert.ToString(item.MediaId), Convert.ToString(source.Id));
+                }
+                if (!holds)
+                {
+                    continue;
+                }
+                IPlaylist dest = null;
+                foreach (IPlaylist destList in destLists)
+                {
+                    if (string.Equals(destList.Title, list.Title, StringComparison.OrdinalIgnoreCase))
+                    {
+                        dest = destList;
+                        break;
+                    }
+                }
+                if (dest == null)
+                {
+                    dest = destLists.Add(list.Title);
+                }
+                dest.Items.Add(copy.Id);
+            }
+        }
+
+        /// <summary>
+        /// Both devices' playlists are read before the songs are copied.
+        /// </summary>
+        protected override bool Transfer()
+        {
+            foreach (IPlaylists lists in new[] { this.sourceDevice.MusicManager.Playlists, this.destDevice.MusicManager.Playlists })
+            {
+                if (lists != null && !ExecuteTask(lists.Load(null, null), 0))
+                {
+                    return false;
+                }
+            }
+            return base.Transfer();
+        }
+
+        /// <summary>
+        /// The songs, then the playlists they joined.
+        /// </summary>
+        protected override IAsyncTask SaveDestChanges(ICollection<MediaTarget> targets)
+        {
+            MultiAsyncTask saveTask = new MultiAsyncTask();
+            IAsyncTask songs = base.SaveDestChanges(targets);
+            if (songs != null)
+            {
+                saveTask.Add(songs);
+            }
+            if (this.destDevice.MusicManager.Playlists != null)
+            {
+                saveTask.Add(this.destDevice.MusicManager.Playlists.Save());
+            }
+            return saveTask.Tasks.Count == 0 ? null : saveTask;
         }
 
         protected override string[] DestSupportFileExtensions

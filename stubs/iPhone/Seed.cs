@@ -13,7 +13,7 @@ using Newtonsoft.Json.Linq;
 
 namespace StandIn.Phone
 {
-	internal class Seed
+	internal partial class Seed
 	{
 		private static readonly DateTime Epoch2001 = new DateTime(2001, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 		private readonly JObject seed;
@@ -149,6 +149,10 @@ namespace StandIn.Phone
 					File.WriteAllText(path, (string)file["text"] ?? string.Empty);
 				}
 			}
+			this.BuildCameraRoll(mediaDir);
+			this.BuildMediaLibrary(mediaDir);
+			this.BuildRingtones(mediaDir);
+			this.BuildRecordings(mediaDir);
 		}
 
 		/// <summary>
@@ -221,6 +225,8 @@ namespace StandIn.Phone
 				string calls = Path.Combine(temp, "CallHistory.storedata");
 				this.BuildCallHistory(calls);
 				store.PutFile("HomeDomain", "Library/CallHistoryDB/CallHistory.storedata", calls, null);
+
+				this.BuildWallpaper(store, temp);
 			}
 			finally
 			{

@@ -19,7 +19,7 @@ namespace ZALRELIN.Device.IOS.COM
     static class iPodMediaDataManger
     {
         public static bool ParseMediaStream(iPodMedia media,string fileName, Stream srcStream,
-                        MediaDBCategoryType category, string driveName, List<string> locationList, out Bitmap artwork)
+                        MediaDBCategoryType category, string driveName, List<string> locationList, out Bitmap artwork, string controlFolder = "iPod_Control")
         {
             artwork = null;
             // The tag reader and the stream probe both move the stream, so the starting position
@@ -71,8 +71,8 @@ namespace ZALRELIN.Device.IOS.COM
                 // cannot get it.
                 media.Location = GetMeidaLocation(Path.GetExtension(fileName), locationList);
                 // The location uses forward slashes; they become the platform separator only after
-                // prefixing, e.g. "F07/QKZM.mp3" under "iPod_Control/Music/".
-                media.Path = Path.Combine(driveName, ("iPod_Control/Music/" + media.Location).Replace('/', Path.DirectorySeparatorChar));
+                // prefixing, e.g. "F07/QKZM.mp3" under "iPod_Control/Music/" (the control folder).
+                media.Path = Path.Combine(driveName, (controlFolder + "/Music/" + media.Location).Replace('/', Path.DirectorySeparatorChar));
                 string dirName = Path.GetDirectoryName(media.Path);
                 if (!Directory.Exists(dirName))
                 {
@@ -530,7 +530,7 @@ namespace ZALRELIN.Device.IOS.COM
 
         /// <summary>
         /// Compares the total size of files directly in the device's Artwork folder (subfolders not
-        /// counted) with free space on the system drive.
+        /// counted) with free space on the drive of the working copies.
         /// </summary>
         public static bool IsSpaceEnough(iPodDevice device)
         {
@@ -548,7 +548,7 @@ namespace ZALRELIN.Device.IOS.COM
                     }
                 }
             }
-            DriveInfo driveInfo = new DriveInfo(Directory.GetDirectoryRoot(Environment.SystemDirectory));
+            DriveInfo driveInfo = new DriveInfo(Directory.GetDirectoryRoot(iPodConfig.LocalTempPath));
             if (driveInfo.AvailableFreeSpace > artworkSize)
             {
                 return true;

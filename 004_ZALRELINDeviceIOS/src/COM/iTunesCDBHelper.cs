@@ -87,7 +87,11 @@ namespace ZALRELIN.Device.IOS.COM
             {
                 try
                 {
-                    File.Copy(devicePath, tmpPath, true);
+                    using (Stream device = fileSystem.Open(devicePath, OpenMode.ReadOnly))
+                    using (Stream copy = fileSystem.Open(tmpPath, OpenMode.WriteNew))
+                    {
+                        device.CopyTo(copy);
+                    }
                 }
                 catch (Exception ex)
                 {

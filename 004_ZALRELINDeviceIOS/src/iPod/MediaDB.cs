@@ -21,12 +21,13 @@ namespace ZALRELIN.Device.IOS.iPod
     {
         #region Constant
         private const string UPLOAD_DIR = "/iPod_Control/Music/";
-        private const string ITUNESDB_PATH = @"iPod_Control/iTunes/iTunesDB";
-        private const string ITUNESCDB_PATH = @"iPod_Control/iTunes/iTunesCDB";
-        private const string ITUNESSD_PATH = @"iPod_Control/iTunes/iTunesSD";
+        // These paths are under the player's control folder (iPod_Control; iTunes_Control on iOS).
+        private const string ITUNESDB_PATH = @"iTunes/iTunesDB";
+        private const string ITUNESCDB_PATH = @"iTunes/iTunesCDB";
+        private const string ITUNESSD_PATH = @"iTunes/iTunesSD";
         private const string ITUNESDB_NAME = "iTunesDB";
-        private const string ARTWORK_DIR = @"iPod_Control/Artwork/";
-        private const string ARTWORK_FULLPATH = @"iPod_Control/Artwork/ArtworkDB";
+        private const string ARTWORK_DIR = @"Artwork/";
+        private const string ARTWORK_FULLPATH = @"Artwork/ArtworkDB";
 
         private const int REFRESH_FADE_TIME = 5000;
         #endregion
@@ -149,17 +150,17 @@ namespace ZALRELIN.Device.IOS.iPod
             string productTypeTmp = (productType.Trim().ToLower()).Replace(" ","");
             if (productTypeTmp.Contains("nano6") || productTypeTmp.Contains("nano5") || productTypeTmp.Contains("nano7"))
             {
-                m_strDeviTunesDB = Path.Combine(device.DevicePath, ITUNESCDB_PATH);
+                m_strDeviTunesDB = Path.Combine(device.DevicePath, device.ControlFolder, ITUNESCDB_PATH);
                 nitunesCDB = 1;
             }
 
             else
             {
-                m_strDeviTunesDB = Path.Combine(device.DevicePath, ITUNESDB_PATH);
+                m_strDeviTunesDB = Path.Combine(device.DevicePath, device.ControlFolder, ITUNESDB_PATH);
                 nitunesCDB = 0;
             }
             // for shuffle
-            m_strDeviTunesSD = Path.Combine(device.DevicePath, ITUNESSD_PATH);
+            m_strDeviTunesSD = Path.Combine(device.DevicePath, device.ControlFolder, ITUNESSD_PATH);
             
             // for shuffle
             if (productType.ToLower().Contains("shuffle") && !File.Exists(m_strDeviTunesSD))
@@ -180,9 +181,9 @@ namespace ZALRELIN.Device.IOS.iPod
             {
             }
 
-            m_strDevArtworkDBFullPath = Path.Combine(device.DevicePath, ARTWORK_FULLPATH);
-            m_strDevArtworkDBRootPath = Path.Combine(device.DevicePath, ARTWORK_DIR);
-            m_strArtworkDBRootPath = Path.Combine(localTempPath, ARTWORK_DIR);
+            m_strDevArtworkDBFullPath = Path.Combine(device.DevicePath, device.ControlFolder, ARTWORK_FULLPATH);
+            m_strDevArtworkDBRootPath = Path.Combine(device.DevicePath, device.ControlFolder, ARTWORK_DIR);
+            m_strArtworkDBRootPath = Path.Combine(localTempPath, device.ControlFolder, ARTWORK_DIR);
 
             //dev ArtworkDB file full path
             //delete old artwork dir
@@ -361,16 +362,22 @@ namespace ZALRELIN.Device.IOS.iPod
         }
 
         /// <summary>
-        /// A missing source counts as success and nothing is copied. Only a copy that throws
-        /// returns false.
+        /// Copies through the file system, as one side is on the device. A missing source counts
+        /// as success and nothing is copied. Only a copy that throws returns false.
         /// </summary>
         private bool CopyFromFileToNewPath(string srcPath, string filepath)
         {
             bool bOK = true;
             try
             {
-                if(File.Exists(srcPath))
-                    File.Copy(srcPath, filepath, true);
+                if (fileSystem.FileExists(srcPath))
+                {
+                    using (Stream src = fileSystem.Open(srcPath, OpenMode.ReadOnly))
+                    using (Stream dst = fileSystem.Open(filepath, OpenMode.WriteNew))
+                    {
+                        src.CopyTo(dst);
+                    }
+                }
             }
             catch(Exception ex)
             {
@@ -1252,7 +1259,7 @@ namespace ZALRELIN.Device.IOS.iPod
 				using (Stream srcStream = source.OpenRead(FileOptions.RandomAccess))
 				{
 				    List<String> pathList = new List<String>();
-				    if (!iPodMediaDataManger.ParseMediaStream(item, fileName, srcStream, category, device.DevicePath, pathList,out bitmap))
+				    if (!iPodMediaDataManger.ParseMediaStream(item, fileName, srcStream, category, device.DevicePath, pathList,out bitmap, device.ControlFolder))
 				    {
 						progress.SyncResult = SyncResult.Exception;
 						progress.FireComplete();
@@ -1272,7 +1279,6 @@ namespace ZALRELIN.Device.IOS.iPod
 			        }
                   
                     
-                        DriveInfo di = new DriveInfo(Environment.SystemDirectory);
                         DriveInfo podDi = new DriveInfo(m_stripodRootpath);
                     
                     //space is not large enough
@@ -1285,10 +1291,10 @@ namespace ZALRELIN.Device.IOS.iPod
                     }
                     string longformpath = item.Path;
                     char splitchar = Path.DirectorySeparatorChar;
-                    // The long path is cut from its first separator and turned into a slash path.
+                    // The long path is cut after the device root and turned into a slash path.
                     // For example, "E:\iPod_Control\Music\F12\x.mp3" becomes
                     // "/iPod_Control/Music/F12/x.mp3", the form the database stores.
-                    int spliti = item.Path.IndexOf(splitchar);
+                    int spliti = m_stripodRootpath.TrimEnd(splitchar).Length;
                     item.Path = item.Path.Substring(spliti);
                     item.Path = item.Path.Replace(splitchar, '/');
                     item.addorder = MaxAddOrder;
@@ -2021,12 +2027,12 @@ namespace ZALRELIN.Device.IOS.iPod
                                 //create new ArtworkDB due to write failed
                                 if (ArtworkHelper.CreateNewArtworkDB(artWork, m_strDevArtworkDBRootPath, fileSystem,device.FamilyId))
                                 {
-                                    File.Copy(m_strDevArtworkDBFullPath,m_strArtworkDBPath,true);
+                                    CopyFromFileToNewPath(m_strDevArtworkDBFullPath, m_strArtworkDBPath);
                                 }
                             }
                             else
                             {
-                                File.Copy(m_strArtworkDBPath, m_strDevArtworkDBFullPath, true);
+                                CopyFromFileToNewPath(m_strArtworkDBPath, m_strDevArtworkDBFullPath);
                             }
                             #endregion
                             #region export Dev

@@ -23,7 +23,8 @@ namespace ZALRELIN.Device.IOS.iPod
         private readonly object valueLock = new object();
         private readonly Dictionary<string, string> sysInfo = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private NSDictionary sysInfoExtended = new NSDictionary();
-        private iPodFileSystem fileSystem;
+        private readonly string controlFolder = "iPod_Control";
+        private IFileSystem fileSystem;
         private MediaDB mediaDB;
 
         /// <summary>
@@ -48,6 +49,17 @@ namespace ZALRELIN.Device.IOS.iPod
             this.modelName = productType ?? string.Empty;
             this.serial = serial ?? string.Empty;
             LoadInfo();
+        }
+
+        /// <summary>
+        /// A player whose files are reached through fileSystem rather than a mounted drive (an
+        /// iOS device over AFC), its library kept in controlFolder ("iTunes_Control" on iOS).
+        /// </summary>
+        public iPodDevice(string devicePath, string productType, string serial, IFileSystem fileSystem, string controlFolder)
+            : this(devicePath, productType, serial)
+        {
+            this.fileSystem = fileSystem;
+            this.controlFolder = controlFolder;
         }
 
         /// <summary>
@@ -323,7 +335,15 @@ namespace ZALRELIN.Device.IOS.iPod
             get { return FileSystem; }
         }
 
-        public iPodFileSystem FileSystem
+        /// <summary>
+        /// The folder of the device root that holds the library, its music and artwork.
+        /// </summary>
+        public string ControlFolder
+        {
+            get { return controlFolder; }
+        }
+
+        public IFileSystem FileSystem
         {
             get
             {

@@ -28,6 +28,8 @@ namespace ZALRELIN.Device.IOS
         private IOSCalendarManager calendarManager;
         private IOSNotesManager notesManager;
         private IOSAppManager appManager;
+        private PodDevice mediaDevice;
+        private IOSMusicManager musicManager;
         private readonly object syncObject = new object();
         private bool disposed;
 
@@ -241,11 +243,53 @@ namespace ZALRELIN.Device.IOS
             }
         }
 
+        /// <summary>
+        /// The device's media library (songs, videos and playlists in iTunes_Control), read and
+        /// written over AFC as an iPod's.
+        /// </summary>
+        private PodDevice MediaDevice
+        {
+            get
+            {
+                lock (this.syncObject)
+                {
+                    if (this.mediaDevice == null)
+                    {
+                        this.mediaDevice = new PodDevice(this);
+                    }
+                    return this.mediaDevice;
+                }
+            }
+        }
+
+        public IMediaLibManager MediaManager
+        {
+            get { return this.MediaDevice.MediaManager; }
+        }
+
+        public IVideoManager VideoManager
+        {
+            get { return this.MediaDevice.VideoManager; }
+        }
+
+        public IMusicManager MusicManager
+        {
+            get
+            {
+                PodDevice media = this.MediaDevice;
+                lock (this.syncObject)
+                {
+                    if (this.musicManager == null)
+                    {
+                        this.musicManager = new IOSMusicManager(media, (IOSMediaManager)media.MediaManager);
+                    }
+                    return this.musicManager;
+                }
+            }
+        }
+
         // Content this device does not offer.
         public IPhotoManager PhotoManager { get { return null; } }
-        public IMusicManager MusicManager { get { return null; } }
-        public IVideoManager VideoManager { get { return null; } }
-        public IMediaLibManager MediaManager { get { return null; } }
         public IBlockedListManager BlockedListManager { get { return null; } }
         public IRingtoneManager RingtoneManager { get { return null; } }
         public IBrowserMarkManager BrowserMarkManager { get { return null; } }
@@ -301,6 +345,10 @@ namespace ZALRELIN.Device.IOS
             this.disposed = true;
             this.connection.FinalConnection -= this.OnFinalConnect;
             this.backupSource.Dispose();
+            if (this.mediaDevice != null)
+            {
+                this.mediaDevice.Dispose();
+            }
         }
     }
 
