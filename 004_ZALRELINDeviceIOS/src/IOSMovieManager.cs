@@ -113,11 +113,13 @@ namespace ZALRELIN.Device.IOS
                             case MediaDBType.Video:
                                 Movie movie = new Movie(iVid);
                                 allFolder.Items.ListAdd(movie);
+                                movie.Parent = allFolder;
                                 movie.AcceptChanges();
                                 break;
                         }
                     }
                     movieManager.folderList.ListAdd(allFolder);
+                    allFolder.Parent = movieManager.folderList;
                     allFolder.AcceptChanges();
 
                     if (IProgressHelper.Async(stepProgress, 50))
@@ -143,6 +145,7 @@ namespace ZALRELIN.Device.IOS
                             playlistMovie.AcceptChanges();
                         }
                         movieManager.folderList.ListAdd(customFolder);
+                        customFolder.Parent = movieManager.folderList;
                         customFolder.AcceptChanges();
                     }
 

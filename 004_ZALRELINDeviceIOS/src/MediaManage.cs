@@ -232,8 +232,9 @@ namespace ZALRELIN.Device.IOS
 		}
 
         /// <summary>
-        /// Unlisted categories, including any new enum value, fall back to Music; HomeVideos is
-        /// stored as Movie, so it does not round-trip through DBCategoryToCategory.
+        /// Unlisted categories, including any new enum value, fall back to Music; HomeVideos and a
+        /// camera's videos are stored as Movie, so they do not round-trip through
+        /// DBCategoryToCategory.
         /// </summary>
         public static MediaDBCategoryType CategoryToDBCategory(MediaCategoryType category)
 		{
@@ -245,6 +246,8 @@ namespace ZALRELIN.Device.IOS
 					return MediaDBCategoryType.Music;
 				case MediaCategoryType.Movie:
 				case MediaCategoryType.Video:
+				case MediaCategoryType.Camera:
+				case MediaCategoryType.VideoCamera:
 					return MediaDBCategoryType.Movie;
 				case MediaCategoryType.MusicVideo:
 					return MediaDBCategoryType.MusicVideo;

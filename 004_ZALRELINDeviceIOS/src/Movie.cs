@@ -184,7 +184,11 @@ namespace ZALRELIN.Device.IOS
                 // Success is assumed up front; only a failed delete or edit changes it.
                 SyncResult = SyncResult.Succeed;
                 IMediaDB mediaDB = movie.MovieManager.MediaDB;
-                mediaDB.SuspendSync();
+                // An upload writes the library itself before it reports the task complete; the
+                // other changes are written once at the end.
+                bool upload = movie.ItemState == DataItemState.Add;
+                if (!upload)
+                    mediaDB.SuspendSync();
 
                 switch (movie.ItemState)
                 {
@@ -231,7 +235,8 @@ namespace ZALRELIN.Device.IOS
                         break;
                 }
 
-                mediaDB.PerformSync();
+                if (!upload)
+                    mediaDB.PerformSync();
             }
 
             IMediaDB GetMediaDB()

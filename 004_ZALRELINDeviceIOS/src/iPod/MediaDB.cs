@@ -1357,6 +1357,8 @@ namespace ZALRELIN.Device.IOS.iPod
             catch (Exception ex)
             {
                 Loger.WriteLine(string.Format("Upload Media FileOperation Exception:{0}", ex.StackTrace), LogLevel.FatalError);
+                progress.ErrorText = ex.Message;
+                progress.SyncResult = SyncResult.Exception;
                 return false;
             }
             finally
@@ -1958,8 +1960,9 @@ namespace ZALRELIN.Device.IOS.iPod
         
 		/// <summary>
 		/// SuspendSync and PerformSync nest like a counter. Only the call that brings syncLevel
-		/// back to 0 writes the iTunesSD, playlists, ArtworkDB and iTunesDB to the device. An
-		/// unmatched PerformSync at level 0 does nothing.
+		/// back to 0 writes the iTunesSD, playlists, ArtworkDB and iTunesDB to the device, and
+		/// only when operations were queued since. An unmatched PerformSync at level 0 does
+		/// nothing.
 		/// </summary>
 		public void PerformSync()
 		{
@@ -1967,7 +1970,7 @@ namespace ZALRELIN.Device.IOS.iPod
 			if (syncLevel > 0)
 			{
 				syncLevel--;
-                if (syncLevel == 0)
+                if (syncLevel == 0 && HasOperation)
 				{
                     Loger.WriteLine("syncLevel == 0", LogLevel.Debug);
 					try
