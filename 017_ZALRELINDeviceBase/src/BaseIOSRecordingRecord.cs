@@ -8,7 +8,7 @@ namespace ZALRELIN.Device.Base
     /// Field names match the column aliases in the recording queries, so renaming a field breaks
     /// that link.
     /// </summary>
-    public class BaseIOSRecordingRecord
+    public class BaseIOSRecordingRecord : DataRecord
     {
         [Obfuscation]
         public long Id;

@@ -43,7 +43,7 @@ namespace ZALRELIN.Tests
 		/// <summary>
 		/// Running stand-in phones behind one multiplexer, and the program's devices for them.
 		/// </summary>
-		private sealed class Phones : IDisposable
+		internal sealed class Phones : IDisposable
 		{
 			private readonly Process process;
 			private readonly string[] dataDirs;
@@ -112,6 +112,22 @@ namespace ZALRELIN.Tests
 				Assert.True(connect.WaitDone(Wait) && connect.IsSuccess, "connect: " + connect.ErrorText);
 				Assert.True(found.Connection.IsOnline);
 				return found;
+			}
+
+			/// <summary>
+			/// A file of a phone's media folder (what AFC serves).
+			/// </summary>
+			public string MediaFile(int index, string path)
+			{
+				return Path.Combine(Path.Combine(this.dataDirs[index], "Media"), path);
+			}
+
+			/// <summary>
+			/// A file of a phone's content in its backup-layout folder.
+			/// </summary>
+			public string BackupFile(int index, string fileId)
+			{
+				return Path.Combine(Path.Combine(Path.Combine(this.dataDirs[index], "Backup"), fileId.Substring(0, 2)), fileId);
 			}
 
 			/// <summary>

@@ -238,7 +238,10 @@ namespace ZALRELIN.Device
 	public enum WallpaperKind
 	{
 		Normal = 0,
-		Picture = 1,
+		/// <summary>
+		/// A picture the user set: a normal wallpaper (the phone's built-in ones are Video).
+		/// </summary>
+		Picture = Normal,
 		Video = 2
 	}
 

@@ -99,6 +99,18 @@ namespace ZALRELIN.Device.IOS
         }
 
         /// <summary>
+        /// Puts a local file into the working folder as the backed-up file of the domain and path
+        /// (made or replaced), so a restore takes it to the device.
+        /// </summary>
+        public void PutFile(string domain, string relativePath, string localFile)
+        {
+            string key = MbdbFileParser.ComputeKey(domain, relativePath);
+            string target = this.GetFile(domain, relativePath) ?? Path.Combine(Path.Combine(this.Folder, key.Substring(0, 2)), key);
+            Directory.CreateDirectory(Path.GetDirectoryName(target));
+            File.Copy(localFile, target, true);
+        }
+
+        /// <summary>
         /// The options of a restore of some files: the files are written, everything else on the
         /// device stays, and the device restarts to take them (the options the program's custom
         /// restores use).

@@ -30,6 +30,10 @@ namespace ZALRELIN.Device.IOS
         private IOSAppManager appManager;
         private PodDevice mediaDevice;
         private IOSMusicManager musicManager;
+        private IOSPhotoManager photoManager;
+        private IOSRingtoneManager ringtoneManager;
+        private IOSRecordingManager recordingManager;
+        private IOSDeviceSettings settings;
         private readonly object syncObject = new object();
         private bool disposed;
 
@@ -101,16 +105,26 @@ namespace ZALRELIN.Device.IOS
             get
             {
                 return DeviceCapacitabilities.Contact | DeviceCapacitabilities.SMS | DeviceCapacitabilities.CallLog
-                    | DeviceCapacitabilities.Calendar | DeviceCapacitabilities.Notes | DeviceCapacitabilities.Apps;
+                    | DeviceCapacitabilities.Calendar | DeviceCapacitabilities.Notes | DeviceCapacitabilities.Apps
+                    | DeviceCapacitabilities.Photo | DeviceCapacitabilities.Music | DeviceCapacitabilities.Video
+                    | DeviceCapacitabilities.Ringtone | DeviceCapacitabilities.Recording | DeviceCapacitabilities.Wallpaper
+                    | DeviceCapacitabilities.Settings;
             }
         }
 
-        /// <summary>
-        /// The device's settings are not reached over the device services used here.
-        /// </summary>
         public IDeviceSettings Settings
         {
-            get { return null; }
+            get
+            {
+                lock (this.syncObject)
+                {
+                    if (this.settings == null)
+                    {
+                        this.settings = new IOSDeviceSettings(this);
+                    }
+                    return this.settings;
+                }
+            }
         }
 
         public IDataStatistics Statistics
@@ -288,13 +302,55 @@ namespace ZALRELIN.Device.IOS
             }
         }
 
+        public IPhotoManager PhotoManager
+        {
+            get
+            {
+                lock (this.syncObject)
+                {
+                    if (this.photoManager == null)
+                    {
+                        this.photoManager = new IOSPhotoManager(this);
+                    }
+                    return this.photoManager;
+                }
+            }
+        }
+
+        public IRingtoneManager RingtoneManager
+        {
+            get
+            {
+                lock (this.syncObject)
+                {
+                    if (this.ringtoneManager == null)
+                    {
+                        this.ringtoneManager = new IOSRingtoneManager(this);
+                    }
+                    return this.ringtoneManager;
+                }
+            }
+        }
+
+        public IRecordingManager RecordingManager
+        {
+            get
+            {
+                lock (this.syncObject)
+                {
+                    if (this.recordingManager == null)
+                    {
+                        this.recordingManager = new IOSRecordingManager(this);
+                    }
+                    return this.recordingManager;
+                }
+            }
+        }
+
         // Content this device does not offer.
-        public IPhotoManager PhotoManager { get { return null; } }
         public IBlockedListManager BlockedListManager { get { return null; } }
-        public IRingtoneManager RingtoneManager { get { return null; } }
         public IBrowserMarkManager BrowserMarkManager { get { return null; } }
         public IBrowserHistoryManager BrowserHistoryManager { get { return null; } }
-        public IRecordingManager RecordingManager { get { return null; } }
         public IVoicemailManager VoicemailManager { get { return null; } }
         public IReminderManager ReminderManager { get { return null; } }
         public IAppDocumentManager AppDocumentManager { get { return null; } }

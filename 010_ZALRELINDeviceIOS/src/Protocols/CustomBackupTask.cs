@@ -201,7 +201,8 @@ namespace ZALRELIN.Device.IOS.Protocols
                     "662bc19b13aecef58a7e855d0316e4cf61e2642b",
                     "e779d740418fb576d2361bfbfa38dc20527c82df",
                     "b97b0c3bc8a6bb221d0849b450fbd92b5d06a301",
-                    "0c371b8c5e4b666e1f09053b29c3a2d434b2e2d9"
+                    "0c371b8c5e4b666e1f09053b29c3a2d434b2e2d9",
+                    "86736007d0166a18c646c567279b75093fc066fe"      /*Library/SpringBoard/LockBackground.cpbitmap, which WallpaperDB reads*/
                 });
             }
 
