@@ -11,7 +11,7 @@ namespace ZALRELIN.Device.IOS
     /// Video side of the phone: loads all videos into one master folder plus a folder for each
     /// visible playlist, saves folder changes and can delete every video.
     /// </summary>
-    class IOSMovieManager : MediaManageBase, IVideoManager
+    class IOSMovieManager : MediaManageBase, IVideoManager, IMobileListSync, IMobilePrepareSaveSync
     {
         private MovieFolderList folderList;
 

@@ -372,6 +372,17 @@ namespace ZALRELIN.Device.Transfer
             {
                 ok = this.ExecuteTask(task, weight);
             }
+            else
+            {
+                // The source has no reader of this content: the text the statistics row shows
+                // for content that can't be copied.
+                if (this.destDevice != null && this.destDevice.Connection.Mode == DeviceConnectionMode.Bkup)
+                    this.ErrorText = DORLAVIO.Localization.ML.GetText("INF_Backup_NotSupportCopy", "This type of data cannot be backed up to the computer yet.");
+                else if (this.sourceDevice != null && this.sourceDevice.Connection.Mode == DeviceConnectionMode.Res)
+                    this.ErrorText = DORLAVIO.Localization.ML.GetText("INF_Restore_NotSupportCopy", "This type of data cannot be restored to the target phone yet.");
+                else
+                    this.ErrorText = DORLAVIO.Localization.ML.GetText("INF_PhoneTransferMain_NotSupportCopy", "Not supported!");
+            }
             return ok;
         }
         #endregion

@@ -65,7 +65,7 @@ namespace ZALRELIN.Device.Transfer
 
         /// <summary>
         /// Whether the file's extension is one of supportExtensions (without dots, any case); a
-        /// destination that lists none takes every file.
+        /// destination that lists none, or lists "*", takes every file.
         /// </summary>
         public static bool IsSupportFile(string[] supportExtensions, string fileName)
         {
@@ -76,7 +76,7 @@ namespace ZALRELIN.Device.Transfer
             string extension = Path.GetExtension(fileName ?? string.Empty).TrimStart('.');
             foreach (string supported in supportExtensions)
             {
-                if (string.Equals((supported ?? string.Empty).TrimStart('.'), extension, StringComparison.OrdinalIgnoreCase))
+                if (supported == "*" || string.Equals((supported ?? string.Empty).TrimStart('.'), extension, StringComparison.OrdinalIgnoreCase))
                 {
                     return true;
                 }

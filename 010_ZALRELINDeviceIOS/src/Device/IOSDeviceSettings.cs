@@ -134,21 +134,33 @@ namespace ZALRELIN.Device.IOS
         {
             WallpaperDB db = this.OpenDB();
             db.GetItems();
-            Dictionary<string, DateTime> before = new Dictionary<string, DateTime>();
+            Dictionary<string, string> before = new Dictionary<string, string>();
             foreach (string file in libraryFiles)
             {
                 string local = Path.Combine(this.LibraryFolder, file);
-                before[file] = File.Exists(local) ? File.GetLastWriteTimeUtc(local) : DateTime.MinValue;
+                before[file] = File.Exists(local) ? HashHelper.ComputeFileMD5(local) : null;
             }
-            foreach (Wallpaper wallpaper in this.items.GetChanges())
+            // Removals first: WallpaperDB removes every wallpaper of the removed one's screen.
+            Wallpaper[] changes = this.items.GetChanges();
+            foreach (Wallpaper wallpaper in changes)
             {
-                db.UpdateItem(wallpaper);
+                if (wallpaper.ItemState == DataItemState.Deleted)
+                {
+                    db.UpdateItem(wallpaper);
+                }
+            }
+            foreach (Wallpaper wallpaper in changes)
+            {
+                if (wallpaper.ItemState != DataItemState.Deleted)
+                {
+                    db.UpdateItem(wallpaper);
+                }
             }
             db.Commit();
             foreach (string file in libraryFiles)
             {
                 string local = Path.Combine(this.LibraryFolder, file);
-                if (File.Exists(local) && File.GetLastWriteTimeUtc(local) != before[file])
+                if (File.Exists(local) && HashHelper.ComputeFileMD5(local) != before[file])
                 {
                     this.device.BackupSource.PutFile(Domain, "Library/" + file, local);
                     files.Add(new KeyValuePair<string, string>(Domain, "Library/" + file));
