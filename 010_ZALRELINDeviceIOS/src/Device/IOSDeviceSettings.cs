@@ -77,11 +77,6 @@ namespace ZALRELIN.Device.IOS
             get { return this.items; }
         }
 
-        public MobileSyncMethods SupportSyncMethods
-        {
-            get { return MobileSyncMethods.Save; }
-        }
-
         /// <summary>
         /// The library folder WallpaperDB reads: SpringBoard's files of the backup in their folders.
         /// </summary>
@@ -247,6 +242,7 @@ namespace ZALRELIN.Device.IOS
             private readonly IOSWallpaperSetting owner;
 
             public WallpaperList(IOSWallpaperSetting owner)
+                : base(owner)
             {
                 this.owner = owner;
             }

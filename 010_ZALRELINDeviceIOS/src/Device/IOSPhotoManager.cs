@@ -107,6 +107,31 @@ namespace ZALRELIN.Device.IOS
             return true;
         }
 
+        /// <summary>
+        /// The library is saved as a whole; itemCompleted hears of each photo added or removed.
+        /// </summary>
+        public IAsyncTask Save(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
+        {
+            List<Photo> changes = new List<Photo>();
+            foreach (Folder folder in this.folders)
+            {
+                changes.AddRange(folder.PhotoItems.GetChanges());
+            }
+            SyncItemAction[] actions = changes.ConvertAll(photo => IOSContentManager.ActionOf(photo.ItemState)).ToArray();
+            return this.Save(delegate(object sender, SyncCompletedEventArgs e)
+            {
+                for (int i = 0; itemCompleted != null && i < changes.Count; i++)
+                {
+                    itemCompleted(this, new SyncItemCompletedEventArgs(userState, changes[i], e.IsSuccessCompleted ? SyncResult.Success : SyncResult.Failed,
+                        e.Task.ErrorCode, e.Task.ErrorText, actions[i]));
+                }
+                if (allCompleted != null)
+                {
+                    allCompleted(sender, e);
+                }
+            }, userState);
+        }
+
         protected override void OnClear()
         {
             foreach (Folder folder in this.folders)
