@@ -32,7 +32,6 @@ namespace ZALRELIN.Device
         PhoneFinder = 22,
         PhoneTransfer = 23,
         RNDIS = 24,
-        Res = 25,
         RestoreConnection = 26,
         Sync = 27,
         VirtualBackup = 28,
@@ -40,7 +39,9 @@ namespace ZALRELIN.Device
         WinUSB = 30,
         WirelessADB = WifiADB,
         NetworkADB = WifiADB,
-        Bkup = Backup,
+        // The statistics row's names of a backup file's connections (020 gives these two).
+        Bkup = BackupConnection,
+        Res = RestoreConnection,
         Normal = NormalConnection,
     }
     /// <summary>
