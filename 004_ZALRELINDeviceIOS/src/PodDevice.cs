@@ -57,7 +57,7 @@ namespace ZALRELIN.Device.IOS
             IUSBDeviceBaseInfo baseInfo = connection.DeviceInfo;
             string root = PathUtils.Combine(iPodConfig.LocalTempPath, baseInfo.PSN, "Device");
             Directory.CreateDirectory(root);
-            baseDevice = new iPod.iPodDevice(root, device.BaseDevice.Info.ProductType, baseInfo.PSN, new IOSMediaFileSystem(device.BaseDevice, root), "iTunes_Control");
+            baseDevice = new iPod.iPodDevice(root, device.BaseDevice.Info.ProductType, baseInfo.PSN, new IOSMediaFileSystem(device.BaseDevice, root, "iTunes_Control"), "iTunes_Control");
             baseDevice.Connect();
             fileManager = new IOSFileManager(baseDevice.FileSystem);
             deviceInfo = new PodDeviceInfo(this, baseInfo);

@@ -63,8 +63,8 @@ namespace ZALRELIN.Device.Transfer
 
             ISoundSetting destManager = destDevice.Settings.SoundSetting;
             // Read before the transaction begins, so the later save check uses the capabilities
-            // the destination had at the start.
-            var writerSupportsSyncMethod = destManager.SupportSyncMethods;
+            // the destination had at the start; a destination without sound settings saves none.
+            var writerSupportsSyncMethod = destManager == null ? MobileSyncMethods.None : destManager.SupportSyncMethods;
 
             var transaction = this.BeginTransaction(destManager);
             try

@@ -8,19 +8,23 @@ namespace ZALRELIN.Device.IOS
 {
     /// <summary>
     /// The media folder of an iOS device as the drive of an iPod (the file system the media
-    /// library works on): paths under Root are the device's, reached over AFC (Root itself is
-    /// the AFC root, /var/mobile/Media); any other path is a local file of the computer (the
-    /// library's working copies). As on a drive, failures give false, null or Stream.Null.
+    /// library works on): paths under Root, and the library's paths in the form its database
+    /// keeps them ("/iTunes_Control/Music/F00/ABCD.mp3"), are the device's, reached over AFC
+    /// (Root itself is the AFC root, /var/mobile/Media); any other path is a local file of the
+    /// computer (the library's working copies). As on a drive, failures give false, null or
+    /// Stream.Null.
     /// </summary>
     internal class IOSMediaFileSystem : IFileSystem
     {
         private readonly AMDevice device;
         private readonly string root;
+        private readonly string controlFolder;
 
-        public IOSMediaFileSystem(AMDevice device, string root)
+        public IOSMediaFileSystem(AMDevice device, string root, string controlFolder)
         {
             this.device = device;
             this.root = Normalize(root).TrimEnd('/');
+            this.controlFolder = "/" + controlFolder + "/";
         }
 
         public string Root
@@ -47,7 +51,7 @@ namespace ZALRELIN.Device.IOS
             {
                 return normal.Substring(this.root.Length);
             }
-            return null;
+            return normal.StartsWith(this.controlFolder, StringComparison.OrdinalIgnoreCase) ? normal : null;
         }
 
         private string FromDevice(string devicePath)
