@@ -17,10 +17,21 @@ namespace ZALRELIN.Device.IOS
     internal static class IOSMuxConnectionScan
     {
         private const int ListTimeout = 10000;
+        private const int ListenRetry = 2000;
+        private static System.Threading.Timer listenTimer;
 
         public static void Scan(IAsyncTaskExecution parentTask, IList<IWirelessConnectionInfo> list)
         {
-            // The listener follows the devices' arrivals and departures for their connections.
+            // The listener follows the devices' arrivals and departures for their connections. The
+            // multiplexer may come up only when a phone is plugged in (or go away), so from the
+            // first scan on the listener is started again whenever it is not running.
+            lock (typeof(IOSMuxConnectionScan))
+            {
+                if (listenTimer == null)
+                {
+                    listenTimer = new System.Threading.Timer(delegate { DeviceListener.Start(null); }, null, ListenRetry, ListenRetry);
+                }
+            }
             if (!DeviceListener.Start(null))
             {
                 return;
@@ -133,9 +144,29 @@ namespace ZALRELIN.Device.IOS
         {
         }
 
+        /// <summary>
+        /// Connects as USBConnectTask does, without its driver steps: BeginConnected first,
+        /// Connected once online, EndConnected always.
+        /// </summary>
         public override AsyncTask GetBeginConnectTask(DeviceConnectionToStatus toStatus, IntPtr wndOwner, ConnectionOptions options, SyncCompletedHandler completed, object userState)
         {
-            return this.GetConnectTask(toStatus, wndOwner, options, completed, userState);
+            return new AsyncTask(delegate(AsyncTask task, object state)
+            {
+                this.OnBeginConnected(task);
+                try
+                {
+                    return task.ExecuteTask(this.GetConnectTask(toStatus, wndOwner, options, null, null), string.Empty, null, 1D);
+                }
+                finally
+                {
+                    DeviceConnectingEventArgs e = new DeviceConnectingEventArgs(task, this.Status, task.IsCancelled);
+                    if (this.IsOnline)
+                    {
+                        this.OnConnected(e);
+                    }
+                    this.OnEndConnected(e);
+                }
+            }, null, completed, userState);
         }
 
         public override AsyncTask GetWaitReadyTask(WaitReadyState expectState, nint wndOwner, ConnectionOptions options, SyncCompletedHandler completed, object userState)

@@ -29,11 +29,6 @@ namespace StandIn.Phone
 			return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, (string)item["file"]);
 		}
 
-		private JArray List(string key)
-		{
-			return (JArray)this.seed[key] ?? new JArray();
-		}
-
 		private int IOSMajor
 		{
 			get { return int.Parse(this.DeviceString("ProductVersion", "10.3.3").Split('.')[0], CultureInfo.InvariantCulture); }

@@ -185,7 +185,7 @@ namespace ZALRELIN.Tests
 		}
 
 		[Fact]
-		public void ContentThePhoneDoesNotKeepFailsSayingItCannotBeBackedUp()
+		public void SoundSettingsThePhoneDoesNotGiveFailSayingTheyCannotBeBackedUp()
 		{
 			string path = Path.Combine(Path.GetTempPath(), "iphone-tests-" + Guid.NewGuid().ToString("N") + ".bak");
 			using (IPhoneJobTests.Phones phones = new IPhoneJobTests.Phones(1))
@@ -195,7 +195,7 @@ namespace ZALRELIN.Tests
 				try
 				{
 					Assert.True(backup.Connection.BeginConnect(DeviceConnectionToStatus.Idle, IntPtr.Zero, ConnectionOptions.None, null, null).WaitDone(Wait));
-					using (VoicemailTransferTask task = new VoicemailTransferTask(phone, backup, TransferOptions.Default, null, null))
+					using (SoundSettingTransferTask task = new SoundSettingTransferTask(phone, backup, TransferOptions.Default, null, null))
 					{
 						task.Start();
 						Assert.False(task.WaitDone(Wait));

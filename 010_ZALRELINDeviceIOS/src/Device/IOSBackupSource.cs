@@ -99,15 +99,20 @@ namespace ZALRELIN.Device.IOS
         }
 
         /// <summary>
-        /// Puts a local file into the working folder as the backed-up file of the domain and path
-        /// (made or replaced), so a restore takes it to the device.
+        /// Where the working folder keeps a file (its backed-up copy, or a file new to the device
+        /// written there for a restore); its folder is made.
         /// </summary>
-        public void PutFile(string domain, string relativePath, string localFile)
+        public string GetNewFile(string domain, string relativePath)
         {
+            string local = this.GetFile(domain, relativePath);
+            if (local != null)
+            {
+                return local;
+            }
             string key = MbdbFileParser.ComputeKey(domain, relativePath);
-            string target = this.GetFile(domain, relativePath) ?? Path.Combine(Path.Combine(this.Folder, key.Substring(0, 2)), key);
-            Directory.CreateDirectory(Path.GetDirectoryName(target));
-            File.Copy(localFile, target, true);
+            string dir = Path.Combine(this.Folder, key.Substring(0, 2));
+            Directory.CreateDirectory(dir);
+            return Path.Combine(dir, key);
         }
 
         /// <summary>

@@ -157,7 +157,7 @@ namespace ZALRELIN.Device.IOS
                 string local = Path.Combine(this.LibraryFolder, file);
                 if (File.Exists(local) && HashHelper.ComputeFileMD5(local) != before[file])
                 {
-                    this.device.BackupSource.PutFile(Domain, "Library/" + file, local);
+                    File.Copy(local, this.device.BackupSource.GetNewFile(Domain, "Library/" + file), true);
                     files.Add(new KeyValuePair<string, string>(Domain, "Library/" + file));
                 }
             }
