@@ -19,6 +19,12 @@ namespace ZALRELIN.Device.IOS
         private int syncVersion;
         private MobileSyncSupports syncSupports = MobileSyncSupports.All;
 
+        /// <summary>
+        /// What a list of the media library always supports (its database only adds what it keeps
+        /// beyond the items, such as playlists), so it stays readable and writable once loaded.
+        /// </summary>
+        internal const MobileSyncSupports ListSupports = MobileSyncSupports.Read | MobileSyncSupports.Write | MobileSyncSupports.Delete;
+
         internal static string[] supportFileExtensions = new string[] { "mp4", "3gp", "m4v", "mov", "m4p" };
 
         public IOSMovieManager(PodDevice device)
@@ -215,7 +221,7 @@ namespace ZALRELIN.Device.IOS
                 IMediaDB mediaDB = movieManager.MediaDB;
                 if (mediaDB != null)
                 {
-                    movieManager.syncSupports = mediaDB.SyncSupports;
+                    movieManager.syncSupports = ListSupports | mediaDB.SyncSupports;
                 }
 
                 base.SyncCompleted(e);
@@ -368,7 +374,7 @@ namespace ZALRELIN.Device.IOS
                 IMediaDB mediaDB = movieManager.MediaDB;
                 if (mediaDB != null)
                 {
-                    movieManager.syncSupports = mediaDB.SyncSupports; 
+                    movieManager.syncSupports = ListSupports | mediaDB.SyncSupports;
                 }
 
                 base.SyncCompleted(e);

@@ -48,9 +48,13 @@ namespace ZALRELIN.Device.IOS
             get { return library.SyncVersion; }
         }
 
+        /// <summary>
+        /// Songs are read, added and removed; the library adds what its database keeps (playlists,
+        /// incremental sync).
+        /// </summary>
         public MobileSyncSupports SyncSupports
         {
-            get { return library.SyncSupports; }
+            get { return IOSMovieManager.ListSupports | library.SyncSupports; }
         }
 
         public MobileSyncMethods SupportSyncMethods

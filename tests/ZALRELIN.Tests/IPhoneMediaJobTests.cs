@@ -15,6 +15,7 @@ using ZALRELIN.Device.Base;
 using ZALRELIN.Device.IOS;
 using ZALRELIN.Device.IOS.COM;
 using ZALRELIN.Device.Transfer;
+using ZALRELIN.UI.Transfer;
 
 namespace ZALRELIN.Tests
 {
@@ -243,6 +244,48 @@ namespace ZALRELIN.Tests
 				using (Bitmap screen = CPBitmap.FromFile(phones.BackupFile(1, LockBackground)))
 				{
 					Assert.Equal(Color.Red.ToArgb(), screen.GetPixel(screen.Width / 2, screen.Height / 2).ToArgb());
+				}
+			}
+		}
+
+		[Fact]
+		public void TheCopyPagesTaskListsEveryMediaRowWithItsCountAndKeepsItCopyable()
+		{
+			using (IPhoneJobTests.Phones phones = new IPhoneJobTests.Phones(2))
+			{
+				IMobileDevice source = phones.Connect(0);
+				IMobileDevice dest = phones.Connect(1);
+				// As the copy page makes and loads it (a row is "Not supported" unless it loads and saves).
+				IMobileDeviceTransferTask task = MobileTransferTaskManager.GetTransferTask(source, dest,
+					TransferContentType.Photo | TransferContentType.Music | TransferContentType.Video | TransferContentType.Ringtone
+					| TransferContentType.Recordings | TransferContentType.Wallpaper,
+					TransferOptions.ContactsDedupe | TransferOptions.MediaOverwrite | TransferOptions.ClearCallLog);
+				try
+				{
+					Dictionary<TransferContentType, int> counts = new Dictionary<TransferContentType, int>
+					{
+						{ TransferContentType.Photos, 2 }, { TransferContentType.Music, 1 }, { TransferContentType.Videos, 1 },
+						{ TransferContentType.Ringtones, 1 }, { TransferContentType.Recordings, 1 }, { TransferContentType.Wallpaper, 2 },
+					};
+					Func<TransferContentType, IContentTransferTask> row = type =>
+						task.Tasks.OfType<IContentTransferTask>().Single(t => t.ContentType == type);
+					foreach (TransferContentType type in counts.Keys)
+					{
+						Assert.True(row(type).CanLoad() && row(type).CanSave(), type + " before loading");
+					}
+
+					Run(MobileTransferLoadManager.LoadContent(task, SyncLoadKind.Normal, TransferLoadContentMode.File, null, null));
+
+					foreach (KeyValuePair<TransferContentType, int> pair in counts)
+					{
+						IContentTransferTask content = row(pair.Key);
+						Assert.True(content.CanLoad() && content.CanSave(), pair.Key + " once loaded");
+						Assert.Equal(pair.Value, content.ContentCount);
+					}
+				}
+				finally
+				{
+					MobileTransferTaskManager.RemoveTransferTask(source);
 				}
 			}
 		}
