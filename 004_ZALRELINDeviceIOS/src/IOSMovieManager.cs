@@ -11,13 +11,19 @@ namespace ZALRELIN.Device.IOS
     /// Video side of the phone: loads all videos into one master folder plus a folder for each
     /// visible playlist, saves folder changes and can delete every video.
     /// </summary>
-    class IOSMovieManager : MediaManageBase, IVideoManager
+    class IOSMovieManager : MediaManageBase, IVideoManager, IMobileListSync, IMobilePrepareSaveSync
     {
         private MovieFolderList folderList;
 
         private SyncState syncState;
         private int syncVersion;
         private MobileSyncSupports syncSupports = MobileSyncSupports.All;
+
+        /// <summary>
+        /// What a list of the media library always supports (its database only adds what it keeps
+        /// beyond the items, such as playlists), so it stays readable and writable once loaded.
+        /// </summary>
+        internal const MobileSyncSupports ListSupports = MobileSyncSupports.Read | MobileSyncSupports.Write | MobileSyncSupports.Delete;
 
         internal static string[] supportFileExtensions = new string[] { "mp4", "3gp", "m4v", "mov", "m4p" };
 
@@ -113,11 +119,13 @@ namespace ZALRELIN.Device.IOS
                             case MediaDBType.Video:
                                 Movie movie = new Movie(iVid);
                                 allFolder.Items.ListAdd(movie);
+                                movie.Parent = allFolder;
                                 movie.AcceptChanges();
                                 break;
                         }
                     }
                     movieManager.folderList.ListAdd(allFolder);
+                    allFolder.Parent = movieManager.folderList;
                     allFolder.AcceptChanges();
 
                     if (IProgressHelper.Async(stepProgress, 50))
@@ -143,6 +151,7 @@ namespace ZALRELIN.Device.IOS
                             playlistMovie.AcceptChanges();
                         }
                         movieManager.folderList.ListAdd(customFolder);
+                        customFolder.Parent = movieManager.folderList;
                         customFolder.AcceptChanges();
                     }
 
@@ -212,7 +221,7 @@ namespace ZALRELIN.Device.IOS
                 IMediaDB mediaDB = movieManager.MediaDB;
                 if (mediaDB != null)
                 {
-                    movieManager.syncSupports = mediaDB.SyncSupports;
+                    movieManager.syncSupports = ListSupports | mediaDB.SyncSupports;
                 }
 
                 base.SyncCompleted(e);
@@ -365,7 +374,7 @@ namespace ZALRELIN.Device.IOS
                 IMediaDB mediaDB = movieManager.MediaDB;
                 if (mediaDB != null)
                 {
-                    movieManager.syncSupports = mediaDB.SyncSupports; 
+                    movieManager.syncSupports = ListSupports | mediaDB.SyncSupports;
                 }
 
                 base.SyncCompleted(e);

@@ -155,6 +155,10 @@ namespace StandIn.Phone
 					File.WriteAllText(path, (string)file["text"] ?? string.Empty);
 				}
 			}
+			this.BuildCameraRoll(mediaDir);
+			this.BuildMediaLibrary(mediaDir);
+			this.BuildRingtones(mediaDir);
+			this.BuildRecordings(mediaDir);
 		}
 
 		/// <summary>
@@ -228,6 +232,7 @@ namespace StandIn.Phone
 				this.BuildCallHistory(calls);
 				store.PutFile("HomeDomain", "Library/CallHistoryDB/CallHistory.storedata", calls, null);
 
+				this.BuildWallpaper(store, temp);
 				this.BuildRecords(store, temp);
 			}
 			finally

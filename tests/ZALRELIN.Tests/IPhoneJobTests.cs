@@ -115,6 +115,22 @@ namespace ZALRELIN.Tests
 			}
 
 			/// <summary>
+			/// A file of a phone's media folder (what AFC serves).
+			/// </summary>
+			public string MediaFile(int index, string path)
+			{
+				return Path.Combine(Path.Combine(this.dataDirs[index], "Media"), path);
+			}
+
+			/// <summary>
+			/// A file of a phone's content in its backup-layout folder.
+			/// </summary>
+			public string BackupFile(int index, string fileId)
+			{
+				return Path.Combine(Path.Combine(Path.Combine(this.dataDirs[index], "Backup"), fileId.Substring(0, 2)), fileId);
+			}
+
+			/// <summary>
 			/// A phone's own copy of one of its databases (in its backup-layout folder).
 			/// </summary>
 			public DataTable Query(int index, string fileId, string sql)

@@ -35,7 +35,6 @@ namespace ZALRELIN.Device
         PhoneFinder = 22,
         PhoneTransfer = 23,
         RNDIS = 24,
-        Res = 25,
         RestoreConnection = 26,
         Sync = 27,
         VirtualBackup = Backup,
@@ -43,7 +42,9 @@ namespace ZALRELIN.Device
         WinUSB = 30,
         WirelessADB = WifiADB,
         NetworkADB = WifiADB,
-        Bkup = Backup,
+        // The statistics row's names of a backup file's connections (020 gives these two).
+        Bkup = BackupConnection,
+        Res = RestoreConnection,
         Normal = NormalConnection,
     }
     /// <summary>

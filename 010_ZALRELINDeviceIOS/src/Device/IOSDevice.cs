@@ -28,6 +28,12 @@ namespace ZALRELIN.Device.IOS
         private IOSCalendarManager calendarManager;
         private IOSNotesManager notesManager;
         private IOSAppManager appManager;
+        private PodDevice mediaDevice;
+        private IOSMusicManager musicManager;
+        private IOSPhotoManager photoManager;
+        private IOSRingtoneManager ringtoneManager;
+        private IOSRecordingManager recordingManager;
+        private IOSDeviceSettings settings;
         private IOSReminderManager reminderManager;
         private IOSBlockedListManager blockedListManager;
         private IOSBookmarkManager bookmarkManager;
@@ -106,17 +112,27 @@ namespace ZALRELIN.Device.IOS
             {
                 return DeviceCapacitabilities.Contact | DeviceCapacitabilities.SMS | DeviceCapacitabilities.CallLog
                     | DeviceCapacitabilities.Calendar | DeviceCapacitabilities.Notes | DeviceCapacitabilities.Apps
+                    | DeviceCapacitabilities.Photo | DeviceCapacitabilities.Music | DeviceCapacitabilities.Video
+                    | DeviceCapacitabilities.Ringtone | DeviceCapacitabilities.Recording | DeviceCapacitabilities.Wallpaper
+                    | DeviceCapacitabilities.Settings
                     | DeviceCapacitabilities.Reminders | DeviceCapacitabilities.Blocked | DeviceCapacitabilities.Bookmark
                     | DeviceCapacitabilities.BrowserHistory | DeviceCapacitabilities.Voicemail | DeviceCapacitabilities.AlarmClock;
             }
         }
 
-        /// <summary>
-        /// The device's settings are not reached over the device services used here.
-        /// </summary>
         public IDeviceSettings Settings
         {
-            get { return null; }
+            get
+            {
+                lock (this.syncObject)
+                {
+                    if (this.settings == null)
+                    {
+                        this.settings = new IOSDeviceSettings(this);
+                    }
+                    return this.settings;
+                }
+            }
         }
 
         public IDataStatistics Statistics
@@ -249,6 +265,96 @@ namespace ZALRELIN.Device.IOS
             }
         }
 
+        /// <summary>
+        /// The device's media library (songs, videos and playlists in iTunes_Control), read and
+        /// written over AFC as an iPod's.
+        /// </summary>
+        private PodDevice MediaDevice
+        {
+            get
+            {
+                lock (this.syncObject)
+                {
+                    if (this.mediaDevice == null)
+                    {
+                        this.mediaDevice = new PodDevice(this);
+                    }
+                    return this.mediaDevice;
+                }
+            }
+        }
+
+        public IMediaLibManager MediaManager
+        {
+            get { return this.MediaDevice.MediaManager; }
+        }
+
+        public IVideoManager VideoManager
+        {
+            get { return this.MediaDevice.VideoManager; }
+        }
+
+        public IMusicManager MusicManager
+        {
+            get
+            {
+                PodDevice media = this.MediaDevice;
+                lock (this.syncObject)
+                {
+                    if (this.musicManager == null)
+                    {
+                        this.musicManager = new IOSMusicManager(media, (IOSMediaManager)media.MediaManager);
+                    }
+                    return this.musicManager;
+                }
+            }
+        }
+
+        public IPhotoManager PhotoManager
+        {
+            get
+            {
+                lock (this.syncObject)
+                {
+                    if (this.photoManager == null)
+                    {
+                        this.photoManager = new IOSPhotoManager(this);
+                    }
+                    return this.photoManager;
+                }
+            }
+        }
+
+        public IRingtoneManager RingtoneManager
+        {
+            get
+            {
+                lock (this.syncObject)
+                {
+                    if (this.ringtoneManager == null)
+                    {
+                        this.ringtoneManager = new IOSRingtoneManager(this);
+                    }
+                    return this.ringtoneManager;
+                }
+            }
+        }
+
+        public IRecordingManager RecordingManager
+        {
+            get
+            {
+                lock (this.syncObject)
+                {
+                    if (this.recordingManager == null)
+                    {
+                        this.recordingManager = new IOSRecordingManager(this);
+                    }
+                    return this.recordingManager;
+                }
+            }
+        }
+
         public IReminderManager ReminderManager
         {
             get
@@ -340,12 +446,6 @@ namespace ZALRELIN.Device.IOS
         }
 
         // Content this device does not offer.
-        public IPhotoManager PhotoManager { get { return null; } }
-        public IMusicManager MusicManager { get { return null; } }
-        public IVideoManager VideoManager { get { return null; } }
-        public IMediaLibManager MediaManager { get { return null; } }
-        public IRingtoneManager RingtoneManager { get { return null; } }
-        public IRecordingManager RecordingManager { get { return null; } }
         public IAppDocumentManager AppDocumentManager { get { return null; } }
         public IWhatsappManager WhatsappManager { get { return null; } }
         public IWeChatManager WeChatManager { get { return null; } }
@@ -393,6 +493,10 @@ namespace ZALRELIN.Device.IOS
             this.disposed = true;
             this.connection.FinalConnection -= this.OnFinalConnect;
             this.backupSource.Dispose();
+            if (this.mediaDevice != null)
+            {
+                this.mediaDevice.Dispose();
+            }
         }
     }
 
@@ -732,16 +836,16 @@ namespace ZALRELIN.Device.IOS
         }
 
         /// <summary>
-        /// iOS devices have no memory card: an empty, unmounted one.
+        /// iOS devices have no memory card.
         /// </summary>
         public IStorageSpaceInfo Card
         {
-            get { return new StorageSpaceInfo(0, 0, 0, string.Empty, StoreMedium.Card, StorageMountState.Unmounted); }
+            get { return null; }
         }
 
         public IStorageSpaceInfo ExternalCard
         {
-            get { return new StorageSpaceInfo(0, 0, 0, string.Empty, StoreMedium.ExternalCard, StorageMountState.Unmounted); }
+            get { return null; }
         }
 
         /// <summary>
