@@ -129,6 +129,7 @@ namespace AndroidPhone
 		private readonly XmlDocument doc = new XmlDocument();
 		private readonly Dictionary<string, Store> stores = new Dictionary<string, Store>(StringComparer.Ordinal);
 		private int lastDataId;
+		private int lastPartId;
 
 		/// <summary>
 		/// The records of one kind and the last id given to one.
@@ -277,14 +278,18 @@ namespace AndroidPhone
 
 		/// <summary>
 		/// Each record of a store as column values, in the order given (column name, then the
-		/// record's element that holds it; "#id" for its id).
+		/// record's element that holds it; "#id" for its id). The messages are split as the
+		/// providers split them: "sms" the text messages, "mms" the picture messages (with a pdu),
+		/// "part" the picture messages' parts.
 		/// </summary>
 		public List<List<KeyValuePair<string, string>>> Rows(string name, params string[] columns)
 		{
 			lock (this)
 			{
 				List<List<KeyValuePair<string, string>>> rows = new List<List<KeyValuePair<string, string>>>();
-				foreach (XmlElement record in stores[name].Items)
+				IEnumerable<XmlElement> records = name == "part" ? Parts() : name == "mms" ? stores["sms"].Items.FindAll(m => Request.Child(m, "pdu") != null)
+					: name == "sms" ? stores["sms"].Items.FindAll(m => Request.Child(m, "pdu") == null) : stores[name].Items;
+				foreach (XmlElement record in records)
 				{
 					List<KeyValuePair<string, string>> row = new List<KeyValuePair<string, string>>();
 					for (int i = 0; i + 1 < columns.Length; i += 2)
@@ -430,7 +435,7 @@ namespace AndroidPhone
 		{
 			XmlElement e = doc.CreateElement(name);
 			e.SetAttribute("id", id.ToString(CultureInfo.InvariantCulture));
-			if (oldId != 0 && oldId != id)
+			if (oldId != 0)
 			{
 				e.SetAttribute("oldid", oldId.ToString(CultureInfo.InvariantCulture));
 			}
@@ -706,7 +711,7 @@ namespace AndroidPhone
 			XmlElement threadNode = Request.Child(request.Query, "thread");
 			int threadId = threadNode == null ? 0 : IdOf(threadNode);
 			List<XmlElement> result = stores["sms"].Items.FindAll(m => IntOf(m, "threadid") == threadId);
-			result.Sort((a, b) => LongOf(a, "time").CompareTo(LongOf(b, "time")));
+			result.Sort((a, b) => MillisOf(a).CompareTo(MillisOf(b)));
 			return List(result);
 		}
 
@@ -734,7 +739,7 @@ namespace AndroidPhone
 				XmlElement last = null;
 				foreach (XmlElement m in messages)
 				{
-					if (last == null || LongOf(m, "time") >= LongOf(last, "time"))
+					if (last == null || MillisOf(m) >= MillisOf(last))
 					{
 						last = m;
 					}
@@ -743,7 +748,7 @@ namespace AndroidPhone
 				AppendValue(e, "msgcount", messages.Count.ToString(CultureInfo.InvariantCulture));
 				AppendValue(e, "unreadcount", unread.ToString(CultureInfo.InvariantCulture));
 				AppendValue(e, "snippet", last == null ? string.Empty : TextOf(last, "content"));
-				AppendValue(e, "time", last == null ? "0" : TextOf(last, "time"));
+				AppendValue(e, "time", last == null ? "0" : MillisOf(last).ToString(CultureInfo.InvariantCulture));
 				AppendValue(e, "number", TextOf(thread, "number"));
 				AppendValue(e, "read", unread == 0 ? "1" : "0");
 				reply.Items.Add(e);
@@ -945,6 +950,11 @@ namespace AndroidPhone
 				store.Items.Add(record);
 				XmlElement answer = NewElement("sms", newId, id);
 				AppendValue(answer, "threadid", threadId.ToString(CultureInfo.InvariantCulture));
+				XmlElement parts = AddParts(record, newId);
+				if (parts != null)
+				{
+					answer.AppendChild(parts);
+				}
 				return answer;
 			}
 			XmlElement stored = store.Find(id);
@@ -966,6 +976,72 @@ namespace AndroidPhone
 				SetText(stored, child.Name, child.InnerText);
 			}
 			return NewElement("sms", id, 0);
+		}
+
+		/// <summary>
+		/// A picture message's parts go into the part table: each gets the next part id and the
+		/// message's id as mid. The answer lists the new ids in the order the parts came.
+		/// </summary>
+		private XmlElement AddParts(XmlElement record, int messageId)
+		{
+			XmlElement parts = Request.Child(record, "parts");
+			if (parts == null)
+			{
+				return null;
+			}
+			XmlElement answer = doc.CreateElement("parts");
+			foreach (XmlElement part in Request.Children(parts, "part"))
+			{
+				string id = (++lastPartId).ToString(CultureInfo.InvariantCulture);
+				SetText(part, "id", id);
+				SetText(part, "mid", messageId.ToString(CultureInfo.InvariantCulture));
+				XmlElement answerPart = doc.CreateElement("part");
+				AppendValue(answerPart, "id", id);
+				answer.AppendChild(answerPart);
+			}
+			return answer;
+		}
+
+		/// <summary>
+		/// Where a part's data is kept (its _data path), or null when no message has that part.
+		/// </summary>
+		public string PartPath(int partId)
+		{
+			lock (this)
+			{
+				foreach (XmlElement part in Parts())
+				{
+					if (IntOf(part, "id") == partId)
+					{
+						return TextOf(part, "data") ?? string.Empty;
+					}
+				}
+				return null;
+			}
+		}
+
+		private IEnumerable<XmlElement> Parts()
+		{
+			foreach (XmlElement sms in stores["sms"].Items)
+			{
+				XmlElement parts = Request.Child(sms, "parts");
+				if (parts != null)
+				{
+					foreach (XmlElement part in Request.Children(parts, "part"))
+					{
+						yield return part;
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// The time of a message in milliseconds: a picture message's (it has a pdu) is kept in
+		/// seconds, as the mms table keeps it.
+		/// </summary>
+		private static long MillisOf(XmlElement message)
+		{
+			return Request.Child(message, "pdu") != null ? LongOf(message, "time") * 1000 : LongOf(message, "time");
 		}
 
 		#endregion

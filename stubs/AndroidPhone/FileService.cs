@@ -37,6 +37,7 @@ namespace AndroidPhone
 		private readonly XmlDocument doc = new XmlDocument();
 		private readonly Dictionary<int, PortHandler> boundPorts = new Dictionary<int, PortHandler>();
 		private readonly Dictionary<int, Queue<PendingStream>> pending = new Dictionary<int, Queue<PendingStream>>();
+		private int mmsPort;
 
 		/// <summary>
 		/// A stream asked for on the command session, waiting for its connection.
@@ -46,6 +47,8 @@ namespace AndroidPhone
 			public string Path;
 			public bool Write;
 			public byte[] Data;
+			// Bytes that come first on the connection, without a write request.
+			public long Raw;
 		}
 
 		public FileService(Phone phone)
@@ -113,6 +116,10 @@ namespace AndroidPhone
 								}
 							}
 							phone.Listen(port, handler);
+							if (request.Action == "bindmms")
+							{
+								mmsPort = port;
+							}
 							reply.Items.Add(Value("port", Text(port)));
 							return reply;
 						}
@@ -137,6 +144,9 @@ namespace AndroidPhone
 					case "write":
 					case "thumbnail":
 						return OpenStream(request, path);
+					case "initmms":
+					case "mmspart":
+						return PartStream(request);
 					case "dir":
 						return Directory(path);
 					case "prop":
@@ -216,7 +226,6 @@ namespace AndroidPhone
 				return new Reply();
 			}
 			PendingStream stream = new PendingStream { Path = path, Write = isWrite };
-			Reply reply = new Reply();
 			if (isWrite)
 			{
 				// The stream's data is framed by the length given here, so it has to be known.
@@ -255,6 +264,46 @@ namespace AndroidPhone
 				}
 				length = stream.Data.LongLength;
 			}
+			return Queue(port, stream, length);
+		}
+
+		/// <summary>
+		/// A stream on a picture message's part (mediaid), kept at the part's _data path: initmms
+		/// writes it, its length bytes following on the connection without a write request;
+		/// mmspart reads it. Without a port the stream goes to the port bound by bindmms.
+		/// </summary>
+		private Reply PartStream(Request request)
+		{
+			int partId;
+			int.TryParse(request.Text("mediaid"), out partId);
+			int port;
+			int.TryParse(request.Text("port"), out port);
+			long length;
+			long.TryParse(request.Text("length"), out length);
+			string path = phone.Contents.PartPath(partId);
+			PendingStream stream = new PendingStream { Path = path, Write = request.Action == "initmms" };
+			if (stream.Write && !string.IsNullOrEmpty(path) && length >= 0)
+			{
+				phone.Files.Write(path, new byte[0], DateTime.UtcNow);
+				stream.Raw = length;
+			}
+			else
+			{
+				stream.Data = string.IsNullOrEmpty(path) ? null : phone.Files.ReadAll(path);
+				if (stream.Data == null)
+				{
+					throw new DaemonException(FileDoesNotExist, "java.io.FileNotFoundException: content://mms/part/" + partId);
+				}
+				length = stream.Data.LongLength;
+			}
+			return Queue(port == 0 ? mmsPort : port, stream, length);
+		}
+
+		/// <summary>
+		/// Queues the stream for the next connection to its port; the answer names the length.
+		/// </summary>
+		private Reply Queue(int port, PendingStream stream, long length)
+		{
 			lock (boundPorts)
 			{
 				Queue<PendingStream> queue;
@@ -264,6 +313,7 @@ namespace AndroidPhone
 				}
 				queue.Enqueue(stream);
 			}
+			Reply reply = new Reply();
 			reply.Items.Add(Value("length", Text(length)));
 			reply.Items.Add(Value("port", Text(port)));
 			return reply;
@@ -354,6 +404,10 @@ namespace AndroidPhone
 			{
 				try
 				{
+					if (!Receive(stream, file.Path, 0, file.Raw))
+					{
+						return;
+					}
 					while (true)
 					{
 						byte[] header = AdbServer.ReadFully(stream, 24);
@@ -390,17 +444,9 @@ namespace AndroidPhone
 										break;
 									}
 									WriteHeader(stream, id, WriteResponse, size, 0);
-									long done = 0;
-									byte[] buffer = new byte[64 * 1024];
-									while (done < size)
+									if (!Receive(stream, file.Path, offset, size))
 									{
-										int n = stream.Read(buffer, 0, (int)Math.Min(buffer.Length, size - done));
-										if (n <= 0)
-										{
-											return;
-										}
-										phone.Files.WriteAt(file.Path, offset + done, buffer, n);
-										done += n;
+										return;
 									}
 									break;
 								}
@@ -418,6 +464,27 @@ namespace AndroidPhone
 				{
 				}
 			}
+		}
+
+		/// <summary>
+		/// Writes size bytes from the connection into the file at offset; false when the
+		/// connection ends first.
+		/// </summary>
+		private bool Receive(Stream stream, string path, long offset, long size)
+		{
+			long done = 0;
+			byte[] buffer = new byte[64 * 1024];
+			while (done < size)
+			{
+				int n = stream.Read(buffer, 0, (int)Math.Min(buffer.Length, size - done));
+				if (n <= 0)
+				{
+					return false;
+				}
+				phone.Files.WriteAt(path, offset + done, buffer, n);
+				done += n;
+			}
+			return true;
 		}
 
 		private static void WriteHeader(Stream stream, int id, int type, long size, int code)

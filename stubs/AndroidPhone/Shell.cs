@@ -400,6 +400,12 @@ namespace AndroidPhone
 				case "content://sms":
 					rows = phone.Contents.Rows("sms", "_id", "#id", "thread_id", "threadid", "address", "number", "date", "time", "read", "read", "type", "type", "body", "content");
 					break;
+				case "content://mms":
+					rows = phone.Contents.Rows("mms", "_id", "#id", "thread_id", "threadid", "date", "time", "msg_box", "type");
+					break;
+				case "content://mms/part":
+					rows = phone.Contents.Rows("part", "_id", "id", "mid", "mid", "ct", "ct", "name", "name", "_data", "data", "text", "text");
+					break;
 				case "content://call_log/calls":
 					rows = phone.Contents.Rows("calllog", "_id", "#id", "number", "number", "name", "name", "date", "time", "duration", "duration", "type", "type");
 					break;

@@ -359,6 +359,8 @@ namespace ZALRELIN.Tests
 						reopened.SmsManager.Threads.SelectMany(t => t.Items.Cast<ISmsItem>()).Select(i => i.Body).OrderBy(b => b).ToArray());
 					Assert.True(((IMobileReadSync)reopened.CallManager.CallLog).Load(null, null).WaitDone());
 					Assert.Equal(3, reopened.CallManager.CallLog.Count);
+					// The phone's outgoing call stays outgoing, with its length in seconds.
+					Assert.Equal(TimeSpan.FromSeconds(182), reopened.CallManager.CallLog.Single(c => c.Number == "+49 40 5550199" && c.CallType == CallType.Outgoing).Duration);
 					Assert.True(reopened.CalendarManager.Load(null, null).WaitDone());
 					Assert.Equal(new[] { "Anna's birthday", "Dentist" }, reopened.CalendarManager.Events.Select(e => e.Title).OrderBy(t => t).ToArray());
 					Assert.True(reopened.PhotoManager.Load(null, null).WaitDone());

@@ -79,15 +79,11 @@ namespace ZALRELIN.Tests
 			using (IPhoneJobTests.Phones phones = new IPhoneJobTests.Phones(1))
 			{
 				IMobileDevice iphone = phones.Connect(0);
-				// The Android side takes no message parts (MMS) yet, so the iPhone's are removed.
-				Run(iphone.SmsManager.Threads.Load(null, null));
-				foreach (ISmsItem mms in iphone.SmsManager.Threads.SelectMany(t => t.Items).Where(i => i.Attachments.Count > 0).ToArray())
-				{
-					mms.Delete();
-				}
-				Run(iphone.SmsManager.Threads.Save(null, null));
 				Transfer(iphone, this.android, TransferContentType.Contacts | TransferContentType.Messages | TransferContentType.CallLogs, PageOptions | TransferOptions.ClearDest);
+				// The picture message's photo is on the phone, read back as the program reads a part.
+				Assert.Equal(Photo(iphone), Photo(this.android));
 			}
+			Assert.Contains("ct=image/jpeg", Shell("content query --uri content://mms/part"));
 			string contacts = Shell("content query --uri content://com.android.contacts/raw_contacts");
 			Assert.Contains("display_name=Ben Okafor", contacts);
 			Assert.DoesNotContain("display_name=Jonas Wolf", contacts);
@@ -130,6 +126,21 @@ namespace ZALRELIN.Tests
 				}
 				// The phone's own conversations stay as they were.
 				Assert.Contains(messages.Select(), row => (string)row["text"] == "Got them, thanks.");
+			}
+		}
+
+		/// <summary>
+		/// The bytes of the one photo a device's messages carry.
+		/// </summary>
+		private static byte[] Photo(IMobileDevice device)
+		{
+			Counts(device);
+			IAttachment photo = device.SmsManager.Threads.SelectMany(t => t.Items).SelectMany(i => i.Attachments).Single(a => a.MimeType == "image/jpeg");
+			using (Stream stream = photo.Open(FileStreamAccess.Read, FileOptions.None))
+			using (MemoryStream copy = new MemoryStream())
+			{
+				stream.CopyTo(copy);
+				return copy.ToArray();
 			}
 		}
 
