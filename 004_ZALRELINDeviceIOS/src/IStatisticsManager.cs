@@ -1,3 +1,5 @@
+using StatItem = ZALRELIN.Device.Backup.StatItem;
+
 namespace ZALRELIN.Device.IOS
 {
     interface IStatisticsManager

@@ -7,6 +7,7 @@ using ZALRELIN.Media;
 using ZALRELIN.Common;
 using ZALRELIN.Device.IOS.COM;
 using System.Data.SQLite;
+using StatItem = ZALRELIN.Device.Backup.StatItem;
 
 namespace ZALRELIN.Device.IOS
 {

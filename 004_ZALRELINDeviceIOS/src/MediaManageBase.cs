@@ -1,4 +1,5 @@
 using System;
+using StatItem = ZALRELIN.Device.Backup.StatItem;
 
 namespace ZALRELIN.Device.IOS
 {

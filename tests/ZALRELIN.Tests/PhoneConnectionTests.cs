@@ -81,17 +81,6 @@ namespace ZALRELIN.Tests
 			}
 		}
 
-		private static IEnumerable<T> FindAll<T>(Control root) where T : Control
-		{
-			foreach (Control child in root.Controls)
-			{
-				if (child is T)
-					yield return (T)child;
-				foreach (T inner in FindAll<T>(child))
-					yield return inner;
-			}
-		}
-
 		/// <summary>
 		/// Runs the window's messages until done, clicking Retry where a connection ended first
 		/// (as a user does when a second phone's trust prompt replaced the first one's).
@@ -114,7 +103,7 @@ namespace ZALRELIN.Tests
 
 		private static ConnectControl Side(Form form, ConnectAs side)
 		{
-			return FindAll<ConnectControl>(form).Single(c => c.ConnectAs == side);
+			return WindowsProgramTests.FindAll<ConnectControl>(form).Single(c => c.ConnectAs == side);
 		}
 
 		private static bool IsConnected(ConnectControl control)

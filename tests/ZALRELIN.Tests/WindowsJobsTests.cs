@@ -107,17 +107,6 @@ namespace ZALRELIN.Tests
 			return (T)root.Controls.Find(name, true).Single();
 		}
 
-		private static IEnumerable<T> FindAll<T>(Control root) where T : Control
-		{
-			foreach (Control child in root.Controls)
-			{
-				if (child is T)
-					yield return (T)child;
-				foreach (T inner in FindAll<T>(child))
-					yield return inner;
-			}
-		}
-
 		/// <summary>
 		/// Sets the backup folder the way the user does: in the settings window, then OK.
 		/// </summary>
@@ -340,7 +329,7 @@ namespace ZALRELIN.Tests
 		{
 			DialogResult answer = DialogResult.None;
 			Answer(() => answer = SkinMessageBox.Show(null, "Are you sure to cancel Transfering?", "Question", MessageBoxButtons.YesNo, MessageBoxIcon.Question),
-				f => FindAll<Button>(f).Single(b => b.Visible && b.Text == "No").PerformClick());
+				f => WindowsProgramTests.FindAll<Button>(f).Single(b => b.Visible && b.Text == "No").PerformClick());
 			Assert.Equal(DialogResult.No, answer);
 		}
 	}

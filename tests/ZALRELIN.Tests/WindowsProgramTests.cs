@@ -43,7 +43,7 @@ namespace ZALRELIN.Tests
 			}
 		}
 
-		private static IEnumerable<T> FindAll<T>(Control root) where T : Control
+		internal static IEnumerable<T> FindAll<T>(Control root) where T : Control
 		{
 			foreach (Control child in root.Controls)
 			{

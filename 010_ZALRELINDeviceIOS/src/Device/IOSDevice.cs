@@ -642,34 +642,14 @@ namespace ZALRELIN.Device.IOS
     /// <summary>
     /// One statistic of a content list.
     /// </summary>
-    internal class IOSStatItem : IStatItem
+    internal class IOSStatItem : ZALRELIN.Device.Backup.StatItem
     {
-        private int count = -1;
-        private long size = -1;
-        private bool isDirtied = true;
-
-        public int Count
-        {
-            get { return this.count; }
-        }
-
-        public long Size
-        {
-            get { return this.size; }
-        }
-
-        public bool IsDirtied
-        {
-            get { return this.isDirtied; }
-        }
-
         public void Set(int count, long size)
         {
-            this.count = count;
-            this.size = size;
-            this.isDirtied = false;
+            this.Count = count;
+            this.Size = size;
+            this.IsDirtied = false;
         }
-
     }
 
     /// <summary>
@@ -934,15 +914,20 @@ namespace ZALRELIN.Device.IOS
 
         private AFCFileService Service
         {
-            get
+            get { return ServiceOf(this.device); }
+        }
+
+        /// <summary>
+        /// The device's AFC service; a device not connected has none.
+        /// </summary>
+        internal static AFCFileService ServiceOf(AMDevice device)
+        {
+            AFCFileService service = device.FileService;
+            if (service == null)
             {
-                AFCFileService service = this.device.FileService;
-                if (service == null)
-                {
-                    throw new MobileIOException("The device is not connected.");
-                }
-                return service;
+                throw new MobileIOException("The device is not connected.");
             }
+            return service;
         }
 
         public IDevicePath Path

@@ -46,15 +46,7 @@ namespace ZALRELIN.Device.IOS
 
         protected AFCFileService Service
         {
-            get
-            {
-                AFCFileService service = this.device.BaseDevice.FileService;
-                if (service == null)
-                {
-                    throw new MobileIOException("The device is not connected.");
-                }
-                return service;
-            }
+            get { return IOSDeviceFileManager.ServiceOf(this.device.BaseDevice); }
         }
 
         public SyncState SyncState

@@ -35,15 +35,7 @@ namespace ZALRELIN.Device.IOS
 
         private AFCFileService Service
         {
-            get
-            {
-                AFCFileService service = this.device.FileService;
-                if (service == null)
-                {
-                    throw new MobileIOException("The device is not connected.");
-                }
-                return service;
-            }
+            get { return IOSDeviceFileManager.ServiceOf(this.device); }
         }
 
         public Stream Open(FileStreamAccess access, FileOptions options)
