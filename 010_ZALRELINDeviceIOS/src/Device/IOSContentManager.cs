@@ -153,6 +153,31 @@ namespace ZALRELIN.Device.IOS
         }
 
         /// <summary>
+        /// The completed handler of a list's save that reports the result for each item changed
+        /// (with the action its state at the start asked for), then the save's.
+        /// </summary>
+        internal static SyncCompletedHandler ReportItems(object list, IList<IDataItem> changes, SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
+        {
+            SyncItemAction[] actions = new SyncItemAction[changes.Count];
+            for (int i = 0; i < changes.Count; i++)
+            {
+                actions[i] = ActionOf(changes[i].ItemState);
+            }
+            return delegate(object sender, SyncCompletedEventArgs e)
+            {
+                for (int i = 0; itemCompleted != null && i < changes.Count; i++)
+                {
+                    itemCompleted(list, new SyncItemCompletedEventArgs(userState, changes[i], e.IsSuccessCompleted ? SyncResult.Success : SyncResult.Failed,
+                        e.Task.ErrorCode, e.Task.ErrorText, actions[i]));
+                }
+                if (allCompleted != null)
+                {
+                    allCompleted(sender, e);
+                }
+            };
+        }
+
+        /// <summary>
         /// Saves an item with the manager of the list it is in.
         /// </summary>
         internal static IAsyncTask SaveItemOf(IDataItem item, SyncItemCompletedHandler completed, object userState)
@@ -424,24 +449,11 @@ namespace ZALRELIN.Device.IOS
         public IAsyncTask Save(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
         {
             List<IDataItem> changes = new List<IDataItem>();
-            List<SyncItemAction> actions = new List<SyncItemAction>();
             foreach (T item in this.GetChanges())
             {
                 changes.Add((IDataItem)item);
-                actions.Add(IOSContentManager.ActionOf(((IDataItem)item).ItemState));
             }
-            return this.owner.Save(delegate(object sender, SyncCompletedEventArgs e)
-            {
-                for (int i = 0; itemCompleted != null && i < changes.Count; i++)
-                {
-                    itemCompleted(this, new SyncItemCompletedEventArgs(userState, changes[i], e.IsSuccessCompleted ? SyncResult.Success : SyncResult.Failed,
-                        e.Task.ErrorCode, e.Task.ErrorText, actions[i]));
-                }
-                if (allCompleted != null)
-                {
-                    allCompleted(sender, e);
-                }
-            }, userState);
+            return this.owner.Save(IOSContentManager.ReportItems(this, changes, allCompleted, itemCompleted, userState), userState);
         }
 
         /// <summary>

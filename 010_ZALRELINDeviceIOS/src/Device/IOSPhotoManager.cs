@@ -112,24 +112,12 @@ namespace ZALRELIN.Device.IOS
         /// </summary>
         public IAsyncTask Save(SyncCompletedHandler allCompleted, SyncItemCompletedHandler itemCompleted, object userState)
         {
-            List<Photo> changes = new List<Photo>();
+            List<IDataItem> changes = new List<IDataItem>();
             foreach (Folder folder in this.folders)
             {
                 changes.AddRange(folder.PhotoItems.GetChanges());
             }
-            SyncItemAction[] actions = changes.ConvertAll(photo => IOSContentManager.ActionOf(photo.ItemState)).ToArray();
-            return this.Save(delegate(object sender, SyncCompletedEventArgs e)
-            {
-                for (int i = 0; itemCompleted != null && i < changes.Count; i++)
-                {
-                    itemCompleted(this, new SyncItemCompletedEventArgs(userState, changes[i], e.IsSuccessCompleted ? SyncResult.Success : SyncResult.Failed,
-                        e.Task.ErrorCode, e.Task.ErrorText, actions[i]));
-                }
-                if (allCompleted != null)
-                {
-                    allCompleted(sender, e);
-                }
-            }, userState);
+            return this.Save(IOSContentManager.ReportItems(this, changes, allCompleted, itemCompleted, userState), userState);
         }
 
         protected override void OnClear()
