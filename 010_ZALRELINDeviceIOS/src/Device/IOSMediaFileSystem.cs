@@ -8,9 +8,9 @@ namespace ZALRELIN.Device.IOS
 {
     /// <summary>
     /// The media folder of an iOS device as the drive of an iPod (the file system the media
-    /// library works on): paths under Root, and the library's paths in the form its database
+    /// library works on): paths under root, and the library's paths in the form its database
     /// keeps them ("/iTunes_Control/Music/F00/ABCD.mp3"), are the device's, reached over AFC
-    /// (Root itself is the AFC root, /var/mobile/Media); any other path is a local file of the
+    /// (root itself is the AFC root, /var/mobile/Media); any other path is a local file of the
     /// computer (the library's working copies). As on a drive, failures give false, null or
     /// Stream.Null.
     /// </summary>
@@ -27,18 +27,13 @@ namespace ZALRELIN.Device.IOS
             this.controlFolder = "/" + controlFolder + "/";
         }
 
-        public string Root
-        {
-            get { return this.root; }
-        }
-
         private static string Normalize(string path)
         {
             return (path ?? string.Empty).Replace('\\', '/');
         }
 
         /// <summary>
-        /// The device path of a path under Root, or null for a local path.
+        /// The device path of a path under root, or null for a local path.
         /// </summary>
         private string ToDevice(string path)
         {
