@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
+using Syromex.Multimedia.MetaTags;
 using ZALRELIN.Common;
 using ZALRELIN.Device.IOS.Protocols;
 
@@ -43,6 +44,48 @@ namespace ZALRELIN.Device.IOS
             return this.Service.Open(this.DevicePath, access == FileStreamAccess.Read ? AFCFileMode.ReadOnly : AFCFileMode.WriteNew);
         }
 
+        /// <summary>
+        /// The file's content read into memory (the readers of pictures and tags seek in it).
+        /// </summary>
+        protected MemoryStream ReadContent()
+        {
+            MemoryStream data = new MemoryStream();
+            using (Stream file = this.Open(FileStreamAccess.Read, FileOptions.SequentialScan))
+            {
+                file.CopyTo(data);
+            }
+            data.Position = 0;
+            return data;
+        }
+
+        /// <summary>
+        /// The length in seconds of the file, from its tags; zero when they don't tell it. A
+        /// ringtone (.m4r) is read as the MPEG-4 audio file it is.
+        /// </summary>
+        protected double ReadDuration()
+        {
+            try
+            {
+                using (MemoryStream data = this.ReadContent())
+                {
+                    string name = UnixPath.GetFileName(this.DevicePath);
+                    if (string.Equals(UnixPath.GetExtensionWithoutDot(name), "m4r", StringComparison.OrdinalIgnoreCase))
+                    {
+                        name = UnixPath.ChangeExtension(name, ".m4a");
+                    }
+                    using (AbstractMetaFile tags = StreamMetaFile.Create(name, data))
+                    {
+                        return tags.Properties.Duration.TotalSeconds;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Loger.WriteLine("Read the length of " + this.DevicePath + ": ", ex);
+                return 0;
+            }
+        }
+
         public IAsyncTask Get(IFileConsumer storage, SyncCompletedHandler completed, object userState)
         {
             return this.Service.GetFile(this.DevicePath, storage, completed, userState);
@@ -74,17 +117,12 @@ namespace ZALRELIN.Device.IOS
         {
             AsyncTask task = AsyncTask.NewTask<IFileConsumer>("iOS thumbnail", delegate(AsyncTask t, IFileConsumer consumer)
             {
-                using (Stream file = this.Open(FileStreamAccess.Read, FileOptions.SequentialScan))
-                using (MemoryStream data = new MemoryStream())
+                using (MemoryStream data = this.ReadContent())
+                using (Image picture = Image.FromStream(data))
+                using (Bitmap thumbnail = ImageUtils.StretchImage(picture, resolution, StretchSizeMode.Stretch))
+                using (Stream output = consumer.Create(FileOptions.SequentialScan))
                 {
-                    file.CopyTo(data);
-                    data.Position = 0;
-                    using (Image picture = Image.FromStream(data))
-                    using (Bitmap thumbnail = ImageUtils.StretchImage(picture, resolution, StretchSizeMode.Stretch))
-                    using (Stream output = consumer.Create(FileOptions.SequentialScan))
-                    {
-                        thumbnail.Save(output, ImageFormat.Jpeg);
-                    }
+                    thumbnail.Save(output, ImageFormat.Jpeg);
                 }
                 return true;
             }, storage, completed, userState);

@@ -388,15 +388,10 @@ namespace ZALRELIN.Device.IOS
                 {
                     try
                     {
-                        using (Stream file = this.Open(FileStreamAccess.Read, FileOptions.SequentialScan))
-                        using (MemoryStream data = new MemoryStream())
+                        using (MemoryStream data = this.ReadContent())
+                        using (Image picture = Image.FromStream(data))
                         {
-                            file.CopyTo(data);
-                            data.Position = 0;
-                            using (Image picture = Image.FromStream(data))
-                            {
-                                this.Record.resolution = picture.Size;
-                            }
+                            this.Record.resolution = picture.Size;
                         }
                     }
                     catch (Exception ex)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data.SQLite;
 using System.IO;
-using Syromex.Multimedia.MetaTags;
 using ZALRELIN.Common;
 using ZALRELIN.Common.Data;
 using ZALRELIN.Device.Base;
@@ -47,33 +46,6 @@ namespace ZALRELIN.Device.IOS
         private string DeviceDBPath
         {
             get { return Folder + (this.IsCloud ? "/CloudRecordings.db" : "/Recordings.db"); }
-        }
-
-        /// <summary>
-        /// The length in seconds of a media file, from its tags; zero when they don't tell it. A
-        /// ringtone (.m4r) is read as the MPEG-4 audio file it is.
-        /// </summary>
-        internal static double ReadDuration(IFileMedia media)
-        {
-            try
-            {
-                using (Stream file = media.Open(FileStreamAccess.Read, FileOptions.SequentialScan))
-                using (MemoryStream data = new MemoryStream())
-                {
-                    file.CopyTo(data);
-                    data.Position = 0;
-                    string name = string.Equals(media.Extension, "m4r", StringComparison.OrdinalIgnoreCase) ? UnixPath.ChangeExtension(media.FileName, ".m4a") : media.FileName;
-                    using (AbstractMetaFile tags = StreamMetaFile.Create(name, data))
-                    {
-                        return tags.Properties.Duration.TotalSeconds;
-                    }
-                }
-            }
-            catch (Exception ex)
-            {
-                Loger.WriteLine("Read the length of " + media.Path + ": ", ex);
-                return 0;
-            }
         }
 
         protected override bool OnLoad(AsyncTask task)
@@ -194,7 +166,7 @@ namespace ZALRELIN.Device.IOS
             protected override void OnPut(long size)
             {
                 this.FileSize = size;
-                this.Record.Duration = ReadDuration(this);
+                this.Record.Duration = this.ReadDuration();
             }
 
             public object Id { get { return this.Record.Id; } }

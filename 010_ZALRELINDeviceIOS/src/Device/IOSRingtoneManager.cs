@@ -166,7 +166,7 @@ namespace ZALRELIN.Device.IOS
             {
                 this.Record.size = size;
                 this.Record.modified = DateTime.Now;
-                this.Record.totalTime = (long)(IOSRecordingManager.ReadDuration(this) * 1000);
+                this.Record.totalTime = (long)(this.ReadDuration() * 1000);
             }
 
             public object Id { get { return this.Record.guid; } }
