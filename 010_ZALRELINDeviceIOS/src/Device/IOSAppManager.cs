@@ -171,11 +171,7 @@ namespace ZALRELIN.Device.IOS
         /// </summary>
         internal bool Install(AsyncTask task, IFileProvider package)
         {
-            AFCFileService files = this.device.BaseDevice.FileService;
-            if (files == null)
-            {
-                return false;
-            }
+            AFCFileService files = IOSDeviceFileManager.ServiceOf(this.device.BaseDevice);
             files.CreateDirectory(StagingFolder);
             string staged = UnixPath.Combine(StagingFolder, Guid.NewGuid().ToString("N") + ".ipa");
             if (!task.ExecuteTask(files.PutFileTask(staged, package, null, null), 0.5))
@@ -237,11 +233,7 @@ namespace ZALRELIN.Device.IOS
                 }
                 return false;
             }
-            AFCFileService files = this.device.BaseDevice.FileService;
-            if (files == null)
-            {
-                return false;
-            }
+            AFCFileService files = IOSDeviceFileManager.ServiceOf(this.device.BaseDevice);
             try
             {
                 return task.ExecuteTask(files.GetFileTask(archive.AppArchivesPath, storage, null, null), 0.5);
