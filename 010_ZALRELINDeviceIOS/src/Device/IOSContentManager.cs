@@ -124,17 +124,7 @@ namespace ZALRELIN.Device.IOS
         /// </summary>
         internal IAsyncTask SaveItem(IDataItem item, SyncItemCompletedHandler completed, object userState)
         {
-            SyncItemAction action = ActionOf(item.ItemState);
-            AsyncTask task = AsyncTask.NewTask(this.GetType().Name + " save item", this.DoSave, null, delegate(object sender, SyncCompletedEventArgs e)
-            {
-                if (completed != null)
-                {
-                    completed(this, new SyncItemCompletedEventArgs(userState, item, e.IsSuccessCompleted ? SyncResult.Success : SyncResult.Failed,
-                        e.Task.ErrorCode, e.Task.ErrorText, action));
-                }
-            }, null);
-            task.Start();
-            return task;
+            return this.Save(ReportItems(this, new IDataItem[] { item }, null, completed, userState), null);
         }
 
         internal static SyncItemAction ActionOf(DataItemState state)
