@@ -84,26 +84,18 @@ namespace ZALRELIN.Device.Base
     /// name a folder added in the same update by the negative id it was given; it is written
     /// under that folder's new id.
     /// </summary>
-    internal class BookmarkDB : IBookmarkDB
+    internal class BookmarkDB : SqliteDatabase, IBookmarkDB
     {
         private const string SelectItems = "select id, parent, type, title, url, num_children, order_index, external_uuid, read is not null and read <> 0 as read from bookmarks where id > 0 and special_id = 0 order by parent, order_index";
         private const string InsertItem = "insert into bookmarks (special_id, parent, type, title, url, num_children, editable, deletable, hidden, hidden_ancestor_count, order_index, external_uuid, last_modified, added, deleted) values (0, @parent, @type, @title, @url, 0, 1, 1, 0, 0, (select count(*) from bookmarks where parent = @parent), @uuid, @modified, 1, 0)";
         private const string DeleteItem = "delete from bookmarks where id = @id and special_id = 0";
         private const string UpdateChildren = "update bookmarks set num_children = (select count(*) from bookmarks as b where b.parent = bookmarks.id) where type = 1";
 
-        private readonly SqliteHelper helper;
-        private readonly string dbPath;
         private readonly Dictionary<int, int> newIds = new Dictionary<int, int>();
 
         public BookmarkDB(string dbPath)
+            : base(dbPath, null)
         {
-            this.dbPath = dbPath;
-            this.helper = new SqliteHelper(dbPath);
-        }
-
-        public bool Exists
-        {
-            get { return System.IO.File.Exists(this.dbPath); }
         }
 
         public int GetBookmarksCount()
@@ -176,11 +168,6 @@ namespace ZALRELIN.Device.Base
         {
             this.helper.ExecuteNonQuery(UpdateChildren);
             this.helper.ExecuteNonQuery("COMMIT");
-        }
-
-        public void Dispose()
-        {
-            this.helper.Dispose();
         }
     }
 }

@@ -81,7 +81,7 @@ namespace ZALRELIN.Device.Base
     /// count, and its visits in history_visits (time, title, whether the page loaded). An entry
     /// is an address with its last visit; a new entry adds its address (when missing) and a visit.
     /// </summary>
-    internal class BrowserHistoryDB : IBrowserHistoryDB
+    internal class BrowserHistoryDB : SqliteDatabase, IBrowserHistoryDB
     {
         private const string SelectItems = "select i.id as id, i.url as url, i.visit_count as visit_count, v.title as title, cast(v.visit_time as real) as visit_time, v.load_successful as load_successful from history_items as i join history_visits as v on v.id = (select id from history_visits where history_item = i.id order by visit_time desc limit 1) order by v.visit_time desc";
         private const string InsertItem = "insert or ignore into history_items (url, domain_expansion, visit_count, daily_visit_counts, should_recompute_derived_visit_counts, visit_count_score) values (@url, @domain, 0, x'', 1, 0)";
@@ -89,18 +89,9 @@ namespace ZALRELIN.Device.Base
         private const string AddVisits = "update history_items set visit_count = visit_count + @count, visit_count_score = visit_count_score + @count where id = @id";
         private const string InsertVisit = "insert into history_visits (history_item, visit_time, title, load_successful, http_non_get, synthesized, origin, generation, attributes, score) values (@item, @time, @title, @loaded, 0, 0, 0, 0, 0, 0)";
 
-        private readonly SqliteHelper helper;
-        private readonly string dbPath;
-
         public BrowserHistoryDB(string dbPath)
+            : base(dbPath, null)
         {
-            this.dbPath = dbPath;
-            this.helper = new SqliteHelper(dbPath);
-        }
-
-        public bool Exists
-        {
-            get { return System.IO.File.Exists(this.dbPath); }
         }
 
         public int GetBrowserHistoryCount()
@@ -175,11 +166,6 @@ namespace ZALRELIN.Device.Base
         public void EndUpdate()
         {
             this.helper.ExecuteNonQuery("COMMIT");
-        }
-
-        public void Dispose()
-        {
-            this.helper.Dispose();
         }
     }
 }

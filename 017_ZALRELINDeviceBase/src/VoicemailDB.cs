@@ -42,7 +42,7 @@ namespace ZALRELIN.Device.Base
     /// A new voicemail gets its row (its record's ROWID is set, which names its audio file); a
     /// deleted one loses its row.
     /// </summary>
-    internal class VoicemailDB : IVoicemailDB
+    internal class VoicemailDB : SqliteDatabase, IVoicemailDB
     {
         /// <summary>
         /// The voicemail has been heard.
@@ -52,18 +52,9 @@ namespace ZALRELIN.Device.Base
         private const string SelectItems = "select ROWID, remote_uid, date, token, sender, callback_num, duration, expiration, flags from voicemail where trashed_date is null or trashed_date = 0 order by date desc";
         private const string InsertItem = "insert into voicemail (remote_uid, date, token, sender, callback_num, duration, expiration, trashed_date, flags) values ((select ifnull(max(remote_uid), 0) + 1 from voicemail), @date, @token, @sender, @callback, @duration, 0, 0, @flags)";
 
-        private readonly SqliteHelper helper;
-        private readonly string dbPath;
-
         public VoicemailDB(string dbPath)
+            : base(dbPath, null)
         {
-            this.dbPath = dbPath;
-            this.helper = new SqliteHelper(dbPath);
-        }
-
-        public bool Exists
-        {
-            get { return System.IO.File.Exists(this.dbPath); }
         }
 
         public int GetCount()
@@ -119,11 +110,6 @@ namespace ZALRELIN.Device.Base
         public void Commit()
         {
             this.helper.Close();
-        }
-
-        public void Dispose()
-        {
-            this.helper.Dispose();
         }
     }
 }
