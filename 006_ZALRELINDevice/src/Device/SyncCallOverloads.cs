@@ -69,7 +69,6 @@ namespace ZALRELIN.Device
             return sync.Save(completed, null);
         }
 
-
         #endregion
 
         #region Saving one item
@@ -83,7 +82,6 @@ namespace ZALRELIN.Device
         {
             return item.Save(completed, null);
         }
-
 
         public static IAsyncTask Put(this IDeviceAppItem app, IFileProvider source, AppInstallMedia installMedia, AppInstallOptions options, SyncCompletedHandler completed)
         {

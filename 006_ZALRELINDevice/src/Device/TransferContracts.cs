@@ -105,10 +105,6 @@ namespace ZALRELIN.Device
     public static class IStorageSpaceInfosExtensions
     {
         /// <summary>
-        /// Reads the storage figures as the kind asks; storages that are not read from the device
-        /// complete at once.
-        /// </summary>
-        /// <summary>
         /// The storage of the medium: the phone memory, its card or the external card; null for
         /// other media.
         /// </summary>
