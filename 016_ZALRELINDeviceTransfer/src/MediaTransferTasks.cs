@@ -594,7 +594,7 @@ namespace ZALRELIN.Device.Transfer
                 bool holds = false;
                 foreach (IPlaylistItem item in list.Items)
                 {
-                    holds |= object.Equals(item.MediaId, source.Id) || string.Equals(Convert.ToString(item.MediaId), Convert.ToString(source.Id));
+                    holds |= string.Equals(Convert.ToString(item.MediaId), Convert.ToString(source.Id));
                 }
                 if (!holds)
                 {
