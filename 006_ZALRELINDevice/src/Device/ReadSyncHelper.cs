@@ -66,9 +66,7 @@ namespace ZALRELIN.Device
             {
                 return sync.Load(completed, userState);
             }
-            DummyAsyncTask done = new DummyAsyncTask(loaded, completed, userState);
-            done.Start();
-            return done;
+            return new DummyAsyncTask(loaded, completed, userState);
         }
     }
 
