@@ -381,6 +381,14 @@ static MediaData *media_probe(const char *path, const char *name)
 	return m;
 }
 
+/* Creates an empty file prefix-XXXXXX plus ext in TMPDIR (or /tmp), named in path; its fd, or -1. */
+static int temp_file(char *path, size_t size, const char *prefix, const char *ext)
+{
+	const char *dir = getenv("TMPDIR");
+	snprintf(path, size, "%s/%s-XXXXXX%s", dir != NULL && *dir ? dir : "/tmp", prefix, ext != NULL ? ext : "");
+	return mkstemps(path, ext != NULL ? (int)strlen(ext) : 0);
+}
+
 /* Reads a caller's file provider into a temporary file named like it; the path, or NULL. */
 static char *provider_to_file(ComFile *provider)
 {
@@ -392,9 +400,7 @@ static char *provider_to_file(ComFile *provider)
 	const char *ext = name != NULL ? strrchr(name, '.') : NULL;
 	if (ext != NULL && (strchr(ext, '/') != NULL || strlen(ext) > 16))
 		ext = NULL;
-	const char *dir = getenv("TMPDIR");
-	snprintf(tmpl, sizeof(tmpl), "%s/media-source-XXXXXX%s", dir != NULL && *dir ? dir : "/tmp", ext != NULL ? ext : "");
-	int fd = mkstemps(tmpl, ext != NULL ? (int)strlen(ext) : 0);
+	int fd = temp_file(tmpl, sizeof(tmpl), "media-source", ext);
 	free(name);
 	if (fd < 0)
 		return NULL;
@@ -1153,9 +1159,7 @@ static void *work_task(void *data)
 	char output[4096], temp[4096] = "";
 	const char *ext = strrchr(c->outputFile, '.');
 	if (c->storage != NULL) {
-		const char *dir = getenv("TMPDIR");
-		snprintf(temp, sizeof(temp), "%s/media-output-XXXXXX%s", dir != NULL && *dir ? dir : "/tmp", ext != NULL ? ext : "");
-		int fd = mkstemps(temp, ext != NULL ? (int)strlen(ext) : 0);
+		int fd = temp_file(temp, sizeof(temp), "media-output", ext);
 		if (fd >= 0)
 			close(fd);
 		snprintf(output, sizeof(output), "%s", temp);
