@@ -207,22 +207,6 @@ namespace DORLAVIO.Ctrls
 			}
 		}
 
-		/// <summary>
-		/// Whether the node is shown: all its parents are expanded.
-		/// </summary>
-		internal bool IsShown
-		{
-			get
-			{
-				for (GCustomTreeNode p = this.parentNode; p != null; p = p.parentNode)
-				{
-					if (!p.expanded)
-						return false;
-				}
-				return true;
-			}
-		}
-
 		internal void SetParentNode(GCustomTreeNode value)
 		{
 			this.parentNode = value;
