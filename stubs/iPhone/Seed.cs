@@ -45,10 +45,17 @@ namespace StandIn.Phone
 			return value != null ? (string)value : defaultValue;
 		}
 
+		/// <summary>
+		/// A seed's time (ISO 8601, UTC unless it says otherwise) in UTC.
+		/// </summary>
+		private static DateTime Time(string isoTime)
+		{
+			return DateTime.Parse(isoTime, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal);
+		}
+
 		private static double Seconds2001(string isoTime)
 		{
-			DateTime time = DateTime.Parse(isoTime, CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal);
-			return (time - Epoch2001).TotalSeconds;
+			return (Time(isoTime) - Epoch2001).TotalSeconds;
 		}
 
 		private static string NewGuid()

@@ -316,7 +316,7 @@ namespace StandIn.Phone
 				JArray memos = this.List("recordings");
 				foreach (JObject memo in memos)
 				{
-					DateTime date = DateTime.Parse((string)memo["date"], CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal);
+					DateTime date = Time((string)memo["date"]);
 					string name = date.ToString("yyyyMMdd HHmmss", CultureInfo.InvariantCulture) + ".m4a";
 					File.Copy(SeedFile(memo), Path.Combine(mediaDir, "Recordings", name), true);
 					Execute(db, "INSERT INTO " + table + " (Z_ENT, Z_OPT, ZDATE, ZDURATION, ZCUSTOMLABEL, ZPATH) VALUES (1, 1, @date, @duration, @label, @path)",

@@ -7,7 +7,6 @@
 // (com.apple.cmfsyncagent.plist), and the files of message attachments.
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
@@ -307,7 +306,7 @@ namespace StandIn.Phone
 				Execute(db, "INSERT INTO _SqliteDatabaseProperties (key, value) VALUES ('_ClientVersion', '11')");
 				foreach (JObject item in this.List("voicemails"))
 				{
-					DateTime date = DateTime.Parse((string)item["date"], CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal);
+					DateTime date = Time((string)item["date"]);
 					long id = Insert(db, "INSERT INTO voicemail (remote_uid, date, token, sender, callback_num, duration, expiration, trashed_date, flags) VALUES ((SELECT ifnull(max(remote_uid), 0) + 1 FROM voicemail), @date, 'Invalid', @sender, @sender, @duration, 0, 0, @flags)",
 						"@date", (long)(date - Epoch1970).TotalSeconds, "@sender", (string)item["sender"], "@duration", (int?)item["duration"] ?? 0, "@flags", (bool?)item["heard"] == true ? 1 : 0);
 					string audio = Path.Combine(temp, id + ".amr");

@@ -167,9 +167,7 @@ namespace StandIn.Phone
 				page["Total"] = new NSNumber(apps.Count);
 				packets.SendXml(page);
 			}
-			NSDictionary done = new NSDictionary();
-			done["Status"] = new NSString("Complete");
-			packets.SendXml(done);
+			Complete(packets);
 		}
 
 		/// <summary>
@@ -194,6 +192,11 @@ namespace StandIn.Phone
 		}
 
 		private static readonly Regex bundleInfoEntry = new Regex(@"^Payload/[^/]+\.app/Info\.plist$", RegexOptions.IgnoreCase);
+
+		/// <summary>
+		/// The keys of an app that its package's Info.plist carries.
+		/// </summary>
+		private static readonly string[] bundleKeys = { "CFBundleIdentifier", "CFBundleDisplayName", "CFBundleName", "CFBundleVersion", "CFBundleShortVersionString" };
 
 		private static void Complete(PlistStream packets)
 		{
@@ -262,7 +265,7 @@ namespace StandIn.Phone
 			Progress(packets, "ArchivingApplication", 20);
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
 			NSDictionary info = new NSDictionary();
-			foreach (string key in new[] { "CFBundleIdentifier", "CFBundleDisplayName", "CFBundleName", "CFBundleVersion", "CFBundleShortVersionString" })
+			foreach (string key in bundleKeys)
 			{
 				info[key] = new NSString(Plist.GetString(app, key));
 			}
@@ -330,7 +333,7 @@ namespace StandIn.Phone
 			}
 			string name = Plist.GetString(info, "CFBundleName");
 			NSDictionary app = new NSDictionary();
-			foreach (string key in new[] { "CFBundleIdentifier", "CFBundleDisplayName", "CFBundleName", "CFBundleVersion", "CFBundleShortVersionString" })
+			foreach (string key in bundleKeys)
 			{
 				app[key] = new NSString(Plist.GetString(info, key));
 			}
