@@ -24,7 +24,7 @@ namespace ZALRELIN.Tests
 	/// </summary>
 	public class AndroidPhoneJobTests : IClassFixture<AndroidPhoneJobTests.PhoneFixture>
 	{
-		private const string Serial = "127.0.0.1:5555";
+		internal const string Serial = "127.0.0.1:5555";
 
 		private readonly PhoneFixture phone;
 
@@ -491,7 +491,7 @@ namespace ZALRELIN.Tests
 			}
 		}
 
-		private static int Rows(string uri)
+		internal static int Rows(string uri)
 		{
 			return Query(uri).Split('\n').Count(line => line.StartsWith("Row: ", StringComparison.Ordinal));
 		}
@@ -499,7 +499,7 @@ namespace ZALRELIN.Tests
 		/// <summary>
 		/// The rows of one of the phone's content providers (adb shell content query).
 		/// </summary>
-		private static string Query(string uri)
+		internal static string Query(string uri)
 		{
 			string rows;
 			Assert.True(AdbHelper.Execute(null, "shell content query --uri " + uri, Serial, out rows), rows);

@@ -32,40 +32,35 @@ namespace ZALRELIN.Tests
 			this.android = phone.Device;
 		}
 
-		private static void Run(IAsyncTask task)
-		{
-			Assert.True(task.WaitDone(120000) && task.IsSuccess, task.ErrorText);
-		}
-
 		private static void Transfer(IMobileDevice source, IMobileDevice dest, TransferContentType contents, TransferOptions options)
 		{
 			using (MobileDeviceTransferTask task = new MobileDeviceTransferTask(source, dest, contents, options, null, null))
 			{
 				task.Start();
-				Run(task);
+				IPhoneJobTests.Run(task);
 			}
 		}
 
 		/// <summary>
-		/// The Android phone's answer to an adb shell command (its content providers, its files).
+		/// The Android phone's answer to an adb shell command (its files).
 		/// </summary>
 		private static string Shell(string command)
 		{
 			string output;
-			Assert.True(AdbHelper.Execute(null, "shell " + command, "127.0.0.1:5555", out output), output);
+			Assert.True(AdbHelper.Execute(null, "shell " + command, AndroidPhoneJobTests.Serial, out output), output);
 			return output;
 		}
 
 		private static IMobileDevice OpenBackup(string path, BackupRestoreMode mode)
 		{
 			IMobileDevice backup = BackupFileManager.CreateDevice(path, string.Empty, mode);
-			Run(backup.Connection.BeginConnect(DeviceConnectionToStatus.Idle, IntPtr.Zero, ConnectionOptions.None, null, null));
+			IPhoneJobTests.Run(backup.Connection.BeginConnect(DeviceConnectionToStatus.Idle, IntPtr.Zero, ConnectionOptions.None, null, null));
 			return backup;
 		}
 
 		private static void Close(IMobileDevice backup)
 		{
-			Run(backup.Connection.DisConnect(null, null));
+			IPhoneJobTests.Run(backup.Connection.DisConnect(null, null));
 			backup.Dispose();
 		}
 
@@ -83,12 +78,12 @@ namespace ZALRELIN.Tests
 				// The picture message's photo is on the phone, read back as the program reads a part.
 				Assert.Equal(Photo(iphone), Photo(this.android));
 			}
-			Assert.Contains("ct=image/jpeg", Shell("content query --uri content://mms/part"));
-			string contacts = Shell("content query --uri content://com.android.contacts/raw_contacts");
+			Assert.Contains("ct=image/jpeg", AndroidPhoneJobTests.Query("content://mms/part"));
+			string contacts = AndroidPhoneJobTests.Query("content://com.android.contacts/raw_contacts");
 			Assert.Contains("display_name=Ben Okafor", contacts);
 			Assert.DoesNotContain("display_name=Jonas Wolf", contacts);
-			Assert.Contains("body=Great, see you there!", Shell("content query --uri content://sms"));
-			string calls = Shell("content query --uri content://call_log/calls");
+			Assert.Contains("body=Great, see you there!", AndroidPhoneJobTests.Query("content://sms"));
+			string calls = AndroidPhoneJobTests.Query("content://call_log/calls");
 			Assert.Contains("number=+4915111111111", calls);
 			Assert.DoesNotContain("number=+49 40 5550199", calls);
 		}
@@ -101,14 +96,14 @@ namespace ZALRELIN.Tests
 				return;
 			}
 			IContactManager contacts = this.android.ContactManager;
-			Run(contacts.Load(null, null));
+			IPhoneJobTests.Run(contacts.Load(null, null));
 			IContact nora = contacts.Contacts.Add("Nora", string.Empty, "Falk");
 			nora.PhoneNumbers.Add("Mobile", "+49 171 5550144");
-			Run(nora.Save(null, null));
-			Run(this.android.SmsManager.Threads.Load(null, null));
+			IPhoneJobTests.Run(nora.Save(null, null));
+			IPhoneJobTests.Run(this.android.SmsManager.Threads.Load(null, null));
 			foreach (ISmsThread thread in this.android.SmsManager.Threads)
 			{
-				Run(thread.Items.Load(null, null));
+				IPhoneJobTests.Run(thread.Items.Load(null, null));
 			}
 			string[] bodies = this.android.SmsManager.Threads.SelectMany(t => t.Items).Select(i => i.Body).ToArray();
 
@@ -149,15 +144,15 @@ namespace ZALRELIN.Tests
 		/// </summary>
 		private static int[] Counts(IMobileDevice device)
 		{
-			Run(device.ContactManager.Load(null, null));
-			Run(device.SmsManager.Threads.Load(null, null));
+			IPhoneJobTests.Run(device.ContactManager.Load(null, null));
+			IPhoneJobTests.Run(device.SmsManager.Threads.Load(null, null));
 			int messages = 0;
 			foreach (ISmsThread thread in device.SmsManager.Threads)
 			{
-				Run(thread.Items.Load(null, null));
+				IPhoneJobTests.Run(thread.Items.Load(null, null));
 				messages += thread.Items.Count;
 			}
-			Run(device.CallManager.CallLog.Load(null, null));
+			IPhoneJobTests.Run(device.CallManager.CallLog.Load(null, null));
 			return new[] { device.ContactManager.Contacts.Count, messages, device.CallManager.CallLog.Count };
 		}
 
@@ -220,8 +215,8 @@ namespace ZALRELIN.Tests
 				meeting.StartTime = new DateTime(2024, 3, 4, 9, 0, 0, DateTimeKind.Utc);
 				meeting.EndTime = new DateTime(2024, 3, 4, 10, 0, 0, DateTimeKind.Utc);
 				meeting.CalendarId = work.Id;
-				Run(backup.CalendarManager.Calendars.Save(null, null));
-				Run(backup.CalendarManager.Events.Save(null, null));
+				IPhoneJobTests.Run(backup.CalendarManager.Calendars.Save(null, null));
+				IPhoneJobTests.Run(backup.CalendarManager.Events.Save(null, null));
 				Close(backup);
 				Shell("rm /sdcard/DCIM/Camera/IMG_20190301_101500.jpg");
 
@@ -239,7 +234,7 @@ namespace ZALRELIN.Tests
 			{
 				File.Delete(path);
 			}
-			Assert.Contains("title=Team meeting", Shell("content query --uri content://com.android.calendar/events"));
+			Assert.Contains("title=Team meeting", AndroidPhoneJobTests.Query("content://com.android.calendar/events"));
 			Assert.Contains("IMG_20190301_101500.jpg", Shell("ls /sdcard/DCIM/Camera"));
 		}
 
@@ -254,15 +249,15 @@ namespace ZALRELIN.Tests
 				return;
 			}
 			ICallItemList calls = this.android.CallManager.CallLog;
-			Run(calls.Load(null, null));
+			IPhoneJobTests.Run(calls.Load(null, null));
 			for (int i = 0; i < 60; i++)
 			{
 				calls.Add("+49 30 5550" + i.ToString("000"), new DateTime(2024, 1, 1).AddHours(i), TimeSpan.FromSeconds(i), CallType.Outgoing);
 			}
-			Run(calls.Save(null, null));
+			IPhoneJobTests.Run(calls.Save(null, null));
 
-			Run(calls.Load(null, null));
-			int rows = Shell("content query --uri content://call_log/calls").Split('\n').Count(line => line.StartsWith("Row: ", StringComparison.Ordinal));
+			IPhoneJobTests.Run(calls.Load(null, null));
+			int rows = AndroidPhoneJobTests.Rows("content://call_log/calls");
 			Assert.True(rows > 60);
 			Assert.Equal(rows, calls.Count);
 		}

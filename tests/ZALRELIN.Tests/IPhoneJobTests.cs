@@ -123,14 +123,6 @@ namespace ZALRELIN.Tests
 			}
 
 			/// <summary>
-			/// A file of a phone's content in its backup-layout folder.
-			/// </summary>
-			public string BackupFile(int index, string fileId)
-			{
-				return Path.Combine(Path.Combine(Path.Combine(this.dataDirs[index], "Backup"), fileId.Substring(0, 2)), fileId);
-			}
-
-			/// <summary>
 			/// A phone's own copy of one of its databases (in its backup-layout folder).
 			/// </summary>
 			public DataTable Query(int index, string fileId, string sql)
@@ -188,7 +180,7 @@ namespace ZALRELIN.Tests
 			}
 		}
 
-		private static void Run(IAsyncTask task)
+		internal static void Run(IAsyncTask task)
 		{
 			Assert.True(task.WaitDone(Wait) && task.IsSuccess, task.ErrorText);
 		}

@@ -6,7 +6,6 @@ using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
 using Xunit;
-using ZALRELIN.Common.Data;
 using ZALRELIN.Configuration;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Backup;
@@ -38,11 +37,6 @@ namespace ZALRELIN.Tests
 			}
 		}
 
-		private static void Run(IAsyncTask task)
-		{
-			Assert.True(task.WaitDone(Wait) && task.IsSuccess, task.ErrorText);
-		}
-
 		private static void Copy(IMobileDevice source, IMobileDevice dest, TransferContentType content, TransferOptions options)
 		{
 			using (MobileDeviceTransferTask task = new MobileDeviceTransferTask(source, dest, content, options, null, null))
@@ -50,14 +44,6 @@ namespace ZALRELIN.Tests
 				task.Start();
 				Assert.True(task.WaitDone(Wait) && task.IsSuccess, task.ErrorText);
 				Assert.Equal(0, task.FailuredCount);
-			}
-		}
-
-		private static DataTable Query(string dbPath, string sql)
-		{
-			using (SqliteHelper db = new SqliteHelper(dbPath))
-			{
-				return db.ExecuteDataTable(sql);
 			}
 		}
 
@@ -103,7 +89,7 @@ namespace ZALRELIN.Tests
 				Copy(phones.Connect(0), phones.Connect(1), TransferContentType.Photos, TransferOptions.Default);
 
 				// The two copies join the destination's own two camera assets, their files beside them.
-				DataTable assets = Query(phones.MediaFile(1, "PhotoData/Photos.sqlite"),
+				DataTable assets = phones.Query(1, "Media/PhotoData/Photos.sqlite",
 					"SELECT ZDIRECTORY, ZFILENAME, ZKIND, ZSAVEDASSETTYPE FROM ZGENERICASSET ORDER BY Z_PK");
 				Assert.Equal(4, assets.Rows.Count);
 				DataRow photo = assets.Rows[2];
@@ -174,7 +160,7 @@ namespace ZALRELIN.Tests
 			{
 				Copy(phones.Connect(0), phones.Connect(1), TransferContentType.Recordings, TransferOptions.Default);
 
-				DataTable memos = Query(phones.MediaFile(1, "Recordings/Recordings.db"), "SELECT ZCUSTOMLABEL, ZPATH, ZDURATION FROM ZRECORDING ORDER BY Z_PK");
+				DataTable memos = phones.Query(1, "Media/Recordings/Recordings.db", "SELECT ZCUSTOMLABEL, ZPATH, ZDURATION FROM ZRECORDING ORDER BY Z_PK");
 				Assert.Equal(2, memos.Rows.Count);
 				DataRow copy = memos.Rows[1];
 				Assert.Equal("Shopping list", copy["ZCUSTOMLABEL"]);
@@ -222,7 +208,7 @@ namespace ZALRELIN.Tests
 				IMobileDevice dest = phones.Connect(1);
 				// A red lock screen set on the source through the program.
 				IWallpaperSetting wallpaper = source.Settings.WallpapaperSetting;
-				Run(wallpaper.PrepareSave(PurposeOfPrepareSave.Merge, null, null));
+				IPhoneJobTests.Run(wallpaper.PrepareSave(PurposeOfPrepareSave.Merge, null, null));
 				IWallpaper red = wallpaper.Items.Add("Red.png", WallpaperType.Locked);
 				using (MemoryStream png = new MemoryStream())
 				{
@@ -235,13 +221,13 @@ namespace ZALRELIN.Tests
 						picture.Save(png, ImageFormat.Png);
 					}
 					png.Position = 0;
-					Run(red.Put(new StreamProvider(png, false), null, null));
+					IPhoneJobTests.Run(red.Put(new StreamProvider(png, false), null, null));
 				}
-				Run(wallpaper.Save(null, null));
+				IPhoneJobTests.Run(wallpaper.Save(null, null));
 
 				Copy(source, dest, TransferContentType.Wallpaper, TransferOptions.Default);
 
-				using (Bitmap screen = CPBitmap.FromFile(phones.BackupFile(1, LockBackground)))
+				using (Bitmap screen = CPBitmap.FromFile(phones.PhoneFile(1, LockBackground)))
 				{
 					Assert.Equal(Color.Red.ToArgb(), screen.GetPixel(screen.Width / 2, screen.Height / 2).ToArgb());
 				}
@@ -274,7 +260,7 @@ namespace ZALRELIN.Tests
 						Assert.True(row(type).CanLoad() && row(type).CanSave(), type + " before loading");
 					}
 
-					Run(MobileTransferLoadManager.LoadContent(task, SyncLoadKind.Normal, TransferLoadContentMode.File, null, null));
+					IPhoneJobTests.Run(MobileTransferLoadManager.LoadContent(task, SyncLoadKind.Normal, TransferLoadContentMode.File, null, null));
 
 					foreach (KeyValuePair<TransferContentType, int> pair in counts)
 					{

@@ -8,6 +8,7 @@ using ZALRELIN.Configuration;
 using ZALRELIN.Device;
 using ZALRELIN.Device.Backup;
 using ZALRELIN.Device.Backup.Archive;
+using ZALRELIN.Device.IOS.Protocols;
 using ZALRELIN.Device.Transfer;
 using ZALRELIN.Serialization;
 
@@ -176,7 +177,7 @@ namespace ZALRELIN.Tests
 				DataTable rows = phones.Query(1, VoicemailId, "SELECT ROWID, sender, duration FROM voicemail ORDER BY ROWID");
 				Assert.Equal(new[] { "+4915111111111", "+4915111111111" }, Column(rows, "sender"));
 				Assert.Equal(14L, Convert.ToInt64(rows.Rows[1]["duration"]));
-				string audio = phones.PhoneFile(1, BackupFileId("HomeDomain", "Library/Voicemail/" + rows.Rows[1]["ROWID"] + ".amr"));
+				string audio = phones.PhoneFile(1, MbdbFileParser.ComputeKey("HomeDomain", "Library/Voicemail/" + rows.Rows[1]["ROWID"] + ".amr"));
 				Assert.Equal("#!AMR\nHi, it is Anna, call me back.", File.ReadAllText(audio));
 			}
 		}
@@ -230,7 +231,7 @@ namespace ZALRELIN.Tests
 				string path = (string)row["filename"];
 				Assert.StartsWith("~/Library/SMS/Attachments/", path);
 				Assert.EndsWith("/stall.jpg", path);
-				Assert.Equal("A picture of the market stall.", File.ReadAllText(phones.PhoneFile(1, BackupFileId("MediaDomain", path.Substring(2)))));
+				Assert.Equal("A picture of the market stall.", File.ReadAllText(phones.PhoneFile(1, MbdbFileParser.ComputeKey("MediaDomain", path.Substring(2)))));
 			}
 		}
 
@@ -305,14 +306,6 @@ namespace ZALRELIN.Tests
 				Assert.Equal(2, NSDictionary.FromFile(phones.PhoneFile(1, AlarmsId)).TryGetArray("Alarms", null).Count);
 				Assert.Equal(2, NSDictionary.FromFile(phones.PhoneFile(1, BlockedId)).TryGetArray("__kCMFBlockListStoreArrayKey", null).Count);
 				Assert.Equal(6, phones.Query(1, SmsId, "SELECT ROWID FROM message").Rows.Count);
-			}
-		}
-
-		private static string BackupFileId(string domain, string relativePath)
-		{
-			using (System.Security.Cryptography.SHA1 sha1 = System.Security.Cryptography.SHA1.Create())
-			{
-				return BitConverter.ToString(sha1.ComputeHash(System.Text.Encoding.UTF8.GetBytes(domain + "-" + relativePath))).Replace("-", string.Empty).ToLowerInvariant();
 			}
 		}
 	}
