@@ -16,8 +16,8 @@ namespace ZALRELIN.Device.Backup
     {
         public FileMedia()
         {
-            // New items start as modifiable, artwork-capable and available, and are assumed to
-            // live in phone memory until a caller sets StoreMedium.
+            // New items start as modifiable, artwork-capable and available, and as Mobile (not
+            // the phone's memory) until a caller sets StoreMedium.
             Record.Attributes = MediaAttributes.Modifiable | MediaAttributes.SupportArtwork | MediaAttributes.Available;
             Record.StoreMedium = StoreMedium.Mobile;
 

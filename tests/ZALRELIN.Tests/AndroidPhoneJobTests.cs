@@ -288,6 +288,22 @@ namespace ZALRELIN.Tests
 		}
 
 		[Fact]
+		public void ReadsApps()
+		{
+			IMobileDevice device = phone.Device;
+			if (device == null)
+			{
+				return;
+			}
+			// Readable as the macOS program asks before it offers the Apps row.
+			Assert.Equal(MediaCapacitability.Read, device.AppManager.GetCapacitabilities() & MediaCapacitability.Read);
+			Assert.True(device.AppManager.Applications.Load(null, null).WaitDone(60000));
+			IDeviceAppItem notes = device.AppManager.Applications.Find("org.example.notes");
+			Assert.NotNull(notes);
+			Assert.False(notes.IsSystem);
+		}
+
+		[Fact]
 		public void WritesAContact()
 		{
 			IMobileDevice device = phone.Device;

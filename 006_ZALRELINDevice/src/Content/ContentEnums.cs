@@ -499,9 +499,10 @@ namespace ZALRELIN.Device
 		LivePhoto = 16,
 		DepthEffect = 17,
 		Animated = 18,
+		// An album of faces (its photos by album id) apart from a person (017 queries People).
 		Faces = 19,
-		People = Faces,
 		Places = 20,
-		Albums = 21
+		Albums = 21,
+		People = 22
 	}
 }

@@ -236,7 +236,9 @@ namespace ZALRELIN.Device
         UnlockTipWindow = 21,
         UsbDebugTipWindow = 22,
         WaitForDebugTipShowed = 23,
-        NoTip = None,
+        // The hub sets NoTip on a connection it adds or loses; a wait sets Normal to let the
+        // Android prompts show again (011 tests TipStatus != NoTip).
+        NoTip = 24,
         Normal = None,
     }
     /// <summary>

@@ -116,7 +116,6 @@ namespace ZALRELIN.Device
 		Camera = 1L << 32,
 		Sync = 1L << 33,
 		Direct = 1L << 34,
-		Read = 1L << 35,
 		Write = 1L << 36,
 		All = 1L << 37,
 		Open = 1L << 38,
@@ -140,6 +139,8 @@ namespace ZALRELIN.Device
 		CanHaveFolder = Album,
 		CanHaveSpecialFolders = Camera,
 		SyncTo = Retrieve,
+		// The macOS program reads an app manager's Read where 018's Android app manager gives Retrieve.
+		Read = Retrieve,
 	}
 
 	/// <summary>
