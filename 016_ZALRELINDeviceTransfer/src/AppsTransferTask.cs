@@ -133,6 +133,17 @@ namespace ZALRELIN.Device.Transfer
                         }
                     }
                 }
+
+                // A list saved as a whole (a backup's) is saved once the packages are in; a
+                // transaction saves on commit, a phone's list needs no save after installs.
+                IMobileWriteSync listSync = destApps as IMobileWriteSync;
+                if (!this.IsCancelled && !this.inTransaction && listSync != null
+                    && (destApps.SupportSyncMethods & MobileSyncMethods.Save) == MobileSyncMethods.Save)
+                {
+                    this.curTask = listSync.Save(null, null);
+                    result &= ExecuteTask(this.curTask, 0);
+                    this.curTask = null;
+                }
             }
             finally
             {
@@ -221,12 +232,20 @@ namespace ZALRELIN.Device.Transfer
                 return false;
             }
 
-            IDeviceAppItem dest = this.destDevice.AppManager.Applications.Add(this.packageFile);
+            IAppItemList destApps = this.destDevice.AppManager.Applications;
+            IDeviceAppItem dest = destApps.Add(this.packageFile);
             if (dest == null)
             {
                 DeletePackage();
                 FireCompleted(false);
                 return false;
+            }
+            // A list saved as a whole (a backup's) keeps the package's facts (name, version) beside
+            // it; a phone reads them from the installed package.
+            IMobileAssignable assign = dest as IMobileAssignable;
+            if (assign != null && (destApps.SupportSyncMethods & MobileSyncMethods.Save) == MobileSyncMethods.Save)
+            {
+                assign.Assign(source);
             }
             this.destItem = dest;
             this.Step = ContentItemTransferStep.Uploading;

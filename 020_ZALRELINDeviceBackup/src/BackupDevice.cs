@@ -156,6 +156,7 @@ namespace ZALRELIN.Device.Backup
             get
             {
                 return   DeviceCapacitabilities.Music
+                       | DeviceCapacitabilities.Apps
                        | DeviceCapacitabilities.Callog
                        | DeviceCapacitabilities.Contact
                        | DeviceCapacitabilities.Photo

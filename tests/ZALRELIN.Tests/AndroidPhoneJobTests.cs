@@ -333,9 +333,9 @@ namespace ZALRELIN.Tests
 		}
 
 		/// <summary>
-		/// The backup job: the phone's contacts, messages, call logs, calendar and camera photos go
-		/// into a new backup file, which holds them when it is opened again (the photos with the
-		/// bytes adb pulls from the phone).
+		/// The backup job: the phone's contacts, messages, call logs, calendar, camera photos and
+		/// apps go into a new backup file, which holds them when it is opened again (the photos with
+		/// the bytes adb pulls from the phone).
 		/// </summary>
 		[Fact]
 		public void BacksUpThePhone()
@@ -352,7 +352,7 @@ namespace ZALRELIN.Tests
 				string path = Path.Combine(dir, "Phone_20240302_140309.bak");
 				IMobileDevice backup = BackupFileManager.CreateDevice(path, string.Empty, BackupRestoreMode.Backup);
 				using (MobileDeviceTransferTask task = new MobileDeviceTransferTask(device, backup,
-					TransferContentType.Contacts | TransferContentType.Messages | TransferContentType.CallLogs | TransferContentType.Calendar | TransferContentType.CameraPhotos,
+					TransferContentType.Contacts | TransferContentType.Messages | TransferContentType.CallLogs | TransferContentType.Calendar | TransferContentType.CameraPhotos | TransferContentType.Apps,
 					TransferOptions.Default, null, null))
 				{
 					task.Start();
@@ -379,6 +379,8 @@ namespace ZALRELIN.Tests
 					Assert.Equal(TimeSpan.FromSeconds(182), reopened.CallManager.CallLog.Single(c => c.Number == "+49 40 5550199" && c.CallType == CallType.Outgoing).Duration);
 					Assert.True(reopened.CalendarManager.Load(null, null).WaitDone());
 					Assert.Equal(new[] { "Anna's birthday", "Dentist" }, reopened.CalendarManager.Events.Select(e => e.Title).OrderBy(t => t).ToArray());
+					Assert.True(reopened.AppManager.Applications.Load(null, null).WaitDone());
+					Assert.Equal(14, reopened.AppManager.Applications.Find("org.example.notes").VersionCode);
 					Assert.True(reopened.PhotoManager.Load(null, null).WaitDone());
 					IPhoto photo = reopened.PhotoManager.Folders.SelectMany(f => f.Items.Cast<IPhoto>()).Single(p => p.FileName == "IMG_20190301_101500.jpg");
 					string pulled = Path.Combine(dir, "pulled.jpg");
