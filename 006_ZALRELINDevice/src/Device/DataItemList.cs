@@ -165,9 +165,12 @@ namespace ZALRELIN.Device
             get { return this.syncRoot; }
         }
 
+        /// <summary>
+        /// 在 SyncRoot 下读取项数，持 SyncRoot 替换列表内容（如加载的一页）时等其完成。
+        /// </summary>
         public override int Count
         {
-            get { return this.items.Count; }
+            get { lock (this.syncRoot) { return this.items.Count; } }
         }
 
         public bool IsReadOnly

@@ -222,7 +222,10 @@ namespace MobileTrans
                 {
                     // This log line runs when the task starts, not when loading ends.
                     Console.WriteLine("end  LoadStatisticsInfo {0}",Thread.CurrentThread.ManagedThreadId.ToString());
-                    LoadAllStat(mobileDevice,forceReload);
+                    // One pass at a time: a pass started meanwhile finds the items loading and
+                    // the device's managers made, so it neither loads them twice nor makes others.
+                    lock (this)
+                        LoadAllStat(mobileDevice,forceReload);
               
                 });
             }
