@@ -1,3 +1,5 @@
+extern alias MobileTransExe;
+
 using System;
 using System.Diagnostics;
 using System.IO;
@@ -268,6 +270,32 @@ namespace ZALRELIN.Tests
 			Assert.Equal(Rows("content://com.android.calendar/events"), device.Statistics.Events.Count);
 			Assert.True(device.Statistics.Photos.Count >= 2);
 			Assert.True(device.Statistics.Sms.Count >= 3);
+		}
+
+		/// <summary>
+		/// The macOS program's rows of a source phone: its page's start and the two phones' loaded
+		/// events each start a pass over the rows at once, a pass starting the loads of the rows
+		/// not loading yet over the one daemon session (the start's pass reads the messages in
+		/// full, which reads the contacts too); each row counts its list when its load completes.
+		/// </summary>
+		[Fact]
+		public void CountsEachContentWhenTheMacProgramLoadsThemTogether()
+		{
+			IMobileDevice device = phone.Device;
+			if (device == null)
+			{
+				return;
+			}
+			// Read again, as after a lost connection.
+			((AndroidDevice)device).Reset();
+			MobileTransExe::MobileTrans.TransferItemList rows = new MobileTransExe::MobileTrans.TransferItemList(device, new MobileTrans.UI.Transface());
+			rows.LoadStatisticsInfo(true);
+			rows.LoadStatisticsInfo(false);
+			rows.LoadStatisticsInfo(false);
+			Assert.True(SpinWait.SpinUntil(() => rows.StContact.IsLoaded && rows.StSMS.IsLoaded && rows.StCallLog.IsLoaded && rows.StCalendar.IsLoaded, 60000));
+			Assert.Equal(Rows("content://com.android.contacts/raw_contacts"), rows.StContact.TotalCount);
+			Assert.Equal(Rows("content://call_log/calls"), rows.StCallLog.TotalCount);
+			Assert.Equal(Rows("content://com.android.calendar/events"), rows.StCalendar.TotalCount);
 		}
 
 		[Fact]
