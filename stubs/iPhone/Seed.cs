@@ -123,9 +123,16 @@ namespace StandIn.Phone
 			NSDictionary fmip = new NSDictionary();
 			fmip["IsAssociated"] = new NSNumber(false);
 
+			// The whole disk and what is free for data; the system partition as a phone of this size has it.
+			long diskTotal = this.Device.Value<long?>("TotalDiskCapacity").GetValueOrDefault(32000000000L);
+			long dataAvailable = this.Device.Value<long?>("AmountDataAvailable").GetValueOrDefault(21000000000L);
 			NSDictionary diskUsage = new NSDictionary();
-			diskUsage["TotalDiskCapacity"] = new NSNumber((long)this.Device.Value<long?>("TotalDiskCapacity").GetValueOrDefault(32000000000L));
-			diskUsage["AmountDataAvailable"] = new NSNumber((long)this.Device.Value<long?>("AmountDataAvailable").GetValueOrDefault(21000000000L));
+			diskUsage["TotalDiskCapacity"] = new NSNumber(diskTotal);
+			diskUsage["AmountDataAvailable"] = new NSNumber(dataAvailable);
+			diskUsage["TotalSystemCapacity"] = new NSNumber(4000000000L);
+			diskUsage["TotalSystemAvailable"] = new NSNumber(1000000000L);
+			diskUsage["TotalDataCapacity"] = new NSNumber(diskTotal - 4000000000L);
+			diskUsage["TotalDataAvailable"] = new NSNumber(dataAvailable);
 
 			NSDictionary domains = new NSDictionary();
 			domains["com.apple.mobile.iTunes"] = itunes;
