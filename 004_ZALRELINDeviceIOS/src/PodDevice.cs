@@ -44,9 +44,9 @@ namespace ZALRELIN.Device.IOS
         }
 
         /// <summary>
-        /// The media library of an iOS device: its media folder, reached over AFC, is the
-        /// player's drive (rooted at a working folder of the device in the iOS cache), its
-        /// library kept in iTunes_Control.
+        /// The media library and storage of an iOS device: its media folder, reached over AFC, is
+        /// the player's drive (rooted at a working folder of the device in the iOS cache), its
+        /// library kept in iTunes_Control; its values (disk usage) come from the device.
         /// </summary>
         public PodDevice(IOSDevice device)
         {
@@ -57,7 +57,7 @@ namespace ZALRELIN.Device.IOS
             IUSBDeviceBaseInfo baseInfo = connection.DeviceInfo;
             string root = PathUtils.Combine(iPodConfig.LocalTempPath, baseInfo.PSN, "Device");
             Directory.CreateDirectory(root);
-            baseDevice = new iPod.iPodDevice(root, device.BaseDevice.Info.ProductType, baseInfo.PSN, new IOSMediaFileSystem(device.BaseDevice, root, "iTunes_Control"), "iTunes_Control");
+            baseDevice = new iPod.iPodDevice(root, device.BaseDevice.Info.ProductType, baseInfo.PSN, new IOSMediaFileSystem(device.BaseDevice, root, "iTunes_Control"), "iTunes_Control", device.BaseDevice);
             baseDevice.Connect();
             fileManager = new IOSFileManager(baseDevice.FileSystem);
             deviceInfo = new PodDeviceInfo(this, baseInfo);

@@ -26,6 +26,7 @@ namespace ZALRELIN.Device.IOS.iPod
         private readonly string controlFolder = "iPod_Control";
         private IFileSystem fileSystem;
         private MediaDB mediaDB;
+        private readonly ZALRELIN.Device.IOS.Protocols.AMDevice phone;
 
         /// <summary>
         /// FireWire GUID of the player, the key of its hash58 database checksum.
@@ -52,14 +53,16 @@ namespace ZALRELIN.Device.IOS.iPod
         }
 
         /// <summary>
-        /// A player whose files are reached through fileSystem rather than a mounted drive (an
-        /// iOS device over AFC), its library kept in controlFolder ("iTunes_Control" on iOS).
+        /// An iOS device (phone) whose files are reached through fileSystem (AFC) rather than a
+        /// mounted drive, its library kept in controlFolder ("iTunes_Control"); the values of a
+        /// named domain are the phone's own (lockdown).
         /// </summary>
-        public iPodDevice(string devicePath, string productType, string serial, IFileSystem fileSystem, string controlFolder)
+        public iPodDevice(string devicePath, string productType, string serial, IFileSystem fileSystem, string controlFolder, ZALRELIN.Device.IOS.Protocols.AMDevice phone)
             : this(devicePath, productType, serial)
         {
             this.fileSystem = fileSystem;
             this.controlFolder = controlFolder;
+            this.phone = phone;
         }
 
         /// <summary>
@@ -151,8 +154,9 @@ namespace ZALRELIN.Device.IOS.iPod
         }
 
         /// <summary>
-        /// The values of a domain: the empty domain gives the player's identity, and
-        /// "com.apple.disk_usage" the size and free space of its disk. Other domains give null.
+        /// The values of a domain: the empty domain gives the player's identity; a named domain of
+        /// an iOS device is read from the device, and an iPod's "com.apple.disk_usage" gives the
+        /// size and free space of its disk. Other domains give null.
         /// </summary>
         public NSDictionary CopyValue(string domain)
         {
@@ -174,6 +178,10 @@ namespace ZALRELIN.Device.IOS.iPod
                         dict["ModelNumber"] = modelNumber;
                     }
                     return dict;
+                }
+                if (phone != null)
+                {
+                    return phone.GetDictValueWithSession(domain);
                 }
                 if (domain == "com.apple.disk_usage")
                 {

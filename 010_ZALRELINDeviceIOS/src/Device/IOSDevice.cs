@@ -20,7 +20,6 @@ namespace ZALRELIN.Device.IOS
         private readonly IOSDeviceInfo deviceInfo;
         private readonly IOSBackupSource backupSource;
         private readonly IOSStatistics statistics;
-        private IOSStorageSpaceInfos storageInfos;
         private IOSDeviceFileManager fileManager;
         private IOSContactManager contactManager;
         private IOSSmsManager smsManager;
@@ -146,11 +145,7 @@ namespace ZALRELIN.Device.IOS
             {
                 lock (this.syncObject)
                 {
-                    if (this.storageInfos == null)
-                    {
-                        this.storageInfos = new IOSStorageSpaceInfos(this.baseDevice);
-                    }
-                    return this.storageInfos;
+                    return this.MediaDevice.StorageInfos;
                 }
             }
         }
@@ -267,7 +262,7 @@ namespace ZALRELIN.Device.IOS
 
         /// <summary>
         /// The device's media library (songs, videos and playlists in iTunes_Control), read and
-        /// written over AFC as an iPod's.
+        /// written over AFC as an iPod's, and its storage.
         /// </summary>
         private PodDevice MediaDevice
         {
@@ -758,146 +753,6 @@ namespace ZALRELIN.Device.IOS
         public IStatItem Ringtones { get { return this.ringtones; } }
         public IStatItem UserData { get { return this.userData; } }
         public IStatItem Pictures { get { return this.pictures; } }
-    }
-
-    /// <summary>
-    /// The device's storage as AFC reports it (FSTotalBytes, FSFreeBytes), read anew on each
-    /// look; Load reads the totals and fails when the device gives none.
-    /// </summary>
-    internal class IOSStorageSpaceInfos : IStorageSpaceInfos
-    {
-        private readonly MemoryInfo memory;
-        private SyncState syncState = SyncState.NotLoaded;
-        private int syncVersion;
-
-        public IOSStorageSpaceInfos(AMDevice device)
-        {
-            this.memory = new MemoryInfo(device);
-        }
-
-        public SyncState SyncState
-        {
-            get { return this.syncState; }
-        }
-
-        public int SyncVersion
-        {
-            get { return this.syncVersion; }
-        }
-
-        public MobileSyncSupports SyncSupports
-        {
-            get { return MobileSyncSupports.Read; }
-        }
-
-        public IAsyncTask Load(SyncCompletedHandler completed, object userState)
-        {
-            this.syncState = SyncState.Loading;
-            AsyncTask task = AsyncTask.NewTask("IOSStorageSpaceInfos load", this.DoLoad, null, completed, userState);
-            task.Start();
-            return task;
-        }
-
-        private bool DoLoad(AsyncTask task, object userState)
-        {
-            bool ok = this.memory.Total > 0;
-            if (!ok)
-            {
-                task.ErrorText = "The device reports no storage.";
-            }
-            this.syncState = ok ? SyncState.Completed : SyncState.Error;
-            this.syncVersion++;
-            return ok;
-        }
-
-        public IStorageSpaceInfo Memory
-        {
-            get { return this.memory; }
-        }
-
-        /// <summary>
-        /// iOS devices have no memory card.
-        /// </summary>
-        public IStorageSpaceInfo Card
-        {
-            get { return null; }
-        }
-
-        public IStorageSpaceInfo ExternalCard
-        {
-            get { return null; }
-        }
-
-        /// <summary>
-        /// The one storage of an iOS device is never mounted or removed, so this is not raised.
-        /// </summary>
-        public event EventHandler MountedChanged;
-
-        private class MemoryInfo : IStorageSpaceInfo
-        {
-            private readonly AMDevice device;
-
-            public MemoryInfo(AMDevice device)
-            {
-                this.device = device;
-            }
-
-            private long Read(string key)
-            {
-                AFCFileService service = this.device.FileService;
-                NSDictionary info;
-                if (service != null && service.GetDeviceInfo(out info) == AFCErrorCode.Success && info != null)
-                {
-                    string text = info.TryGetString(key);
-                    long value;
-                    if (long.TryParse(text, out value))
-                    {
-                        return value;
-                    }
-                }
-                return 0;
-            }
-
-            public string Name
-            {
-                get { return this.device.Info.DisplayName; }
-            }
-
-            public StoreMedium StoreMedium
-            {
-                get { return StoreMedium.Memory; }
-            }
-
-            public string RootPath
-            {
-                get { return "/"; }
-            }
-
-            public long Total
-            {
-                get { return this.Read("FSTotalBytes"); }
-            }
-
-            public long Available
-            {
-                get { return this.Read("FSFreeBytes"); }
-            }
-
-            public long Used
-            {
-                get { return Math.Max(0, this.Total - this.Available); }
-            }
-
-            public bool CanWrite
-            {
-                get { return true; }
-            }
-
-            public StorageMountState MountState
-            {
-                get { return this.device.IsArrived ? StorageMountState.Mounted : StorageMountState.Unmounted; }
-            }
-        }
     }
 
     /// <summary>
