@@ -162,7 +162,7 @@ namespace ZALRELIN.Device.IOS
 
         public IAsyncTask LoadStat(SyncCompletedHandler completed, object userState)
         {
-            return LoadCount(completed);
+            return LoadCount(completed, userState);
         }
 
         #endregion

@@ -21,7 +21,12 @@ namespace ZALRELIN.Device.IOS
         /// </summary>
         public IAsyncTask LoadCount(SyncCompletedHandler callback)
         {
-            CountAsyncTask task = new CountAsyncTask(this, callback);
+            return LoadCount(callback, null);
+        }
+
+        public IAsyncTask LoadCount(SyncCompletedHandler callback, object userState)
+        {
+            CountAsyncTask task = new CountAsyncTask(this, callback, userState);
             device.MediaReadConn.Add(task);
             task.Start();
             return task;
@@ -31,8 +36,8 @@ namespace ZALRELIN.Device.IOS
         {
             private readonly MediaManageBase manager;
 
-            public CountAsyncTask(MediaManageBase manager, SyncCompletedHandler callback)
-                : base(manager, null, callback)
+            public CountAsyncTask(MediaManageBase manager, SyncCompletedHandler callback, object userState)
+                : base(manager, userState, callback)
             {
                 this.manager = manager;
             }
