@@ -3,6 +3,7 @@ extern alias MobileTransExe;
 using System;
 using System.Reflection;
 using System.Threading;
+using MobileTrans.UI;
 using MonoMac.AppKit;
 using Xunit;
 using ZALRELIN.Device;
@@ -21,7 +22,8 @@ namespace ZALRELIN.Tests
 	/// <summary>
 	/// The macOS program's start on the stand-in host: MainClass.Main launches the app delegate
 	/// through NSApplication's run loop, the main controller comes up behind the connect window,
-	/// and the program ends when the host is told to terminate. (The program is referenced under
+	/// two stand-in iPhones plugged in before the start connect once phone-to-phone is picked, and
+	/// the program ends when the host is told to terminate. (The program is referenced under
 	/// the alias MobileTransExe: its namespaces, such as ZALRELIN.Control, would otherwise hide
 	/// names the other tests use.)
 	/// </summary>
@@ -32,6 +34,7 @@ namespace ZALRELIN.Tests
 		public void MainLaunchesTheConnectWindowAndEndsOnTerminate()
 		{
 			string currentDirectory = Environment.CurrentDirectory;
+			IPhoneJobTests.Phones phones = new IPhoneJobTests.Phones(2);
 			MethodInfo main = typeof(MobileTransExe::MobileTrans.AppDelegate).Assembly.EntryPoint;
 			Exception failure = null;
 			Thread appThread = new Thread(() =>
@@ -68,6 +71,22 @@ namespace ZALRELIN.Tests
 				Assert.True(ConnectionFilter.IsSupportPlatform(MobilePlatformID.WindowsPhone), "Windows Phone is refused");
 				Assert.False(ConnectionFilter.IsSupportPlatform(MobilePlatformID.Symbian), "Symbian is taken");
 
+				// Phone-to-phone: both iPhones' controllers get to their Info page by themselves, and
+				// Start Copy is offered once the counts have loaded.
+				Transface ui = (Transface)typeof(MobileTransExe::MobileTrans.AppDelegate).GetField("transUI", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(app.Delegate);
+				app.BeginInvokeOnMainThread(() => ui.modeChanged(TransMode.OneClick, RestoreMode.Unassigned));
+				Assert.True(SpinWait.SpinUntil(() => ui.Mobile(MobileIdentifier.Source).State == MobileState.Info && ui.Mobile(MobileIdentifier.Destination).State == MobileState.Info, 120000),
+					"the iPhones stay " + ui.Mobile(MobileIdentifier.Source).State + ", " + ui.Mobile(MobileIdentifier.Destination).State);
+				Assert.True(SpinWait.SpinUntil(() => ui.StartCopyEnabled, 120000), "Start Copy is not offered");
+				// A copy to the iPhone reads its free space (the data partition's) before it starts.
+				IMobileDevice phone = DeviceManager.Devices.ToArray()[0];
+				MobileTransExe::MobileTrans.TransferController transfer = new MobileTransExe::MobileTrans.TransferController(phone, null, new MobileTransExe::MobileTrans.TransferParam(), int.MaxValue, ui);
+				Assert.True(transfer.CheckDestDeviceFreeSpace());
+				Assert.Equal(21000000000L, typeof(MobileTransExe::MobileTrans.TransferController).GetField("destFreeSpace", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(transfer));
+				// Back home: the controllers let go of the phones and the device manager's events.
+				app.BeginInvokeOnMainThread(() => ui.modeChanged(TransMode.None, RestoreMode.Unassigned));
+				Assert.True(SpinWait.SpinUntil(() => ui.Mobile(MobileIdentifier.Source).State == MobileState.Welcome && ui.Mobile(MobileIdentifier.Destination).State == MobileState.Welcome, 30000));
+
 				app.BeginInvokeOnMainThread(() => app.Terminate(app));
 				Assert.True(appThread.Join(30000), "Main did not return after Terminate");
 				Assert.Null(failure);
@@ -75,6 +94,7 @@ namespace ZALRELIN.Tests
 			finally
 			{
 				Environment.CurrentDirectory = currentDirectory;
+				phones.Dispose();
 			}
 		}
 	}
