@@ -331,6 +331,26 @@ namespace ZALRELIN.Tests
 			Assert.False(notes.IsSystem);
 		}
 
+		/// <summary>
+		/// The macOS program's Photos, Music and Videos rows of the phone load (a phone reached
+		/// over adb has media) and Photos counts the pictures the phone holds.
+		/// </summary>
+		[Fact]
+		public void CountsPhotosMusicAndVideosInTheMacProgram()
+		{
+			IMobileDevice device = phone.Device;
+			if (device == null)
+			{
+				return;
+			}
+			MobileTransExe::MobileTrans.TransferItemList rows = new MobileTransExe::MobileTrans.TransferItemList(device, new MobileTrans.UI.Transface());
+			rows.LoadStatisticsInfo(true);
+			Assert.True(SpinWait.SpinUntil(() => rows.StPhoto.IsLoaded && rows.StMusic.IsLoaded && rows.StVideo.IsLoaded, 60000));
+			string files;
+			Assert.True(AdbHelper.Execute(null, "shell ls /sdcard/DCIM/Camera /sdcard/Pictures", Serial, out files), files);
+			Assert.Equal(files.Split('\n').Count(f => f.EndsWith(".jpg", StringComparison.Ordinal)), rows.StPhoto.TotalCount);
+		}
+
 		[Fact]
 		public void WritesAContact()
 		{

@@ -276,7 +276,6 @@ namespace ZALRELIN.Device
         F_CONTACTGRPDEL = 1L << 29,
         F_CONTACT_AUTOCOMPLETE = 1L << 30,
         F_MULTIACCOUNT = 1L << 31,
-        F_PLAYME = 1L << 32,
         F_SEARCHCONTACT = 1L << 33,
         A_DELETEMRU = 1L << 34,
         A_USB = 1L << 35,
@@ -307,6 +306,7 @@ namespace ZALRELIN.Device
         VideoRes = Video,
         IsSupportVideo = Video,
         A_VIDEOCOUNT = Video,
+        F_PLAYME = Photo | Music | Video, // the media AndroidDevice declares for a phone reached over adb
         AppRes = Apps,
         AppListRes = Apps,
         IsSupportApp = Apps,
