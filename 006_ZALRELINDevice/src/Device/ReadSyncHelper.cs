@@ -81,8 +81,9 @@ namespace ZALRELIN.Device
             IStorageSpaceInfo best = null;
             foreach (IStorageSpaceInfo info in new IStorageSpaceInfo[] { infos.Memory, infos.Card, infos.ExternalCard })
             {
-                if (info != null && info.MountState == StorageMountState.Mounted && info.CanWrite
-                    && !String.IsNullOrEmpty(info.RootPath)
+                // The root path is asked first: a storage without one (an iPhone's) throws on CanWrite.
+                if (info != null && info.MountState == StorageMountState.Mounted
+                    && !String.IsNullOrEmpty(info.RootPath) && info.CanWrite
                     && (best == null || info.Available > best.Available))
                 {
                     best = info;
