@@ -88,7 +88,9 @@ namespace ZALRELIN.Device.IOS
 
         public IAsyncTask Get(IFileConsumer storage, SyncCompletedHandler completed, object userState)
         {
-            return this.Service.GetFile(this.DevicePath, storage, completed, userState);
+            AsyncTask task = this.Service.GetFile(this.DevicePath, storage, completed, userState);
+            task.Start();
+            return task;
         }
 
         public IAsyncTask Put(IFileProvider source, SyncCompletedHandler completed, object userState)
@@ -107,7 +109,9 @@ namespace ZALRELIN.Device.IOS
                     this.OnPut(size);
                 }
             };
-            return service.PutFile(this.DevicePath, source, (SyncCompletedHandler)Delegate.Combine(put, completed), userState);
+            AsyncTask task = service.PutFile(this.DevicePath, source, (SyncCompletedHandler)Delegate.Combine(put, completed), userState);
+            task.Start();
+            return task;
         }
 
         /// <summary>
