@@ -11,7 +11,7 @@ namespace ZALRELIN.Device.IOS
     /// <summary>
     /// An item whose content is a file of the device's media folder (photos, ringtones, voice
     /// memos), read and written over AFC. A file put is written at DevicePath, its folder made
-    /// when missing; the item's size is then the file's.
+    /// when missing; the item's size is then the file's. Get and Put give their task started.
     /// </summary>
     internal abstract class IOSMediaItem<T> : DataItem<T>
         where T : class, ICloneable, new()
@@ -88,7 +88,9 @@ namespace ZALRELIN.Device.IOS
 
         public IAsyncTask Get(IFileConsumer storage, SyncCompletedHandler completed, object userState)
         {
-            return this.Service.GetFile(this.DevicePath, storage, completed, userState);
+            AsyncTask task = this.Service.GetFile(this.DevicePath, storage, completed, userState);
+            task.Start();
+            return task;
         }
 
         public IAsyncTask Put(IFileProvider source, SyncCompletedHandler completed, object userState)
@@ -107,7 +109,9 @@ namespace ZALRELIN.Device.IOS
                     this.OnPut(size);
                 }
             };
-            return service.PutFile(this.DevicePath, source, (SyncCompletedHandler)Delegate.Combine(put, completed), userState);
+            AsyncTask task = service.PutFile(this.DevicePath, source, (SyncCompletedHandler)Delegate.Combine(put, completed), userState);
+            task.Start();
+            return task;
         }
 
         /// <summary>
