@@ -76,7 +76,19 @@ namespace ZALRELIN.Device.IOS
 
         #region load and save
 
+        /// <summary>
+        /// The local copy of the photo database is also made by the backup's file list build, which
+        /// holds the same lock while it reads it.
+        /// </summary>
         protected override bool OnLoad(AsyncTask task)
+        {
+            lock (this.BaseDevice.GetResLock(AMDeviceResKey.Photo))
+            {
+                return this.LoadLibrary(task);
+            }
+        }
+
+        private bool LoadLibrary(AsyncTask task)
         {
             CameraDBLoadTask dbTask = new CameraDBLoadTask(this.BaseDevice, true, null, null);
             if (!task.ExecuteTask(dbTask, 0.5))
@@ -376,6 +388,20 @@ namespace ZALRELIN.Device.IOS
             public override string DevicePath
             {
                 get { return "/" + this.Record.path; }
+            }
+
+            /// <summary>
+            /// A photo added for another iPhone's takes its place on the map; its name, file and
+            /// dates stay those it was added with (the whole record would put it on the other's file).
+            /// </summary>
+            public override void Assign(object source)
+            {
+                Photo photo = source as Photo;
+                if (photo != null)
+                {
+                    this.Record.latitude = photo.Record.latitude;
+                    this.Record.longitude = photo.Record.longitude;
+                }
             }
 
             /// <summary>
