@@ -96,6 +96,17 @@ namespace ZALRELIN.Device.IOS
             attrs &= ~MediaAttributes.NewAdded;
         }
 
+        /// <summary>
+        /// A video added for another's takes its added time; its id and file stay its own (taking
+        /// the other's record would enter it under the other's id).
+        /// </summary>
+        public override void Assign(object source)
+        {
+            IMedia media = source as IMedia;
+            if (media != null)
+                Record.addedTime = media.AddedTime;
+        }
+
         public void ResetNewAdded()
         {
             attrs &= ~MediaAttributes.NewAdded;

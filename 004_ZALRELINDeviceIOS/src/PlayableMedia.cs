@@ -72,6 +72,17 @@ namespace ZALRELIN.Device.IOS
       this.Record.media.Id = id;
     }
 
+    /// <summary>
+    /// A track added for another's takes its added time; its id and file stay its own (taking the
+    /// other's record would enter it under the other's id).
+    /// </summary>
+    public override void Assign(object source)
+    {
+      IMedia media = source as IMedia;
+      if (media != null)
+        this.AddedTime = media.AddedTime;
+    }
+
     public IAsyncTask Save(SyncItemCompletedHandler callback, object userState)
     {
       AsyncTask task = GetSaveTask(callback, userState);
