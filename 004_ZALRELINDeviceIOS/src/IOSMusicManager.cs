@@ -160,9 +160,18 @@ namespace ZALRELIN.Device.IOS
             get { return StatItem; }
         }
 
+        /// <summary>
+        /// Loads the songs, then counts them: a statistics load gives the list it counts (the
+        /// macOS program reads Musics once it completes).
+        /// </summary>
         public IAsyncTask LoadStat(SyncCompletedHandler completed, object userState)
         {
-            return LoadCount(completed, userState);
+            AsyncTask task = AsyncTask.NewTask("Count iOS songs", delegate(AsyncTask t)
+            {
+                return t.ExecuteTask(library.Load(null, null), 0.5) && t.ExecuteTask(LoadCount(null), 0.5);
+            }, completed, userState);
+            task.Start();
+            return task;
         }
 
         #endregion

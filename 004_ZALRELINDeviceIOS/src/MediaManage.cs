@@ -920,6 +920,7 @@ namespace ZALRELIN.Device.IOS
                 case PurposeOfPrepareSave.Import:
                 case PurposeOfPrepareSave.Overwrite:
                 case PurposeOfPrepareSave.Merge:
+                case PurposeOfPrepareSave.PrepareSave:
 
                     if (this.SyncState == SyncState.Synced)
                     {
