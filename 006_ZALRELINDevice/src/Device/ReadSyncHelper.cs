@@ -74,15 +74,16 @@ namespace ZALRELIN.Device
     {
         /// <summary>
         /// The root of the mounted, writable storage with the most free space (the phone memory,
-        /// its card or the external card), or null when none is.
+        /// its card or the external card), or null when none is. A storage without a root (an
+        /// iPhone's, whose CanWrite is not to be read) is passed over before its writability is asked.
         /// </summary>
         public static string GetMaxAvailableStorageRootPath(IStorageSpaceInfos infos)
         {
             IStorageSpaceInfo best = null;
             foreach (IStorageSpaceInfo info in new IStorageSpaceInfo[] { infos.Memory, infos.Card, infos.ExternalCard })
             {
-                if (info != null && info.MountState == StorageMountState.Mounted && info.CanWrite
-                    && !String.IsNullOrEmpty(info.RootPath)
+                if (info != null && info.MountState == StorageMountState.Mounted
+                    && !String.IsNullOrEmpty(info.RootPath) && info.CanWrite
                     && (best == null || info.Available > best.Available))
                 {
                     best = info;
