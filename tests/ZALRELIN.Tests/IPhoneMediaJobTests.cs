@@ -51,7 +51,7 @@ namespace ZALRELIN.Tests
 		/// The tracks (title, location) of a phone's iTunesDB as the program's reader parses it, and
 		/// its playlists with the titles of their tracks.
 		/// </summary>
-		private static List<KeyValuePair<string, string>> ReadLibrary(string path, out Dictionary<string, string[]> playlists)
+		internal static List<KeyValuePair<string, string>> ReadLibrary(string path, out Dictionary<string, string[]> playlists)
 		{
 			byte[] data = File.ReadAllBytes(path);
 			iTunesCDB db = (iTunesCDB)IOSFactory.CreateObject(typeof(iTunesCDB));

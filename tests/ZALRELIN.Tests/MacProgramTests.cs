@@ -1,6 +1,8 @@
 extern alias MobileTransExe;
 
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using MobileTrans.UI;
@@ -78,6 +80,24 @@ namespace ZALRELIN.Tests
 				Assert.True(SpinWait.SpinUntil(() => ui.Mobile(MobileIdentifier.Source).State == MobileState.Info && ui.Mobile(MobileIdentifier.Destination).State == MobileState.Info, 120000),
 					"the iPhones stay " + ui.Mobile(MobileIdentifier.Source).State + ", " + ui.Mobile(MobileIdentifier.Destination).State);
 				Assert.True(SpinWait.SpinUntil(() => ui.StartCopyEnabled, 120000), "Start Copy is not offered");
+				Assert.True(SpinWait.SpinUntil(() => ui.Content(TransferContent.MUSIC).ItemCount == 1, 60000), "the songs are not counted");
+				// Start Copy on the trial path with the photos, songs and videos: each arrives, the
+				// copied picture beside (not over) the destination's own of its name.
+				app.BeginInvokeOnMainThread(() =>
+				{
+					foreach (TransferContent content in new[] { TransferContent.CONTACTS, TransferContent.SMS, TransferContent.CALLLOG, TransferContent.CALENDAR })
+						ui.Delegate.SetContentTransfering(content, false);
+					ui.Delegate.StartTransfer();
+				});
+				Assert.True(SpinWait.SpinUntil(() => ui.TrialLimitWindow.IsVisible, 60000), "no trial window");
+				ui.ChooseTrialLimit(1);
+				Assert.True(SpinWait.SpinUntil(() => ui.CurrentTransferState == TransferState.Completed, 120000), "the copy does not end");
+				Assert.Equal(4, ui.Tasks.Values.Count(task => task.State == TransferTaskState.Transfered));
+				Assert.Equal(new[] { 2, 3 }, new[] { 0, 1 }.Select(i => phones.Query(i, "Media/PhotoData/Photos.sqlite", "SELECT DISTINCT ZFILENAME FROM ZGENERICASSET").Rows.Count).OrderBy(n => n));
+				// The destination's library gains the song, the video and the camera roll's video.
+				Dictionary<string, string[]> playlists;
+				Assert.Equal(new[] { 2, 5 }, new[] { 0, 1 }.Select(i => IPhoneMediaJobTests.ReadLibrary(phones.MediaFile(i, "iTunes_Control/iTunes/iTunesDB"), out playlists).Count).OrderBy(n => n));
+				app.BeginInvokeOnMainThread(() => ui.TransferWindow.Close());
 				// A copy to the iPhone reads its free space (the data partition's) before it starts.
 				IMobileDevice phone = DeviceManager.Devices.ToArray()[0];
 				MobileTransExe::MobileTrans.TransferController transfer = new MobileTransExe::MobileTrans.TransferController(phone, null, new MobileTransExe::MobileTrans.TransferParam(), int.MaxValue, ui);
