@@ -11,7 +11,7 @@ namespace ZALRELIN.Device.IOS
     /// <summary>
     /// An item whose content is a file of the device's media folder (photos, ringtones, voice
     /// memos), read and written over AFC. A file put is written at DevicePath, its folder made
-    /// when missing; the item's size is then the file's.
+    /// when missing; the item's size is then the file's. Get and Put give their task started.
     /// </summary>
     internal abstract class IOSMediaItem<T> : DataItem<T>
         where T : class, ICloneable, new()
