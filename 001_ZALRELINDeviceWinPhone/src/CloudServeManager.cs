@@ -29,8 +29,8 @@ namespace ZALRELIN.Device.WinPhone
         private ContactRecord[] DownloadContactsInfo()
         {
             ContactRecord[] Contactsresult = null;
-            // The token is appended to the query string unescaped.
-            byte[] Bcontents = makeApiRequest(apiUrl + contactsServe + cloudServerToken);
+            // The token is escaped before it is appended to the query string.
+            byte[] Bcontents = makeApiRequest(apiUrl + contactsServe + Uri.EscapeDataString(cloudServerToken));
             if (Bcontents != null)
             {
                 string Szcontents = Encoding.UTF8.GetString(Bcontents);
