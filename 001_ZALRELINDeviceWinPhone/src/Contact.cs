@@ -44,9 +44,9 @@ namespace ZALRELIN.Device.WinPhone
             if (record.PhoneNumbers != null) foreach (var item in record.PhoneNumbers) if (item.Value != null) this.numbers.Add().Record = item;
             if (record.IMAddresses != null) foreach (var item in record.IMAddresses) this.ims.Add().Record = item;
             if (record.Sips != null) foreach (var item in record.Sips) this.sip.Add().Record = item;
-            // Addresses are kept only when Street is not null. An address with only a city or
-            // postal code is dropped.
-            if (record.Addresses != null) foreach (var item in record.Addresses) if (item.Street != null) this.addresses.Add().Record = item;
+            // Addresses with any part set are kept, so an address with only a city or postal code
+            // is loaded too; an address with every part null is dropped.
+            if (record.Addresses != null) foreach (var item in record.Addresses) if (item.Street != null || item.City != null || item.Province != null || item.PostalCode != null || item.Country != null) this.addresses.Add().Record = item;
             if (record.Organizations != null) foreach (var item in record.Organizations) this.organizations.Add().Record = item;
             if (record.Websites != null) foreach (var item in record.Websites) this.websites.Add().Record = item;
             if (record.NickNames != null) foreach (var item in record.NickNames) this.nicknames.Add().Record = item;
