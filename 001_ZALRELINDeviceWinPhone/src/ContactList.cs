@@ -37,6 +37,7 @@ namespace ZALRELIN.Device.WinPhone
                         {
                             Contact contact = new Contact(owner, r);
                             ListAdd(contact);
+                            maxId = Math.Max(maxId, contact.Id);
                             // Each loaded contact is marked unchanged right after it is added, so
                             // records that came from the cloud do not count as pending edits.
                             contact.AcceptChanges();
@@ -62,8 +63,8 @@ namespace ZALRELIN.Device.WinPhone
         public Contact Add()
         {
             var result = new Contact(owner);
-            // maxId is never set from loaded records, so new ids start at 1 and can repeat ids of
-            // contacts already loaded from the cloud.
+            // maxId is raised to the highest id among loaded records, so new ids do not repeat ids
+            // of contacts already loaded from the cloud.
             result.Id = ++maxId;
             Add(result);
             return result;
