@@ -93,7 +93,7 @@ namespace ZALRELIN.Device.WinPhone
                             break;
                     }
                     // A negative length other than the content marker moves neither counter.
-                    if (childLength > 0)
+                    if (childLength >= 0)
                     {
                         recordLength += 3 + childLength;
                         start += childLength;
