@@ -162,6 +162,11 @@ namespace ZALRELIN.Device.WinPhone
                         {
                             // A zero-length property adds only its 3-byte prefix to the count.
                             recordlength += 3;
+                            if (recordlength >= this.TotalRecordLength)
+                            {
+                                subIndex = 0;
+                                break;
+                            }
                         }
                     }
                     else
