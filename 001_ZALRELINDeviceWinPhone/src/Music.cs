@@ -152,13 +152,14 @@ namespace ZALRELIN.Device.WinPhone
         }
 
         /// <summary>
-        /// For a Created or Deleted item the device file is deleted. Every other state is a no-op
-        /// that reports success.
+        /// For a Deleted item the device file is deleted; a Created item is accepted as it is.
+        /// Every other state is a no-op that reports success.
         /// </summary>
         protected virtual bool OnSaveWork(AsyncTask task, object userState) {
             DataItemState state = ItemState;
             switch (state) {
                 case DataItemState.Created:
+                    break;
                 case DataItemState.Deleted:
                     // This throws if no device object exists, which is the case for an item added
                     // by path and never written.
