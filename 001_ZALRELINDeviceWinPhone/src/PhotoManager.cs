@@ -474,7 +474,7 @@ namespace ZALRELIN.Device.WinPhone
             this.photos = new PhotoList(this);
             ((DataItemListInternal)this.photos).ItemChanged += new DataItemChangeEventHandler(photos_ItemChanged);
 
-            attributes |= MediaAttributes.Search;
+            this.attributes = attributes | MediaAttributes.Search;
         }
         internal void Assign(int id)
         {
