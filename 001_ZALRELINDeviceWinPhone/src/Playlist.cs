@@ -165,10 +165,10 @@ namespace ZALRELIN.Device.WinPhone
             // With nothing pending, the work does no device I/O and still reports success.
             if (this.mBneedSave)
             {
-                // The flag is cleared before the write. If AddPlayList throws, a later Save skips
-                // the write until setNeedSave is called again.
-                this.mBneedSave = false;
+                // The flag is cleared after the write, so if AddPlayList throws, a later Save
+                // tries the write again.
                 AddPlayList();
+                this.mBneedSave = false;
                 base.AcceptChanges();
             }
             return true;
@@ -302,6 +302,7 @@ namespace ZALRELIN.Device.WinPhone
                 if (this[i].Id.Equals(id))
                 {
                     this.RemoveAt(i);
+                    this.owner.setNeedSave();
                     return true;
                 }
             }
