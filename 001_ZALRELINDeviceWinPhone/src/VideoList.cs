@@ -488,7 +488,7 @@ namespace ZALRELIN.Device.WinPhone
             public DateTime modifiedTime;
 
             public StoreMedium storeMedium = ZALRELIN.Device.StoreMedium.Remote;
-            public MediaType type = ZALRELIN.Device.MediaType.Image;
+            public MediaType type = ZALRELIN.Device.MediaType.Video;
             public MediaCategoryType category = ZALRELIN.Device.MediaCategoryType.Album;
             public String album;
             public String artist;
