@@ -177,8 +177,7 @@ namespace ZALRELIN.Device.IOS
 		}
 
 		/// <summary>
-		/// Created on first access; CountGetAsyncTask reads the backing field directly, so it sees
-		/// null unless this property was read earlier.
+		/// Created on first access; CountGetAsyncTask also reads it through this property.
 		/// </summary>
 		internal MediaCategoryList Categories
 		{
@@ -618,7 +617,7 @@ namespace ZALRELIN.Device.IOS
             {
      
                 this.mediaManager.syncState = SyncState.Clearing;
-                this.mediaManager.playlists.ListClear();
+                this.mediaManager.medias.ListClear();
                 this.mediaManager.albums.Clear();
                 this.mediaManager.artists.Clear();
                 this.mediaManager.genres.Clear();
@@ -649,12 +648,12 @@ namespace ZALRELIN.Device.IOS
 
 			protected override void OnComplete(EventArgs e)
 			{
-				// On success the cleared playlist state is accepted, so the removals are not saved
-				// again later.
+				// On success the cleared media and playlist state is accepted, so the removals are
+				// not saved again later.
 				if (this.syncResult == SyncResult.Sucess)
 				{
 					this.mediaManager.syncState = SyncState.Synced;
-					this.mediaManager.playlists.AcceptChanges();
+					this.mediaManager.medias.AcceptChanges();
 					this.mediaManager.playlists.AcceptChanges();
 				}
 				else
@@ -676,8 +675,8 @@ namespace ZALRELIN.Device.IOS
             }
 
             /// <summary>
-            /// Sums count and size over the currently known categories into statItem; it throws if
-            /// Categories was never accessed, because the field is still null.
+            /// Sums count and size over the currently known categories into statItem; Categories is
+            /// created on first access if needed.
             /// </summary>
             protected override void OnExecute()
             {
@@ -687,7 +686,7 @@ namespace ZALRELIN.Device.IOS
                 IMediaDB libDB = mediaManager.MediaDB;
                 libDB.Refresh(new Progress());
 
-                foreach (MediaCategory c in mediaManager.categories)
+                foreach (MediaCategory c in mediaManager.Categories)
                 {
                     int cn;
                     libDB.GetMediaCount(out cn, IOSMediaManager.CategoryToDBCategory(c.CategoryType));
