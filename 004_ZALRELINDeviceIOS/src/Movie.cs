@@ -56,6 +56,8 @@ namespace ZALRELIN.Device.IOS
                 return new Media
                 {
                     Id = id,
+                    Name = name,
+                    Category = IOSMediaManager.CategoryToDBCategory(category),
                     Path = path,
                     FileSize = filesize,
                     Duration = (long)(duration * 1000),
@@ -233,9 +235,8 @@ namespace ZALRELIN.Device.IOS
                                 syncResult = SyncResult.Failed;
                             }
 
-                            // Returning here skips PerformSync and leaves action unset for a
-                            // stored item's edit.
-                            return;
+                            // A stored item's edit is reported as updated and synced below.
+                            action = SyncItemAction.Updated;
                         }
                         else
                             action = SyncItemAction.Updated;
