@@ -300,7 +300,7 @@ namespace ZALRELIN.Device.IOS
 
     /// <summary>
     /// One task covers delete, edit and upload, chosen by ItemState when it runs. A failing
-    /// database call sets the failure result; the other branches call FireComplete themselves.
+    /// database call sets the failure result and calls FireComplete, as the other branches do.
     /// </summary>
     private class SaveAsyncTask : AsyncExecuteTask, ITransactionAsyncTask
     {
@@ -340,6 +340,7 @@ namespace ZALRELIN.Device.IOS
                 this.errorText = "Delete Media Error";
                 this.syncResult = Device.SyncResult.Failure;
                 Loger.WriteLine("Delete media failed", LogLevel.Error);
+                FireComplete();
               }
             }
             else
@@ -356,6 +357,7 @@ namespace ZALRELIN.Device.IOS
               {
                 this.errorText = "Delete Media Error";
                 this.syncResult = Device.SyncResult.Failure;
+                FireComplete();
               }
             }
             else
