@@ -303,15 +303,15 @@ namespace ZALRELIN.Device.IOS
         public Int32 PlayOrder { get { return Record.playOrder; } }
 
         /// <summary>
-        /// Read from the type flags, not from the shuffled field copied from the phone.
+        /// Read from the shuffle fields copied from the phone.
         /// </summary>
         public Boolean Shuffled
         {
-            get { return (Record.type & PlaylistType.Shuffle) == PlaylistType.Shuffle; }
+            get { return Record.shuffled; }
         }
         public Boolean ShuffleItems
         {
-            get { return (Record.type & PlaylistType.ShuffleItems) == PlaylistType.ShuffleItems; }
+            get { return Record.shuffleItems; }
         }
 
         /// <summary>
@@ -474,9 +474,9 @@ namespace ZALRELIN.Device.IOS
                         // the new media is added.
                         case DataItemState.Modified:
                             stepProgress.OnProgress(20);
-                            mediaDB.RemoveMediaFromPlaylist(playlist.Id, playlistItem.OriginalRecord.mediaid, stepProgress);
+                            mediaDB.RemoveMediaFromPlaylist(playlist.Id, playlistItem.OriginalRecord.mediaid, childProgress);
                             stepProgress.OnProgress(60);
-                            mediaDB.AddMediaToPlaylist(playlist.Id, playlistItem.MediaId, stepProgress);
+                            mediaDB.AddMediaToPlaylist(playlist.Id, playlistItem.MediaId, childProgress);
                             stepProgress.FireComplete();
                             break;
                         // Unchanged entries still finish their step so the step count adds up.
