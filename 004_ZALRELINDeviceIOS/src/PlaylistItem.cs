@@ -133,8 +133,8 @@ namespace ZALRELIN.Device.IOS
             protected override void OnExecute()
             {
                 IMediaDB mediaDB = playlist.MediaDB;
-                // The action is chosen from the playlist's state, not this entry's own state.
-                switch (playlist.ItemState)
+                // The action is chosen from this entry's own state, not the playlist's state.
+                switch (playlistItem.ItemState)
                 {
                     case DataItemState.Added:
                         AddAction(mediaDB, this);
