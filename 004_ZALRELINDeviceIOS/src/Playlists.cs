@@ -181,10 +181,10 @@ namespace ZALRELIN.Device.IOS
       protected override void OnExecute()
       {
         StepsProgress progress = new StepsProgress(this, 3);
-        this.SyncResult = SyncResult.Success;
         IMediaDB mdb = playlists.MediaDB;
         if (mdb.HasOperation)
         {
+          this.SyncResult = SyncResult.Success;
           playlists.syncState = SyncState.Have;
           FireComplete();
           return;
@@ -276,6 +276,8 @@ namespace ZALRELIN.Device.IOS
           // EndRead runs on every path after the try begins, even on cancellation or an exception.
           if (mdb != null)
             mdb.EndRead();
+          if (playlists.syncState == SyncState.Syncing)
+            playlists.syncState = SyncState.Failure;
           progress.FinalComplete();
         }
 
