@@ -154,13 +154,15 @@ namespace ZALRELIN.Device.IOS
                     return;
                 }
 
-                base.syncResult = SyncResult.Completed;
-                // The version goes up on every load that reaches this point, so callers can tell
-                // that the figures were replaced.
-                ++storageSpaceInfos.syncVersion;
-                // This reads the local copy, which may still say Failed from a missing dictionary,
-                // even though the task result was just set to Completed.
-                storageSpaceInfos.syncState = (result == SyncResult.Completed)
+                if (diskDict != null)
+                {
+                    base.syncResult = SyncResult.Completed;
+                    // The version goes up on every load that read the figures, so callers can tell
+                    // that the figures were replaced.
+                    ++storageSpaceInfos.syncVersion;
+                }
+                // This reads the task result, which stays Failed from a missing dictionary.
+                storageSpaceInfos.syncState = (SyncResult == SyncResult.Completed)
                     ? SyncState.WriteCompleted : SyncState.Failured;
                 FireComplete();
             }
