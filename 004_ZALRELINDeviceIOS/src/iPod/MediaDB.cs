@@ -1899,10 +1899,12 @@ namespace ZALRELIN.Device.IOS.iPod
         {
             long pid = playlist.Id;
             bool isUsable = false;
+            long[] playlistMedias = new long[0];
             if (iTunesCDBHelper.ExistPlaylist(itunesDB, pid))
             {
                 long mediaIid;
                 int nitemCount;
+                playlistMedias = GetPlaylistMedias(pid, MediaDBCategoryType.All);
 
                 if (itunesDB.GetPlayListItemCount(pid, out nitemCount) == 0)
                 {
@@ -1948,7 +1950,7 @@ namespace ZALRELIN.Device.IOS.iPod
                         break;
                     default :
                     {
-                        foreach (long mediaId in GetPlaylistMedias(pid, MediaDBCategoryType.All))
+                        foreach (long mediaId in playlistMedias)
                         {
                             iTunesCDBHelper.AddMediaToPlayList(itunesDB, pid, mediaId);
                         }
@@ -2208,9 +2210,7 @@ namespace ZALRELIN.Device.IOS.iPod
             try
             {
                 SuspendSync();
-                // The id passed in is replaced by a fresh random one, so the playlist never uses
-                // the caller's id.
-                id = IOSUtils.GenerateRandomLongId();
+                // The id passed in is used for the new playlist.
                 playlist = new PlayListBase(id, title, string.Empty, DateTime.Now, DateTime.Now, false, false, false, null, null,DistinguishedKind.Common);
                 IPlayListInfo list = playlist;
                 if (itunesDB != null)
@@ -2330,10 +2330,13 @@ namespace ZALRELIN.Device.IOS.iPod
                     }
                     AsyncTask.ThreadSleep(200);
                 }
-                progress.SyncResult = SyncResult.Successful;
+                progress.SyncResult = bResult ? SyncResult.Successful : SyncResult.Exception;
                 progress.FireComplete();
-                return true;
+                return bResult;
             }
+            progress.SyncResult = SyncResult.Exception;
+            progress.ErrorText = "Artwork file is not exist";
+            progress.FireComplete();
             return bResult;
         }
         #endregion
