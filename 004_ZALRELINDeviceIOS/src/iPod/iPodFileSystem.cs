@@ -104,11 +104,11 @@ namespace ZALRELIN.Device.IOS.iPod
                         stream = new FileStream(
                             startPath, FileMode.Open, FileAccess.Read, FileShare.Read);
                         break;
-                    // Append mode combined with ReadWrite access makes the FileStream constructor
-                    // throw an ArgumentException, which the catch below turns into Stream.Null.
+                    // Append mode allows write access only. Any other access makes the FileStream
+                    // constructor throw an ArgumentException.
                     case OpenMode.Additional:
                         stream = new FileStream(
-                           startPath, FileMode.Append, FileAccess.ReadWrite);
+                           startPath, FileMode.Append, FileAccess.Write);
                         break;
                     case OpenMode.ReadWrite:
                         stream = new FileStream(
@@ -157,9 +157,8 @@ namespace ZALRELIN.Device.IOS.iPod
                 // startPath is already resolved here, and the inner Open leaves it unchanged
                 // because the file exists.
                 Stream fileStream = this.Open(startPath, openMode);
-                // The inner Open never returns null. Stream.Null passes this check and yields a
-                // buffer that stays all zeros.
-                if (fileStream != null)
+                // The inner Open never returns null. It reports failure with Stream.Null.
+                if (fileStream != Stream.Null)
                 {
                     // A length above int.MaxValue makes the cast below overflow. A short read near
                     // the end of the file leaves the tail of the buffer zeroed.
@@ -459,8 +458,8 @@ namespace ZALRELIN.Device.IOS.iPod
         {
             Rbevel2Bevel(fPath, out fPath);
             string path = string.Empty;
-            // isfile stays true when the path resolves through the root, so a relative folder path
-            // is sent to File.Move and the catch below returns false.
+            // isfile tells whether the resolved path is a file, so File.Move or Directory.Move is
+            // chosen accordingly.
             bool isfile = true;
             if (File.Exists(fPath))
             {
@@ -474,6 +473,7 @@ namespace ZALRELIN.Device.IOS.iPod
             else
             {
                 path = Path.Combine(deviceRootPath, fPath);
+                isfile = !Directory.Exists(path);
             }
             if (File.Exists(path) || Directory.Exists(path))
             {
