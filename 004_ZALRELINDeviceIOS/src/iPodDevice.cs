@@ -704,7 +704,7 @@ namespace ZALRELIN.Device.IOS
                     // On success Changed is raised before Loaded. The error branch above raises
                     // them in the opposite order.
                     deviceInfo.OnChanged(EventArgs.Empty);
-                    deviceInfo.OnLoaded(new SyncCompletedEventArgs(AsyncState, result, 0, ErrorText));
+                    deviceInfo.OnLoaded(new SyncCompletedEventArgs(AsyncState, SyncResult.OK, 0, ErrorText));
                     FireComplete();
                 }
                 catch
