@@ -63,8 +63,8 @@ namespace ZALRELIN.Device.Android
                             return true;
                         break;
                     case DeviceConnectionToStatus.Ready:
-                        // Ready succeeds at once only from ConnectNotReady.
-                        if (connection.Status == DeviceConnectionStatus.ConnectNotReady)
+                        // Ready succeeds at once only when the connection is already Ready.
+                        if (connection.Status == DeviceConnectionStatus.Ready)
                             return true;
                         break;
                 }
