@@ -44,6 +44,7 @@ namespace ZALRELIN.Device.Connection
                     return false;
                 }
 
+                iface = connection.DeviceInfo.FindExpectInterface();
                 if (iface == null)
                 {
                     return false;
