@@ -893,8 +893,7 @@ namespace ZALRELIN.Device.Connection
                             if (devNode.Status == DeviceNodeStatus.NotLoad || devNode.Status == DeviceNodeStatus.Disabled || (mtpNode != null && mtpNode.Status == DeviceNodeStatus.NotLoad))
                             {
                                 // Someone device will be error after driver installed. So immediately restart driver again after driver installed.
-                                connected = ExecuteTask(connection.GetFixOfflineTask(true));
-                                if (connected)
+                                if (ExecuteTask(connection.GetFixOfflineTask(true)))
                                 {
                                     continue;
                                 }
