@@ -974,7 +974,7 @@ namespace ZALRELIN.Device.Connection
             }
             else
             {
-                ThreadPool.QueueUserWorkItem(new WaitCallback(SendUnknownDeviceInfoWorker), deviceInfo);
+                ThreadPool.QueueUserWorkItem(new WaitCallback(state => SendUnknownDeviceInfoWorker((IDeviceBaseInfo)state, email, comment)), deviceInfo);
                 return false;
             }
         }
