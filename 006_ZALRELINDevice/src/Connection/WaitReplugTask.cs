@@ -6,6 +6,7 @@ namespace ZALRELIN.Device.Connection
     {
         private USBDeviceConnection connection;
         private bool isLosted;
+        private System.Threading.Timer lostTimer;
 
         public WaitReplugTask(USBDeviceConnection connection)
         {
@@ -31,6 +32,12 @@ namespace ZALRELIN.Device.Connection
                 connection.Losted -= new EventHandler(OnLosted);
 
                 connection.EndPreventEvents(true);
+
+                if (this.lostTimer != null)
+                {
+                    this.lostTimer.Dispose();
+                    this.lostTimer = null;
+                }
             }
         }
 
@@ -47,7 +54,8 @@ namespace ZALRELIN.Device.Connection
         private void OnLosted(object sender, EventArgs e)
         {
             this.isLosted = true;
-            new System.Threading.Timer(new System.Threading.TimerCallback(OnLostTimeout), null, 20000, System.Threading.Timeout.Infinite);
+            if (this.lostTimer == null)
+                this.lostTimer = new System.Threading.Timer(new System.Threading.TimerCallback(OnLostTimeout), null, 20000, System.Threading.Timeout.Infinite);
         }
 
         public bool IsLosted { get { return this.isLosted; } }
