@@ -22,15 +22,15 @@ namespace ZALRELIN.Device.Connection
         }
 
         /// <summary>
-        /// The folder is created only when this path already resolves to an existing object, so
-        /// Create does nothing for a path that does not exist yet.
+        /// The folder is created only when this path does not yet resolve to an existing object, so
+        /// Create does nothing for a folder that already exists.
         /// </summary>
         public void Create()
         {
             Init();
-            if (mtpObject != null)
+            if (mtpObject == null)
             {
-                PlatformAdapter.CreateFolder(mtpObject.MTPDevice, FullName);
+                PlatformAdapter.CreateFolder(device, FullName);
             }
         }
 
