@@ -361,8 +361,8 @@ namespace ZALRELIN.Device.Interop {
                 }
                 IUSBDeviceDescInfo nodeInfo;
                 if(GetDeviceDescInfo(deviceId, out nodeInfo)) {
-                    // Removable is set when the device is marked NonRemovable or is not built in.
-                    if(nodeInfo.NonRemovable || !nodeInfo.BuiltIn) {
+                    // Removable is set when the device is neither marked NonRemovable nor built in.
+                    if(!nodeInfo.NonRemovable && !nodeInfo.BuiltIn) {
                         capacility |= DevNodeCapacility.Removable;
                     }
                 }
