@@ -231,7 +231,7 @@ namespace ZALRELIN.Device.Interop.Mac
 			public delegate int IUnknownAddRef(IntPtr thisPointer);
 			public delegate int IUnknownRelease(IntPtr thisPointer);
 		}
-		[StructLayout(LayoutKind.Sequential, Pack = 1)]
+		[StructLayout(LayoutKind.Sequential)]
 		public class IOCFPlugInInterfaceVtbl : IUnknownVtbl
 		{
 			/// <summary>
@@ -466,6 +466,7 @@ namespace ZALRELIN.Device.Interop.Mac
 					// Any earlier port and run loop are torn down before a new worker is queued.
 					// The lock can be re-entered here because it is held by the same thread.
 					StopMonitor();
+					listening = true;
 					ThreadPool.QueueUserWorkItem(StartMonitorWorker);
 				}
 			}
@@ -497,6 +498,7 @@ namespace ZALRELIN.Device.Interop.Mac
 					notifyPortHandle = null;
 					ZALRELIN.Apple.CoreFoundation.CFLibrary.CFRunLoopStop(runloop);
 				}
+				listening = false;
 			}
 		}
 		private static void DoListen()
@@ -564,14 +566,18 @@ namespace ZALRELIN.Device.Interop.Mac
 				}
 				finally
 				{
-					listening = false;
+					if(!notifyPortHandle.IsValid())
+						listening = false;
 					// The master port is only needed during setup, so it is released whether or
 					// not setup succeeded.
 					MacNativeMethods.mach_port_deallocate(MacNativeMethods.mach_task_self(), masterPort);
 				}
 			}
 			else
+			{
+				listening = false;
 				Console.WriteLine("ERR: Couldn't create a master IOKit Port({0}).", kernRet);
+			}
 		}
 
 		public static IOObjectHandle GetDeviceHandle(string path)
@@ -681,6 +687,7 @@ namespace ZALRELIN.Device.Interop.Mac
 						// it.
 						OnDeviceRemoved(info);
 						((IDisposable)info).Dispose();
+						devices.Remove(devId);
 					}
 					deviceHandleMap.Remove(hnd);
 				}
