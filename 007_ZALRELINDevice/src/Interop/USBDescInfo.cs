@@ -174,6 +174,8 @@ namespace ZALRELIN.Device.Interop
 
             this.id = path;
 
+            this.name = name;
+
             this.className = className;
 
             if (properties != null)
@@ -207,9 +209,8 @@ namespace ZALRELIN.Device.Interop
                 this.clientClass = properties.TryGetValue("IOUserClientClass", string.Empty);
                 this.speed = (USBConnectionSpeed)properties.TryGetValue("Device Speed", 0);
                 this.bcdDevice = properties.TryGetValue("bcdDevice", 0);
-                // bcdUSB is a two-byte field, but the cast to byte keeps only the low byte; 0x0200
-                // becomes 0.
-                this.bcdUSB = (byte)properties.TryGetValue("bcdUSB", 0);
+                // bcdUSB is a two-byte field, so both bytes are kept; 0x0200 stays 0x0200.
+                this.bcdUSB = (ushort)properties.TryGetValue("bcdUSB", 0);
                 this.maxPacketSize0 = (byte)properties.TryGetValue("bMaxPacketSize0", 0);
                 this.numConfigurations = (byte)properties.TryGetValue("bNumConfigurations", 0);
 
