@@ -218,10 +218,11 @@ namespace ZALRELIN.Device.MTP {
 	public uint usecount;
 	public ulong filesize;
 	/// <summary>
-	/// Kept as a 32-bit value here, so this field and every field after it depend on the native
-	/// time type having the same width.
+	/// Kept as a 32-bit value here; the field after it holds the upper half of the 64-bit native
+	/// time value, so later fields stay at their native offsets.
 	/// </summary>
 	public Int32 modificationdate;
+	private Int32 modificationdate_high;
 	public LIBMTP_filetype_t filetype;
 	public IntPtr pNext;
     }
