@@ -169,13 +169,15 @@ namespace ZALRELIN.Device.MTP
     public struct LIBMTP_raw_device_struct_v1
     {
         /// <summary>
-        /// Two UInt16 values followed by UInt32s keep the 4-byte alignment identical to the native
-        /// struct.
+        /// The embedded device entry, bus location and 8-bit device number keep the layout
+        /// identical to the native struct.
         /// </summary>
-        public UInt16 vendor_id;
-        public UInt16 product_id;
+        public LIBMTP_device_entry_struct device_entry;
         public UInt32 bus_location;
-        public UInt32 devnum;
+        private byte devnum_raw;
+        public UInt16 vendor_id { get { return device_entry.vendor_id; } set { device_entry.vendor_id = value; } }
+        public UInt16 product_id { get { return device_entry.product_id; } set { device_entry.product_id = value; } }
+        public UInt32 devnum { get { return devnum_raw; } set { devnum_raw = (byte)value; } }
     }
 
     /// <summary>
