@@ -68,11 +68,13 @@ namespace ZALRELIN.Device.MTP
         /// <summary> 添加新的歌单项到缓存，需调用 updatePlayList 才会写入设备。</summary>
         public void addPlayListItem(List<string> playList)
         {
+            if (this.mPlayList == null) this.mPlayList = readMtpPlayList() ?? new List<string>();
             this.mPlayList.AddRange(playList);
         }
 
         public void addPlayListItem(string playList)
         {
+            if (this.mPlayList == null) this.mPlayList = readMtpPlayList() ?? new List<string>();
             this.mPlayList.Add(playList);
         }
 
