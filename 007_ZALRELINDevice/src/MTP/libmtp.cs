@@ -345,11 +345,11 @@ namespace ZALRELIN.Device.MTP
         public uint storage_id;
         public IntPtr name; //char*
         /// <summary>
-        /// Child and sibling are embedded by value here, unlike the pointer fields of
+        /// Child and sibling are pointers here, like the pointer fields of
         /// LIBMTP_folder_t.
         /// </summary>
-        public LIBMTP_folder_t child;
-        public LIBMTP_folder_t sibling;
+        public IntPtr child; //struct LIBMTP_folder_struct *
+        public IntPtr sibling; //struct LIBMTP_folder_struct *
     }
 
     [StructLayout(LayoutKind.Sequential)]
