@@ -268,9 +268,8 @@ namespace System.Windows.WPD
 				objectIDs.Add(ref pv);
 				device.Content.Delete(DELETE_OBJECT_OPTIONS.NO_RECURSION, objectIDs);
 			}
-			catch (Exception) { }
-			// This returns true even when the delete threw, so the result does not show whether
-			// the object is gone.
+			catch (Exception) { return false; }
+			// This returns true only when the delete call did not throw.
 			return true;
 		}
 
