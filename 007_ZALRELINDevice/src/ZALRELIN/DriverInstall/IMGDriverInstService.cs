@@ -43,6 +43,18 @@ namespace ZALRELIN.DriverInstall {
 	[CoClass(typeof(MGDriverInstService))]
 	[InterfaceType(ComInterfaceType.InterfaceIsDual)]
 	public interface IMGDriverInstService2 :  IMGDriverInstService {
+		new bool Exec(
+			int callerPid,
+			string fileName,
+			string arguments,
+			string workingDirectory,
+			int showCmd,
+			bool elevation,
+			out int procId,
+			out long targetHandle);
+
+		new void Kill(int pid);
+
 		bool Exec(
 			int callerPid,
 			string fileName,
