@@ -18,8 +18,8 @@ namespace Syromex.Multimedia
 		FFDEC,
 		DVD,
 		/// <summary>
-		/// Explicit values break the sequence: SWF is 5, the members after it go up to MPDEC at 10,
-		/// and AVDEC is 11.
+		/// Explicit values break the sequence: SWF is 5, the members after it go up to NO_SET at 10,
+		/// and MPDEC follows at 11, the same value as AVDEC.
 		/// </summary>
 		AVDEC = 11,
 		SWF = 5,
