@@ -25,6 +25,7 @@ namespace Syromex.Multimedia
         private IntPtr lpBits;          //位图像素数据指针
 
         private byte[] bitData = null;  //位图像素数据
+        private GCHandle bitHandle;     //pins bitData while its address is handed out
 
         /// <summary>
         /// With ownedBits true, this instance takes over the pointer and frees it with
@@ -90,8 +91,8 @@ namespace Syromex.Multimedia
         }
 
         /// <summary>
-        /// May run from the finalizer, so it touches only its own unmanaged blocks. The managed
-        /// array is just released to the GC.
+        /// May run from the finalizer, so it touches only its own unmanaged blocks and pin handle.
+        /// The managed array is unpinned and released to the GC.
         /// </summary>
         protected override void Dispose(bool disposing)
         {
@@ -104,6 +105,10 @@ namespace Syromex.Multimedia
             {
                 Marshal.FreeCoTaskMem(lpBits);
                 lpBits = IntPtr.Zero;
+            }
+            if (bitHandle.IsAllocated)
+            {
+                bitHandle.Free();
             }
             bitData = null;
             base.Dispose(disposing);
@@ -216,10 +221,11 @@ namespace Syromex.Multimedia
             {
                 if (bitData != null)
                 {
-                    fixed (byte* p = bitData) // pin the input
+                    if (!bitHandle.IsAllocated)
                     {
-                        return (IntPtr)p;
+                        bitHandle = GCHandle.Alloc(bitData, GCHandleType.Pinned); // pin the input
                     }
+                    return bitHandle.AddrOfPinnedObject();
                 }
                 // Used when no managed array is held.
                 return lpBits;
