@@ -141,6 +141,7 @@ namespace Syromex.Multimedia.Interfaces
                 // reference.
                 System.Runtime.InteropServices.Marshal.AddRef(iptrSample);
                 IWSSample pSample = (IWSSample)System.Runtime.InteropServices.Marshal.GetObjectForIUnknown(iptrSample);
+                System.Runtime.InteropServices.Marshal.Release(iptrSample);
                 if (pSample != null)
                 {
                     ptr = pSample.GetMediaFrame();
