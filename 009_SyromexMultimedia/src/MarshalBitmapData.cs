@@ -194,13 +194,19 @@ namespace Syromex.Multimedia
             if (data != null)
             {
                 Bitmap bmp;
-                // Top-down data on Windows goes straight to the Bitmap constructor. Everything
-                // else is copied into a new bitmap.
+                // Top-down data on Windows is copied row by row into a new bitmap. Everything
+                // else is copied into a new bitmap below.
                 if (ZALRELIN.Common.OSUtils.IsWindows && data.Stride > 0)
                 {
                     fixed (byte* pBits = data.Bits)
                     {
-                        bmp = new Bitmap(data.Width, Math.Abs(data.Height), data.Stride, (PixelFormat)data.PixelFormat, (IntPtr)pBits);
+                        bmp = new Bitmap(data.Width, Math.Abs(data.Height), (PixelFormat)data.PixelFormat);
+                        BitmapData locked = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), ImageLockMode.WriteOnly, bmp.PixelFormat);
+                        for (int i = 0; i < bmp.Height; i++)
+                        {
+                            Marshal.Copy(data.Bits, i * data.Stride, locked.Scan0 + i * locked.Stride, Math.Min(data.Stride, locked.Stride));
+                        }
+                        bmp.UnlockBits(locked);
                     }
                 }
                 else
