@@ -72,6 +72,9 @@ namespace Syromex.Multimedia
 				// Close runs first so the streams are detached and the sources disposed while the
 				// player handle is still valid.
 				Close();
+				if(views != null) {
+					views.Dispose();
+				}
 
 				IntPtr hintf = hplayer;
 				if(hintf != IntPtr.Zero) {
@@ -265,9 +268,9 @@ namespace Syromex.Multimedia
 				this.audioSource = audioSource;
 				if(this.audioVolumeAdjust == null) {
 					this.audioVolumeAdjust = new AudioVolumeAdjustment(audioSource);
-					// A new volume stage takes the stored volume; a reused one keeps its current
+					// A new volume stage takes the stored volume, or 0 when muted; a reused one keeps its current
 					// setting, which Mute may have set to 0.
-					this.audioVolumeAdjust.Volume = this.volume;
+					this.audioVolumeAdjust.Volume = this.isMute ? 0 : this.volume;
 				} else {
 					this.audioVolumeAdjust.Source = audioSource;
 				}
@@ -371,11 +374,10 @@ namespace Syromex.Multimedia
 						} else {
 							length = this.playLength;
 						}
-					} else {
-						// The range is passed to the player only when an explicit length was
-						// given.
-						player.SetPlayTime(begin, length);
 					}
+					// The range is passed to the player, whether the length was given or
+					// computed.
+					player.SetPlayTime(begin, length);
 					this.playBegin = begin;
 					this.playLength = length;
 					// The fade must be set after playBegin and playLength, since it is computed
