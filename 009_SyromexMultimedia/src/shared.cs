@@ -256,7 +256,7 @@ namespace Syromex.Multimedia
             int videoTrack = -1;
             int audioTrack = -1;
 
-            EncodeParam encParam = encParams.encParam;
+            EncodeParam encParam = EncodeParams.encParam;
 
             // A single source that has no video or no audio turns off that kind of output for the
             // whole task.
@@ -373,9 +373,9 @@ namespace Syromex.Multimedia
                     }
                 }
 
-                // Stops adding sources once the clip end is reached. With Start() (0, 0) this is
-                // true after the first source, so only that source is used.
-                if(orgTime >= clipStart + clipLen)
+                // Stops adding sources once the clip end is reached. With Start() (0, 0) no clip
+                // end is set, so every source is used.
+                if(clipLen > 0 && orgTime >= clipStart + clipLen)
                 {
                     break;
                 }
@@ -560,6 +560,8 @@ namespace Syromex.Multimedia
             // Resets progress tracking before the task starts, so callbacks from this run compare
             // against fresh values.
             lastwparam = -1;
+            lastpercent = 0;
+            lastTime = TimeSpan.Zero;
             convertWatch = System.Diagnostics.Stopwatch.StartNew();
             return converterHandle.StartWorkTask();
         }
