@@ -100,12 +100,11 @@ namespace ZALRELIN.Device.IOS.Apps
 
         /// <summary>
         /// Reads status packets until Complete, an error, a failed or null read, or cancellation.
-        /// Returns true unless an error packet arrived, so a dropped connection also counts as
-        /// success.
+        /// Returns true only when a Complete status arrives.
         /// </summary>
         private bool AsyncRevice()
         {
-            bool success = true;
+            bool success = false;
             while (base.CanContinue && service.Started)
             {
                 NSDictionary dict;
@@ -130,6 +129,7 @@ namespace ZALRELIN.Device.IOS.Apps
                 {
                     if (string.Equals(dict.TryGetValue("Status", string.Empty), "Complete", StringComparison.OrdinalIgnoreCase))
                     {
+                        success = true;
                         break;
                     }
                     else if (dict.ContainsKey("Error"))
