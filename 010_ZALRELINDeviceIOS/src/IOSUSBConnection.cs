@@ -99,7 +99,7 @@ namespace ZALRELIN.Device.IOS
                 string str = strArray[i];
                 if (str.StartsWith("ECID:", StringComparison.OrdinalIgnoreCase))
                 {
-                    ulong.TryParse(str.Substring("ECID:".Length), NumberStyles.AllowThousands | NumberStyles.AllowLeadingWhite | NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out ecid);
+                    ulong.TryParse(str.Substring("ECID:".Length), NumberStyles.AllowLeadingWhite | NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out ecid);
                 }
                 else if (str.StartsWith("SRNM:", StringComparison.OrdinalIgnoreCase))
                 {
