@@ -196,7 +196,8 @@ namespace ZALRELIN.Device.IOS
                         int line = Native.SSL_write(ssl, new IntPtr(pData+p), count - p);
                         if (line <= 0)
                         {
-                            break;
+                            throw new IOException(string.Format("ERROR in SSL_write: {0}",
+                                Native.errorstring(Native.SSL_get_error(ssl, line))));
                         }
                         p += line;
                     }
