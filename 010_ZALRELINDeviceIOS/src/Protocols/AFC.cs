@@ -21,8 +21,7 @@ public enum AMDeviceSchedulerKey : int
 public enum AMDeviceResKey : int
 {
     /// <summary>
-    /// Several members share a bit. BlockedCallList and Ringtone both equal 0x2000, which is also
-    /// Preferences, so they cannot be told apart.
+    /// Each resource has its own bit, so members can be combined and tested as flags.
     /// </summary>
     None = 0,
 
@@ -67,12 +66,12 @@ public enum AMDeviceResKey : int
     /// <summary>
     /// BlockedCallList
     /// </summary>
-    BlockedCallList = 0x2000,
+    BlockedCallList = 0x10000,
 
     /// <summary>
     /// Ringtone
     /// </summary>
-    Ringtone = 0x2000,
+    Ringtone = 0x20000,
 
     /// <summary>
     /// UserDatabases leaves out Photo, Media, Camera, WhatsApp and WeChat.
@@ -80,7 +79,7 @@ public enum AMDeviceResKey : int
     UserDatabases = AddressBook | SMS | Calendar | CallHistory | Note | Bookmark | Voicemail,
 
     /// <summary>
-    /// AllBackup adds browser history, preferences, wallpaper, alarms and the shared 0x2000 bit to
+    /// AllBackup adds browser history, preferences, wallpaper, alarms and the blocked call list to
     /// UserDatabases.
     /// </summary>
     AllBackup = UserDatabases | BrowserHistory | Preferences | Wallpaper | AlarmClock | BlockedCallList
