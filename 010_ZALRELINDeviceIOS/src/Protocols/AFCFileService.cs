@@ -129,7 +129,7 @@ namespace ZALRELIN.Device.IOS.Protocols
             switch (mode)
             {
                 case FileStreamAccess.Append:
-                    openMode = AFCFileMode.ReadOnly;
+                    openMode = AFCFileMode.Append;
                     break;
                 case FileStreamAccess.Create:
                     openMode = AFCFileMode.WriteNew;
@@ -165,7 +165,7 @@ namespace ZALRELIN.Device.IOS.Protocols
                     // The parent's existence is checked before the destination is created.
                     if (dfi.Parent.Exists == false)
                     {
-                        dfi.Create();
+                        this.CreateDirectory(dfi.Parent.FullName);
                     }
                     using (Stream destStream = dfi.Create())
                     {
@@ -679,11 +679,14 @@ namespace ZALRELIN.Device.IOS.Protocols
 
                             // Unknown is passed so the device-reported type decides the wrapper.
                             // An item whose info cannot be read still comes back as a plain
-                            // AFCFileSystemInfo and is listed.
+                            // AFCFileSystemInfo and is listed when fileType is All.
                             AFCFileSystemInfo fsi = this.GetItemInfo(itemPath, AFCFileType.Unknown);
                             if (fsi != null)
                             {
-                                files.Add(fsi);
+                                if (fileType == AFCFileType.All || (fsi.Type & fileType) != 0)
+                                {
+                                    files.Add(fsi);
+                                }
                                 if (recursive && fsi.FileType == FileSystemType.Directory)
                                 {
                                     ICollection<IFileSystemInfo> childClollect = GetFilesInfo(parentTask, itemPath, fileType, string.Empty, recursive);
@@ -1030,6 +1033,7 @@ namespace ZALRELIN.Device.IOS.Protocols
                 }
                 if (this.FileService.Started)
                 {
+                    bool destCreated = false;
                     try
                     {
                         using (Stream fromStream = this.source.OpenRead(FileOptions.SequentialScan))
@@ -1044,6 +1048,7 @@ namespace ZALRELIN.Device.IOS.Protocols
                             }
                             using (IOSFileStream toStream = this.FileService.Create(destPath))
                             {
+                                destCreated = true;
                                 int bufferSize = 1024 * 1024;
                                 // This cast throws if the provider does not implement
                                 // IFileSystemInfoLength. CopyItem passes a null source, and a null
@@ -1078,9 +1083,9 @@ namespace ZALRELIN.Device.IOS.Protocols
                     }
                     finally
                     {
-                        // On failure, including an exception, the device file is deleted so that
-                        // no partial upload remains.
-                        if (bResult == false)
+                        // On failure, including an exception, a device file created by this task
+                        // is deleted so that no partial upload remains.
+                        if (bResult == false && destCreated)
                         {
                             this.DeleteDeviceFile(destPath);
                         }
@@ -1103,27 +1108,31 @@ namespace ZALRELIN.Device.IOS.Protocols
 
 
         /// <summary>
-        /// Runs a send to destPath while sourcePath is open for reading, and deletes the source
+        /// Copies sourcePath to destPath on the device, and deletes the source
         /// afterwards unless copy is set.
         /// </summary>
         private class CopyItem : SendItem
         {
             private string sourcePath;
             private bool copy;
+            private string destPath;
             public CopyItem(AFCFileService owner, string destPath,string sourcePath, bool copy, SyncCompletedHandler completed, object userState)
                 : base(owner,destPath, null, completed, userState)
             {
                 this.sourcePath = sourcePath;
                 this.copy = copy;
+                this.destPath = destPath;
             }
             protected override bool OnWork(object workUserState)
             {
                 bool rt = false;
 
-                // The source stays open for the whole copy that the base class performs.
+                // The source stays open for the whole copy into the destination.
                 using (Stream s = this.FileService.OpenRead(sourcePath))
+                using (IOSFileStream d = this.FileService.Create(this.destPath))
                 {
-                    rt = base.OnWork(workUserState);
+                    s.CopyTo(d, 1024 * 1024);
+                    rt = true;
                 }
                 // For a move, the source is deleted after the copy attempt. The result is true
                 // only if both the copy and the delete succeeded.
