@@ -181,7 +181,7 @@ namespace ZALRELIN.Device.IOS.Protocols
                 {
                     bytes_recv -= Marshal.SizeOf(typeof(long));
 
-                    error = (AFCErrorCode)(int)LEBitConverter.ToInt64(buffer, 0);
+                    error = (AFCErrorCode)(int)LEBitConverter.ToInt64(buffer, offset);
                 }
             }
 
@@ -706,7 +706,7 @@ namespace ZALRELIN.Device.IOS.Protocols
                     if (numberOfBytesSent == infoNewSize.Length)
                     {
                         numberOfBytesSent = socket.FixSizeSend(pathBytes, 0, pathBytes.Length, 0);
-                        if (numberOfBytesSent == pathBytes.Length)
+                        if (numberOfBytesSent == pathBytes.Length && socket.FixSizeSend(new byte[1], 0, 1, 0) == 1)
                         {
                             error = Receive();
                         }
