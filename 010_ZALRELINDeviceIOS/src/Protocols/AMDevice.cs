@@ -303,7 +303,7 @@ namespace ZALRELIN.Device.IOS.Protocols
         {
             using (Session session = this.NewSession)
             {
-                return session.GetValues(domain);
+                return session != null ? session.GetValues(domain) : null;
             }
         }
 
@@ -311,7 +311,7 @@ namespace ZALRELIN.Device.IOS.Protocols
         {
             using (Session session = this.NewSession)
             {
-                return session.GetDictValue(domain);
+                return session != null ? session.GetDictValue(domain) : null;
             }
         }
 
@@ -551,7 +551,7 @@ namespace ZALRELIN.Device.IOS.Protocols
 
         public bool Reboot(DeviceShutdownKind kind)
         {
-            bool result = true;
+            bool result = false;
             string name = "com.apple.mobile.diagnostics_relay";
             // ProductVersion triggers loading. Before a successful load it is 0.0, which selects
             // the older relay name.
@@ -986,7 +986,7 @@ namespace ZALRELIN.Device.IOS.Protocols
             {
                 // The result reflects only EnableWifiConnections. The writes below are not
                 // checked.
-                LockdownErrorCode code = session.SetValue("com.apple.mobile.wireless_lockdown", "EnableWifiConnections", open);
+                LockdownErrorCode code = session != null ? session.SetValue("com.apple.mobile.wireless_lockdown", "EnableWifiConnections", open) : LockdownErrorCode.NotConnected;
                 if(code == LockdownErrorCode.Success)
                 {
                     if(open)
@@ -1340,7 +1340,7 @@ namespace ZALRELIN.Device.IOS.Protocols
         {
             using (Session session = device.NewSession)
             {
-                NSDictionary value = session.GetDictValue("com.apple.mobile.data_sync");
+                NSDictionary value = session != null ? session.GetDictValue("com.apple.mobile.data_sync") : null;
                 if (value != null)
                 {
                     // The key is "<module>/Sources", for example "Contacts/Sources". A missing
