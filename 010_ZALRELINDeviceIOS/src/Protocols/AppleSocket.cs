@@ -400,6 +400,10 @@ namespace ZALRELIN.Device.IOS.Protocols
 
                     if (m != null)
                     {
+                        Socket c = socket;
+                        if (c != null)
+                            c.ReceiveTimeout = timeout;
+
                         int read;
 
                         while ((read = m.Read(buffer, offset + size, Math.Min(recvsize, count - size))) > 0)
