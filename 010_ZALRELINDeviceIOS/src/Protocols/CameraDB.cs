@@ -309,7 +309,7 @@ namespace ZALRELIN.Device.IOS.Protocols
         }
 
         /// <summary>
-        /// Same joins and filter as the photo queries, counted with count(*).
+        /// Same joins and filter as the photo queries, counted once per distinct asset.
         /// </summary>
         internal int GetCameraPhotosCount()
         {
@@ -371,7 +371,7 @@ namespace ZALRELIN.Device.IOS.Protocols
             // depends on the entity numbers read from Z_PRIMARYKEY.
             selectUserCameraPhotosSql_SE = selectPhotosSql + " left join Z_{0}ASSETS as assets on assets.Z_{1}ASSETS = asset.Z_PK where asset.ZFILENAME is not null and asset.ZSAVEDASSETTYPE = 3  ORDER BY [createdtime] DESC";
             selectUserCameraPhotosSqlIOS8_SE = selectPhotosSql + " left join Z_{0}ASSETS as assets on assets.Z_{1}ASSETS = asset.Z_PK where asset.ZFILENAME is not null and asset.ZSAVEDASSETTYPE = 3 ORDER BY [createdtime] DESC ";
-            selectCameraPhotosCountSql = "select count(*) as count  from ZGENERICASSET as asset left join ZADDITIONALASSETATTRIBUTES as addasset on asset.Z_PK = addasset.ZASSET left join Z_{0}ASSETS as assets on assets.Z_{1}ASSETS = asset.Z_PK where asset.ZFILENAME is not null and asset.ZSAVEDASSETTYPE = 3";
+            selectCameraPhotosCountSql = "select count(DISTINCT asset.Z_PK) as count  from ZGENERICASSET as asset left join ZADDITIONALASSETATTRIBUTES as addasset on asset.Z_PK = addasset.ZASSET left join Z_{0}ASSETS as assets on assets.Z_{1}ASSETS = asset.Z_PK where asset.ZFILENAME is not null and asset.ZSAVEDASSETTYPE = 3";
         }
         #endregion
     }
