@@ -55,10 +55,10 @@ namespace ZALRELIN.Device.IOS.Protocols
                     if (device.IsArrived && ExecuteTask(service.GetFileTask(deviceDBPath, localDBPath, null, null)))
                     {
                         IncStep();
-                        if (!IsCancelled && (!service.FileExists(deviceWalPath) || ExecuteTask(service.GetFileTask(deviceWalPath, localWalPath, null, null))))
+                        if (!IsCancelled && (!service.FileExists(deviceWalPath) ? DeleteLocalFile(localWalPath) : ExecuteTask(service.GetFileTask(deviceWalPath, localWalPath, null, null))))
                         {
                             IncStep();
-                            if (!IsCancelled && (!service.FileExists(deviceShmPath) || ExecuteTask(service.GetFileTask(deviceShmPath, localShmPath, null, null))))
+                            if (!IsCancelled && (!service.FileExists(deviceShmPath) ? DeleteLocalFile(localShmPath) : ExecuteTask(service.GetFileTask(deviceShmPath, localShmPath, null, null))))
                             {
                                 IncStep();
                                 Loger.WriteLine("End Download CameraDB", LogLevel.Info);
@@ -78,6 +78,15 @@ namespace ZALRELIN.Device.IOS.Protocols
                 }
             }
             return exist;
+        }
+
+        private static bool DeleteLocalFile(string path)
+        {
+            if (File.Exists(path))
+            {
+                File.Delete(path);
+            }
+            return true;
         }
         public string DBPath
         {
