@@ -159,8 +159,8 @@ namespace ZALRELIN.Device.IOS.Protocols
                 // For "/var/mobile/Containers/Shared/AppGroup/ABC/Library/x", the key is "ABC" and
                 // relativePath is "Library/x". On an id match,
                 // "/var/mobile/Containers/Shared/AppGroup/ABC/" is added as a dir filter. That
-                // lets later files under it match by prefix; the current file is not marked by
-                // this.
+                // lets later files under it match by prefix; the current file is marked as used
+                // too.
                 var rootpath = e.FileName.Substring(containersshareAppGroupRoot.Length);
                 var end = rootpath.IndexOf('/');
                 if (end >= 0)
@@ -178,6 +178,8 @@ namespace ZALRELIN.Device.IOS.Protocols
                             {
                                 var dir = e.FileName.Substring(0, containersshareAppGroupRoot.Length + end + 1);
                                 this.AddFilterDir(dir);
+                                e.UseFile = true;
+                                e.MatchType = BackupFileMatchType.Fuzzy;
                                 Loger.Trace(string.Format("CustomBackupTask add filter dir:{0}", dir));
                                 break;
                             }
