@@ -311,6 +311,10 @@ namespace ZALRELIN.Device.IOS.Protocols
                             result = LockdownErrorCode.Mux;
                         }
                     }
+                    else
+                    {
+                        this.connection.Close();
+                    }
                 }
                 else
                 {
