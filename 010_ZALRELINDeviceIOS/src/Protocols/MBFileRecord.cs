@@ -109,6 +109,10 @@ namespace ZALRELIN.Device.IOS.Protocols
 
 		public byte[] GetProperties()
 		{
+			if (properties != null)
+			{
+				return properties;
+			}
 			byte[] plist = null;
 			// Records read with a null properties blob, and records with no domain, yield null
 			// instead of a plist.
@@ -141,8 +145,10 @@ namespace ZALRELIN.Device.IOS.Protocols
 			int nClass = 4;
 			switch(FileType)
 			{
-			case MbdbFileType.File:
 			case MbdbFileType.Symlink:
+				nClass = 4;
+				break;
+			case MbdbFileType.File:
 				if (!string.IsNullOrEmpty(this.DataHash))
 				{
 					nClass = NeedNSData ? 5 : 4;
@@ -395,7 +401,7 @@ namespace ZALRELIN.Device.IOS.Protocols
 				Domain = domain,
 				Path = path,
 				Mode = 33188,//0100644	flags
-				ProtectionClass = MbdbProtectionClass.AccessAfterFirstUserAuth,
+				ProtectionClass = protectionClass,
 			};
 			record.inode = ++MBFileRecord.maxinode;
 			return record;
