@@ -134,6 +134,7 @@ namespace ZALRELIN.Device.IOS.Protocols
                 this.WriteMbdbDirNode(MbdbFileBuildTask.cameraDomain, UnixPath.Combine("Media", item), MbdbProtectionClass.Link, 0x41ED);
             }
 
+            bool writingRecords = false;
             try
             {
                 //CameraRollDB 例如: 100__007GCameraDB (不加密 用 CameraRollDomain 子域下面的 /Media/PhotoData/Photos.sqlite )
@@ -165,6 +166,7 @@ namespace ZALRELIN.Device.IOS.Protocols
                 // no photo records are written.
                 if (files != null)
                 {
+                    writingRecords = true;
                     foreach (var item in files)
                     {
                         if (IsCancelled)
@@ -179,8 +181,13 @@ namespace ZALRELIN.Device.IOS.Protocols
             catch (Exception ex)
             {
                 // Camera-db errors are logged and swallowed, so the manifest still holds the
-                // directory records.
+                // directory records; an error while writing the photo records is thrown on, as it
+                // leaves a half-written record.
                 Loger.Write("Build CameraRollDB Files Error: ", ex);
+                if (writingRecords)
+                {
+                    throw;
+                }
             }
 
             if (IsCancelled)
