@@ -141,7 +141,6 @@ namespace ZALRELIN.Device.IOS
                 Loger.WriteError(string.Format("ERROR in SSL_do_handshake: {0}", Native.errorstring(Native.SSL_get_error(sslPtr, connectResult))));
                 Native.SSL_free(sslPtr);
                 Native.SSL_CTX_free(ctxPointer);
-                Native.BIO_free(bioPtr);
                 throw new OpenSslException();
             }
 
@@ -201,7 +200,7 @@ namespace ZALRELIN.Device.IOS
                             retval = Native.SSL_write(this.ssl, (IntPtr)(pBuffer + written), count - written);
                             if (retval <= 0)
                             {
-                                break;
+                                throw new IOException(string.Format("ERROR in SSL_write: {0}", Native.errorstring(Native.SSL_get_error(this.ssl, retval))));
                             }
                             written += retval;
                         }
