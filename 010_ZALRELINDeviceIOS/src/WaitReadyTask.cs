@@ -86,7 +86,7 @@ namespace ZALRELIN.Device.IOS
                             result = connection.InitMiniTunesVersion();
                         }
 						
-                        if (expectState == WaitReadyState.Mtp)
+                        if (result && expectState == WaitReadyState.Mtp)
                         {
                             result = WaitMtpReady();
                         }
