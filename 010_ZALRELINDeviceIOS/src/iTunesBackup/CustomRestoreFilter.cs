@@ -397,12 +397,20 @@ namespace ZALRELIN.Device.IOS.iTunesBackup
                         dbname.Equals(LocalFilename, StringComparison.InvariantCultureIgnoreCase))
                     {
                         bFtlter = true;
-                        // Opening and closing the file lets an unreadable database throw here,
-                        // before it is added. Nothing is read from it.
-                        using (SqliteHelper SqliteHelper = new SqliteHelper(localpath))
+                        // Opening and closing the file checks that the database can be read before
+                        // it is added; an unreadable one is handled as a plain file. Nothing is read from it.
+                        try
                         {
-                            SqliteHelper.Open();
-                            SqliteHelper.Close();
+                            using (SqliteHelper SqliteHelper = new SqliteHelper(localpath))
+                            {
+                                SqliteHelper.Open();
+                                SqliteHelper.Close();
+                            }
+                        }
+                        catch (Exception e)
+                        {
+                            Loger.WriteLine("IsFilterSqliteDB failed: ", e);
+                            bFtlter = false;
                         }
                         break;
                     }
