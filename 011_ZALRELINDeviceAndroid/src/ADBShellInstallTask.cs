@@ -173,12 +173,14 @@ namespace ZALRELIN.Device.Android
                                     this.ErrorCode = 0;
                                 }
                                 sb.Append(ErrorText);
+                                result = false;
                                 break;
                             }
                             else if (line.StartsWith("failed to copy"))
                             {
                                 sb.Append("Insufficient Storage");
                                 this.ErrorCode = (int)AndroidAppInstallErrorCode.InsufficientStorage;
+                                result = false;
                                 break;
                             }
                         }
