@@ -44,7 +44,7 @@ namespace ZALRELIN.Device.Android
 
         /// <summary>
         /// Without a single quote, the value is wrapped in single quotes. With one, it is wrapped
-        /// in double quotes with $, \ and ` escaped, e.g. it's$x becomes "it's\$x". Null or empty
+        /// in double quotes with $, \, ` and " escaped, e.g. it's$x becomes "it's\$x". Null or empty
         /// values come back unchanged.
         /// </summary>
         public static string ShellPathEscape(string value)
@@ -68,6 +68,7 @@ namespace ZALRELIN.Device.Android
                             case '$':
                             case '\\':
                             case '`':
+                            case '\"':
                                 result.Append('\\');
                                 result.Append(value[i]);
                                 break;
