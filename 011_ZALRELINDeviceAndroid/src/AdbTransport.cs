@@ -289,6 +289,11 @@ namespace ZALRELIN.Device.Android
                                     }
                                 }
                             }
+                            else
+                            {
+                                //the version request failed.
+                                return false;
+                            }
                         }
                         else
                         {
