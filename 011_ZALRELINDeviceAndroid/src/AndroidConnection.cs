@@ -132,7 +132,7 @@ namespace ZALRELIN.Device.Android
                         cmdType = CmdType.Host;
                         this.hasResponseMsg = true;
                         // Indexes pars[1][0], so at least one argument is required. The "--remove"
-                        // and "--no-rebind" branches also read pars[2], and the plain branch reads
+                        // branch also reads pars[2], "--no-rebind" reads pars[2] and pars[3], the plain branch reads
                         // pars[1] and pars[2]; fewer tokens throw IndexOutOfRangeException. An
                         // unrecognised dash option leaves realCmd empty.
                         if (pars.Length > 1 && pars[1][0] == '-')
@@ -140,26 +140,26 @@ namespace ZALRELIN.Device.Android
                             switch (pars[1].ToLower())
                             {
                                 case "--list":
-                                    realCmd = GetHostCmd("list-forward");
+                                    realCmd = GetForwardCmd(name, "list-forward");
                                     break;
                                 case "--remove":
                                     // Example: "forward --remove tcp:5555" becomes
                                     // "host-serial:<sn>:killforward:tcp:5555".
-                                    realCmd = string.Format("{0}:{1}", GetHostCmd("killforward"), pars[2]);
+                                    realCmd = string.Format("{0}:{1}", GetForwardCmd(name, "killforward"), pars[2]);
                                     break;
                                 case "--remove-all":
-                                    realCmd = GetHostCmd("killforward-all");
+                                    realCmd = GetForwardCmd(name, "killforward-all");
                                     break;
                                 case "--no-rebind":
-                                    // Example: "forward tcp:1 tcp:2" becomes
-                                    // "host-serial:<sn>:forward:tcp:1;tcp:2".
-                                    realCmd = string.Format("{0}:{1};{2}", GetHostCmd("forward:norebind"), pars[1], pars[2]);
+                                    // Example: "forward --no-rebind tcp:1 tcp:2" becomes
+                                    // "host-serial:<sn>:forward:norebind:tcp:1;tcp:2".
+                                    realCmd = string.Format("{0}:{1};{2}", GetForwardCmd(name, "forward:norebind"), pars[2], pars[3]);
                                     break;
                             }
                         }
                         else
                         {
-                            realCmd = string.Format("{0}:{1};{2}", GetHostCmd("forward"), pars[1], pars[2]);
+                            realCmd = string.Format("{0}:{1};{2}", GetForwardCmd(name, "forward"), pars[1], pars[2]);
                         }
                         break;
                     case "shell":
@@ -609,6 +609,14 @@ namespace ZALRELIN.Device.Android
                 return "host:" + cmd;
             }
         }
+        private string GetForwardCmd(string name, string cmd)
+        {
+            if (string.Equals(name, "reverse", StringComparison.Ordinal))
+            {
+                return "reverse:" + cmd;
+            }
+            return GetHostCmd(cmd);
+        }
         private bool hasResponseMsg;
         /// <summary>
         /// Stops emitting lines as soon as CanContinue turns false, so a cancelled task drops the
@@ -639,33 +647,33 @@ namespace ZALRELIN.Device.Android
         protected const string syncCmd = "sync:";
 
         /// <summary>
-        /// These values are not the POSIX octal constants: the type bits are written as hex, so
-        /// S_IFDIR here is 0x040000 rather than octal 040000. Tests against a raw stat mode use
+        /// These values are the POSIX octal constants written in hex, so S_IFDIR here is 0x4000,
+        /// which is octal 040000. Tests against a raw stat mode use
         /// these values as they stand.
         /// </summary>
         [Flags]
         protected enum st_mode : uint
         {
             S_NONE = 0x0,
-            S_IFMT = 0x170000,        /* type of file */
-            S_IFSOCK = 0x140000,      /* named socket */
-            S_IFLNK = 0x120000,       /* symbolic link */
-            S_IFREG = 0x100000,       /* regular file */
-            S_IFBLK = 0x060000,       /* block device */
-            S_IFDIR = 0x040000,       /* directory */
-            S_IFCHR = 0x020000,       /* character device */
-            S_IFIFO = 0x010000,       /* fifo */
-            S_ISUID = 0x004000,       /* set UID bit */
-            S_ISGID = 0x002000,       /* set GID bit */
-            S_ISVTX = 0x001000,       /* sticky bit */
-            S_IRWXU = 0x0700,      /* RWX mask for owner */
-            S_IRUSR = 0x0400,      /* R for owner */
-            S_IWUSR = 0x0200,      /* W for owner */
-            S_IXUSR = 0x0100,      /* X for owner */
-            S_IRWXG = 0x0070,      /* RWX mask for group */
-            S_IRGRP = 0x0040,      /* R for group */
-            S_IWGRP = 0x0020,      /* W for group */
-            S_IXGRP = 0x0010,      /* X for group */
+            S_IFMT = 0xF000,        /* type of file */
+            S_IFSOCK = 0xC000,      /* named socket */
+            S_IFLNK = 0xA000,       /* symbolic link */
+            S_IFREG = 0x8000,       /* regular file */
+            S_IFBLK = 0x6000,       /* block device */
+            S_IFDIR = 0x4000,       /* directory */
+            S_IFCHR = 0x2000,       /* character device */
+            S_IFIFO = 0x1000,       /* fifo */
+            S_ISUID = 0x0800,       /* set UID bit */
+            S_ISGID = 0x0400,       /* set GID bit */
+            S_ISVTX = 0x0200,       /* sticky bit */
+            S_IRWXU = 0x01C0,      /* RWX mask for owner */
+            S_IRUSR = 0x0100,      /* R for owner */
+            S_IWUSR = 0x0080,      /* W for owner */
+            S_IXUSR = 0x0040,      /* X for owner */
+            S_IRWXG = 0x0038,      /* RWX mask for group */
+            S_IRGRP = 0x0020,      /* R for group */
+            S_IWGRP = 0x0010,      /* W for group */
+            S_IXGRP = 0x0008,      /* X for group */
             S_IRWXO = 0x0007,      /* RWX mask for other */
             S_IROTH = 0x0004,      /* R for other */
             S_IWOTH = 0x0002,      /* W for other */
@@ -759,16 +767,18 @@ namespace ZALRELIN.Device.Android
         }
 
         /// <summary>
-        /// Whatever stat returns, mode always ends as S_NONE and the method always returns false.
+        /// When stat succeeds, mode holds the stat mode and the method returns true; otherwise
+        /// mode is S_NONE and the method returns false.
         /// </summary>
         protected bool sync_readmode(string remotepath, out st_mode mode)
         {
             syncstat stat;
+            mode = st_mode.S_NONE;
             if (!string.IsNullOrEmpty(remotepath) && sync_readstat(remotepath, out stat))
             {
                 mode = (st_mode)stat.mode;
+                return true;
             }
-            mode = st_mode.S_NONE;
             return false;
         }
 
@@ -879,8 +889,7 @@ namespace ZALRELIN.Device.Android
         /// <summary>
         /// A missing source sends QUIT and fails. If the remote mode has the directory bit, the
         /// local file name is appended to the remote path, and a source with no name throws
-        /// ArgumentException. Because sync_readmode always yields S_NONE, the path is always used
-        /// as given.
+        /// ArgumentException. Otherwise the path is used as given.
         /// </summary>
         protected bool PushSync()
         {
@@ -912,9 +921,9 @@ namespace ZALRELIN.Device.Android
             req = new syncreq();
             req.id = ID_SEND;
             Byte[] pathBytes = Encoding.UTF8.GetBytes(remotePath);
-            // The path is followed by ",<mode>" in decimal. The mode is computed from 0x100000 |
-            // 0x777 and is the same for every file.
-            Byte[] bitsBytes = Encoding.UTF8.GetBytes(string.Format(",{0}", 0x100000 | 0x777));
+            // The path is followed by ",<mode>" in decimal. The mode is computed from 0x8000 |
+            // 0x1FF (octal 0100000 | 0777) and is the same for every file.
+            Byte[] bitsBytes = Encoding.UTF8.GetBytes(string.Format(",{0}", 0x8000 | 0x1FF));
             req.namelen = pathBytes.Length + bitsBytes.Length;
             transport.writex(req);
             transport.writex(pathBytes, 0, pathBytes.Length);
@@ -1053,8 +1062,7 @@ namespace ZALRELIN.Device.Android
 
         /// <summary>
         /// Stats first to learn the size for progress; if stat fails, no RECV is sent. The local
-        /// file is created only when the first DATA arrives, so a pull of zero bytes that ends with
-        /// DONE creates no file.
+        /// file is created when the first DATA arrives, or at DONE for a pull of zero bytes.
         /// </summary>
         private bool RecvFile()
         {
@@ -1093,6 +1101,10 @@ namespace ZALRELIN.Device.Android
                 {
                     if (data.id == ID_DONE)
                     {
+                        if (temp == null)
+                        {
+                            temp = storage.Create(FileOptions.SequentialScan);
+                        }
                         result = true;
                         break;
                     }
