@@ -135,7 +135,7 @@ namespace ZALRELIN.Device.Android
 		public struct PEB
 		{
 			public int AllocationSize;
-			public int Unknown1;
+			public IntPtr Unknown1;
 			public IntPtr ProcessHinstance;
 			public IntPtr ListDlls;
 			public IntPtr ProcessParameters;
@@ -200,10 +200,10 @@ namespace ZALRELIN.Device.Android
 		{
 			public int ExitStatus;
 			public IntPtr PebBaseAddress;
-			public int AffinityMask;
+			public IntPtr AffinityMask;
 			public int BasePriority;
-			public int UniqueProcessId;
-			public int InheritedFromUniqueProcessId;
+			public IntPtr UniqueProcessId;
+			public IntPtr InheritedFromUniqueProcessId;
 		}
 
 		public enum ROCESSINFOCLASS : int
