@@ -65,6 +65,7 @@ namespace ZALRELIN.Device.Symbian
         /// </summary>
         public static void ConvertDateTime2CADataDate(DateTime dateCurrent, ref CA_DATA_DATE pimDate)
         {
+            DateTime dateLocal = dateCurrent;
             dateCurrent = TimeZone.CurrentTimeZone.ToUniversalTime(dateCurrent);
 
             // Every struct handed to the API carries its own marshaled size.
@@ -76,7 +77,7 @@ namespace ZALRELIN.Device.Symbian
             pimDate.bMinute = (byte)dateCurrent.Minute;
             pimDate.bSecond = (byte)dateCurrent.Second;
 
-            if (TimeZone.CurrentTimeZone.IsDaylightSavingTime(dateCurrent))
+            if (TimeZone.CurrentTimeZone.IsDaylightSavingTime(dateLocal))
             {
                 pimDate.lBias = 60;
             }
@@ -85,7 +86,7 @@ namespace ZALRELIN.Device.Symbian
                 pimDate.lBias = 0;
             }
 
-            var offset = TimeZone.CurrentTimeZone.GetUtcOffset(dateCurrent);
+            var offset = TimeZone.CurrentTimeZone.GetUtcOffset(dateLocal);
             pimDate.lTimeZoneBias = (int)offset.TotalMinutes - pimDate.lBias;
         }
 
