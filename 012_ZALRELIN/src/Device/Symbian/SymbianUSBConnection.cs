@@ -51,14 +51,21 @@ namespace ZALRELIN.Device.Symbian
 
             protected override bool OnWork(object workUserState)
             {
-                // psn is passed by ref, so a serial matched by FixPSN replaces it, and later
-                // arrivals are compared against that value.
-                if (sdk.CheckDeviceExists(deviceId, ref psn))
+                try
                 {
-                    return true;
-                }
+                    // psn is passed by ref, so a serial matched by FixPSN replaces it, and later
+                    // arrivals are compared against that value.
+                    if (sdk.CheckDeviceExists(deviceId, ref psn))
+                    {
+                        return true;
+                    }
 
-                return this.WaitDone();
+                    return this.WaitDone();
+                }
+                finally
+                {
+                    PCSuitSDK.DeviceNotify -= new DeviceNotifyEventHandler(OnDeviceNotify);
+                }
             }
         }
 
