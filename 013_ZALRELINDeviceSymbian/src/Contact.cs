@@ -44,7 +44,10 @@ namespace ZALRELIN.Device.Symbian
             ItemUID = new byte[caId.iUidLen];
             // The UID bytes are copied out of native memory, so the contact does not keep a
             // pointer into the caller's buffer. A zero-length UID gives an empty array.
-            Marshal.Copy(caId.pbUid, ItemUID, 0, caId.iUidLen);
+            if (caId.iUidLen > 0)
+            {
+                Marshal.Copy(caId.pbUid, ItemUID, 0, caId.iUidLen);
+            }
 
             // The lists must exist before any field is routed, because the routing adds straight
             // into them.

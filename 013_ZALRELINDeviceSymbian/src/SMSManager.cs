@@ -553,7 +553,10 @@ namespace ZALRELIN.Device.Symbian
             this.FolderId = caId.iFolderId;
             this.ItemId = caId.iTemporaryID;
             this.ItemUID = new byte[caId.iUidLen];
-            Marshal.Copy(caId.pbUid, this.ItemUID, 0, caId.iUidLen);
+            if (caId.iUidLen > 0)
+            {
+                Marshal.Copy(caId.pbUid, this.ItemUID, 0, caId.iUidLen);
+            }
         }
         /// <summary>
         /// Joins all addresses into one string, each followed by ';'. For example, two addresses
@@ -626,7 +629,10 @@ namespace ZALRELIN.Device.Symbian
             this.ItemId = caId.iTemporaryID;
             this.ItemUID = new byte[caId.iUidLen];
             // The UID bytes are copied out of native memory so that the item owns its own copy.
-            Marshal.Copy(caId.pbUid, this.ItemUID, 0, caId.iUidLen);
+            if (caId.iUidLen > 0)
+            {
+                Marshal.Copy(caId.pbUid, this.ItemUID, 0, caId.iUidLen);
+            }
         }
         internal SmsItem(SymbianSmsThread thread)
         {
