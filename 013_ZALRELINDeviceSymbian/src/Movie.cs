@@ -39,10 +39,12 @@ namespace ZALRELIN.Device.Symbian
             public DateTime addedTime = DateTime.MinValue;
             public DateTime modifiedTime = DateTime.MinValue;
 
+            private static int lastId = 0;
+
             public void FromFileInfo(IDeviceFileInfo fileInfo)
             {
-                // Id is always 0 here, so every movie built from a listing has the same Id.
-                this.id = 0;
+                // Each movie built from a listing gets its own Id.
+                this.id = System.Threading.Interlocked.Increment(ref lastId);
                 this.name = System.IO.Path.GetFileNameWithoutExtension(fileInfo.Name);
                 this.filename = fileInfo.Name;
                 // GetExtension returns an empty string when the name has no dot, so extension is

@@ -77,10 +77,12 @@ namespace ZALRELIN.Device.Symbian
             /// "song.mp3". Added and modified times both take LastWriteTime, because the entry
             /// carries no separate creation time.
             /// </summary>
+            private static int lastId = 0;
+
             public void FromFileInfo(IDeviceFileInfo fileInfo)
             {
-                // Music never assigns an id after this, so every loaded Music reports the id 0.
-                this.id = 0;
+                // Each music file built from a listing gets its own id.
+                this.id = System.Threading.Interlocked.Increment(ref lastId);
                 this.name = System.IO.Path.GetFileNameWithoutExtension(fileInfo.Name);
                 this.filename = fileInfo.Name;
                 this.extension = System.IO.Path.GetExtension(fileInfo.Name).TrimStart('.');
