@@ -179,18 +179,18 @@ namespace ZALRELIN.Device.Symbian
             }
             else
             {
-                // The path must contain the whole segment with backslashes on both sides, so a
-                // folder named exactly "…\Videos\Camera" (no trailing backslash) is classed as
-                // System.
+                // The path, with a trailing backslash added, must contain the whole segment, so a
+                // folder named exactly "…\Videos\Camera" (no trailing backslash) is also classed
+                // as Camera.
                 string CamerFolderEn = @"\Videos\Camera\";
-                if (folderName.Contains(CamerFolderEn))
+                if ((folderName + @"\").Contains(CamerFolderEn))
                 {
                     return MediaFolderCategory.Camera;
                 }
                 else
                 {
                     string CamerFolderSN = @"\Videos\照相\";
-                    if (folderName.Contains(CamerFolderSN))
+                    if ((folderName + @"\").Contains(CamerFolderSN))
                     {
                         return MediaFolderCategory.Camera;
                     }

@@ -154,13 +154,13 @@ namespace ZALRELIN.Device.Symbian
             // download are counted as Normal.
             if (folderName.EndsWith(@"\download"))
                 return MediaFolderCategory.Download;
-            // Camera directories are matched by a segment inside the path, so any subfolder below
-            // them is also counted as Camera.
+            // Camera directories are matched by a segment inside the path, with a trailing
+            // backslash added, so the camera folder itself and any subfolder below it are Camera.
             string cameraName = "\\Images\\Camera\\";
-            if (folderName.Contains(cameraName))
+            if ((folderName + "\\").Contains(cameraName))
                 return MediaFolderCategory.Camera;
             cameraName = "\\Images\\\u7167\u76f8\\";
-            if (folderName.Contains(cameraName))
+            if ((folderName + "\\").Contains(cameraName))
                 return MediaFolderCategory.Camera;
             return MediaFolderCategory.Normal;
         }
