@@ -87,6 +87,7 @@ namespace ZALRELIN.Device.Symbian
 
             this.targetType = targetType;
             caHandle = OpenCA(deviceSn, targetType);
+            pfNotify = new CANotifyCallback(CANotifyCallBack);
             RegisterNotify(caHandle);
             InitRootFolder();
             // This outer operation stays open for the session's lifetime. Later
@@ -926,6 +927,7 @@ namespace ZALRELIN.Device.Symbian
         /// </summary>
         private bool WriteSMS(SmsItem sms)
         {
+            bool written = false;
             try
             {
                 CA_DATA_MSG itemSMS;
@@ -994,7 +996,7 @@ namespace ZALRELIN.Device.Symbian
                         PCSuitFormat.ConvertDateTime2CADataDate(sms.Time, ref itemSMS.messageDate);
                     }
 
-                    WriteItem(sms, itemSMS);
+                    written = WriteItem(sms, itemSMS);
                 }
                 finally
                 {
@@ -1013,7 +1015,7 @@ namespace ZALRELIN.Device.Symbian
             {
                 throw new SymbianSetInfoToDeviceException("Write SMS Failed! Error:" + ex.Message);
             }
-            return true;
+            return written;
         }
 
         /// <summary>
@@ -1021,6 +1023,7 @@ namespace ZALRELIN.Device.Symbian
         /// </summary>
         private bool WriteRENVATEC(SmsItem sms)
         {
+            bool written = false;
             try
             {
                 CA_RENVATEC_DATA item;
@@ -1037,7 +1040,7 @@ namespace ZALRELIN.Device.Symbian
                         item.bAddressCount = 1;
                         item.pAddress = PCSuitFormat.GetSMSAddressBufferFromNumbers(new string[1] { sms.Number });
                     }
-                    if (sms.Body.Length > 0)
+                    if (sms.RENVATECData != null && sms.RENVATECData.Length > 0)
                     {
                         item.iDataLength = sms.RENVATECData.Length; 
                         item.pbData = Marshal.AllocCoTaskMem(item.iDataLength);
@@ -1071,7 +1074,7 @@ namespace ZALRELIN.Device.Symbian
                     CADataDefinitions.CA_SET_MESSAGE_STATUS(ref item.iInfoField, status);
                     PCSuitFormat.GetCurrentPIMDate(ref item.messageDate);
 
-                    WriteItem(sms, item);
+                    written = WriteItem(sms, item);
                 }
                 finally
                 {
@@ -1089,7 +1092,7 @@ namespace ZALRELIN.Device.Symbian
             {
                 throw new SymbianSetInfoToDeviceException("Write RENVATEC Failed! Error:" + ex.Message);
             }
-            return true;
+            return written;
         }
 
         /// <summary>
