@@ -355,11 +355,12 @@ namespace ZALRELIN.Device.Symbian
         internal bool LoadAllSMS(AsyncTask task, object userState)
         {
             this.ListClear();
+            MessageSDK sdk = null;
             try
             {
                 // The same session reads the inbox and then the outbox. Only the list returned by
                 // the second LoadItems call is used below.
-                MessageSDK sdk = new MessageSDK(thread.Owner, SmsType.Inbox);
+                sdk = new MessageSDK(thread.Owner, SmsType.Inbox);
                 sdk.ProgressChanged = new ItemProgressChanged(task.OnProgress);
                 sdk.LoadItems(0, 25);
                 sdk.Init(SmsType.Outbox);
@@ -387,14 +388,22 @@ namespace ZALRELIN.Device.Symbian
             {
                 syncState = SyncState.Error;
             }
+            finally
+            {
+                if (sdk != null)
+                {
+                    sdk.Dispose();
+                }
+            }
             return syncState == SyncState.Synced ? true : false;
         }
         internal bool LoadThreadSMS(AsyncTask task, object userState)
         {
             this.ListClear();
+            MessageSDK sdk = null;
             try
             {
-                MessageSDK sdk = new MessageSDK(thread.Owner, SmsType.Inbox);
+                sdk = new MessageSDK(thread.Owner, SmsType.Inbox);
                 sdk.ProgressChanged = new ItemProgressChanged(task.OnProgress);
                 sdk.LoadItems(0, 25);
                 sdk.Init(SmsType.Outbox);
@@ -449,6 +458,13 @@ namespace ZALRELIN.Device.Symbian
             catch
             {
                 syncState = SyncState.Error;
+            }
+            finally
+            {
+                if (sdk != null)
+                {
+                    sdk.Dispose();
+                }
             }
             return syncState == SyncState.Synced ? true : false;
         }
