@@ -131,8 +131,11 @@ namespace ZALRELIN.Device.Symbian
                 // The file scan only increments these counters, so they are reset first. Without
                 // the reset, each reload would add on top of the previous totals.
                 this.photos.Count = 0;
+                this.photos.IncSize(-this.photos.Size);
                 this.musics.Count = 0;
+                this.musics.IncSize(-this.musics.Size);
                 this.movies.Count = 0;
+                this.movies.IncSize(-this.movies.Size);
 
                 // Scans the whole file system from the device root. Any failure inside is caught
                 // and traced by Load(string), so it never reaches the catch below.
@@ -199,8 +202,8 @@ namespace ZALRELIN.Device.Symbian
                         if (PhotoManager.IsSupported(fileInfo.Name))
                         {
                             // The item starts at count -1 and size -1, so each increment assumes
-                            // Count was set to 0 beforehand. The size is never reset, so after one
-                            // file of 100 bytes it reads 99.
+                            // Count was set to 0 beforehand. The size is likewise reset to 0
+                            // beforehand, so after one file of 100 bytes it reads 100.
                             this.photos.IncCount();
                             this.photos.IncSize(fileInfo.Length);
                         }
