@@ -56,19 +56,19 @@ namespace ZALRELIN.Device.Symbian
 
                 long llAvailableSize, llUsedSize, llTotalSize;
                 // The native call returns total, available and used in that order. Load takes
-                // available before total, so the arguments are passed in that matching order.
+                // total before available, so the arguments are passed in that matching order.
                 if (CONAFileSystem.CONAGetMemoryValues(fsHanlde, memoryStore.MemoryType,
                     out llTotalSize, out llAvailableSize, out llUsedSize) >= 0)
                 {
                     // A negative result leaves the store's previous values in place.
-                    memoryStore.Load(llAvailableSize, llTotalSize, llUsedSize,
+                    memoryStore.Load(llTotalSize, llAvailableSize, llUsedSize,
                                        StorageMountState.Mounted);
                 }
 
                 if (CONAFileSystem.CONAGetMemoryValues(fsHanlde, sdCardStore.MemoryType,
                     out llTotalSize, out llAvailableSize, out llUsedSize) >= 0)
                 {
-                    sdCardStore.Load(llAvailableSize, llTotalSize, llUsedSize,
+                    sdCardStore.Load(llTotalSize, llAvailableSize, llUsedSize,
                                         StorageMountState.Mounted);
                 }
 
