@@ -54,10 +54,16 @@ namespace ZALRELIN.Device.Symbian
             {
                 bool succeed = false;
                 OnProgress(10);
-                succeed = deviceInfo.GetDeviceInfo();
-                // OnLoad runs before OnWork returns, so listeners of Loaded see the final
-                // SyncState before the task's own completion callback runs.
-                deviceInfo.OnLoad(succeed, this.AsyncState);
+                try
+                {
+                    succeed = deviceInfo.GetDeviceInfo();
+                }
+                finally
+                {
+                    // OnLoad runs before OnWork returns, so listeners of Loaded see the final
+                    // SyncState before the task's own completion callback runs.
+                    deviceInfo.OnLoad(succeed, this.AsyncState);
+                }
                 return succeed;
             }
         }
