@@ -122,7 +122,7 @@ namespace ZALRELIN.Device.Symbian
             {
                 SymbianPath sourcePath = new SymbianPath(sourceFileName);
                 SymbianPath destPath = new SymbianPath(destFileName);
-                int hr = CONAFileSystem.CONARenameFile(fsHandle, sourcePath.File, destFileName, null);
+                int hr = CONAFileSystem.CONARenameFile(fsHandle, sourcePath.File, destPath.File, sourcePath.Folder);
                 return hr >= 0;
             }
             catch
@@ -352,6 +352,7 @@ namespace ZALRELIN.Device.Symbian
                 {
                     CONAPI_FILE_INFO fileinfo;
                     IntPtr fileinfoPtr = Marshal.AllocCoTaskMem(Marshal.SizeOf(typeof(CONAPI_FILE_INFO)));
+                    Marshal.StructureToPtr(new CONAPI_FILE_INFO(), fileinfoPtr, false);
                     hr = CONAFileSystem.CONAGetFileInfo(fsHandle, symPath.File, fileinfoPtr, symPath.Folder);
                     // The structure is copied out, and FileInfo is built from the copy, before
                     // CONAFreeFileInfoStructure runs. Folder paths and failed lookups return null.
@@ -687,6 +688,7 @@ namespace ZALRELIN.Device.Symbian
                 if (hr == 0)
                 {
                     IntPtr fileInfoPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(CONAPI_FILE_INFO)));
+                    Marshal.StructureToPtr(new CONAPI_FILE_INFO(), fileInfoPtr, false);
                     hr = CONAFileSystem.CONAGetFileInfo(handle, path.File, fileInfoPtr, path.Folder);
                     if (hr == 0)
                     {
@@ -737,13 +739,14 @@ namespace ZALRELIN.Device.Symbian
                     }
 
                     // Percent of the pre-sized destination written so far. For example, position
-                    // 3000 of length 12000 gives 25. A zero-length file makes this divide by zero.
-                    // The catch traces that, and the block read goes on.
-                    this.OnProgress((int)(destStream.Position * 100 / destStream.Length));
+                    // 3000 of length 12000 gives 25. A zero-length file gets no progress report.
+                    if (destStream.Length > 0)
+                        this.OnProgress((int)(destStream.Position * 100 / destStream.Length));
                 }
                 catch (Exception ex)
                 {
                     Trace.WriteLine("Symbian ReadFile Error:" + ex.Message);
+                    return SystemErrorCode.KErrCancel;
                 }
 
                 // Returning KErrCancel is the only way a cancel request reaches the running
@@ -812,6 +815,8 @@ namespace ZALRELIN.Device.Symbian
                 int fileHandle = 0;
                 int hr = CONAFileSystem.CONAOpenFS(device.DeviceInfo.PSN, ref connect, out ptr, ref fileHandle);
                 hr = CONAFileSystem.CONACopyFile(ptr, feature, sourcePath.File, sourcePath.Folder, destPath.FullPath);
+                if (hr < 0)
+                    throw new NokiaPCSDKException(hr);
             }
             catch
             {
@@ -976,9 +981,9 @@ namespace ZALRELIN.Device.Symbian
 
         protected override void Dispose(bool disposing)
         {
-            // Flush comes first so buffered writes reach the device while the handle is still
+            // Buffered writes are sent first so they reach the device while the handle is still
             // open.
-            this.Flush();
+            bool saved = this.EndWrite();
 
             if (this.writeBufferStream != null)
                 this.writeBufferStream.Close();
@@ -996,11 +1001,15 @@ namespace ZALRELIN.Device.Symbian
             }
 
             base.Dispose(disposing);
+
+            if (!saved)
+                throw new IOException("Failed to write data to device");
         }
 
         public override void Flush()
         {
-            this.EndWrite();
+            if (!this.EndWrite())
+                throw new IOException("Failed to write data to device");
         }
 
         /// <summary>
@@ -1056,6 +1065,13 @@ namespace ZALRELIN.Device.Symbian
                 // The buffer's initial capacity is the current length, so writes up to the
                 // existing size do not regrow it.
                 writeBufferStream = new MemoryStream((int)length);
+                // Existing content is copied in first so a partial write keeps the rest of the file.
+                if (fileInfo.iFileSize > 0 && BeginReadData())
+                {
+                    byte[] existing = new byte[fileInfo.iFileSize];
+                    Marshal.Copy(fileData, existing, 0, existing.Length);
+                    writeBufferStream.Write(existing, 0, existing.Length);
+                }
                 dataWritn = true;
             }
 
@@ -1064,8 +1080,7 @@ namespace ZALRELIN.Device.Symbian
 
         unsafe bool EndWrite()
         {
-            // Runs at most once per stream. The flushed flag blocks a second upload from Dispose
-            // after an explicit Flush.
+            // The flushed flag blocks a repeated upload until more data is written.
             if (dataWritn && !flushed)
             {
                 flushed = true;
@@ -1099,6 +1114,7 @@ namespace ZALRELIN.Device.Symbian
 
                 writeBufferStream.Position = position;
                 writeBufferStream.Write(buffer, offset, count);
+                flushed = false;
 
                 position += count;
             }
