@@ -278,7 +278,7 @@ namespace MobileTrans {
         }
 
         /// <summary>
-        /// The image and platform are applied synchronously on the main thread. Only the platform
+        /// The image and platform are queued to the main thread without waiting. Only the platform
         /// icon is sent to the UI. Any exception, including a null device or transUI, is caught and
         /// only logged.
         /// </summary>
@@ -287,7 +287,7 @@ namespace MobileTrans {
             System.Console.WriteLine("Will ChangeMobileImage onMainthread for imagePath {0}...", imagePath);
             lock (this)
             {
-                this.InvokeOnMainThread (delegate() {
+                this.BeginInvokeOnMainThread (delegate() {
                     try
                     {                        
                         System.Console.WriteLine("ChangeMobileImage imagePath {0}...", imagePath);
