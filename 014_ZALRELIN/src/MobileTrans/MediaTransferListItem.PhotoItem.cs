@@ -259,7 +259,7 @@ namespace MobileTrans
                         }
 
                         IPhoto oldPhoto;
-                        if (fav.CoverMediaId != null && photoDict.TryGetValue(fav.CoverMediaId, out oldPhoto)
+                        if (folderNew != null && fav.CoverMediaId != null && photoDict.TryGetValue(fav.CoverMediaId, out oldPhoto)
                             && oldPhoto != null && oldPhoto.ItemState != DataItemState.RemoveFromLoad)
                         {
                             folderNew.CoverMediaId = oldPhoto.Id;
@@ -463,7 +463,7 @@ namespace MobileTrans
             {
                 foreach (IPhotoFolder folder in photoMgr.Folders)
                 {
-                    if (folder.Category == MediaFolderCategory.LikePhotoStream)
+                    if (folder.Category == MediaFolderCategory.LikePhotoStream || folder.Category == MediaFolderCategory.LikeSlowMotion)
                         continue;
 
                     IPhotoFolder destFolder = null;
@@ -547,6 +547,9 @@ namespace MobileTrans
                         {
                             if (rootTask.IsCanceled)
                                 return;
+
+                            if (item.ItemState != DataItemState.Unchanged && item.ItemState != DataItemState.Modified)
+                                continue;
 
                             // tmpCurIndex walks SubItems in the same order Init added them. It
                             // relies on both loops visiting the same folders and items.
@@ -647,7 +650,7 @@ namespace MobileTrans
                         }
                     }
                 }
-                else if (!isBatch)
+                else if (StepState != StepStates.Failed && !rootTask.IsCanceled)
                 {
                     StepState = StepStates.Finish;
                 }
