@@ -23,9 +23,9 @@ namespace MobileTrans
 			try
 			{
 				NSTimeZone tz = NSTimeZone.FromName (timezone);
-				// The zone's GMT offset is added, not subtracted. With an offset of 3600 seconds,
-				// 10:00 comes back as 11:00.
-				utcTime = time.AddSeconds (tz.GetSecondsFromGMT);
+				// The zone's GMT offset is subtracted. With an offset of 3600 seconds,
+				// 10:00 comes back as 09:00.
+				utcTime = time.AddSeconds (-tz.GetSecondsFromGMT);
 				result = true;
 			}
 			catch
