@@ -188,6 +188,8 @@ namespace MobileTrans
 						//重命名为apkname
 						var file = System.IO.PathUtils.ReplaceFileNameInvalidChars(app.Title + "_" + app.PackageName, '_') + "." + app.Extension;
 						var destApp = destDevice.AppManager.Applications.Add(file);
+						if (destApp == null)
+							break;
 						curTask = ((IDeviceAppItem) destApp).Put(apkProvider, AppInstallMedia.Auto, AppInstallOptions.OverWrite,
 							OnAppInstallComplete);
 						// A null destination entry or install task ends the attempt for this app
