@@ -22,9 +22,10 @@ namespace MobileTrans
 		{
 			GroupName = ML.GetText("INF_BACKUP_MUSIC", "Musics");
 
-			// Guards only the count; the loop below reads MusicManager again without this null
-			// check.
+			// Without a source music manager the count is zero and there are no items to list.
 			TotalCount = sourceDevice.MusicManager == null ? 0 : sourceDevice.MusicManager.Musics.Count;
+			if (sourceDevice.MusicManager == null)
+				return;
 
 			var needFixAlbumList = new List<TransferMediaDetailItem>();
 			var subId = groupID + 1;
@@ -379,12 +380,20 @@ namespace MobileTrans
 			var tempFileName = fileName;
 			if (destlist != null)
 			{
-				foreach (IAudio destItem in destlist)
+				var renamed = true;
+				while (renamed)
 				{
-					// Each name clash renames and keeps scanning, so later entries are checked
-					// against the new name; the list is passed only once.
-					if (string.Compare(destItem.FileName, tempFileName, true) == 0)
-						tempFileName = TransferUtils.AutoIncreaceFileName(tempFileName);
+					renamed = false;
+					foreach (IAudio destItem in destlist)
+					{
+						// Each name clash renames and the scan is repeated, so every entry is
+						// checked against the new name.
+						if (string.Compare(destItem.FileName, tempFileName, true) == 0)
+						{
+							tempFileName = TransferUtils.AutoIncreaceFileName(tempFileName);
+							renamed = true;
+						}
+					}
 				}
 			}
 			return tempFileName;
