@@ -311,9 +311,10 @@ namespace MobileTrans
             }
             catch (Exception exx)
             {
-                // Exceptions are only logged. result stays true unless the final commit below
-                // fails.
+                // Exceptions are logged and the transfer is reported as failed.
                 Console.WriteLine("TransferCalendars error:" + exx.ToString());
+                StepState = StepStates.Failed;
+                result = false;
             }
             finally
             {
@@ -330,7 +331,7 @@ namespace MobileTrans
 
                         if (curTask != null)
                         {
-                            if (curTask.WaitDone())
+                            if (curTask.WaitDone() && result)
                             {
                                 StepState = StepStates.Finish;
                                 result = true;
