@@ -133,12 +133,17 @@ namespace MobileTrans
                 curTask = task_batch_save;
                 if (task_batch_save != null)
                 {
-                    // A failed bulk save leaves the step state at Start, yet the method still
-                    // returns true.
+                    // A failed bulk save marks the step as failed and the method returns false.
                     if (task_batch_save.WaitDone())
                     {
                         ShowProgressStep(sourceDevice.CallManager.CallLog.Count, true);
                         StepState = StepStates.Finish;
+                    }
+                    else
+                    {
+                        curTask = null;
+                        StepState = StepStates.Failed;
+                        return false;
                     }
                 }
                 curTask = null;
