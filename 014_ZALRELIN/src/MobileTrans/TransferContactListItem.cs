@@ -82,6 +82,11 @@ namespace MobileTrans
 
             int detailID = groupID + 1;
 
+            if (sourceDevice.ContactManager == null)
+            {
+                return;
+            }
+
             int i = 0;
             foreach (IContact contact in sourceDevice.ContactManager.Contacts)
             {
