@@ -73,7 +73,7 @@ namespace MobileTrans
 			ZALRELIN.Device.IAsyncTask task =  loadTask;
 			if(task != null)
 			{
-				loadTask.Cancel();
+				task.Cancel();
 				loadTask = null;
 			}
 		}
@@ -127,6 +127,7 @@ namespace MobileTrans
 				TotalCount = 0;
 				errorText = null;
 				this.device = sourceDevice;
+				deviceCapaci = DeviceCapacitabilities.None;
 				itemUpdateState = UpdateState.None;
 			}
 		}
