@@ -238,6 +238,8 @@ namespace MobileTrans
                 // step 1. create folder
                 foreach (ZALRELIN.Device.IVideoFolder sourceFolder in sourceMovieMgr.Folders)
                 {
+                    // Same folder filter as Init, so the items stay in step with SubItems.
+                    if (sourceFolder.Category == ZALRELIN.Device.MediaFolderCategory.MediaFolderCategory_SyncRecently) continue;
                     ZALRELIN.Device.IVideoFolder destFolder = null;
 
                     string sourceFolderName = sourceFolder.Title;
@@ -320,7 +322,7 @@ namespace MobileTrans
                         curTask = null;
                     }
                     // step 2. transfer movie
-                    foreach (TransferMediaDetailItem movieItem in this.SubItems)
+                    foreach (ZALRELIN.Device.IVideo video in sourceFolder.Items)
                     {
                         if (rootTask.IsCanceled)
                         {
@@ -335,7 +337,7 @@ namespace MobileTrans
                         curItem = this.SubItems[curIndex] as TransferMediaDetailItem;
                         curItem.IsBatch = beginOK;
                         curItem.Step = DetialStepStates.Start;
-                        ZALRELIN.Device.IMedia sourceMedia = movieItem.TransferObject as ZALRELIN.Device.IMedia;
+                        ZALRELIN.Device.IMedia sourceMedia = curItem.TransferObject as ZALRELIN.Device.IMedia;
 
                         ZALRELIN.Device.IMedia destMedia = TransSingleMovie(sourceMedia as ZALRELIN.Device.IMedia, destFolder as ZALRELIN.Device.IVideoFolder, beginOK);
                         // Batched items report progress at commit time, so progress steps are
@@ -379,7 +381,10 @@ namespace MobileTrans
                     else
                     {
                         curTask = ZALRELIN.Device.IMobileTransactionHelper.Commit(transaction, null, null);
-                        curTask.WaitDone();
+                        if (curTask.WaitDone())
+                        {
+                            this.StepState = StepStates.Finish;
+                        }
                         curTask = null;
                         saveCount = 0;
                     }
