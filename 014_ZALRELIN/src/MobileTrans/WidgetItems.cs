@@ -376,8 +376,7 @@ namespace MobileTrans
         }
 
         /// <summary>
-        /// The reload takes PhotoManager.PhotoCount, which does not apply the folder and state
-        /// filters used in OnStatLoad.
+        /// The reload applies the same folder and state filters used in OnStatLoad.
         /// </summary>
         public override void ReacquireTotalCount()
         {
@@ -385,7 +384,22 @@ namespace MobileTrans
             {
                 if (ItemUpdateState == UpdateState.Loaded)
                 {
-                    TotalCount = device.PhotoManager.PhotoCount;
+                    int photoCount = 0;
+                    foreach (IPhotoFolder folder in device.PhotoManager.Folders)
+                    {
+                        if (folder.Category == MediaFolderCategory.Recommended || folder.Category == MediaFolderCategory.ScreenShots)
+                            continue;
+
+                        foreach (IPhoto photoItem in folder.Items)
+                        {
+                            DataItemState itemState = photoItem.ItemState;
+                            if (itemState == DataItemState.Added || itemState == DataItemState.Normal)
+                            {
+                                photoCount++;
+                            }
+                        }
+                    }
+                    TotalCount = photoCount;
                 }
             }
         }
