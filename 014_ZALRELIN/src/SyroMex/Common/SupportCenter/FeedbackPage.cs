@@ -43,6 +43,8 @@ namespace Syromex.Common.SupportCenter
             public string subject;
             public string content;
             public string affixPath;
+            public bool sendLog;
+            public bool sendDb;
         }
 
         public static event EventHandler DoLogFilesGenerate;
@@ -169,6 +171,8 @@ namespace Syromex.Common.SupportCenter
             // The trimmed sender address becomes the subject; the model and system fields are
             // always sent empty here.
             sendEmailInfo.subject = txtEmail.Text.Trim();
+            sendEmailInfo.sendLog = chkLogSend.Checked;
+            sendEmailInfo.sendDb = chkDbSend.Checked;
 
             sendEmailInfo.content = string.Format("Content: {0}; Phone Model: {1}; Phone Systems: {2}", txtContent.Text.Trim(), strDeviceName, strSystemVersion);
 
@@ -236,15 +240,21 @@ namespace Syromex.Common.SupportCenter
                 resourceDirecotry = dbDirecotry;
             }
 
-            // If neither folder exists, affixPath is left as it came in, which is null for a new
+            // If neither chosen folder exists, affixPath is left as it came in, which is null for a new
             // EmailInfo.
-            if (Directory.Exists(logDirecotry) || Directory.Exists(resourceDirecotry))
+            if ((emailInfo.sendLog && Directory.Exists(logDirecotry)) || (emailInfo.sendDb && Directory.Exists(resourceDirecotry)))
             {
                 try
                 {
-                    IDirectoryInfoHelper.Copy(resourceDirecotry, Path.Combine(tempLogDiretory, "DBCache"), true);
-                    IDirectoryInfoHelper.Copy(logDirecotry, Path.Combine(tempLogDiretory, "log"), true);
-                    IDirectoryInfoHelper.Copy(logFeedBackDirecotry, Path.Combine(tempLogDiretory, "logs"), true);
+                    if (emailInfo.sendDb)
+                    {
+                        IDirectoryInfoHelper.Copy(resourceDirecotry, Path.Combine(tempLogDiretory, "DBCache"), true);
+                    }
+                    if (emailInfo.sendLog)
+                    {
+                        IDirectoryInfoHelper.Copy(logDirecotry, Path.Combine(tempLogDiretory, "log"), true);
+                        IDirectoryInfoHelper.Copy(logFeedBackDirecotry, Path.Combine(tempLogDiretory, "logs"), true);
+                    }
 
                     ZipHelper.ZipDirectory(tempLogDiretory, logZipFilePath);
                     if (File.Exists(logZipFilePath))
