@@ -197,8 +197,8 @@ namespace Syromex.DraveBex.USBDebugGuide
             }
             else
             {
-                // Both branches move the strip by exactly one stepLength from where it is.
-                guideItem.Left += stepLength;
+                // The strip is placed on the step grid for the current position.
+                guideItem.Left = -stepLength * movingStep;
                 this.pnlLeft.Visible = true;
                 this.pnlRight.Visible = true;
             }
