@@ -94,7 +94,7 @@ namespace Syromex.DraveBex.USBDebugGuide
 
 			// The panel's leftover height is split between the rows. Twelve brands in a 410 px
 			// panel give (410 - 240) / 2 = 85 px between rows.
-			var spaceHeight = (this.pnlBrandList.Height - heightCount * BrandButtonHeight) / (heightCount - 1);
+			var spaceHeight = (this.pnlBrandList.Height - heightCount * BrandButtonHeight) / Math.Max(1, heightCount - 1);
 
 			for (int i = 0; i < brands.Length; i++)
 			{
@@ -226,7 +226,7 @@ namespace Syromex.DraveBex.USBDebugGuide
 			// The list is only moved when it overlaps the top or bottom panels. It is centred if
 			// there is more than 10 px spare, otherwise it is shrunk and placed 5 px below the top
 			// panel.
-			if (this.pnlBrandList.Top < this.pnlBrandTop.Bottom || this.pnlBrandList.Bottom < this.pnlBrandBottom.Top)
+			if (this.pnlBrandList.Top < this.pnlBrandTop.Bottom || this.pnlBrandList.Bottom > this.pnlBrandBottom.Top)
 			{
 				if (bottomAvaHeight - 10 > this.pnlBrandList.Height)
 				{
