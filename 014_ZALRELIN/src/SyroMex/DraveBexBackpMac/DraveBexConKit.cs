@@ -262,7 +262,9 @@ namespace SyroMex.DraveBexBackpMac
         {
             if (!Directory.Exists(backPath))
                 return false;
-            string bakFolder = "/tmp/drfoneoldbackup";
+            string bakParent = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(bakParent);
+            string bakFolder = Path.Combine(bakParent, "drfoneoldbackup");
             if (Directory.Exists(bakFolder))
                 Directory.Delete(bakFolder);
             NSString strTmp = new NSString(bakFolder);
