@@ -30,7 +30,11 @@ namespace ZALRELIN.Control.SE
         public void Dispose()
         {
             // An Android device has its own Dispose; an iPhone device is only released.
-            if(currentDevice.DeviceInfo.OSPlatform == MobilePlatformID.Android)
+            if (device != null)
+            {
+                device.Connection.DisConnected -= source_DisConnected;
+            }
+            if(currentDevice != null && currentDevice.DeviceInfo.OSPlatform == MobilePlatformID.Android)
             {
                 SEAndroidDevice currentSeAndroidDevice = currentDevice as SEAndroidDevice;
                 currentSeAndroidDevice.Dispose();
@@ -138,6 +142,10 @@ namespace ZALRELIN.Control.SE
         {
             // An iPhone in SHUTDOWN is expected to go offline while it restarts, so the wipe is
             // not stopped. SEControl_WipingDeviceConnect resumes it on reconnect.
+            if (currentDevice == null)
+            {
+                return;
+            }
             if (currentDevice.DeviceInfo.OSPlatform == MobilePlatformID.iPhone)
             {
                 if (currentWipeStep != WipeStep.SHUTDOWN)
@@ -301,13 +309,20 @@ namespace ZALRELIN.Control.SE
                     // flags. A non-zero alert answer means retry, and 0 ends the loop as canceled.
                     while (nEncry != 0)
                     {
+                        retry = false;
+                        nret = 0;
                         this.InvokeOnMainThread(() =>
                         {                            
-                            // The code -35 is the passcode case. Other non-zero codes show the
-                            // backup encryption alert only when encryption is still on.
+                            // The code -35 is the passcode case and -37 the Find My iPhone case.
+                            // Other non-zero codes show the backup encryption alert only when
+                            // encryption is still on.
                             if (nEncry == -35)
                             {
                                 nret = transUI.CommonAlert(TransferAlertID.PASSWORD_SETTING_IPHONE);
+                            }
+                            else if (nEncry == -37)
+                            {
+                                nret = transUI.CommonAlert(TransferAlertID.FIND_MY_PHONE_IPHONE);
                             }
                             else if (backup.BackupWillEncrypt)
                             {
@@ -736,7 +751,6 @@ namespace ZALRELIN.Control.SE
                         {
                             UpdateUIState((int)currentWorkItem, WipeStatus.FAILED, 100);
                         }
-                        UpdateUIState((int)currentWorkItem, WipeStatus.COMPLETED, 100);
                         currentWorkItem = WipeListItem.WipePhoto;
                         UpdateUIState((int)currentWorkItem, WipeStatus.DOING, 1);
                         wipeTask = currentDevice.WipeManager.FullWipe(wipeLevel, WipeCategory.Photo, new SyncCompletedHandler(WipeItemCompleted), new WipeStepChangedEventHandler(WipeStepChanged), null);
@@ -904,6 +918,12 @@ namespace ZALRELIN.Control.SE
         {
             BeginInvokeOnMainThread(() =>
             {
+                if (e.Result != SyncResult.Success)
+                {
+                    UpdateUIState((int)currentWorkItem, WipeStatus.FAILED, 100);
+                    WipeComplete_failed();
+                    return;
+                }
                 if (device != null && device.Connection.IsOnline)
                 {
                     // Detach the disconnect handler while the reset prompt is open. An Android
