@@ -106,7 +106,7 @@ namespace ZALRELIN.UI.Connection {
       this.lbFileName.Location = new System.Drawing.Point(158, 90);
       this.lbFileName.Name = "lbFileName";
       this.lbFileName.Size = new System.Drawing.Size(301, 13);
-      this.lbFileName.Text = "Name:";
+      this.lbFileName.Text = "Name: {0}";
       this.lbFileName.WordWrap = false;
       // 
       // lbFileSize
@@ -115,7 +115,7 @@ namespace ZALRELIN.UI.Connection {
       this.lbFileSize.Location = new System.Drawing.Point(158, 109);
       this.lbFileSize.Name = "lbFileSize";
       this.lbFileSize.Size = new System.Drawing.Size(30, 13);
-      this.lbFileSize.Text = "Size:";
+      this.lbFileSize.Text = "Size: {0}";
       // 
       // lbTime
       // 
@@ -123,7 +123,7 @@ namespace ZALRELIN.UI.Connection {
       this.lbTime.Location = new System.Drawing.Point(158, 129);
       this.lbTime.Name = "lbTime";
       this.lbTime.Size = new System.Drawing.Size(54, 13);
-      this.lbTime.Text = "Edit Time:";
+      this.lbTime.Text = "Edit Time: {0}";
       // 
       // DeleteBackupFileForm
       // 
