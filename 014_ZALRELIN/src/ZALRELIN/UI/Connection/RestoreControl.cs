@@ -447,15 +447,18 @@ namespace ZALRELIN.UI.Connection
                     return;
                 case BackupFileType.BlackBerry:
                     string path = SelectBackupDirectoryDialog();
-                    ZalrelinConfig.AppConfig.Backup.BlackBerryBackupPath = path;
+                    if (!string.IsNullOrEmpty(path))
+                        ZalrelinConfig.AppConfig.Backup.BlackBerryBackupPath = path;
                     break;
                 case BackupFileType.Kies:
-                    UpdateSamsungBackupPath(SelectBackupDirectoryDialog());
+                    string kiesPath = SelectBackupDirectoryDialog();
+                    if (!string.IsNullOrEmpty(kiesPath))
+                        UpdateSamsungBackupPath(kiesPath);
                     break;
                 case BackupFileType.MobileGo:
                     List<string> pathList = new List<string>( ZalrelinConfig.AppConfig.Backup.MobileGoBackupPath );
                     string mobileGoBackupPath = SelectBackupDirectoryDialog();
-                    if ( pathList.FindIndex((item) => { return item.Equals(mobileGoBackupPath); }) < 0)
+                    if ( !string.IsNullOrEmpty(mobileGoBackupPath) && pathList.FindIndex((item) => { return item.Equals(mobileGoBackupPath); }) < 0)
                         pathList.Add(mobileGoBackupPath);
                     ZalrelinConfig.AppConfig.Backup.MobileGoBackupPath = pathList.ToArray();
                     break;
