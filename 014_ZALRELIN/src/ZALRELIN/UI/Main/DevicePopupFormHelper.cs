@@ -9,7 +9,7 @@ namespace ZALRELIN.UI.Main
         /// </summary>
         public static void CloseAll(ZALRELIN.Device.IMobileDevice device)
         {
-            foreach (System.Windows.Forms.Form frm in System.Windows.Forms.Application.OpenForms)
+            foreach (System.Windows.Forms.Form frm in new System.Collections.ArrayList(System.Windows.Forms.Application.OpenForms))
             {
                 IDevicePopupForm form = frm as IDevicePopupForm;
 
@@ -25,7 +25,7 @@ namespace ZALRELIN.UI.Main
         /// </summary>
         public static void CloseAll()
         {
-            foreach (System.Windows.Forms.Form frm in System.Windows.Forms.Application.OpenForms)
+            foreach (System.Windows.Forms.Form frm in new System.Collections.ArrayList(System.Windows.Forms.Application.OpenForms))
             {
                 if (frm is IDevicePopupForm)
                 {
