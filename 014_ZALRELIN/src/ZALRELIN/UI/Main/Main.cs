@@ -515,7 +515,11 @@ namespace ZALRELIN.UI.Main
                 Syromex.CBS.ProductClient.Start();
                 string languagePID = Syromex.CBS.CustomizeClient.PID;
                 int pid = Config.System.ProductId;
-                int.TryParse(languagePID, out pid);
+                int parsedPid;
+                if (int.TryParse(languagePID, out parsedPid))
+                {
+                    pid = parsedPid;
+                }
                 Syromex.CBS.ProductClient.ChangPID(pid);
                 Syromex.CBS.ProductClient.EnableShowTips = Syromex.CBS.CustomizeClient.TipsEnable;
                 Loger.Info(string.Format("System ProductId:{0}, productId:{1}, languagePID:{2}", Config.System.ProductId, productId, pid));
