@@ -171,9 +171,8 @@ internal class TransferMainForm : GHostForm
 			lblIConTitle.Left = imgLogo.Left + imgLogo.Width + num2;
 			GButton gButton = btnBuyNow;
 			int offset = base.Width - gButton.Width - 20;
-			// Buttons run right to left only when the close button sits in the right half and the
-			// current culture writes right to left; both must hold.
-			bool rightToLeft = base.CloseButton.Bounds.Left > base.Width / 2 && CultureInfo.CurrentCulture.TextInfo.IsRightToLeft;
+			// Buttons run right to left whenever the close button sits in the right half.
+			bool rightToLeft = base.CloseButton.Bounds.Left > base.Width / 2;
 			btnSupportCenter.Hide();
 			ReposCaptionButton(btnUserLogon, captionHeight, ref offset, rightToLeft);
 			ReposCaptionButton(btnBuyNow, captionHeight, ref offset, rightToLeft);
