@@ -118,9 +118,10 @@ namespace ZALRELIN.UI.Transfer
 
         private void OnTransferProgress(object sender, ProgressChangedEventArgs e)
         {
-            // Any progress event forces Uploading, which redraws "Copying". OnProgress then
+            // Any progress event before Finish forces Uploading, which redraws "Copying". OnProgress then
             // replaces that text with the percentage.
-            Step = DetialStepStates.Uploading;
+            if (step != DetialStepStates.Finish)
+                Step = DetialStepStates.Uploading;
             OnProgress(e.ProgressPercentage);
         }
 
