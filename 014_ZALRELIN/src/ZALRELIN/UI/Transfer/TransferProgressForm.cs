@@ -319,10 +319,9 @@ namespace ZALRELIN.UI.Transfer
                     transferList.Nodes.Add(item);
                 }
 
-                // Photos are added only when both the Camera and the Photos flags are set; either
-                // flag alone adds nothing.
+                // Photos are added when either the Camera or the Photos flag is set.
                 if ((contentTypes & (TransferContentType.Camera | TransferContentType.Photos))
-                    == (TransferContentType.Camera | TransferContentType.Photos))
+                    != 0)
                 {
                     task = new PhotosTransferTask(sourceDevice, destDevice, options, null, null);
                     // Photos are never loaded as a package; the other load methods are still
