@@ -59,10 +59,10 @@ namespace ZALRELIN.Conversion
                             }
                         }
                         break;
-                    // Completed, Cancel and Error all end the job as failed. Only Closing marks
+                    // Cancel and Error end the job as failed. Completed and Closing mark
                     // success. Every case wakes the wait in StartConverter.
                     case MediaEncodingStep.Completed:
-                        owner.OnConvertCompleted(false);
+                        owner.OnConvertCompleted(true);
                         break;
                     case MediaEncodingStep.Cancel:
                     case MediaEncodingStep.Error:
@@ -186,13 +186,13 @@ namespace ZALRELIN.Conversion
 
         public override void Cancel()
         {
-            // Wake the wait loop first so StartConverter stops waiting and can stop the converter.
+            // Mark the task cancelled, then wake the wait loop so StartConverter stops waiting and can stop the converter.
+            base.Cancel();
             AutoResetEvent doneEvent = convertDoneEvent;
             if (doneEvent != null)
             {
                 doneEvent.Set();
             }
-            base.Cancel();
         }
 
         private void DisposeConverter()
@@ -400,7 +400,7 @@ namespace ZALRELIN.Conversion
                         {
                             fileName = localFileInfo.Name;
                         }
-                        convertSource = converter.Sources.Add(fileName, new FileProvider(fileName), DEC_MODEL.AUTO_DEC_MODEL, startPos);
+                        convertSource = converter.Sources.Add(fileName, item, DEC_MODEL.AUTO_DEC_MODEL, startPos);
                     }
                     // When merging several sources, each starts at the sum of the earlier lengths.
                     // For example, 30 s and 45 s give starts of 0, 30 and 75. A single source
