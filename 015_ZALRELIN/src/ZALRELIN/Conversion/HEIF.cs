@@ -249,10 +249,10 @@ namespace ZALRELIN.Conversion {
 			bool b = false;
 			ImageData imageData = new ImageData();
 			var s = Stopwatch.StartNew ();
-			// JPEG output goes through the native converter with rotate set to false. The stream
-			// overload of ConvertTo passes true.
+			// JPEG output goes through the native converter with rotate set to true, as the stream
+			// overload of ConvertTo also passes.
 			if (imageFormat == ImageFormat.Jpeg) {
-				return ConvertToJpeg (fileName, destFileName, false);
+				return ConvertToJpeg (fileName, destFileName, true);
 			}
 			bool ret;
 			if (OSUtils.IsWindows) {
@@ -374,6 +374,7 @@ namespace ZALRELIN.Conversion {
 			}
 			catch ( Exception e )
 			{
+				b = false;
 				Loger.Write (e);
 			}
 			finally
