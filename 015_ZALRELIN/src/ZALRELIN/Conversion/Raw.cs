@@ -42,8 +42,9 @@ namespace ZALRELIN.Conversion
             if (!string.IsNullOrEmpty(fileName) && File.Exists(fileName))
             {
                 using (FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read))
+                using (Bitmap bitmap = ImageFromStream(fs))
                 {
-                    return ImageFromStream(fs);
+                    return bitmap == null ? null : new Bitmap(bitmap);
                 }
             }
             return null;
