@@ -163,6 +163,10 @@ namespace ZALRELIN.Device.Transfer
                     {
                         this.TransferItem(item, destManager, mapOldAndNewIds, supportSmartSync, true, ref result);
                     }
+                    else if (item.Type == BookmarkType.Folder && sourceDevice.BrowserMarkManager.Bookmarks == transferItems)
+                    {
+                        this.TransferItem(item, destManager, mapOldAndNewIds, supportSmartSync, false, ref result);
+                    }
                 }
 
                 // Falls back to a single save of the whole list only when the destination supports
