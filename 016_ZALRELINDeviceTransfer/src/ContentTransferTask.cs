@@ -791,12 +791,12 @@ namespace ZALRELIN.Device.Transfer
             IncProcessedCount(count);
             AddProcessedSize(size);
 
-            // In Size mode with attachments the main estimate is by count and the attachment
-            // estimate by bytes; without attachments bytes drive it and the average speed is fed
+            // In Count mode with attachments the main estimate is by count and the attachment
+            // estimate by bytes; in Size mode bytes drive it and the average speed is fed
             // back.
-            if (this.estimatingMode == ContentEstimatingMode.Size)
+            if (this.estimatingMode == ContentEstimatingMode.Size || HasAttachment)
             {
-                if (HasAttachment)
+                if (this.estimatingMode != ContentEstimatingMode.Size)
                 {
                     if (size > 0 && this.attachTimeEstimating != null)
                         this.attachTimeEstimating.UpdateAdd(size);
