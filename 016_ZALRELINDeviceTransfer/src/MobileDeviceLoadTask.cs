@@ -361,6 +361,8 @@ namespace ZALRELIN.Device.Transfer
 
             protected override bool OnWork(object workUserState)
             {
+                lock (statDict)
+                {
                 foreach (IContentTransferTask task in owner.tasks)
                 {
                     // The task's type must be a subset of `types`; a partial overlap does not
@@ -377,6 +379,7 @@ namespace ZALRELIN.Device.Transfer
                             task.LoadCompleted += OnLoadCompleted;
                         }
                     }
+                }
                 }
 
                 owner.StepChanged += OnLoadStepChanged;
@@ -708,7 +711,7 @@ namespace ZALRELIN.Device.Transfer
                             {
                                 if (loadKind == SyncLoadKind.Force || !task.HasLoaded)
                                 {
-                                    if (!task.SourceHaveLoadWays(MobileResLoadWays.Backup))
+                                    if ((backupTasks == 0 && task.SourceHaveLoadWays(MobileResLoadWays.Default)) || !task.SourceHaveLoadWays(MobileResLoadWays.Backup))
                                     {
                                         // Direct count loads always use CanDefault, whatever
                                         // loadWay was passed in.
