@@ -686,7 +686,7 @@ namespace ZALRELIN.Device.Transfer
             // gains nothing, so every task runs serially in list order.
             if (queue.Count == 1)
             {
-                DoSerialExecuteTasks();
+                flag &= DoSerialExecuteTasks();
             }
             else
             {
