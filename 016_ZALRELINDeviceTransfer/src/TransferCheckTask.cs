@@ -91,7 +91,7 @@ namespace ZALRELIN.Device.Transfer
         protected override bool CheckTask(IContentTransferTask subTask, double itemWeight)
         {
             bool bOk = true;
-            if (subTask.CanLoad())
+            if (subTask.CanSave())
             {
                 bOk = this.ExecuteTask(subTask.CheckSave(ExpectTaskState.WaitCompleted, true), itemWeight);
             }
