@@ -64,8 +64,7 @@ namespace ZALRELIN.Device.Transfer
 				lock (transferItems.SyncRoot) 
 				{
 					long Totalsize = 0;
-					// A non-null itemDict makes TransferThreadMsg skip every message, so once
-					// InitTasks has run with selected items no message is copied.
+					// An empty itemDict still lets TransferThreadMsg copy every message.
 					this.itemDict = new Dictionary<int, int>();
 					foreach (IWeChatThread item in transferItems)
 					{
@@ -133,7 +132,7 @@ namespace ZALRELIN.Device.Transfer
 				destManager.Account.Id = sourceManager.Account.Id;
                 destManager.Account.PhoneNumber = sourceManager.Account.PhoneNumber;
 				destManager.Account.Name = sourceManager.Account.Name;
-				foreach (IWeChatThread sourceChat in sourceManager.Threads) {
+				foreach (IWeChatThread sourceChat in (transferItems != null ? (IEnumerable)transferItems : (IEnumerable)sourceManager.Threads)) {
 					// Returning here still runs the finally block, which commits and then rejects
 					// the changes because result is false.
 					if (IsCancelled)
@@ -149,7 +148,10 @@ namespace ZALRELIN.Device.Transfer
 							assignAble.Assign(sourceChat);
 					}
 					
-					TransferThreadMsg(sourceChat, destChat);
+					if (!TransferThreadMsg(sourceChat, destChat)) {
+						result = false;
+						return false;
+					}
 				}
 				
 				// A separate save runs only outside a transaction and only when the list supports
@@ -179,12 +181,12 @@ namespace ZALRELIN.Device.Transfer
 		private bool TransferThreadMsg(IWeChatThread sourceThread, IWeChatThread destThread)
 		{
 			foreach (IWeChatMsgItem sourceItem in sourceThread.WeChatMsgItems) {
-				// Stops on cancel or when either device goes offline; the caller ignores the
-				// return value, so the remaining threads are still visited.
+				// Stops on cancel or when either device goes offline; the caller then stops and
+				// rolls back the thread changes.
 				if (IsCancelled || !destDevice.Connection.IsOnline || !sourceDevice.Connection.IsOnline)
 					return false;
 
-				if (itemDict == null) {
+				if (itemDict == null || itemDict.Count == 0) {
 						// Messages are matched by ServerId, so one already on the destination is
 						// neither added again nor given attachments.
 						IWeChatMsgItem destItem = destThread.WeChatMsgItems.Find(sourceItem.ServerId);
@@ -268,9 +270,6 @@ namespace ZALRELIN.Device.Transfer
 					}
 				}
 				
-				// This overwrites the results gathered above, so only an exception or a failed
-				// Commit makes the method return false.
-				result = true;
 			}
 			catch (Exception ex)
 			{
@@ -309,7 +308,7 @@ namespace ZALRELIN.Device.Transfer
 				                                                sourceItem.AttachmentType);
 				IMobileAssignable assignAble = newItem as IMobileAssignable;
 				if (assignAble != null)
-					assignAble.Assign(sourceItem);
+					assignAble.Assign(item);
 				// Maps each source attachment to the destination record made from it;
 				// TransferAttachments walks these pairs.
 				dict.Add(item, newItem);
