@@ -592,9 +592,6 @@ namespace ZALRELIN.Device.Base
         {
             try
             {
-                if (CalendarCommon.GetCalendarEventRepeatTypeValue(cEvent.Repeat) == 0)
-                    return true;
-
                 DateTime startDate = cEvent.StartTime;
                 DateTime endDate = cEvent.EndTime;
                 DateTime dateUntil = DateTime.Now;
