@@ -60,7 +60,7 @@ namespace ZALRELIN.Device.Base
         }
         public bool ClearRecording()
         {
-            helper.ExecuteNonQuery(RecordingsClear);
+            helper.ExecuteNonQuery(major >= 12 ? RecordingsClear : "delete from ZRECORDING");
             return true;
         }
     }
