@@ -1120,7 +1120,7 @@ namespace ZALRELIN.Device.Base
 
         /// <summary>
         /// Removes every note in the folder together with its attachments, then the folder row. For
-        /// version 9 and later, the Z_&lt;folder&gt;NOTES rows naming the folder are removed as
+        /// versions 9 and 10, the Z_&lt;folder&gt;NOTES rows naming the folder are removed as
         /// well.
         /// </summary>
         int DeleteFolder(INoteFolder Item)
@@ -1144,7 +1144,7 @@ namespace ZALRELIN.Device.Base
             helper.ExecuteNonQuery(sql, new SQLiteParameter("@id", Item.Id));
             helper.ExecuteNonQuery(sqlstate, new SQLiteParameter("@id", Item.Id));
 
-            if (version.Major >= 9)
+            if (version.Major >= 9 && version.Major < 11)
             {
                 this.InitFolderKeys();
                 string sqlNotes = string.Format("delete from  Z_{0}NOTES  where Z_{0}FOLDERS = @id", this.userFolderKey);
@@ -1236,6 +1236,7 @@ namespace ZALRELIN.Device.Base
                     new SQLiteParameter("@cloudstate", cloudid),
                     new SQLiteParameter("@folderid", folderid),
                     new SQLiteParameter("@foldertype", this.accountFolderKey),
+                    new SQLiteParameter("@incloud", 0),
                     new SQLiteParameter("@doubleTime", dtTime),
                     new SQLiteParameter("@localversion", localuser));
 
