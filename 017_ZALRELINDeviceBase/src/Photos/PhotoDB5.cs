@@ -655,7 +655,7 @@ namespace ZALRELIN.Device.Base.Photos
                 //bursts
                 if (!String.IsNullOrEmpty(ZAVALANCHEUUID))
                 {
-                    if(ZMOMENT != 0)
+                    if(ZAVALANCHEPICKTYPE != 0)
                     {
                         record.state |= IOSPhotoStates.IsBurstPick;
                     }
