@@ -40,18 +40,18 @@ namespace ZALRELIN.Device.Base
 
         private const string GetLocalPersonCount = @"select count(*) " + GetBaseInfo_ABPersonFrom + " WHERE b.Type = 0";
 
-        private static string SelectAccounts;
+        private string SelectAccounts;
         /// <summary>
         /// This initial text matches the version 5 and later form. InitSql replaces it for the
         /// actual device version.
         /// </summary>
-        private static string SelectAccountsEx = "SELECT ABStore.ROWID as Id, Name, ExternalIdentifier as exIdentify, Type, ConstraintsPath as path, ExternalModificationTag as tag, ExternalSyncTag as syncTag, ABAccount.AccountIdentifier as AccountIdentifier FROM ABStore left join ABAccount on ABStore.AccountID=ABAccount.ROWID WHERE (ABStore.ROWID in (SELECT StoreID FROM ABPerson) OR ABStore.ROWID in (SELECT StoreID FROM ABGroup))";
-        private static string SelectLocalAccount;
-        private static string SelectLocalAccountEx = SelectAccountsEx + " AND Type = 0";
-        private static string SelectOtherAccount;
-        private static string SelectOtherAccountEx = SelectAccountsEx + " AND Type != 0";
-        private static string SelectAllAccount;
-        private static string SelectAllAccountEx = SelectAccountsEx + " OR Type = 0 ORDER BY Type";
+        private string SelectAccountsEx = "SELECT ABStore.ROWID as Id, Name, ExternalIdentifier as exIdentify, Type, ConstraintsPath as path, ExternalModificationTag as tag, ExternalSyncTag as syncTag, ABAccount.AccountIdentifier as AccountIdentifier FROM ABStore left join ABAccount on ABStore.AccountID=ABAccount.ROWID WHERE (ABStore.ROWID in (SELECT StoreID FROM ABPerson) OR ABStore.ROWID in (SELECT StoreID FROM ABGroup))";
+        private string SelectLocalAccount;
+        private string SelectLocalAccountEx;
+        private string SelectOtherAccount;
+        private string SelectOtherAccountEx;
+        private string SelectAllAccount;
+        private string SelectAllAccountEx;
 
         private static string GetGroups_ABGroup = @"SELECT a.ROWID as Id, a.Name, a.ExternalIdentifier as exIdentify, StoreID, ExternalUUID as uuid, a.ExternalModificationTag as tag, b.Name as storeName, b.Type as storeType FROM ABGroup a LEFT JOIN ABStore b ON a.StoreID = b.ROWID ";
         private static string SelectLocalGroups = GetGroups_ABGroup + " WHERE b.Type = 0";
@@ -462,8 +462,7 @@ namespace ZALRELIN.Device.Base
 
         /// <summary>
         /// Builds the version-dependent SQL texts. The constructor calls this before any query
-        /// runs, and every Get method reads the strings it sets. The account strings are static, so
-        /// the instance constructed last sets them for every instance.
+        /// runs, and every Get method reads the strings it sets for its own instance.
         /// </summary>
         private void InitSql(Version version)
         {

@@ -1493,7 +1493,7 @@ namespace ZALRELIN.Device.Base.SMS
                 {
                     while (sqlDataReader.Read())
                     {
-                        string fileName = sqlDataReader.GetString(0);
+                        string fileName = sqlDataReader.IsDBNull(0) ? null : sqlDataReader.GetString(0);
                         if (!string.IsNullOrEmpty(fileName))
                         {
                             pathlist.Add(fileName);

@@ -454,7 +454,7 @@ namespace ZALRELIN.Device.Base.SMS
                 {
                     while (reader.Read())
                     {
-                        string filePath = reader.GetString(0);
+                        string filePath = reader.IsDBNull(0) ? null : reader.GetString(0);
                         if (!string.IsNullOrEmpty(filePath))
                         {
                             lst.Add(filePath);
@@ -1622,11 +1622,11 @@ namespace ZALRELIN.Device.Base.SMS
         private const string SMSItemsQueryFieldsSql = @"select chat_message_join.chat_id as chat_id, message.ROWID as id, message.guid, message.text, message.date,message.date_read,message.date_delivered,message.subject,message.account,message.service,message.error,message.is_delivered,message.is_finished, message.is_from_me, message.is_sent,message.is_read,handle.id as number, handle.uncanonicalized_id as numberex ";
         private const string SMSItemsQueryFieldsIOS10Sql = ", message.balloon_bundle_id, message.payload_data ";
         private const string SMSItemsQueryFromSql = @"from message left outer join handle on message.handle_id=handle.ROWID left outer join chat_message_join on message.ROWID=chat_message_join.message_id";
-        static string SMSItemsQuerySql;
-        static string SMSItemsQueryIOS8Sql;
-        static string SMSItemsQueryIOS10Sql;
-        static string SMSThreadItemsQuerySql;
-        static string SMSThreadItemsQueryIOS8Sql;
+        string SMSItemsQuerySql;
+        string SMSItemsQueryIOS8Sql;
+        string SMSItemsQueryIOS10Sql;
+        string SMSThreadItemsQuerySql;
+        string SMSThreadItemsQueryIOS8Sql;
 
         private const string SMSAttachmentQueryiOS7Sql = @"select message_attachment_join.message_id as msg_id, attachment.ROWID as id, attachment.filename, attachment.transfer_name as name, attachment.mime_type, attachment.guid, attachment.created_date, attachment.start_date, attachment.total_bytes, attachment.transfer_state from attachment left outer join message_attachment_join on attachment.ROWID = message_attachment_join.attachment_id";
         private const string SMSAttachmentQueryiOS6Sql = @"select message_attachment_join.message_id as msg_id, attachment.ROWID as id, attachment.filename, attachment.mime_type, attachment.guid, attachment.created_date, attachment.start_date, attachment.transfer_state from attachment left outer join message_attachment_join on attachment.ROWID = message_attachment_join.attachment_id";
