@@ -555,6 +555,8 @@ namespace ZALRELIN.Device.Base
         /// </summary>
         public int UpdateItem(IWallpaper item)
         {
+            Load();
+
             int updatedCount = 0;
 
             switch (item.ItemState)
