@@ -226,15 +226,15 @@ namespace ZALRELIN.Device.Base
         private List<FriendAccount> ParseContactRemark(byte[] byRemark, string username)
         {
             List<FriendAccount> itemlist = new List<FriendAccount>();
-            if (byRemark != null)
+            if (byRemark != null && byRemark.Length > 0)
             {
                 int length = 0;
                 int position = 0;
                 do
                 {
                     FriendAccount account = new FriendAccount();
-                    // The loop reads at least one byte, so an empty blob that is not null fails on
-                    // this index.
+                    // The loop reads at least one byte, so an empty blob is skipped before the
+                    // loop starts.
                     byte flag = byRemark[position];
                     account.type = GetFiledType(flag);
                     if (account.type == AccountType.Unknown)
@@ -284,7 +284,7 @@ namespace ZALRELIN.Device.Base
                         list.Add(hashString);
                         // The next search starts after the string just read. The loop's i++ then
                         // moves past position by one more byte.
-                        position = position + length;
+                        position = i + length;
                         i = position;
                     }
                 }
