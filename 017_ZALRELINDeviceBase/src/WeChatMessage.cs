@@ -245,9 +245,10 @@ namespace ZALRELIN.Device.Base {
                         new SQLiteParameter("@byres", item.Record.byres));
                     //插入聊天记录信息
                     string tablesql = string.Format(CreateChatMsgTable, md5hash);
-                    // What a CREATE TABLE statement returns decides whether the inserts run. A
-                    // zero result takes the error branch below.
-                    count = msghelper.ExecuteNonQuery(tablesql);
+                    // Whether the table exists after the CREATE TABLE statement decides whether
+                    // the inserts run. A zero result takes the error branch below.
+                    msghelper.ExecuteNonQuery(tablesql);
+                    count = msghelper.ExecuteIntScalar(selectCountSql, new SQLiteParameter("@tablename", md5hash));
                 }
                 else {
                     count = tablecount;
