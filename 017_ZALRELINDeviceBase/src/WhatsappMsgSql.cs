@@ -105,7 +105,7 @@ namespace ZALRELIN.Device.Base
              " ZCONTACTJID not like '%@status'";
 
         public static string selectGroupMembers = "select b.[Z_PK] as memberid, b.ZCHATSESSION as chatid, b.ZCONTACTIDENTIFIER as memberuid, b.ZMEMBERJID as memberJID " +
-            " from ZWACHATSESSION as a, ZWAGROUPMEMBER as b where a.Z_PK = b.ZCHATSESSION and b.ZMEMBERJID = @chatid";
+            " from ZWACHATSESSION as a, ZWAGROUPMEMBER as b where a.Z_PK = b.ZCHATSESSION and b.ZCHATSESSION = @chatid";
 
         public static string selectWhatsappMsgFromChatid = "select Z_PK as msgid, ZDOCID as docid, ZFLAGS as flag, ZGROUPEVENTTYPE as grouptype, ZISFROMME as isfromme, ZMESSAGESTATUS as msgstatus, " +
             "ZMESSAGETYPE as msgtype, ZSORT as sort, ZMEDIAITEM as attachmentid, ZPARENTMESSAGE as parentmsgid, DATETIME(ZMESSAGEDATE + 978307200, \"unixepoch\", \"localtime\") as msgtime, " +
