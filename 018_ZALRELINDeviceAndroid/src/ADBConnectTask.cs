@@ -186,9 +186,9 @@ namespace ZALRELIN.Device.Android
                 break;
             }
 
-            // Checks the connection's own status, not the local field, to decide whether to report
+            // Checks the local status field to decide whether to report
             // Disconnected.
-            if (connection.Status == DeviceConnectionStatus.Connecting)
+            if (status == DeviceConnectionStatus.Connecting)
                 status = DeviceConnectionStatus.Disconnected;
 
             return ret;
