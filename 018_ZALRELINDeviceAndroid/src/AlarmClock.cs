@@ -130,8 +130,7 @@ namespace ZALRELIN.Device.Android
 		private SyncState syncState;
 
 		/// <summary>
-		/// Local ids count up from the highest handed out by Add; loading from the phone does not
-		/// move this counter.
+		/// Local ids count up from the highest handed out by Add or by loading from the phone.
 		/// </summary>
 		private int maxId;
 
@@ -197,10 +196,10 @@ namespace ZALRELIN.Device.Android
 				{
 					foreach (AlarmPacket node in response.items)
 					{
-						// Loaded alarms get Always as their repeat and a false vibrate flag, and
-						// the packet's vibrate value is passed as snooze; ringtone and days are
-						// not read.
-						AlarmClockItem item = new AlarmClockItem(owner, node.title, node.hour, node.minutes, AlarmRepeats.Always, node.vibrate, false);
+						// Loaded alarms take their repeat days and vibrate flag from the packet,
+						// snooze is false, and each gets a fresh local id; ringtone is not read.
+						AlarmClockItem item = new AlarmClockItem(owner, node.title, node.hour, node.minutes, ToRepeats(node.DAYS), false, node.vibrate);
+						item.Id = ++this.maxId;
 						this.ListAdd(item);
 						((AlarmClockItem)item).AcceptChanges();
 					}
@@ -237,6 +236,27 @@ namespace ZALRELIN.Device.Android
 		}
 
 		#endregion
+
+		private static AlarmRepeats ToRepeats(int[] days)
+		{
+			AlarmRepeats repeats = (AlarmRepeats)0;
+			if (days == null)
+				return repeats;
+			foreach (int day in days)
+			{
+				switch (day)
+				{
+					case 1: repeats |= AlarmRepeats.Sun; break;
+					case 2: repeats |= AlarmRepeats.Mon; break;
+					case 3: repeats |= AlarmRepeats.Tue; break;
+					case 4: repeats |= AlarmRepeats.Wed; break;
+					case 5: repeats |= AlarmRepeats.Thu; break;
+					case 6: repeats |= AlarmRepeats.Fri; break;
+					case 7: repeats |= AlarmRepeats.Sat; break;
+				}
+			}
+			return repeats;
+		}
 
 		private void OnSaveItems(object sender, SyncCompletedEventArgs e)
 		{
