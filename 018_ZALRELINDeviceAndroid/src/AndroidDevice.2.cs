@@ -568,6 +568,11 @@ namespace ZALRELIN.Device.Android
 
         private SyncState syncState;
 
+        private Dictionary<string, Music> loadSyncMusics = new Dictionary<string, Music>();
+        private Dictionary<int, MusicCategory> loadAlbumDict = new Dictionary<int, MusicCategory>();
+        private Dictionary<int, MusicCategory> loadArtistDict = new Dictionary<int, MusicCategory>();
+        private Dictionary<int, MusicCategory> loadGenreDict = new Dictionary<int, MusicCategory>();
+
         public MusicManager(AndroidDevice device)
         {
             this.device = device;
@@ -678,10 +683,14 @@ namespace ZALRELIN.Device.Android
         {
             if (args.State == IQResponseType.response)
             {
-                Dictionary<string, Music> dict = new Dictionary<string, Music>();
+                Dictionary<string, Music> dict = this.loadSyncMusics;
 
                 if (args.IsFirstPage)
                 {
+                    dict.Clear();
+                    this.loadAlbumDict.Clear();
+                    this.loadArtistDict.Clear();
+                    this.loadGenreDict.Clear();
                     // The list is walked backwards so removing by index does not shift entries not
                     // yet visited.
                     for (int i = this.musicList.Count - 1; i >= 0; --i)
@@ -703,11 +712,11 @@ namespace ZALRELIN.Device.Android
                 AudioResponse response = args.GetResponse<AudioResponse>();
                 if (response.items != null)
                 {
-                    // These lookups are local to this response, so they only merge duplicates
-                    // within the same page.
-                    Dictionary<int, MusicCategory> albumDict = new Dictionary<int, MusicCategory>();
-                    Dictionary<int, MusicCategory> artistDict = new Dictionary<int, MusicCategory>();
-                    Dictionary<int, MusicCategory> genreDict = new Dictionary<int, MusicCategory>();
+                    // These lookups are kept across the pages of one load, so they merge duplicates
+                    // from every page.
+                    Dictionary<int, MusicCategory> albumDict = this.loadAlbumDict;
+                    Dictionary<int, MusicCategory> artistDict = this.loadArtistDict;
+                    Dictionary<int, MusicCategory> genreDict = this.loadGenreDict;
 
                     foreach (AudioNode node in response.items)
                     {

@@ -14,6 +14,7 @@ namespace ZALRELIN.Device.Android
         /// camera-video merge all lock its SyncRoot while changing it.
         /// </summary>
         private PhotoFolderList folderList = null;
+        private Dictionary<string, Photo> loadNewAdds = new Dictionary<string, Photo>();
         private SyncState syncState = SyncState.None;
         /// <summary>
         /// Set by PrepareSave: true for Sync, SyncStatus and Delete, false for ActionFiles.
@@ -127,14 +128,14 @@ namespace ZALRELIN.Device.Android
 
                 Dictionary<int, PhotoFolder> folders =
                     new Dictionary<int, PhotoFolder>();
-                Dictionary<string, Photo> newadds =
-                    new Dictionary<string, Photo>();
+                Dictionary<string, Photo> newadds = this.loadNewAdds;
 
                 // On the first page every folder is emptied, but items still marked as newly added
-                // are kept aside by lower-case path, so a reload does not lose local additions the
-                // phone has not reported yet.
+                // are kept aside by lower-case path for every page of this load, so a reload does
+                // not lose local additions the phone has not reported yet.
                 if (imageReesponse.IsFirstPage)
                 {
+                    newadds.Clear();
                     foreach (PhotoFolder folder in folderList)
                     {
                         // Folder id 0 marks a folder that has no phone id yet; such folders are
