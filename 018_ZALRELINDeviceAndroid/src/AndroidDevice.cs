@@ -61,6 +61,9 @@ namespace ZALRELIN.Device.Android
             {
                 // Managers are reset while the session manager is still alive, before it is
                 // disposed.
+                this.connection.Losted -= OnLosted;
+                this.connection.FinalConnection -= OnFinalConnect;
+                this.connection.DisConnected -= OnDisConnected;
                 this.ResetAll();
                 this.sessionMgr.Dispose();
             }
