@@ -43,9 +43,8 @@ namespace ZALRELIN.Device.Android
 		}
 
 		/// <summary>
-		/// Both steps act on the old path: the time is set on oldName even after a rename, and the
-		/// time result replaces the rename result, so a failed rename is hidden when the time is
-		/// also changed.
+		/// The rename runs first; the time is then set on the current path only when the rename
+		/// succeeded or was not needed.
 		/// </summary>
 		private bool ChangeWorker(AsyncTask task, object userState)
 		{
@@ -56,9 +55,9 @@ namespace ZALRELIN.Device.Android
 				ret = task.ExecuteTask(FileOperator.RenameFile(owner.Device, oldName, Name, null));
 			}
 
-			if(OriginalRecord.LastWriteTime != LastWriteTime)
+			if(ret && OriginalRecord.LastWriteTime != LastWriteTime)
 			{
-				ret = owner.SetFileModifyTime(oldName, LastWriteTime);
+				ret = owner.SetFileModifyTime(FullName, LastWriteTime);
 			}
 			return ret;
 		}
