@@ -447,6 +447,7 @@ namespace ZALRELIN.Device.Android
 			{
 				RejectChanges();
 				DeleteCachedApp();
+				Complete();
 			}
 			this.source = null;
 		}
@@ -656,11 +657,13 @@ namespace ZALRELIN.Device.Android
 		{
 			// Locked together with Complete so the wait task is read under the same lock that
 			// fires it.
+			AsyncTask waitTask;
 			lock (this)
 			{
-				if (wifiwaitTask != null)
-					return wifiwaitTask.WaitDone(millisecondsTimeout);
+				waitTask = wifiwaitTask;
 			}
+			if (waitTask != null)
+				return waitTask.WaitDone(millisecondsTimeout);
 			// With no pending Wi-Fi task there is nothing to wait for.
 			return true;
 		}
