@@ -255,7 +255,7 @@ namespace ZALRELIN.Device.Android
 		public IBookmark Add(string title, string url, int parentId, BookmarkType type)
 		{
 			Bookmark item = new Bookmark(this.owner, title, url, parentId, type);
-			// maxId is not raised by loading, so a new local id can equal a loaded bookmark's
+			// maxId is raised by loading, so a new local id stays above every loaded bookmark's
 			// phone id.
 			item.Id = ++this.maxId;
 			this.Add(item);
@@ -344,6 +344,10 @@ namespace ZALRELIN.Device.Android
 						// data in the packet is not read.
 						Bookmark bookmark = new Bookmark(this.owner, node.title, node.url, 0, BookmarkType.Bookmark);
 						bookmark.Id = node.id;
+						if (node.id > this.maxId)
+						{
+							this.maxId = node.id;
+						}
 						this.ListAdd(bookmark);
 						// Accepted after adding so the loaded entry does not count as a local
 						// change.
