@@ -129,7 +129,7 @@ namespace ZALRELIN.Device.Android
                                 node.starttime = AndroidUtils.DateTimeToUTC(StartTime.ToUniversalTime().Date);
                                 // The end date is moved forward one day and taken at midnight, so
                                 // an event ending on a given date covers that whole date.
-                                node.endtime = AndroidUtils.DateTimeToUTC(EndTime.AddDays(1).Date.ToUniversalTime());
+                                node.endtime = AndroidUtils.DateTimeToUTC(EndTime.ToUniversalTime().AddDays(1).Date);
 
                                 // An all-day span that is a whole number of days is stored on the
                                 // phone as ending one second early. For example, a one-day event
