@@ -28,7 +28,7 @@ namespace ZALRELIN.Device.Android.Common.Apk.res.data.value
                 return "@null";
             }
 
-            bool defaultPackage = spec.hasDefaultResource();
+            bool defaultPackage = spec.hasDefaultResource() && spec.getType().Name.Equals("id");
 
             return (mTheme ? '?' : '@') + (defaultPackage ? "+" : "") +
                 spec.getFullName(mPackage, mTheme && spec.getType().Name.Equals("attr"));
