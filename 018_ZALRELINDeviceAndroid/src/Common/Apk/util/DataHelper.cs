@@ -213,15 +213,20 @@ namespace ZALRELIN.Device.Android.Common.Apk.util
             {
                 throw new System.IndexOutOfRangeException();
             }
-            // A single Read is made: a short read is accepted and leaves the rest of the buffer
-            // untouched. Only a return of 0, including when count is 0, throws.
-            int TempStream = m_stream.Read(arrayOfByte, offset, count);
-            if (TempStream <= 0)
+            // Reads repeat until count bytes are filled. A return of 0, including when count is 0,
+            // throws.
+            int total = 0;
+            do
             {
-                throw new System.IO.IOException();
-            }
+                int TempStream = m_stream.Read(arrayOfByte, offset + total, count - total);
+                if (TempStream <= 0)
+                {
+                    throw new System.IO.IOException();
+                }
 
-            m_position += TempStream;
+                total += TempStream;
+                m_position += TempStream;
+            } while (total < count);
         }
 
         /// <summary>
@@ -243,7 +248,7 @@ namespace ZALRELIN.Device.Android.Common.Apk.util
                 sb.Append((char)s);
             }
 
-            if (_fixed)
+            if (_fixed && length > 0)
             {
                 skipBytes(length * 2);
             }
