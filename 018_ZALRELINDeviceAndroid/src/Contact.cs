@@ -225,10 +225,6 @@ namespace ZALRELIN.Device.Android
                 {
                     owner.AddTaskDelayCommit(task);
                 }
-                else
-                {
-                    task.Start();
-                }
                 return task;
             }
 
@@ -459,6 +455,8 @@ namespace ZALRELIN.Device.Android
                                 UpdateContactProperty(props, (IPropertyCollection)Notes);
                                 props = item.addresses;
                                 UpdateContactProperty(props, (IPropertyCollection)Addresses);
+                                props = item.dates;
+                                UpdateContactProperty(props, (IPropertyCollection)Dates);
                                 break;
                             }
                         }
@@ -924,7 +922,7 @@ namespace ZALRELIN.Device.Android
                 this.accounttype = node.accounttype;
                 this.version = node.version;
                 // The phone's full name is kept both in the name structure and in fullName. ToNode
-                // writes fullName after name.FullInternal, so fullName is the value sent.
+                // writes name.FullInternal, so that is the value sent.
                 this.name.FullInternal = node.name;
                 this.name.First = node.givenname;
                 this.name.Middle = node.middlename;
@@ -979,7 +977,6 @@ namespace ZALRELIN.Device.Android
                     node.givenname = this.name.First;
                     node.middlename = this.name.Middle;
                     node.familyname = this.name.Last;
-                    node.name = this.fullName;
                     node.prefix = this.name.Prefix;
                     node.suffix = this.name.Suffix;
                     node.phoneticgiven = this.givenPronunciation;
