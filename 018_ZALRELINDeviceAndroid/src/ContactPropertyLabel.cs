@@ -140,9 +140,9 @@ namespace ZALRELIN.Device.Android
         }
 
         /// <summary>
-        /// Converts a named label to its numeric id in place when it is known. An unknown name
-        /// becomes a User label with id 0, and the property keeps the text. Returns null for empty
-        /// or already numeric names.
+        /// Converts a named label to its numeric id in place when it is a known built-in label. An
+        /// unknown name becomes a User label with id 0, and the property keeps the text, as it does
+        /// for a known User label. Returns null for empty or already numeric names.
         /// </summary>
         public IContactPropertyLabel CheckAdd(INamedProperty nameProperty, PropertyLabelType labelType)
         {
@@ -153,7 +153,7 @@ namespace ZALRELIN.Device.Android
                 IContactPropertyLabel label = this.Find(name, labelType, PropertyLabelKind.All);
                 if (label != null)
                 {
-                    nameProperty.Name = label.Id.ToString();
+                    if (label.Kind != PropertyLabelKind.User) nameProperty.Name = label.Id.ToString();
                 }
                 else
                 {
