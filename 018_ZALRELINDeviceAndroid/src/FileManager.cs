@@ -412,11 +412,11 @@ namespace ZALRELIN.Device.Android
             }
             else
             {
-                // A non-recursive delete is refused on the device when the folder has files. Only
-                // files are checked, so a folder holding only subfolders is still deleted.
+                // A non-recursive delete is refused on the device when the folder has files or
+                // subfolders.
                 if (!recursive)
                 {
-                    IDeviceFileInfo[] files = GetFiles(path);
+                    IDeviceFileInfo[] files = GetFileAndDirectories(path);
                     if (files != null && files.Length > 0)
                         return false;
                 }
