@@ -25,8 +25,8 @@ namespace ZALRELIN.Device.Android
 
 		public bool InKeepAliveMode
 		{
-			// Returns true only while no keep-alive is outstanding.
-			get { return keepCount == 0; }
+			// Returns true only while a keep-alive is outstanding.
+			get { return keepCount > 0; }
 		}
 
 		#endregion
