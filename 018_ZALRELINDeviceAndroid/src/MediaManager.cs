@@ -132,9 +132,10 @@ namespace ZALRELIN.Device.Android
                 }
                 else
                 {
-                    // A video failure leaves the music already in the list and returns false, but
-                    // the state is not changed and stays Loading.
+                    // A video failure leaves the music already in the list and returns false, and
+                    // the state is set to LoadError.
                     Trace.WriteLine("Load Video Error");
+                    syncState = SyncState.LoadError;
                 }
             }
             else
