@@ -184,6 +184,22 @@ namespace ZALRELIN.Device.Android
                         // temporary random id, then both the items and the playlist are marked
                         // unchanged.
                         this.Id = node.id;
+                        if (node.members != null)
+                        {
+                            foreach (PlaylistItemNode itemNode in node.members)
+                            {
+                                if (itemNode.oldid != 0)
+                                {
+                                    foreach (PlaylistItem item in this.Items)
+                                    {
+                                        if (item.Id == itemNode.oldid)
+                                        {
+                                            item.Id = itemNode.id;
+                                        }
+                                    }
+                                }
+                            }
+                        }
                         items.AcceptChanges();
                         this.AcceptChanges();
                         break;
