@@ -292,7 +292,7 @@ namespace ZALRELIN.Device.Android.Protocols
 
 					// The dispatch and read threads are reused if still set, while a new send
 					// thread is always started for the new socket.
-					if (this.dispatchThread == null)
+					if (this.dispatchThread == null || !this.dispatchThread.IsAlive)
 					{
 						this.dispatchThread = new Thread(new ThreadStart(this.DispatchThreadProc));
 						this.dispatchThread.IsBackground = true;
@@ -783,6 +783,12 @@ namespace ZALRELIN.Device.Android.Protocols
 			{
 				lock (this.sendQueue.SyncRoot)
 				{
+					SendIQPacketItem iqItem = item as SendIQPacketItem;
+					if (iqItem != null)
+						iqItem.session = this;
+					SendMsgPacketItem msgItem = item as SendMsgPacketItem;
+					if (msgItem != null)
+						msgItem.session = this;
 					sendQueue.Enqueue(item);
 					sendRequestEvent.Set();
 				}
@@ -1520,10 +1526,11 @@ namespace ZALRELIN.Device.Android.Protocols
 					base.Cancel();
 
 					Session session = this.session;
-					if (session != null && this.id != null)
+					if (session != null)
 					{
 						session.RemoveSendItem(this);
-						session.TryRemovePacketResponseHandler(this.id);
+						if (this.id != null)
+							session.TryRemovePacketResponseHandler(this.id);
 					}
 
 					this.OnResponse(new IQResponseEventArgs(IQResponseType.cancelled, userState));
@@ -1714,10 +1721,11 @@ namespace ZALRELIN.Device.Android.Protocols
 					base.Cancel();
 
 					Session session = this.session;
-					if (session != null && this.id != null)
+					if (session != null)
 					{
 						session.RemoveSendItem(this);
-						session.TryRemovePacketResponseHandler(this.id);
+						if (this.id != null)
+							session.TryRemovePacketResponseHandler(this.id);
 					}
 
 					this.OnResponse(new MsgResponseEventArgs(MsgResponseType.cancelled, this.userState));
