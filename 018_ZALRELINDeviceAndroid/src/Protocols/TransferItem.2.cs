@@ -99,7 +99,7 @@ namespace ZALRELIN.Device.Android.Protocols
             var exmedia = device.FileManager.IsExternalCardPath(destPath);
             if (!IsCancelled && device.Connection.IsSupportADB)
             {
-                if (exmedia || !session.InSession)
+                if (exmedia || (session != null && !session.InSession))
                 {
                     return ExecuteTask(ADBFileHelper.PushFile(device.Connection.DeviceInfo.PSN, source, destPath, true),
                         1);
@@ -447,7 +447,7 @@ namespace ZALRELIN.Device.Android.Protocols
             var session = CommandSession;
             // The debug bridge pull is skipped when no source path is given, which lets thumbnail
             // items, addressed by file id, always use the stream path.
-            if (device.Connection.IsSupportADB && !session.InSession && !string.IsNullOrEmpty(sourcePath))
+            if (device.Connection.IsSupportADB && session != null && !session.InSession && !string.IsNullOrEmpty(sourcePath))
             {
                 return ExecuteTask(
                     ADBFileHelper.PullFile(device.Connection.DeviceInfo.PSN, sourcePath, destStorage, true), 1);
