@@ -30,7 +30,7 @@ namespace ZALRELIN.Device.Android
 			// Ids count up from the last one given out by this list and are never reused while the
 			// list exists.
 			RecordingMedia item = new RecordingMedia(this.owner, ++this.maxId, 
-				fullName, MediaCategoryType.Sound);
+				fullName, category);
 			this.Add(item);
 			return item;
 		}

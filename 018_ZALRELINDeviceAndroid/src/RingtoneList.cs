@@ -39,7 +39,7 @@ namespace ZALRELIN.Device.Android
             }
             // Ids come from a counter that starts at zero for each list, so the first item added
             // gets 1.
-            Ringtone ringtone = new Ringtone(owner, ++maxId, fullName, MediaCategoryType.Ringtone);
+            Ringtone ringtone = new Ringtone(owner, ++maxId, fullName, category);
             this.Add(ringtone);
             return ringtone;
 		}
