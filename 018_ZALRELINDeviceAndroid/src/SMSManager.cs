@@ -194,6 +194,7 @@ namespace ZALRELIN.Device.Android
             if (e.State == IQResponseType.response)
             {
                 threads.ListClear();
+                sendingThread.Items.ListClear();
                 threads.StatItem.IsDirtied = true;
                 threads.StatItem.Count = 0;
                 threads.StatItem.Size = 0;
@@ -333,8 +334,8 @@ namespace ZALRELIN.Device.Android
         public string DefaultSmsApp
         {
             // Falls back to the stored name, then the helper package, and the phone is not asked
-            // below JellyBean_MR2. A reply overwrites saveSmsAppName, so a read made after the
-            // helper became default makes the helper itself the restore target. The call blocks up
+            // below JellyBean_MR2. A reply naming an app other than the helper overwrites
+            // saveSmsAppName, so the helper never becomes the restore target. The call blocks up
             // to 20 s and keeps the fallback on timeout.
             get
             {
@@ -352,7 +353,11 @@ namespace ZALRELIN.Device.Android
                         if (e.State == IQResponseType.response)
                         {
                             InstallAppResponse response = e.GetResponse<InstallAppResponse>();
-                            saveSmsAppName = smsApp = response.item.packagename;
+                            smsApp = response.item.packagename;
+                            if (!string.Equals(smsApp, device.DaemonManager.PackageName, StringComparison.InvariantCultureIgnoreCase))
+                            {
+                                saveSmsAppName = smsApp;
+                            }
                         }
                     };
 
