@@ -71,7 +71,8 @@ namespace ZALRELIN.Device.Android
 					//call back
 					foreach (IQQueryTask task in tasks) {
 						DataItemIQQueryTask dataTask = task as DataItemIQQueryTask;
-						if (null != dataTask) {
+						if (null != dataTask && (threadDict.ContainsValue(dataTask.DataItem as SmsThread) ||
+							smsDict.ContainsValue(dataTask.DataItem as SmsItem))) {
 							dataTask.OnIQCompleted(task, resp);						
 							dataTask.FireCompleted(result);
 						}
