@@ -64,6 +64,10 @@ namespace ZALRELIN.Device.Android
                 }
 
                 success = raw.ReadHeader(version, headerBuf);
+                if (!success)
+                {
+                    break;
+                }
                 // A single byte sent back asks the device to start sending pixel data.
                 var reply = new byte[] { 0 };
                 success = Write(connection, reply);
@@ -108,19 +112,22 @@ namespace ZALRELIN.Device.Android
                         length = 0;
                     }
                     Stream stream = new UnmanagedMemoryStream((byte*)data.Scan0.ToPointer(), length, length, FileAccess.ReadWrite);
+                    var pending = 0;
                     while (current < length)
                     {
-                        int count = connection.Receive(buffer, 0, Math.Min(buffer.Length, length - current), SocketFlags.None);
+                        int count = connection.Receive(buffer, pending, Math.Min(buffer.Length - pending, length - current), SocketFlags.None);
                         current += count;
                         if (count <= 0)
                         {
                             break;
                         }
+                        int total = pending + count;
+                        int done = total;
                         if (format == PixelFormat.Format32bppArgb)
                         {
                             int index = 0;
                             byte r, g, b, a;
-                            while (index < count && index + pixelSpan <= buffer.Length)
+                            while (index + num <= total && index + pixelSpan <= buffer.Length)
                             {
                                 r = buffer[index + ro];
                                 g = buffer[index + go];
@@ -149,8 +156,11 @@ namespace ZALRELIN.Device.Android
                                 buffer[index + 3] = a;
                                 index += num;
                             }
+                            done = index;
                         }
-                        stream.Write(buffer, 0, count);
+                        stream.Write(buffer, 0, done);
+                        pending = total - done;
+                        Buffer.BlockCopy(buffer, done, buffer, 0, pending);
                     }
                 }
                 bitmap.UnlockBits(data);
