@@ -147,6 +147,7 @@ namespace ZALRELIN.Device.Android
                 }
 
                 bool isSuccess = connection.Forward(parentTask, ref commandLocalPort, commandRemotePort);
+                ret = isSuccess;
                 if (isSuccess)
                 {
                     Session.DeviceSN = deviceSN;
