@@ -587,7 +587,7 @@ namespace ZALRELIN.Device.Android
                             {
                                 attach.Size = node.pdu.m__size;
                             }
-                            smsItem.attachments.ListAdd(attach);
+                            smsItem.Attachments.ListAdd(attach);
                             attach.AcceptChanges();
                         }
                     }
