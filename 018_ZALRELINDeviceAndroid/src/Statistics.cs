@@ -466,7 +466,7 @@ namespace ZALRELIN.Device.Android
         public bool IsDirtied
         {
             get { return this.syncState != MediaDevice.SyncState.Loaded; }
-            set { this.syncState = value ? MediaDevice.SyncState.Loaded : MediaDevice.SyncState.None; }
+            set { this.syncState = value ? MediaDevice.SyncState.None : MediaDevice.SyncState.Loaded; }
         }
 
         #endregion
