@@ -275,6 +275,10 @@ namespace ZALRELIN.Device.Android
         public void Load(VideoNode node)
         {
             Record = new VideoRecord(node);
+            if (folder.Category == MediaFolderCategory.MPMediaRoot)
+            {
+                Record.cateType = MediaCategoryType.VideoCamera;
+            }
             /* 清除新增属性 */
             attrs &= ~MediaAttributes.NewAdded;
             // Loading a full node replaces the whole record and commits it, dropping pending
