@@ -100,14 +100,21 @@ namespace ZALRELIN.Tests
 				// Numbers the reply leaves null are dropped; the others keep the reply's slot name.
 				Assert.Equal(new[] { "personal:555-0101", "mobile:555-0199" }, ann.PhoneNumbers.Select(p => p.Name + ":" + p.Value).ToArray());
 				Assert.Equal(new[] { "account:ann@example.com" }, ann.Emails.Select(p => p.Name + ":" + p.Value).ToArray());
-				// Only addresses with a street are kept; region is the country and state the province.
-				IAddressProperty home = Assert.Single(ann.Addresses);
+				// Addresses with any part set are kept; region is the country and state the province.
+				IAddressProperty[] addresses = ann.Addresses.ToArray();
+				Assert.Equal(2, addresses.Length);
+				IAddressProperty home = addresses[0];
 				Assert.Equal("personal", home.Name);
 				Assert.Equal("1 Main St", home.Street);
 				Assert.Equal("Springfield", home.City);
 				Assert.Equal("IL", home.Province);
 				Assert.Equal("US", home.Country);
 				Assert.Equal("62701", home.PostalCode);
+				// An address with only a city is kept too.
+				IAddressProperty work = addresses[1];
+				Assert.Equal("business", work.Name);
+				Assert.Null(work.Street);
+				Assert.Equal("Chicago", work.City);
 
 				IContact bo = contacts[1];
 				Assert.Equal("Bo", bo.FullName);
