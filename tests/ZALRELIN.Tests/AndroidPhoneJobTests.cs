@@ -557,6 +557,36 @@ namespace ZALRELIN.Tests
 			}
 		}
 
+		/// <summary>
+		/// An empty file pulled from the phone over adb is there on the computer, empty.
+		/// </summary>
+		[Fact]
+		public void PullsAnEmptyFileFromThePhone()
+		{
+			IMobileDevice device = phone.Device;
+			if (device == null)
+			{
+				return;
+			}
+			string dir = Path.Combine(Path.GetTempPath(), "android-phone-empty-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(dir);
+			try
+			{
+				string local = Path.Combine(dir, "empty.txt");
+				File.WriteAllBytes(local, new byte[0]);
+				string output;
+				Assert.True(AdbHelper.Execute(null, "push " + local + " /sdcard/Download/empty.txt", Serial, out output), output);
+				string pulled = Path.Combine(dir, "pulled.txt");
+				Assert.True(AdbHelper.Execute(null, "pull /sdcard/Download/empty.txt " + pulled, Serial, out output), output);
+				Assert.True(File.Exists(pulled));
+				Assert.Equal(0, new FileInfo(pulled).Length);
+			}
+			finally
+			{
+				Directory.Delete(dir, true);
+			}
+		}
+
 		internal static int Rows(string uri)
 		{
 			return Query(uri).Split('\n').Count(line => line.StartsWith("Row: ", StringComparison.Ordinal));
