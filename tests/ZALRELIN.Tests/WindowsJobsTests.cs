@@ -295,10 +295,17 @@ namespace ZALRELIN.Tests
 			string path = MakeBackup(Path.Combine(this.backups, "Pixel_20240302_140309.bak"), "Pixel", "Ann");
 			WithBackupList((restore, list) =>
 			{
-				list.SelectedItem = Assert.Single(Listed(list));
-				// The list's menu, Delete, then Yes in the question window.
+				RestoreListItem item = Assert.Single(Listed(list));
+				list.SelectedItem = item;
+				// The list's menu, Delete, then Yes in the question window, which names the backup.
 				ToolStripItem delete = Find<Control>(restore, "lbPhoneName").ContextMenuStrip.Items["tsMenuDelete"];
-				Answer(delete.PerformClick, f => Find<Button>(f, "btnYes").PerformClick());
+				string shown = null;
+				Answer(delete.PerformClick, f =>
+				{
+					shown = Find<Control>(f, "lbFileName").Text;
+					Find<Button>(f, "btnYes").PerformClick();
+				});
+				Assert.Equal("Name: " + item.BackupFileInfo.Name, shown);
 				Assert.Empty(Listed(list));
 			});
 			Assert.False(File.Exists(path));
