@@ -381,6 +381,34 @@ namespace ZALRELIN.Tests
 		}
 
 		/// <summary>
+		/// A contact read from the phone and edited in the program: its new full name and a date
+		/// added reach the phone once saved, and the date removed again and saved is gone.
+		/// </summary>
+		[Fact]
+		public void EditsAContactReadFromThePhone()
+		{
+			IMobileDevice device = phone.Device;
+			if (device == null)
+			{
+				return;
+			}
+			IContactManager contacts = device.ContactManager;
+			Assert.True(contacts.Load(null, null).WaitDone(60000));
+			Assert.True(((IMobileItemSync)contacts.Contacts.Add("Paul", string.Empty, "Schmidt")).Save(null, null).WaitDone(60000));
+			Assert.True(contacts.Load(null, null).WaitDone(60000));
+			IContact paul = contacts.Contacts.Single(c => c.FullName == "Paul Schmidt");
+			paul.FullName = "Paul Schmidt (Work)";
+			IContactDateProperty birthday = paul.Dates.Add("Birthday", new DateTime(1990, 4, 12));
+			Assert.True(((IMobileItemSync)paul).Save(null, null).WaitDone(60000));
+			Assert.Contains("display_name=Paul Schmidt (Work),", Query("content://com.android.contacts/raw_contacts"));
+			paul.Dates.Remove(birthday);
+			Assert.True(((IMobileItemSync)paul).Save(null, null).WaitDone(60000));
+
+			Assert.True(contacts.Load(null, null).WaitDone(60000));
+			Assert.Empty(contacts.Contacts.Single(c => c.FullName == "Paul Schmidt (Work)").Dates);
+		}
+
+		/// <summary>
 		/// The backup job: the phone's contacts, messages, call logs, calendar, camera photos and
 		/// apps go into a new backup file, which holds them when it is opened again (the photos with
 		/// the bytes adb pulls from the phone).
