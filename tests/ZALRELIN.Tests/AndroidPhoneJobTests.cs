@@ -264,6 +264,8 @@ namespace ZALRELIN.Tests
 
 			// The counts are those of the phone's content providers (other tests add to them).
 			Assert.True(device.Statistics.Load(null, null).WaitDone(60000));
+			// The messages' count (SMS and MMS together) is loaded with the rest, not left dirty.
+			Assert.False(device.Statistics.Msg.IsDirtied);
 			Assert.Equal(Rows("content://com.android.contacts/raw_contacts"), device.Statistics.Contacts.Count);
 			Assert.Equal(Rows("content://sms"), device.Statistics.Sms.Count);
 			Assert.Equal(Rows("content://call_log/calls"), device.Statistics.Calllog.Count);
