@@ -105,6 +105,8 @@ namespace ZALRELIN.Tests
 				DataTable events = phones.Query(1, CalendarId, "SELECT i.summary, c.title FROM CalendarItem i JOIN Calendar c ON c.ROWID = i.calendar_id WHERE i.entity_type = 2 ORDER BY i.summary");
 				Assert.Equal(new[] { "Dentist", "Garden party", "Team meeting" }, Column(events, "summary"));
 				Assert.Equal(new[] { "Home", "Home", "Work" }, Column(events, "title"));
+				// Each event, repeating or not, has its occurrence, which the phone's calendar shows.
+				Assert.Equal(3, phones.Query(1, CalendarId, "SELECT o.event_id FROM OccurrenceCache o JOIN CalendarItem i ON i.ROWID = o.event_id WHERE i.entity_type = 2").Rows.Count);
 				Assert.Equal(2, phones.Query(1, CalendarId, "SELECT ROWID FROM CalendarItem WHERE entity_type = 3").Rows.Count);
 			}
 		}
@@ -149,11 +151,11 @@ namespace ZALRELIN.Tests
 		{
 			using (IPhoneJobTests.Phones phones = Copy(TransferContentType.BrowserMark, TransferOptions.Default | TransferOptions.ClearDest))
 			{
-				// The whole list's links are copied, into the top folder.
+				// The whole list is copied, its links in their folders.
 				DataTable rows = phones.Query(1, BookmarksId, "SELECT b.title, b.url, p.title AS folder FROM bookmarks b LEFT JOIN bookmarks p ON p.id = b.parent WHERE b.special_id = 0 AND b.id > 0 ORDER BY b.title");
-				Assert.Equal(new[] { "Example", "Weather" }, Column(rows, "title"));
-				Assert.Equal(new[] { "Root", "Root" }, Column(rows, "folder"));
-				Assert.Equal("https://weather.example.com/", rows.Rows[1]["url"]);
+				Assert.Equal(new[] { "Example", "News", "Weather" }, Column(rows, "title"));
+				Assert.Equal(new[] { "Root", "Root", "News" }, Column(rows, "folder"));
+				Assert.Equal("https://weather.example.com/", rows.Rows[2]["url"]);
 				Assert.Equal(3, phones.Query(1, BookmarksId, "SELECT id FROM bookmarks WHERE special_id <> 0 OR id = 0").Rows.Count);
 			}
 		}
@@ -300,7 +302,7 @@ namespace ZALRELIN.Tests
 				Assert.Equal(new[] { "Dentist", "Team meeting" }, Column(phones.Query(1, CalendarId, "SELECT summary FROM CalendarItem WHERE entity_type = 2 ORDER BY summary"), "summary"));
 				Assert.Equal(new[] { "Buy apples", "Call the plumber" }, Column(phones.Query(1, CalendarId, "SELECT summary FROM CalendarItem WHERE entity_type = 3 ORDER BY summary"), "summary"));
 				Assert.Equal(new[] { "Ideas", "Shopping" }, Column(phones.Query(1, NotesId, "SELECT ZTITLE1 FROM ZICCLOUDSYNCINGOBJECT WHERE Z_ENT = 8 ORDER BY ZTITLE1"), "ZTITLE1"));
-				Assert.Equal(new[] { "Example", "Weather" }, Column(phones.Query(1, BookmarksId, "SELECT title FROM bookmarks WHERE special_id = 0 AND id > 0 ORDER BY title"), "title"));
+				Assert.Equal(new[] { "Example", "News", "Weather" }, Column(phones.Query(1, BookmarksId, "SELECT title FROM bookmarks WHERE special_id = 0 AND id > 0 ORDER BY title"), "title"));
 				Assert.Equal(2, phones.Query(1, HistoryId, "SELECT id FROM history_items").Rows.Count);
 				Assert.Equal(1, phones.Query(1, VoicemailId, "SELECT ROWID FROM voicemail").Rows.Count);
 				Assert.Equal(2, NSDictionary.FromFile(phones.PhoneFile(1, AlarmsId)).TryGetArray("Alarms", null).Count);
