@@ -343,24 +343,7 @@ namespace MobileTrans
 
         protected override void OnStatLoad(IMobileReadSync sourceManager)
         {
-            int photoCount = 0;
-            foreach (IPhotoFolder folder in device.PhotoManager.Folders)
-            {
-                // Only items whose state is Added or Normal are counted, so items in any other
-                // state do not add to the total.
-                if (folder.Category == MediaFolderCategory.Recommended || folder.Category == MediaFolderCategory.ScreenShots)
-                    continue;
-
-                foreach (IPhoto photoItem in folder.Items)
-                {
-                    DataItemState itemState = photoItem.ItemState;
-                    if (itemState == DataItemState.Added || itemState == DataItemState.Normal)
-                    {
-                        photoCount++;
-                    }
-                }
-            }
-            TotalCount = photoCount;
+            TotalCount = CountPhotos();
 
             base.OnStatLoad(sourceManager);
             Console.WriteLine("OnStatLoad Photo count {0} {1}", TotalCount , "+++++");
@@ -376,6 +359,30 @@ namespace MobileTrans
         }
 
         /// <summary>
+        /// Counts the photos outside the Recommended and ScreenShots folders. Only items whose
+        /// state is Added or Normal are counted, so items in any other state do not add to the total.
+        /// </summary>
+        private int CountPhotos()
+        {
+            int photoCount = 0;
+            foreach (IPhotoFolder folder in device.PhotoManager.Folders)
+            {
+                if (folder.Category == MediaFolderCategory.Recommended || folder.Category == MediaFolderCategory.ScreenShots)
+                    continue;
+
+                foreach (IPhoto photoItem in folder.Items)
+                {
+                    DataItemState itemState = photoItem.ItemState;
+                    if (itemState == DataItemState.Added || itemState == DataItemState.Normal)
+                    {
+                        photoCount++;
+                    }
+                }
+            }
+            return photoCount;
+        }
+
+        /// <summary>
         /// The reload applies the same folder and state filters used in OnStatLoad.
         /// </summary>
         public override void ReacquireTotalCount()
@@ -384,22 +391,7 @@ namespace MobileTrans
             {
                 if (ItemUpdateState == UpdateState.Loaded)
                 {
-                    int photoCount = 0;
-                    foreach (IPhotoFolder folder in device.PhotoManager.Folders)
-                    {
-                        if (folder.Category == MediaFolderCategory.Recommended || folder.Category == MediaFolderCategory.ScreenShots)
-                            continue;
-
-                        foreach (IPhoto photoItem in folder.Items)
-                        {
-                            DataItemState itemState = photoItem.ItemState;
-                            if (itemState == DataItemState.Added || itemState == DataItemState.Normal)
-                            {
-                                photoCount++;
-                            }
-                        }
-                    }
-                    TotalCount = photoCount;
+                    TotalCount = CountPhotos();
                 }
             }
         }
