@@ -580,36 +580,14 @@ namespace ZALRELIN.Tests
 				Assert.Equal(data, File.ReadAllBytes(pulled));
 				Assert.True(device.PhotoManager.Load(null, null).WaitDone(60000));
 				Assert.Contains(device.PhotoManager.Folders.SelectMany(f => f.Items.Cast<IPhoto>()), p => p.Path == "/sdcard/Pictures/beach.jpg");
-			}
-			finally
-			{
-				Directory.Delete(dir, true);
-			}
-		}
-
-		/// <summary>
-		/// An empty file pulled from the phone over adb is there on the computer, empty.
-		/// </summary>
-		[Fact]
-		public void PullsAnEmptyFileFromThePhone()
-		{
-			IMobileDevice device = phone.Device;
-			if (device == null)
-			{
-				return;
-			}
-			string dir = Path.Combine(Path.GetTempPath(), "android-phone-empty-" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(dir);
-			try
-			{
-				string local = Path.Combine(dir, "empty.txt");
-				File.WriteAllBytes(local, new byte[0]);
-				string output;
-				Assert.True(AdbHelper.Execute(null, "push " + local + " /sdcard/Download/empty.txt", Serial, out output), output);
-				string pulled = Path.Combine(dir, "pulled.txt");
-				Assert.True(AdbHelper.Execute(null, "pull /sdcard/Download/empty.txt " + pulled, Serial, out output), output);
-				Assert.True(File.Exists(pulled));
-				Assert.Equal(0, new FileInfo(pulled).Length);
+				// An empty file pulled back is there on the computer, empty.
+				string empty = Path.Combine(dir, "empty.txt");
+				File.WriteAllBytes(empty, new byte[0]);
+				Assert.True(AdbHelper.Execute(null, "push " + empty + " /sdcard/Download/empty.txt", Serial, out output), output);
+				string pulledEmpty = Path.Combine(dir, "pulled.txt");
+				Assert.True(AdbHelper.Execute(null, "pull /sdcard/Download/empty.txt " + pulledEmpty, Serial, out output), output);
+				Assert.True(File.Exists(pulledEmpty));
+				Assert.Equal(0, new FileInfo(pulledEmpty).Length);
 			}
 			finally
 			{
