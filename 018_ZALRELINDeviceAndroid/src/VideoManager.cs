@@ -17,6 +17,7 @@ namespace ZALRELIN.Device.Android
         private VideoFolderList folderList;
         private SyncState syncState;
         private bool transfering;
+        private Dictionary<string, Video> oldItems = new Dictionary<string, Video>();
 
         public VideoManager(AndroidDevice device)
         {
@@ -94,7 +95,8 @@ namespace ZALRELIN.Device.Android
                 VideoResponse response = args.GetResponse<VideoResponse>();
 
                 Dictionary<int, VideoFolder> foldersDic = new Dictionary<int, VideoFolder>();
-                Dictionary<string, Video> oldItems = new Dictionary<string, Video>();
+                if (args.IsFirstPage)
+                    oldItems.Clear();
 
                 // The first page empties every folder. Hidden videos are set aside by lowercase
                 // path so they can be reused or put back at the end.
