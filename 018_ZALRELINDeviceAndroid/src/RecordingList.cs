@@ -27,8 +27,9 @@ namespace ZALRELIN.Device.Android
 			} else {
 				fullName = UnixPath.ReplacePathInvalidChars(destFileName, ' ');
 			}
-			// Ids count up from the last one given out by this list and are never reused while the
-			// list exists.
+			// Ids count up from the highest one given out or loaded in this list and are never
+			// reused while the list exists.
+			foreach (RecordingMedia loaded in this) this.maxId = Math.Max(this.maxId, Convert.ToInt64(loaded.Id));
 			RecordingMedia item = new RecordingMedia(this.owner, ++this.maxId, 
 				fullName, category);
 			this.Add(item);

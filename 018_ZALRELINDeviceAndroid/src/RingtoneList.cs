@@ -35,10 +35,11 @@ namespace ZALRELIN.Device.Android
             }
             else
             {
-                fullName = PathUtils.ReplaceFileNameInvalidChars(destFileName);
+                fullName = PathUtils.ReplacePathInvalidChars(destFileName, '_');
             }
-            // Ids come from a counter that starts at zero for each list, so the first item added
-            // gets 1.
+            // Ids come from a counter that starts at zero for each list and is raised past the
+            // loaded ids, so the first item added to an empty list gets 1.
+            foreach (Ringtone loaded in this) maxId = Math.Max(maxId, Convert.ToInt64(loaded.Id));
             Ringtone ringtone = new Ringtone(owner, ++maxId, fullName, category);
             this.Add(ringtone);
             return ringtone;

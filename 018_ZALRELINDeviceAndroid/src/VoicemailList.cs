@@ -37,6 +37,7 @@ namespace ZALRELIN.Device.Android
 			// current device data.
 			task.ExecuteTask(owner.Device.MusicManager.Playlists.Load(SyncLoadKind.ResetDirty));
 			IPlaylist vp = owner.Device.MusicManager.Playlists.CheckAdd(VoicemailManager.VoicemailPlaylistName);
+			vp.Items.Clear();
 			foreach (IVoicemail voicemail in this)
 			{
 				// Only voicemails with an id are added to the playlist, converted to int.
@@ -65,6 +66,10 @@ namespace ZALRELIN.Device.Android
                         if (owner.Device.FileManager.Exists(record.Path))
                         {
                             Voicemail voicemail = new Voicemail(owner, record);
+                            if (voicemail.Id != null)
+                            {
+                                maxId = Math.Max(maxId, Convert.ToInt64(voicemail.Id));
+                            }
                             base.ListAdd(voicemail);
                             voicemail.AcceptChanges();
                         }
