@@ -47,7 +47,7 @@ namespace ZALRELIN.Device.Android
 		public IAsyncTask ClearAll(bool needLoad, SyncCompletedHandler completed, object userState)
 		{
 			MultiAsyncTask task = new MultiAsyncTask(completed, userState);
-            if (needLoad && items.SyncState != SyncState.Ready)
+            if (needLoad && items.SyncState != SyncState.Ready && items.SyncState != SyncState.Completed)
             {
                 task.Add(this.items.GetLoadTask(null, null));
             }
@@ -97,7 +97,7 @@ namespace ZALRELIN.Device.Android
                     return new DummyAsyncTask(true, completed, userState);
                 case PurposeOfPrepareSave.PrepareSave:
                 case PurposeOfPrepareSave.Merge:
-                    if (this.items.SyncState == SyncState.Ready)
+                    if (this.items.SyncState == SyncState.Ready || this.items.SyncState == SyncState.Completed)
                     {
                         return new DummyAsyncTask(true, completed, userState);
                     }
