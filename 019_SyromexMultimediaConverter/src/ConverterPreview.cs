@@ -14,6 +14,7 @@ namespace Syromex.Multimedia.Converter
         private VideoPreview videoPreview;
         private volatile bool safe;
         private bool getingImage;
+        private readonly object safeLock = new object();
 
         public ConverterPreview()
         {
@@ -41,11 +42,14 @@ namespace Syromex.Multimedia.Converter
         {
             // Busy-waits until an in-flight GetImage finishes, so the frame grab is not cut off
             // partway when the gate closes.
-            while (getingImage)
+            lock (safeLock)
             {
-                System.Threading.Thread.Sleep(1);
+                while (getingImage)
+                {
+                    System.Threading.Thread.Sleep(1);
+                }
+                safe = false;
             }
-            safe = false;
         }
 
         public IVideoSource Source
@@ -93,9 +97,17 @@ namespace Syromex.Multimedia.Converter
                 }
             }
 
-            if (safe)
+            bool grab;
+            lock (safeLock)
             {
-                getingImage = true;
+                grab = safe;
+                if (grab)
+                {
+                    getingImage = true;
+                }
+            }
+            if (grab)
+            {
                 try
                 {
                     Interfaces.IDibImage dibImage = videoPreview.GetFrame();
