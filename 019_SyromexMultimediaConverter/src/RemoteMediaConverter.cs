@@ -38,7 +38,7 @@ namespace Syromex.Multimedia.Converter
 			public IMediaConvertProgress progress;
 			public bool Completed;
 			ConverterPreview preview;
-			int lastPercent = 0;
+			internal int lastPercent = 0;
 
 			internal int progresstotal = 0;
 			public ConvertProgress(ConverterPreview preview)
@@ -74,7 +74,7 @@ namespace Syromex.Multimedia.Converter
                                     if (e.Step == MediaEncodingStep.Transcoding)
                                         curpercent = 100 + e.Percent;
                                     // Drops reports that would move the bar backwards. lastPercent
-                                    // only ever rises.
+                                    // only rises during a run and is reset when a run starts.
                                     if (curpercent >= lastPercent)
                                     {
                                         result = progress.OnProgress(e.Step, curpercent, this.progresstotal);
@@ -95,7 +95,7 @@ namespace Syromex.Multimedia.Converter
                             case MediaEncodingStep.Finished:
                             case MediaEncodingStep.Completed:
                                 {
-                                    result = progress.OnProgress(e.Step, 100, this.progresstotal);
+                                    result = progress.OnProgress(e.Step, this.progresstotal, this.progresstotal);
                                     this.Completed = true;
                                 }
                                 break;
@@ -288,6 +288,7 @@ namespace Syromex.Multimedia.Converter
                 // Two-pass encoding reports up to 200: the encoding pass gives 0 to 100 and the
                 // transcoding pass gives 100 to 200.
                 progress.progresstotal = this.mediaEncodeParams.UseTwoPass ? 200 : 100;
+                progress.lastPercent = 0;
 				if (splitParams.Style != SplitStyle.None)
 				{
 					converter.Split.SplitBy(splitParams.Style, splitParams.Limit);
