@@ -115,8 +115,9 @@ namespace Syromex.Multimedia.Converter
                 Marshal.StructureToPtr(bi, lpbi, true);
                 param.lpbi = lpbi;
 
-                // With no pixel bytes, lpBits is left as the caller passed it, while lpbi is still
+                // lpBits starts cleared and is set only when there are pixel bytes; lpbi is always
                 // set.
+                param.lpBits = IntPtr.Zero;
                 if (Image.Bits != null && Image.Bits.Length != 0)
                 {
                     if (lpbits == IntPtr.Zero)
