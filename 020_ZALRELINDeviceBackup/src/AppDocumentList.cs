@@ -19,20 +19,22 @@ namespace ZALRELIN.Device.Backup
         {
             AppDocumentContent content = new AppDocumentContent();
 
-            // Changes are accepted before the file is written, and the result of SavePList is
-            // ignored, so a failed write still reports success.
-            AcceptChanges();
+            // Changes are accepted only after the file is written; a failed write reports failure
+            // and leaves the list unsynchronized.
             content.Apps = GetRecords<AppDocumentRecord>();
             foreach (AppDocumentItem doc in this)
             {
                 AppDocumentRecord record = doc.Record;
-                doc.AcceptChanges();
                 // Each app's file records are put into its own record, because the file lists have
                 // no separate file.
                 record.Documents = doc.Documents.GetRecords<AppDocumentFileRecord>();
             }
 
-            owner.Device.FileManager.SavePList(AppDocsListName, content);
+            if (!owner.Device.FileManager.SavePList(AppDocsListName, content))
+            {
+                return false;
+            }
+            AcceptChanges();
             syncState = SyncState.Synchronized;
             return true;
         }
