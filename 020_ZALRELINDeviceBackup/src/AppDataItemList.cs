@@ -35,13 +35,15 @@ namespace ZALRELIN.Device.Backup
         protected override bool OnSave(AsyncTask task, object userState)
         {
             AppDataContent content = new AppDataContent();
-            // Changes are accepted before the write, so a failed save still clears the change
-            // marks, though false is returned.
-            AcceptChanges();
+            // Changes are accepted and the list is marked synchronized only when the write succeeds.
             content.Appdatas = GetRecords<AppDataItemRecord>();
             bool result = owner.Owner.Device.FileManager.SavePList(
                 ListFileName, content);
-            syncState = SyncState.Synchronized;
+            if (result)
+            {
+                AcceptChanges();
+                syncState = SyncState.Synchronized;
+            }
             return result;
         }
 

@@ -18,15 +18,17 @@ namespace ZALRELIN.Device.Backup
         }
 
         /// <summary>
-        /// The result of SavePList is ignored, so the list is marked synchronized even when the
-        /// write fails.
+        /// Changes are accepted and the list is marked synchronized only when the write succeeds.
         /// </summary>
         protected override bool OnSave(AsyncTask task,object userState)
         {
             AppContent content = new AppContent();
-            AcceptChanges();
             content.Applications = GetRecords<AppRecord>();
-            owner.Device.FileManager.SavePList(AppsListName, content);
+            if (!owner.Device.FileManager.SavePList(AppsListName, content))
+            {
+                return false;
+            }
+            AcceptChanges();
             syncState = SyncState.Synchronized;
             return true;
         }
@@ -43,6 +45,10 @@ namespace ZALRELIN.Device.Backup
                     AppItem app = new AppItem(owner, record);
                     ListAdd(app);
                     app.AcceptChanges();
+                    if (app.Id > maxId)
+                    {
+                        maxId = app.Id;
+                    }
                 }
             }
             return true;
@@ -61,8 +67,7 @@ namespace ZALRELIN.Device.Backup
             AppItem app = new AppItem(owner, UnixPath.Combine(owner.Device.StorageInfos.Card.RootPath, UnixPath.Combine(appsFolder, fileName)));
             Add(app);
 
-            // maxId is never raised by OnLoad, so ids restart at 1 after a reload and can repeat
-            // loaded ids.
+            // maxId is raised by OnLoad to the highest loaded id, so new ids follow loaded ones.
             app.Id = ++maxId;
 
             return app;
