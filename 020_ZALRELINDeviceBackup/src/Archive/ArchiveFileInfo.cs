@@ -81,6 +81,10 @@ namespace ZALRELIN.Device.Backup.Archive
 
         public Stream OpenRead()
         {
+            if (this.archive == null)
+            {
+                return this.fileInfo.OpenRead();
+            }
             return this.archive.OpenRead(this.FullName);
         }
 
