@@ -25,8 +25,8 @@ namespace ZALRELIN.Device.Backup.Archive
         public IArchiveDirectoryInfo[] GetDirectories(SearchOption searchOption)
         {
             var list = new List<IArchiveDirectoryInfo>();
-            // An empty search pattern with a SearchOption is passed straight to DirectoryInfo.
-            var dirs = this.dirInfo.GetDirectories(string.Empty, searchOption);
+            // A match-all search pattern with a SearchOption is passed straight to DirectoryInfo.
+            var dirs = this.dirInfo.GetDirectories("*", searchOption);
             foreach (var dir in dirs)
             {
                 list.Add(new ArchiveHostDirectoryInfo(dir));
@@ -38,7 +38,7 @@ namespace ZALRELIN.Device.Backup.Archive
         public IArchiveFileInfo[] GetFiles(SearchOption searchOption)
         {
             var list = new List<IArchiveFileInfo>();
-            var files = this.dirInfo.GetFiles(string.Empty, searchOption);
+            var files = this.dirInfo.GetFiles("*", searchOption);
             foreach (var file in files)
             {
                 list.Add(new ArchiveHostFileInfo(file));
