@@ -178,13 +178,14 @@ namespace ZALRELIN.Device.Backup
             // Status is set before flushing so the connection already reads as disconnected while
             // the archive is written.
             this.Status = DeviceConnectionStatus.Disconnected;
+            bool flushed = true;
             if (Archive != null)
             {
-                Archive.Flush();
+                flushed = Archive.Flush();
             }
             this.OnDisConnected(System.EventArgs.Empty);
 
-            return true;
+            return flushed;
  
         }
 

@@ -97,14 +97,14 @@ namespace ZALRELIN.Device.Backup.Archive
 
         /// <summary>
         /// Commits any pending update and closes the zip. If another thread holds SyncRoot, it
-        /// returns without committing or closing.
+        /// waits for it before committing and closing. Returns false when the commit or close fails.
         /// </summary>
-        public void Flush()
+        public bool Flush()
         {
             var zipfile = this.zipFile;
             if (zipfile != null)
             {
-                if (System.Threading.Monitor.TryEnter(this.SyncRoot))
+                if (System.Threading.Monitor.TryEnter(this.SyncRoot, System.Threading.Timeout.Infinite))
                 {
                     try
                     {
@@ -120,9 +120,9 @@ namespace ZALRELIN.Device.Backup.Archive
                     }
                     catch (Exception e)
                     {
-                        // Errors are logged and swallowed, so callers cannot tell whether the
-                        // commit happened.
+                        // Errors are logged and reported to the caller by the result.
                         Loger.Write("Close ArchiveInfo Error: ", e);
+                        return false;
                     }
                     finally
                     {
@@ -130,6 +130,7 @@ namespace ZALRELIN.Device.Backup.Archive
                     }
                 }
             }
+            return true;
         }
 
         public string Password
