@@ -219,6 +219,7 @@ namespace ZALRELIN.Device.Backup.Archive
                     {
                         file.Delete();
                     }
+                    this.fileMode = FileMode.Create;
                     break;
                 case FileMode.Open:
                 case FileMode.OpenOrCreate:
@@ -301,8 +302,8 @@ namespace ZALRELIN.Device.Backup.Archive
                 {
                     if (this.stream == null)
                     {
-                        // The owner's FileMode is reused, so Create or Truncate also applies to
-                        // every part opened later.
+                        // The owner's FileMode is reused, so Create (Truncate is turned into Create
+                        // above) also applies to every part opened later.
                         this.stream = new FileStream(this.path, owner.fileMode, owner.fileAccess, owner.fileShare, 65536);
                     }
                     return this.stream;
