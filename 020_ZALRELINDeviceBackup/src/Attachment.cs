@@ -137,8 +137,8 @@ namespace ZALRELIN.Device.Backup
 	{
 		private SmsItem smsItem;
 		/// <summary>
-		/// Highest id handed out by Add. Attachments loaded from records do not raise it, so new
-		/// ids can clash with theirs.
+		/// Highest id handed out by Add. Add also looks past the ids of attachments already in the
+		/// list, so new ids do not clash with theirs.
 		/// </summary>
 		private int maxId;
 		
@@ -164,7 +164,16 @@ namespace ZALRELIN.Device.Backup
 		public IAttachment Add(string title, string fileName, string mimeType, MediaType mediaType)
 		{
 			Attachment attachment = new Attachment(smsItem, title, fileName, mimeType, mediaType);
-			attachment.Id = ++maxId;			
+			long nextId = maxId;
+			foreach (Attachment item in this)
+			{
+				if (item.Id > nextId)
+				{
+					nextId = item.Id;
+				}
+			}
+			attachment.Id = ++nextId;
+			maxId = (int)Math.Min(nextId, int.MaxValue);
 			Add(attachment);
 			return attachment;
 		}
