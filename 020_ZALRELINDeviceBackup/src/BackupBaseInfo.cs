@@ -26,13 +26,16 @@ namespace ZALRELIN.Device.Backup
         }
 
         /// <summary>
-        /// This constructor leaves path, password and mode unset, so a later Path change reopens
-        /// the archive with the default mode and no password.
+        /// This constructor takes the path, password and mode from the archive, so a later Path
+        /// change reopens the archive with them.
         /// </summary>
         public BackupBaseInfo(ArchiveInfo archiveInfo, BackupRestoreMode mode)
             : base(archiveInfo.FullName)
         {
             this.archive = archiveInfo;
+            this.path = archiveInfo.FullName;
+            this.password = archiveInfo.Password;
+            this.mode = mode;
         }
 
         private void InitArchive(string path, BackupRestoreMode mode)
