@@ -101,12 +101,12 @@ namespace ZALRELIN.Device.Backup
 		{
 			List<StatRecord> statRecs = new List<StatRecord>();
 			StatisticsContent content = new StatisticsContent();
-			// The records built here are never put into content, so the file written holds no
-			// stats.
+			// The records built here are put into content before the file is written.
 			foreach (IStatItem2 item in stats)
 			{
 				statRecs.Add(new StatRecord(item));
 			}
+			content.Stats = statRecs.ToArray();
 			return device.FileManager.SavePList(StatisticsPListFileName, content);
 		}
 		
