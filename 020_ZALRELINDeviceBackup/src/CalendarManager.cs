@@ -259,8 +259,8 @@ namespace ZALRELIN.Device.Backup
 
         private CalendarManager owner;
         /// <summary>
-        /// Source of ids for calendars created through Add. It starts at zero and loading does not
-        /// raise it, so the first new calendar gets id 1 even if a loaded calendar already uses 1.
+        /// Source of ids for calendars created through Add. It starts at zero and loading raises it
+        /// to the highest loaded id, so a new calendar never reuses a loaded id.
         /// </summary>
         private int maxId = 0;
 
@@ -302,6 +302,7 @@ namespace ZALRELIN.Device.Backup
                 {
                     Calendar calendar = new Calendar(owner, calendarRecord);
                     this.ListAdd(calendar);
+                    maxId = Math.Max(maxId, calendarRecord.Id);
                     // A freshly loaded calendar matches the file, so it must not count as a
                     // pending change.
                     calendar.AcceptChanges();
@@ -351,7 +352,7 @@ namespace ZALRELIN.Device.Backup
 
         private CalendarManager owner;
         /// <summary>
-        /// Same id scheme as CalendarList: counts from zero and is not raised by loading.
+        /// Same id scheme as CalendarList: counts from zero and is raised by loading.
         /// </summary>
         private int maxId = 0;
 
@@ -389,6 +390,7 @@ namespace ZALRELIN.Device.Backup
                 {
                     CalendarEvent contact = new CalendarEvent(owner, record);
                     this.ListAdd(contact);
+                    maxId = Math.Max(maxId, record.Id);
                     // Loaded events start unchanged, so only later edits are written back on save.
                     contact.AcceptChanges();
                 }
