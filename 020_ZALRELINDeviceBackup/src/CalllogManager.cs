@@ -193,6 +193,8 @@ namespace ZALRELIN.Device.Backup
                         CallItem call = new CallItem(owner, record);
 
                         this.ListAdd(call);
+                        if (call.Id > maxId)
+                            maxId = call.Id;
                         // Remapped types count as the loaded state, not as pending edits, so they
                         // are written only once the item changes or the list is saved.
                         call.AcceptChanges();
@@ -212,8 +214,8 @@ namespace ZALRELIN.Device.Backup
         public ICallItem Add(string number, DateTime time, TimeSpan duration, CallType calltype)
         {
             CallItem newItem = new CallItem(owner, number, time, duration, calltype);
-            // Same id scheme as the calendar lists: starts after zero and is not raised by loaded
-            // records.
+            // Same id scheme as the calendar lists: starts after zero and is raised past the ids of
+            // loaded records.
             newItem.Id = ++maxId;
             Add(newItem);
             return newItem;
