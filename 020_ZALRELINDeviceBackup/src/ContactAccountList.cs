@@ -5,7 +5,7 @@ using ZALRELIN.Device.Backup.Serialization;
 
 namespace ZALRELIN.Device.Backup {
     /// <summary>
-    /// Accounts stored as "Accounts.list"; loading appends without clearing.
+    /// Accounts stored as "Accounts.list"; loading replaces the current contents.
     /// </summary>
     internal class ContactAccountList : ReadWriteSyncList<IContactAccount>, IContactAccountList {
         private const string AccountListName = "Accounts.list";
@@ -18,6 +18,7 @@ namespace ZALRELIN.Device.Backup {
         protected override bool OnLoad(AsyncTask task, object userState) {
             AccountContent content = owner.Device.FileManager.LoadPList<AccountContent>(AccountListName);
             if (content != null) {
+                this.Clear();
                 foreach (var r in content.Accounts) {
                     // Sync is not stored in the file, so loaded accounts start with Sync 0.
                     ContactAccount a = new ContactAccount(r.Name, r.Type, r.Kind, r.CanAdd);

@@ -16,9 +16,10 @@ namespace ZALRELIN.Device.Backup {
         }
 
         protected override bool OnLoad(AsyncTask task, object userState) {
-            // The loaded labels are added without clearing, so a second load duplicates them.
+            // The loaded labels replace the current ones, so a second load does not duplicate them.
             LabelContent dummy = (LabelContent)owner.Device.FileManager.LoadPList(LabelListName, typeof(LabelContent));
             if (dummy != null) {
+                this.Clear();
                 foreach (ContactPropertyLabelRecord r in dummy.Labels) {
                     ContactPropertyLabel label = new ContactPropertyLabel(r.Id, r.LabelName, r.Name, r.LabelType, r.Kind);
                     this.Add(label);
