@@ -3,8 +3,8 @@ namespace ZALRELIN.Device.Backup {
     using ZALRELIN.Device.Backup.Serialization;
 
     /// <summary>
-    /// Group list stored as "Groups.list"; unlike the contact list, OnLoad does not clear existing
-    /// items, so loading twice appends the groups again.
+    /// Group list stored as "Groups.list"; like the contact list, OnLoad clears existing items
+    /// first, so loading twice replaces the groups.
     /// </summary>
     internal class ContactGroupList : ReadWriteSyncItemList<ContactGroup, IContactGroup>, IContactGroupList {
         private const string GroupListName = "Groups.list";
@@ -17,10 +17,14 @@ namespace ZALRELIN.Device.Backup {
         }
 
         protected override bool OnLoad(AsyncTask task, object userState) {
+            ListClear();
             GroupContent content = owner.Device.FileManager.LoadPList<GroupContent>(GroupListName);
             if (content != null) {
                 foreach (ContactGroupRecord r in content.Groups) {
                     ContactGroup g = new ContactGroup(owner, r);
+                    if (g.Id > maxId) {
+                        maxId = g.Id;
+                    }
                     ListAdd(g);
                     // Loaded groups start unchanged so that only later edits are saved as changes.
                     g.AcceptChanges();
@@ -44,7 +48,7 @@ namespace ZALRELIN.Device.Backup {
 
         public IContactGroup Add() {
             ContactGroup c = new ContactGroup(owner);
-            // New ids count up from the session counter starting at 1, not from the loaded ids.
+            // New ids count up from the highest id seen so far, including the loaded ids.
             c.Id = ++maxId;
             Add(c);
             return c;
