@@ -4,7 +4,7 @@ namespace ZALRELIN.Device.Backup {
 
     /// <summary>
     /// Contact list stored in the archive as "Contacts.list"; ids handed out by Add come from
-    /// maxId, which OnLoad never raises to the loaded ids.
+    /// maxId, which OnLoad raises to the highest loaded id.
     /// </summary>
     internal class ContactList : ReadWriteSyncItemList<Contact, IContact>, IContactList {
         private const string ContactListName = "Contacts.list";
@@ -24,6 +24,9 @@ namespace ZALRELIN.Device.Backup {
                 foreach (ContactRecord r in content.Contacts) {
                     Contact c = new Contact(owner, r);
                     ListAdd(c);
+                    if (c.Id > maxId) {
+                        maxId = c.Id;
+                    }
                     // Marks the loaded contact unchanged, so only later edits count as pending
                     // changes for the next save.
                     c.AcceptChanges();
@@ -48,8 +51,7 @@ namespace ZALRELIN.Device.Backup {
 
         public Contact Add() {
             Contact c = new Contact(owner);
-            // Pre-increment makes the first id 1; ids stay unique only within this session's
-            // counter.
+            // Pre-increment makes the first id 1; ids continue past the highest loaded id.
             c.Id = ++maxId;
             Add(c);
             return c;
