@@ -17,8 +17,8 @@ namespace ZALRELIN.Device.Backup
 
         private PhotoManager owner;
         /// <summary>
-        /// Highest id handed out by Add in this session. It starts at zero and loading does not
-        /// raise it, so new ids can match ids that were loaded.
+        /// Highest id handed out by Add or seen while loading. It starts at zero and loading
+        /// raises it, so new ids do not match ids that were loaded.
         /// </summary>
         private long maxId = 0;
 
@@ -77,6 +77,8 @@ namespace ZALRELIN.Device.Backup
                     // rather than new.
                     ListAdd(folder);
                     folder.AcceptChanges();
+                    if (record.Id > maxId)
+                        maxId = record.Id;
                     foreach (FavoriteItemRecord item2 in record.Items)
                     {
                         FavoriteItem item = new FavoriteItem(folder, item2);
