@@ -23,8 +23,9 @@ namespace ZALRELIN.Device.Backup
         public IFavoriteItem Add(object folderId, object photoId)
         {
             FavoriteItem item= new FavoriteItem(folder);
-            // Like folder ids, this counter starts at zero and is not raised by loaded items.
-            item.Id = ++maxId;
+            // This counter starts at zero and skips ids already held by loaded items.
+            while (FindById(++maxId) != null) { }
+            item.Id = maxId;
             item.FolderId = folderId;
             item.MediaId = photoId;
             Add(item);
