@@ -104,10 +104,7 @@ namespace ZALRELIN.Device.Backup
         {
             MusicContent content = new MusicContent();
 
-            // Changes are accepted before the records are gathered; the records are taken after
-            // this call.
-            musicList.AcceptChanges();
-
+            // Changes are accepted only after the list file has been written.
             content.Musics = musicList.GetRecords<AudioRecord>();
 
             bool result = device.FileManager.SavePList(MusicListFileName,
@@ -254,7 +251,7 @@ namespace ZALRELIN.Device.Backup
     }
 
     /// <summary>
-    /// Holds tracks and gives each new one an id one above the last given by this list.
+    /// Holds tracks and gives each new one an id one above the largest id held by this list.
     /// </summary>
     class MusicList : ObjectKeyMediaList<Music, IAudio>, IAudioList
     {
@@ -268,7 +265,7 @@ namespace ZALRELIN.Device.Backup
         #region IAudioList 成员
 
         /// <summary>
-        /// Starts at 0 and is never raised from loaded records, so the first Add always gets id 1.
+        /// Starts at 0 and is raised to the largest id of the held tracks before each Add.
         /// </summary>
         long maxId;
 
@@ -305,6 +302,13 @@ namespace ZALRELIN.Device.Backup
             else
             {
                 full = PathUtils.ReplacePathInvalidChars(destFileName, ' ');
+            }
+            foreach (Music m in this)
+            {
+                if (m.Record.Id > maxId)
+                {
+                    maxId = m.Record.Id;
+                }
             }
             Music music = 
                     new Music(owner, ++maxId, full, category);

@@ -100,9 +100,6 @@ namespace ZALRELIN.Device.Backup
 			foreach (PhotoFolder ins in this.Folders)
 			{
 				PhotoFolderRecord folderRecord = ins.Record;
-				// Photo changes are accepted before the file is written, so a failed write does
-				// not leave them marked as dirty.
-				ins.Items.AcceptChanges();
 				folderRecord.Items = ins.Items.GetRecords<PhotoRecord>();
 			}
 

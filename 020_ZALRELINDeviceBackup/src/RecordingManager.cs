@@ -96,9 +96,7 @@ namespace ZALRELIN.Device.Backup
 		protected override bool OnSave(AsyncTask task, object userState)
 		{
 			RecordingContent recordingContent = new RecordingContent();
-			// Pending changes are accepted before the records are gathered, so the saved file
-			// reflects the current entries.
-			recordings.AcceptChanges();
+			// Changes are accepted only after the list file has been written.
 			recordingContent.Recordings = recordings.GetRecords<RecordingMediaRecord>();
 
 			bool isSucc = device.FileManager.SavePList(recordingsListFileName, recordingContent);

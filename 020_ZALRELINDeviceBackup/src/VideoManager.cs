@@ -71,14 +71,11 @@ namespace ZALRELIN.Device.Backup
             foreach (VideoFolder videoFolder in Folders)
             {
                 VideoFolderRecord folderRecord = videoFolder.Record;
-                // Item changes are accepted before their records are collected, even if the save
-                // later fails.
-                videoFolder.Items.AcceptChanges();
                 folderRecord.Items = videoFolder.Items.GetRecords<VideoRecord>();
             }
 
             bool result = device.FileManager.SavePList(VideoListName, videoContent);
-            // Folder changes are accepted only after the file has been written.
+            // Folder and item changes are accepted only after the file has been written.
             if (result) folders.AcceptChanges();
             return result;
         }
