@@ -228,6 +228,8 @@ namespace ZALRELIN.Device.Backup
 				{
 					NoteFolder folder = new NoteFolder(this.owner, folderRecord);
 					this.ListAdd(folder);
+					if (folder.Id > this.maxId)
+						this.maxId = folder.Id;
 					// Each note is accepted at once, so loading leaves nothing marked as changed.
 					foreach (NoteItemRecord noteRecord in folderRecord.Items)
 					{
@@ -540,7 +542,12 @@ namespace ZALRELIN.Device.Backup
 		public INoteAttachment Add(string fileName)
 		{
 			NoteAttachment item = new NoteAttachment(this.owner, fileName);
-			// The id counts up only within this note's list, starting from 1 for each new list.
+			// The id counts up only within this note's list, above every id already in it.
+			foreach (NoteAttachment attach in this)
+			{
+				if (attach.Id > maxId)
+					maxId = attach.Id;
+			}
 			item.Id = ++maxId;
 			this.Add(item);
 			return item;
