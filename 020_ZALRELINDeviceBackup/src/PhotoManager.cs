@@ -203,9 +203,20 @@ namespace ZALRELIN.Device.Backup
 		{
 			// Paths are stored with Unix separators, so Find compares them in the same form.
 			path = UnixPath.ReplaceDirectorySeparatorChars(path);
-			PhotoFolder folder = new PhotoFolder(this.owner, ++maxId, path, category);
+			PhotoFolder folder = new PhotoFolder(this.owner, NextId(), path, category);
 			this.Add(folder);
 			return folder;
+		}
+
+		private long NextId()
+		{
+			foreach (IPhotoFolder folder in this)
+			{
+				long id = Convert.ToInt64(folder.Id);
+				if (id > maxId)
+					maxId = id;
+			}
+			return ++maxId;
 		}
 
 		public IPhotoFolder Find(string path)
@@ -231,7 +242,7 @@ namespace ZALRELIN.Device.Backup
 				}
 				// When no camera album exists one is created and accepted at once, so reading this
 				// property alone does not mark the list as changed.
-				PhotoFolder cameraFolder = new PhotoFolder(this.owner, ++maxId, UnixPath.Combine(this.owner.Device.StorageInfos.Card.RootPath, "DCIM/Camera"), MediaFolderCategory.Camera);
+				PhotoFolder cameraFolder = new PhotoFolder(this.owner, NextId(), UnixPath.Combine(this.owner.Device.StorageInfos.Card.RootPath, "DCIM/Camera"), MediaFolderCategory.Camera);
 				this.ListAdd(cameraFolder);
 				cameraFolder.AcceptChanges();
 				return cameraFolder;
@@ -412,8 +423,10 @@ namespace ZALRELIN.Device.Backup
 		public Photo(PhotoFolder folder, PhotoRecord record)
 		{
 			this.folder = folder;
-			// A loaded record gets no new id and leaves the shared photo counter unchanged.
+			// A loaded record gets no new id; the shared photo counter is moved past its id.
 			this.Record = record;
+			if (record.Id > folder.Owner.maxId)
+				folder.Owner.maxId = record.Id;
 		}
 
 		public Photo(PhotoFolder folder, long id, string fullName, MediaType mediaType, DateTime createTime, DateTime modifiedTime)
