@@ -16,7 +16,7 @@ namespace ZALRELIN.Device.Backup
         private IPlayableMedia music;
         /// <summary>
         /// Shared by every playlist item in the process, so new item ids stay unique across all
-        /// playlists; loaded records do not move it.
+        /// playlists; loaded records raise it to their own id.
         /// </summary>
         private static int maxId = 0;
         #endregion
@@ -26,6 +26,8 @@ namespace ZALRELIN.Device.Backup
         {
             this.owner = owner;
             base.Record = record;
+            if (record.Id > maxId)
+                maxId = (int)record.Id;
         }
 
         /// <summary>
