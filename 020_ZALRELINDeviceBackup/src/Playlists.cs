@@ -12,8 +12,8 @@ namespace ZALRELIN.Device.Backup
         private BackupDevice device;
         private const string PlayListName = "Playlist.list";
         /// <summary>
-        /// Counter for new playlist ids; loading does not raise it, so new ids may repeat ids that
-        /// were loaded.
+        /// Counter for new playlist ids; loading raises it to the highest loaded id, so new ids do
+        /// not repeat ids that were loaded.
         /// </summary>
         private int maxId = 0;
         #endregion
@@ -38,6 +38,8 @@ namespace ZALRELIN.Device.Backup
                 foreach (PlaylistRecord record in content.Playlists)
                 {
                     Playlist playlist = new Playlist(this, record);
+                    if (playlist.Id > maxId)
+                        maxId = playlist.Id;
                     ListAdd(playlist);
                     // Each playlist and item is accepted right after it is added, so freshly
                     // loaded data does not show as modified.
