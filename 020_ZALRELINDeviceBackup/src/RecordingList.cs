@@ -30,13 +30,13 @@ namespace ZALRELIN.Device.Backup
 			}
 			else
 			{
-				fullFileName = PathUtils.ReplaceFileNameInvalidChars(destFileName);
+				fullFileName = PathUtils.ReplacePathInvalidChars(destFileName, '_');
 			}
 			
-			// Ids come from a counter that starts at zero and is never raised by loading, so new
-			// ids may repeat those of loaded entries. The category argument is not passed on;
-			// every entry is created as a recording.
-			RecordingMedia media = new RecordingMedia(owner, ++maxId, fullFileName, MediaCategoryType.Recording);
+			// Ids continue above the highest id in the list, so new ids do not repeat those of
+			// loaded entries. The entry is created with the given category.
+			foreach (RecordingMedia loaded in this) maxId = Math.Max(maxId, loaded.Record.Id);
+			RecordingMedia media = new RecordingMedia(owner, ++maxId, fullFileName, category);
 			this.Add(media);
 			return media;
 		}
