@@ -12,8 +12,7 @@ namespace ZALRELIN.Device.Backup
         private const string RemindersListName = "Reminders.list";
         private ReminderManager owner;
         /// <summary>
-        /// Counter for new reminder ids; loaded reminders do not raise it, so new ids can repeat
-        /// loaded ones.
+        /// Counter for new reminder ids; loaded reminders raise it to their highest id.
         /// </summary>
         private int maxId = 0;
         public RemindersList(ReminderManager owner)
@@ -44,6 +43,8 @@ namespace ZALRELIN.Device.Backup
                 {
                     Reminder reminder = new Reminder(owner, record);
                     ListAdd(reminder);
+                    if (reminder.Id > maxId)
+                        maxId = reminder.Id;
                     // Loaded reminders are accepted at once so that they do not show as modified.
                     reminder.AcceptChanges();
                 }
