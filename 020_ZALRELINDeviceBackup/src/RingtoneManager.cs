@@ -79,9 +79,7 @@ namespace ZALRELIN.Device.Backup
         protected override bool OnSave(AsyncTask task, object userState)
         {
             RingtoneContent ringtoneContent = new RingtoneContent();
-			// Changes are accepted before records are collected, then again only if the write
-			// succeeds.
-			ringtones.AcceptChanges();
+			// Changes are accepted only after the list file has been written.
 			ringtoneContent.Ringtones = ringtones.GetRecords<RingtoneRecord>();
 			bool result = device.FileManager.SavePList(RingtoneListFileName, ringtoneContent);
            
@@ -167,10 +165,15 @@ namespace ZALRELIN.Device.Backup
                 destName = UnixPath.Combine(owner.Device.StorageInfos.Card.RootPath, UnixPath.Combine(ringTonesFolder, PathUtils.ReplaceFileNameInvalidChars(destFileName)));
             }
             else
-                destName = PathUtils.ReplaceFileNameInvalidChars(destFileName);
+                destName = PathUtils.ReplacePathInvalidChars(destFileName, '_');
 
-            // Ids count up from the last id issued in this session and do not look at ids of
-            // loaded records.
+            // Ids count up from the highest id issued in this session or held by a ringtone in
+            // the list.
+            foreach (IRingtone item in this)
+            {
+                Ringtone existing = item as Ringtone;
+                if (existing != null && existing.Record.Id > maxId) maxId = existing.Record.Id;
+            }
             Ringtone ringtone = new Ringtone(owner, ++maxId, destName, MediaCategoryType.Ringtone);
             base.Add(ringtone);
             return ringtone;
