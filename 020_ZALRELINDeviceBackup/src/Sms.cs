@@ -16,8 +16,7 @@ namespace ZALRELIN.Device.Backup
 		private SmsThread thread;
 		/// <summary>
 		/// Highest id handed out by Add; starts at zero, so the first message added gets id 1.
-		/// Items placed in the list by other means do not raise it, so their ids can collide with
-		/// later ones.
+		/// Add also looks past the ids of items placed in the list by other means.
 		/// </summary>
 		private int maxId;
 		
@@ -85,6 +84,7 @@ namespace ZALRELIN.Device.Backup
 			SmsItem item = new SmsItem(thread);
 			// Pre-increment keeps ids unique and increasing among messages created through this
 			// method.
+			foreach (SmsItem loaded in this) if (loaded.Id > maxId) maxId = loaded.Id;
 			item.Id = ++maxId;
 			Add(item);
 			return item;
