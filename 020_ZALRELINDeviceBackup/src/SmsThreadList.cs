@@ -15,7 +15,7 @@ namespace ZALRELIN.Device.Backup
         private const string SMSListName = "Messages.list";
         private SMSManager owner;
         /// <summary>
-        /// Counter for new thread ids; loaded threads do not raise it.
+        /// Counter for new thread ids; loaded threads raise it to their highest id.
         /// </summary>
         private int maxId = 0;
         internal SmsThreadList(SMSManager owner)
@@ -44,6 +44,8 @@ namespace ZALRELIN.Device.Backup
                         }
                     }
                     ListAdd(thread);
+                    if (thread.Id > maxId)
+                        maxId = thread.Id;
                     // Accepted before its items are added, so items added during the load do not
                     // mark the thread as modified.
                     thread.AcceptChanges();
