@@ -187,9 +187,8 @@ namespace ZALRELIN.Device.Backup
         public IVideoFolder Add(string path, MediaFolderCategory category)
         {
             path = UnixPath.ReplaceDirectorySeparatorChars(path);
-            // Ids count up from the last id issued in this session and do not look at ids of
-            // loaded folders.
-            VideoFolder folder = new VideoFolder(owner, ++maxId, path, category);
+            // Ids count up from the highest id among the folders in the list.
+            VideoFolder folder = new VideoFolder(owner, NextId(), path, category);
             Add(folder);
             return folder;
         }
@@ -215,7 +214,7 @@ namespace ZALRELIN.Device.Backup
 
                 // With no camera folder present, one is created as DCIM under the card root and
                 // marked persistent, so it is not saved as a new addition.
-                VideoFolder cameraFolder = new VideoFolder(owner, ++maxId, UnixPath.Combine(owner.Device.StorageInfos.Card.RootPath, "DCIM"), MediaFolderCategory.Camera);
+                VideoFolder cameraFolder = new VideoFolder(owner, NextId(), UnixPath.Combine(owner.Device.StorageInfos.Card.RootPath, "DCIM"), MediaFolderCategory.Camera);
                 ListAdd(cameraFolder);
                 cameraFolder.AcceptChanges();
                 return cameraFolder;
@@ -261,6 +260,15 @@ namespace ZALRELIN.Device.Backup
                 }
                 return result;
             }
+        }
+
+        private long NextId()
+        {
+            foreach (VideoFolder folder in this)
+            {
+                if (folder.Record.Id > maxId) maxId = folder.Record.Id;
+            }
+            return ++maxId;
         }
 
         VideoManager owner;
@@ -340,7 +348,7 @@ namespace ZALRELIN.Device.Backup
             // Only the file name is cleaned of invalid characters; it is always placed inside the
             // folder path.
             string destName = UnixPath.Combine(folder.Path, PathUtils.ReplaceFileNameInvalidChars(destFileName));
-            Video video = new Video(folder, ++maxId, destName, category);
+            Video video = new Video(folder, NextId(), destName, category);
             video.StoreMedium = folder.StoreMedium;
             Add(video);
             return video;
@@ -361,6 +369,15 @@ namespace ZALRELIN.Device.Backup
                     if (folder.ItemState == DataItemState.Persistent) folder.SetModified();
                     break;
             }
+        }
+
+        private long NextId()
+        {
+            foreach (Video video in this)
+            {
+                if (video.Record.Id > maxId) maxId = video.Record.Id;
+            }
+            return ++maxId;
         }
 
         VideoFolder folder;
