@@ -43,6 +43,7 @@ namespace ZALRELIN.Device.Backup
 						Voicemail voicemail = new Voicemail(owner, record);
 						this.ListAdd(voicemail);
 						voicemail.AcceptChanges();
+						this.maxId = Math.Max(this.maxId, Convert.ToInt64(voicemail.Id));
 					}
                 }
                 return true;
