@@ -26,7 +26,7 @@ namespace ZALRELIN.Device.Backup
             }
             else
             {
-                fullFileName = PathUtils.ReplaceFileNameInvalidChars(fileName);
+                fullFileName = UnixPath.Combine(UnixPath.GetDirectoryName(fileName), PathUtils.ReplaceFileNameInvalidChars(UnixPath.GetFileName(fileName)));
             }
 
             // Wallpapers carry no id; they are told apart only by their entries in the list.
