@@ -269,8 +269,8 @@ namespace ZALRELIN.Device.Backup
             Record.AppId = appId;
             Record.AppName = appName;
             Record.SandBoxName = sandboxName;
-            // DomainName is kept in a field rather than in the record, so it is never set when the
-            // domain is rebuilt from a stored record.
+            // DomainName is also written to the record, so it is restored when the domain is
+            // rebuilt from a stored record.
             DomainName = domainname;
 
             InitRootPath();
@@ -338,11 +338,12 @@ namespace ZALRELIN.Device.Backup
         {
             get
             {
-                return domain;
+                return Record.DomainName;
             }
             set
             {
                 domain = value;
+                Record.DomainName = value;
             }
         }
 
