@@ -393,6 +393,7 @@ namespace ZALRELIN.Device.Backup
                 foreach (WeChatThreadRecord weChatThreadItems in content.Threads)
                 {
                     WeChatThread tmpItem = new WeChatThread(owner, weChatThreadItems);
+                    tmpItem.autoid = ++this.autoid;
                     ListAdd(tmpItem);
 
                     //add msgitem and attachment
