@@ -29,6 +29,10 @@ namespace ZALRELIN.Tests
 					ann.PhoneNumbers.Add("mobile").Value = "5550100";
 					contacts.Add("Bob", string.Empty, "Ray");
 					Assert.True(((IMobileWriteSync)contacts).Save(null, null).WaitDone());
+					backup.ContactManager.Groups.Add("Work");
+					Assert.True(backup.ContactManager.Groups.Save(null, null).WaitDone());
+					backup.ContactManager.Accounts.Add("Phone");
+					Assert.True(((IMobileWriteSync)backup.ContactManager.Accounts).Save(null, null).WaitDone());
 
 					ISmsThreadList threads = backup.SmsManager.Threads;
 					ISmsThread thread = threads.Add(0, new string[] { "5550100" }, DateTime.Now);
@@ -66,6 +70,15 @@ namespace ZALRELIN.Tests
 					Assert.Equal(2, thread.Items.Count);
 					Assert.Equal("See you at six", thread.Items[0].Body);
 					Assert.Equal("OK", thread.Items[1].Body);
+
+					// A second load replaces what the first loaded, and what is added next takes ids
+					// above the loaded ones.
+					Assert.True(restore.ContactManager.Load(null, null).WaitDone());
+					Assert.Single(restore.ContactManager.Groups);
+					Assert.Single(restore.ContactManager.Accounts);
+					Assert.Equal(3, contacts.Add("Cy", string.Empty, "Day").Id);
+					Assert.NotEqual(thread.Id, threads.Add(0, new string[] { "5550101" }, DateTime.Now).Id);
+					Assert.Equal(3, thread.Items.Add(SmsType.Sms, "5550100", "Late").Id);
 
 					restore.Connection.DisConnect(null, null).WaitDone();
 				}
