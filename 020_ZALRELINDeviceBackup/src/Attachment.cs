@@ -140,7 +140,7 @@ namespace ZALRELIN.Device.Backup
 		/// Highest id handed out by Add. Add also looks past the ids of attachments already in the
 		/// list, so new ids do not clash with theirs.
 		/// </summary>
-		private int maxId;
+		private long maxId;
 		
 		public AttachmentList(SmsItem smsItem)
 		{
@@ -164,16 +164,14 @@ namespace ZALRELIN.Device.Backup
 		public IAttachment Add(string title, string fileName, string mimeType, MediaType mediaType)
 		{
 			Attachment attachment = new Attachment(smsItem, title, fileName, mimeType, mediaType);
-			long nextId = maxId;
 			foreach (Attachment item in this)
 			{
-				if (item.Id > nextId)
+				if (item.Id > maxId)
 				{
-					nextId = item.Id;
+					maxId = item.Id;
 				}
 			}
-			attachment.Id = ++nextId;
-			maxId = (int)Math.Min(nextId, int.MaxValue);
+			attachment.Id = ++maxId;
 			Add(attachment);
 			return attachment;
 		}

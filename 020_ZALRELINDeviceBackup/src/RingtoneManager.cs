@@ -169,10 +169,9 @@ namespace ZALRELIN.Device.Backup
 
             // Ids count up from the highest id issued in this session or held by a ringtone in
             // the list.
-            foreach (IRingtone item in this)
+            foreach (Ringtone existing in this)
             {
-                Ringtone existing = item as Ringtone;
-                if (existing != null && existing.Record.Id > maxId) maxId = existing.Record.Id;
+                if (existing.Record.Id > maxId) maxId = existing.Record.Id;
             }
             Ringtone ringtone = new Ringtone(owner, ++maxId, destName, MediaCategoryType.Ringtone);
             base.Add(ringtone);
