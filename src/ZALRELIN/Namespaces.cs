@@ -12,10 +12,10 @@ namespace ZALRELIN.Conversion { } // imported by 017's PhotoDB5
 namespace VFSLib { } // imported by 017's Whatsapp (outside code; no type of it is used)
 namespace ZALRELIN.Utilities { } // imported by 013's SMSManager, PIMItem, Movie (and 001, 007, 010, 014, 018, 020)
 namespace ZALRELIN.Common.Compare { } // imported by 013's FileInfo
-namespace ZALRELIN.Device.Symbian.Connection { } // imported by 013's SMSManager.2
-namespace ZALRELIN.Device.Symbian.Connection.Universal { } // imported by 013's SMSManager.2
-namespace ZALRELIN.Device.Symbian.S60 { } // imported by 013's SMSManager.2
-namespace ZALRELIN.Device.Symbian.RegisteryDevice { } // imported by 013's SMSManager.2
+namespace ZALRELIN.Device.Symbian.Connection { } // imported by 013's SMSManager
+namespace ZALRELIN.Device.Symbian.Connection.Universal { } // imported by 013's SMSManager
+namespace ZALRELIN.Device.Symbian.S60 { } // imported by 013's SMSManager
+namespace ZALRELIN.Device.Symbian.RegisteryDevice { } // imported by 013's SMSManager
 namespace MELVAVEL.ForSymbian { } // imported by 013's ContactList (outside code; no type of it is used)
 namespace MELVAVEL.ForSymbian.PBDataTypeDeclaration { } // imported by 013's ContactList, ContactManager, ContactSupportType (outside code; no type of it is used)
 namespace MELVAVEL.ForSymbian.DMCodecCommon { } // imported by 013's ContactList (outside code; no type of it is used)
@@ -29,7 +29,7 @@ namespace ZALRELIN.Device.VirtualFS { } // imported by 006's Android/WirelessCon
 namespace ZALRELIN.Common.VFS { } // imported by 006's IDeviceConnectionInner
 namespace ZALRELIN.Common.DeviceHelper { } // imported by 006's PreferredDriverLocation
 namespace CoreFoundation { } // imported by 007's USBHardware, libmtp (another version's name of 008's wrappers)
-namespace MediaTagLib { } // imported by 007's LibMTP.2 (outside code; no type of it is used)
+namespace MediaTagLib { } // imported by 007's LibMtpApi (outside code; no type of it is used)
 namespace VirtualFS { } // imported by 007's PlatformAdapter (outside code; no type of it is used)
 namespace VFS { } // imported by 006's IDeviceConnectionInner (outside code; no type of it is used)
 namespace ZALRELIN.Design { } // imported by 004's Playlist, PlaylistItem, IOSMovieManager
@@ -43,7 +43,7 @@ namespace ZALRELIN.Device.Notify { } // imported by 012's SymbianUSBConnection
 namespace ZALRELIN.Common.Helpers { } // imported by 009's AVDefine
 namespace ZALRELIN.Device.Backup.Utility { } // imported by 020's Attachment, SoundSettingManager
 namespace ZALRELIN.Device.Backup.Entity { } // imported by 020's Serialization/Serialization.cs
-namespace ZALRELIN.Device.Backup.WeChat { } // imported by 020's WeChatManager.2
+namespace ZALRELIN.Device.Backup.WeChat { } // imported by 020's WeChatContactAndDocuments
 namespace DORLAVIO.Multimedia { } // imported by 020's Attachment (outside code; no type of it is used)
 namespace DORLAVIO.VirtualFileSystem { } // imported by 020's WeChatManager (outside code; no type of it is used)
 namespace ZALRELIN.Utility { } // imported by 020's AppDataItem and 018's ADBConnectTask
@@ -63,8 +63,8 @@ namespace ZALRELIN.Common.Properties { } // imported by 016's MobileDeviceTransf
 namespace DORLAVIO.Native { } // imported by 016's MobileDeviceTransferTask (outside code; no type of it is used)
 namespace DORLAVIO.Core { } // imported by 014's SetupAuthForm, USBDebugGuide controls, SupportCenterForm (outside code; no type of it is used)
 namespace DORLAVIO.Core.Models { } // imported by 014's SetupAuthForm (outside code; no type of it is used)
-namespace DORLAVIO.Common { } // imported by 014's DumpReport, IConnectControl, ConnectControl.2, BackupFileType, IAsyncLogger (outside code; no type of it is used)
-namespace DORLAVIO.Security { } // imported by 014's DumpReport, IConnectControl, ConnectControl.2, IAsyncLogger (outside code; no type of it is used)
+namespace DORLAVIO.Common { } // imported by 014's DumpReport, IConnectControl, ConnectAs, BackupFileType, IAsyncLogger (outside code; no type of it is used)
+namespace DORLAVIO.Security { } // imported by 014's DumpReport, IConnectControl, ConnectAs, IAsyncLogger (outside code; no type of it is used)
 namespace DORLAVIO.Drawing { } // imported by 014's BackupFileType (outside code; no type of it is used)
 namespace DORLAVIO.Globalization { } // imported by 014's Main (outside code; no type of it is used)
 namespace DORLAVIO.Encryption { } // imported by 014's Main (outside code; no type of it is used)
@@ -98,7 +98,7 @@ namespace ZALRELIN.Common.Utility { } // imported by 018's BaseFolder
 namespace ZALRELIN.Device.Android.AppLinks { } // imported by 018's FileManager
 namespace ZALRELIN.Device.Android.BackupRestore { } // imported by 018's FileManager
 namespace ZALRELIN.Device.Android.Data { } // imported by 018's AppItem
-namespace ZALRELIN.Device.Android.Exceptions { } // imported by 018's AndroidDevice.2
+namespace ZALRELIN.Device.Android.Exceptions { } // imported by 018's IQQueryTasksAndMusicManager
 namespace ZALRELIN.Device.Android.Protocols.Debugging { } // imported by 018's Attachment, SmsThread
 namespace ZALRELIN.Device.Android.Protocols.Query { } // imported by 018's SmsItem, SmsItemList, SmsThreadList (the query classes live in ZALRELIN.Device.Android.Protocols)
 namespace ZALRELIN.Device.Android.Utility { } // imported by 018's DaemonManager
@@ -119,11 +119,11 @@ namespace ZALRELIN.Localization { } // imported by 018's AndroidDeviceInfo, Ring
 namespace ZALRELIN.Net { } // imported by 018's ThumbnailMedia
 namespace ZALRELIN.Resource { } // imported by 011's ADB*Task files (ADBCreateDirectoryTask, ADBInstallTask, ADBStorageInfoTask, ...)
 namespace ZALRELIN.Settings { } // imported by 018's packet files CallLog, Contact, ContactGroupResponse, File
-namespace ZALRELIN.Threading { } // imported by 018's AndroidDevice.2 (016's "Threading.X" names mean types now in ZALRELIN.Tasks)
+namespace ZALRELIN.Threading { } // imported by 018's IQQueryTasksAndMusicManager (016's "Threading.X" names mean types now in ZALRELIN.Tasks)
 namespace ZALRELIN.Properties.Localization { } // imported by 011's StartUpResult, WaitForDeviceTask, WirelessADBConnection
-namespace ZALRELIN.Utilities.IO { } // imported by 018's AndroidDevice.2
-namespace ZALRELIN.Utilities.CA { } // imported by 018's AndroidDevice.2
-namespace ZALRELIN.Collections.Generic { } // imported by 018's AndroidDevice.2
+namespace ZALRELIN.Utilities.IO { } // imported by 018's IQQueryTasksAndMusicManager
+namespace ZALRELIN.Utilities.CA { } // imported by 018's IQQueryTasksAndMusicManager
+namespace ZALRELIN.Collections.Generic { } // imported by 018's IQQueryTasksAndMusicManager
 namespace ZALRELIN.Core.Conversion { } // imported by 018's SendAppDataItem
 namespace ZALRELIN.Device.Utilities.Logs { } // imported by 018's CheckDefaultSmsTask
 namespace ZALRELIN.Suite.iTunes.DeviceConnection { } // imported by 018's VoicemailManager, WallpaperSettingManager

@@ -1,57 +1,67 @@
+using System;
+using ZALRELIN.Device.Android.Serialization;
+
 namespace ZALRELIN.Device.Android
 {
-	using Protocols.Packets;
-	using Serialization;
-	using System;
-
     /// <summary>
-    /// A wallpaper choice: a file path and whether it is for the home or lock screen.
+    /// Wraps a WallpaperRecord as file media; file operations go through the owning manager's
+    /// device file manager.
     /// </summary>
-    public class Wallpaper : ZALRELIN.Device.Backup.SyncDataItem<WallpaperRecord>, ZALRELIN.Device.IWallpaper
-	{
-		private WallpaperSettingManager owner;
+    class Wallpaper : FileMedia<WallpaperRecord>, IWallpaper
+    {
+        WallpaperSettingManager owner;
 
-		/// <summary>
-		/// new Wallpaper
-		/// </summary>
-		internal Wallpaper(WallpaperSettingManager owner, WallpaperRecord wallpaper)
-		{
-			this.owner = owner;
-			Record = wallpaper;
-		}
-
-        /// <summary>
-        /// new Wallpaper
-        /// </summary>
-        internal Wallpaper(WallpaperSettingManager owner, string path, WallpaperType wallpaperType)
+        public Wallpaper(WallpaperSettingManager owner, WallpaperRecord record)
+            : base(record)
         {
             this.owner = owner;
-            this.Record.Path = path;
-            this.Record.WallpaperType = wallpaperType;
         }
 
-		public string Path
-		{
-			get
-            {
-                return this.Record.Path;
-            }
-			set
-			{
-                this.Record.Path = value;
-			}
-		}
+        /// <summary>
+        /// Builds a wallpaper from a file name and stamps its type onto the new record at once.
+        /// </summary>
+        public Wallpaper(WallpaperSettingManager owner, System.String fileName, WallpaperType wallpaperType)
+            : base(fileName)
+        {
+            this.owner = owner;
+            this.Record.Type = wallpaperType;
+        }
 
         public WallpaperType Type
         {
             get
             {
-                return this.Record.WallpaperType;
+                return Record.Type;
             }
             set
             {
-                this.Record.WallpaperType = value;
+                Record.Type = value;
             }
         }
+
+        public WallpaperKind Kind
+        {
+            get
+            {
+                return Record.Kind;
+            }
+            set
+            {
+                Record.Kind = value;
+            }
+        }
+
+        /// <summary>
+        /// Resolved on each access through the owner, so it follows whatever file manager the
+        /// device holds at that moment.
+        /// </summary>
+        public override FileManager FileManager
+        {
+            get
+            {
+                return owner.Device.FileManager;
+            }
+        }
+
     }
 }

@@ -1,3 +1,0 @@
-namespace ZALRELIN.Device.IOS.COM
-{
-}
