@@ -1,8 +1,8 @@
 /*
  * Stand-in for the media engine behind COMSupport (WSCreateInstance, DllImport("COMSupport") in
- * 009's WSInterfaceFactory). Built as libCOMSupport.so beside the program, where Mono looks first.
+ * WSInterfaceFactory). Built as libCOMSupport.so beside the program, where Mono looks first.
  * It serves the components a conversion through RemoteMediaConverter and the media-info reads
- * create, as COM objects laid out like the 009 interfaces (IUnknown first, then the members in
+ * create, as COM objects laid out like the media engine wrappers' interfaces (IUnknown first, then the members in
  * declaration order; a member declared without PreserveSig returns an HRESULT and hands its value
  * out through a last pointer):
  *   CPlayDecMgr           IPlayDecMgr.GetMediaInfo -> IMediaInfo (+ IMetaDataInfo), programs, streams
@@ -103,7 +103,7 @@ typedef struct {
 struct ComFile { const void *vtbl; };
 #define COMCALL(obj, type, member) (((const type *)(obj)->vtbl)->member)
 
-/* Structures as the 009 wrappers marshal them (Syromex.Multimedia.EncodeParam and its parts,
+/* Structures as the media engine wrappers marshal them (Syromex.Multimedia.EncodeParam and its parts,
  * CWSVideoInfo, CWSAudioInfo, STrimSegment). */
 typedef struct { uint32_t FourCC; int32_t useflag, TwoPass, reserved1, reserved2, VideoEx; uint32_t AudioFourCC; int32_t reserved[512]; } EncodeParamEx;
 typedef struct {

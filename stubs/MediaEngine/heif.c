@@ -1,5 +1,5 @@
 /*
- * Stand-in for the vendor's heif library (DllImport("heif") in 015's HEIF.cs: DecodeImageData,
+ * Stand-in for the vendor's heif library (DllImport("heif") in HEIF.cs: DecodeImageData,
  * DecodeImageData2, FreeImageData, Heic2Jpg, Heic2Jpg2, FreeJpgData). Built as libheif.so beside
  * the program, where Mono looks before the system's libraries; it hands on to Debian's libheif
  * (libheif.so.1, decoding the HEIC's primary image) and libjpeg (writing the JPEG). Decoded

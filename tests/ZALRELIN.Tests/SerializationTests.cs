@@ -161,8 +161,8 @@ namespace ZALRELIN.Tests
 			Assert.Equal(1234, read.Records[0].Size);
 		}
 
-		// Local classes in the attribute style of the phone daemon's packets (018's
-		// Protocols/Packets): XmlRoot names, attributes, XmlText, XmlEnum, DefaultValue, XmlKey,
+		// Local classes in the attribute style of the phone daemon's packets (ZALRELIN.Device.Android.
+		// Protocols.Packets): XmlRoot names, attributes, XmlText, XmlEnum, DefaultValue, XmlKey,
 		// unwrapped and wrapped lists, and no parameterless constructor on the query.
 
 		public enum SampleAction

@@ -42,7 +42,7 @@ namespace ZALRELIN.Device
         WinUSB = 30,
         WirelessADB = WifiADB,
         NetworkADB = WifiADB,
-        // The statistics row's names of a backup file's connections (020 gives these two).
+        // The statistics row's names of a backup file's connections (the backup device gives these two).
         Bkup = BackupConnection,
         Res = RestoreConnection,
         Normal = NormalConnection,
@@ -237,7 +237,7 @@ namespace ZALRELIN.Device
         UsbDebugTipWindow = 22,
         WaitForDebugTipShowed = 23,
         // The hub sets NoTip on a connection it adds or loses; a wait sets Normal to let the
-        // Android prompts show again (011 tests TipStatus != NoTip).
+        // Android prompts show again (the Android code tests TipStatus != NoTip).
         NoTip = 24,
         Normal = None,
     }

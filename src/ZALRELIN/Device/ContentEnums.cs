@@ -192,7 +192,7 @@ namespace ZALRELIN.Device
 		Missed = 3,
 		missed = Missed,
 		/// <summary>
-		/// An outgoing call nobody answered (018 tells it from Missed).
+		/// An outgoing call nobody answered (the Android code tells it from Missed).
 		/// </summary>
 		Unanswered = 6,
 		NoAnswer = Missed,
@@ -499,7 +499,7 @@ namespace ZALRELIN.Device
 		LivePhoto = 16,
 		DepthEffect = 17,
 		Animated = 18,
-		// An album of faces (its photos by album id) apart from a person (017 queries People).
+		// An album of faces (its photos by album id) apart from a person (the iOS database readers query People).
 		Faces = 19,
 		Places = 20,
 		Albums = 21,

@@ -41,7 +41,7 @@ namespace ZALRELIN.Device
         Remove = Deleted,
         Delete = Deleted,
         /// <summary>
-        /// Being removed inside a transaction (018 tells it from Deleted).
+        /// Being removed inside a transaction (the Android code tells it from Deleted).
         /// </summary>
         Removing = 5,
         RemoveFromLoad = Deleted,

@@ -139,7 +139,7 @@ namespace ZALRELIN.Device
 		CanHaveFolder = Album,
 		CanHaveSpecialFolders = Camera,
 		SyncTo = Retrieve,
-		// The macOS program reads an app manager's Read where 018's Android app manager gives Retrieve.
+		// The macOS program reads an app manager's Read where the Android app manager gives Retrieve.
 		Read = Retrieve,
 	}
 
@@ -174,7 +174,7 @@ namespace ZALRELIN.Device
 		StoreFile = 24,
 		Camera = 25,
 		Recording = 26,
-		ITunesU = iTunesU, // 004's category list and its media manager spell one category two ways
+		ITunesU = iTunesU, // the iPod media library's category list and its media manager spell one category two ways
 		Show = TVShow,
 		Podcasts = Podcast,
 		AudioBooks = AudioBook,

@@ -334,7 +334,7 @@ namespace ZALRELIN.Device
 	}
 
 	/// <summary>
-	/// Artists, albums or genres: a read-only collection (the implementers in 001, 004 and 018
+	/// Artists, albums or genres: a read-only collection (the implementers in the Windows Phone, iPod and Android code
 	/// are collections with an indexer, not lists).
 	/// </summary>
 	public interface IAudioCategoryList : System.Collections.ICollection

@@ -76,7 +76,7 @@ namespace ZALRELIN.Device
 		Device = Memory,
 		local = Memory,
 		LocalStorage = Memory,
-		// 018's app data keeps the app's private folder (memory) apart from its folder on the card (MassStorage).
+		// Android app data keeps the app's private folder (memory) apart from its folder on the card (MassStorage).
 		MemoryCard = Memory,
 		Card = 2,
 		SDCard = Card,
@@ -86,7 +86,7 @@ namespace ZALRELIN.Device
 		ExtTCard = ExternalCard,
 		ExternalStorage = ExternalCard,
 		ExternalMemory = ExternalCard,
-		// 013 tells a file off the C: drive (Mobile) from one on it (Device), as ExternalStorage from BuildInStorage.
+		// the Symbian code tells a file off the C: drive (Mobile) from one on it (Device), as ExternalStorage from BuildInStorage.
 		Mobile = ExternalCard,
 		Disk = 4,
 		Remote = 5,

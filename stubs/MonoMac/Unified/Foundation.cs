@@ -1,4 +1,4 @@
-// Stand-in for the unified-API Foundation types that 014's SyroMex/DraveBexBackpMac binding uses
+// Stand-in for the unified-API Foundation types that the SyroMex.DraveBexBackpMac binding uses
 // (NSObject with the generated-binding members, NSString, NSFileManager, NSTask, NSLocale). There
 // is no Objective-C runtime here: a binding whose native init fails gets no handle.
 using System;

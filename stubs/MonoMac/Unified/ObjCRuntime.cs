@@ -1,4 +1,4 @@
-// Stand-in for the unified-API ObjCRuntime types that 014's SyroMex/DraveBexBackpMac binding uses.
+// Stand-in for the unified-API ObjCRuntime types that the SyroMex.DraveBexBackpMac binding uses.
 // There is no Objective-C runtime: no native class is loaded, selectors are interned names, and
 // managed objects are found again by their handle.
 using System;

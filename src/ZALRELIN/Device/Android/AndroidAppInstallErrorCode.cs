@@ -95,7 +95,7 @@ namespace ZALRELIN.Device.Android
         /// </summary>
         NeedRestoreApp,
 
-        // The names 014's UI uses for the pm error codes above.
+        // The names the UI uses for the pm error codes above.
         InstallFailedAlreadyExists = AlreadyExists,
         InstallFailedInvalidApk = InvalidApk,
         InstallFailedInsufficientStorage = InsufficientStorage,

@@ -156,7 +156,7 @@ namespace ZALRELIN.Device.Transfer
         [Obfuscation]
         All = 0x07FFFFFF,
 
-        // The names 014's UI uses for the same kinds.
+        // The names the UI uses for the same kinds.
         Contact = Contacts, Message = Messages, Calendars = Calendar, Reminder = Reminders,
         Bookmarks = BrowserMark, History = BrowserHistory, Histories = BrowserHistory, Note = Notes,
         Ringtone = Ringtones, VoiceMemos = Recordings, Audio = Music, Video = Videos, App = Apps,
@@ -181,7 +181,7 @@ namespace ZALRELIN.Device.Transfer
         TransferFinish = 6,
         ClearCacheFiles = 7,
         AllFinish = 8,
-        // 014's UI names.
+        // the UI names.
         InitializeReadTask = Load, InitializeWriteTask = Transfer, PrepareToWrite = RestoreCheck,
         PrepareToWriteDone = Restore, Finished = TransferFinish
     }
@@ -200,7 +200,7 @@ namespace ZALRELIN.Device.Transfer
         ContentForPrepareTransfer,
         BackupContentForPrepareTransfer,
         ContentForPrepareTransferNoCheck,
-        // 014's UI names: by file, or by the device's backup (its Udid).
+        // the UI names: by file, or by the device's backup (its Udid).
         File = Content, Udid = BackupContent
     }
 
@@ -261,7 +261,7 @@ namespace ZALRELIN.Device.Transfer
 		[Obfuscation]
 		ClearCacheFilesOnCompleted = 1 << 9,
 
-		// 014's UI names. ContactsDedupe is SkipDuplicate; MediaOverwrite has media copies write
+		// the UI names. ContactsDedupe is SkipDuplicate; MediaOverwrite has media copies write
 		// over a destination file of the same name, ClearCallLog has the call-log copy empty the
 		// destination's call log first.
 		ContactsDedupe = SkipDuplicate,
@@ -337,7 +337,7 @@ namespace ZALRELIN.Device.Transfer
         /// </summary>
         [Obfuscation]
         Success,
-        // 014's UI names.
+        // the UI names.
         Begin = Start, Encoding = Converting, End = Success, Error = Failure
     }
 
@@ -395,7 +395,7 @@ namespace ZALRELIN.Device.Transfer
 		/// </summary>
 		[Obfuscation]
 		Cleanup = 109,
-		// 014's UI names.
+		// the UI names.
 		BackupDataConnlect = CheckingSource, BackupToDeviceSyncing = LoadingSource, BackupProcessed = Loaded,
 		RestoreToDeviceSyncing = Start
     }
