@@ -53,7 +53,7 @@ namespace MobileTrans
         this.sourceDevice = sourceDevice;
         this.cleanBeforeTransfer = param.CleanBeforeTransfer;
         this.transferParams = param;
-        this.transferItems = (IList<TransferListItem>) new List<TransferListItem>();
+        this.transferItems = new List<TransferListItem>();
         this.trialTransferCount = trialTransferCount;
         this.transUI = ui;
         if (destDevice != null && sourceDevice != null)
@@ -180,7 +180,7 @@ namespace MobileTrans
         curTask.WaitDone();
       }
 
-      foreach (TransferListItem transferItem in (IEnumerable<TransferListItem>) this.transferItems)
+      foreach (TransferListItem transferItem in this.transferItems)
         transferItem.Cancel();
 
       this.cancelledByUser = true;
@@ -268,7 +268,7 @@ namespace MobileTrans
 
         if (transferParams.ContactNeedTransfer)
         {
-          TransferListItem contactListItem = (TransferListItem) new TransferContactListItem(TransferController.initialID, sourceDevice, destDevice, this, trialTransferCount, IsTrialVersion());
+          TransferListItem contactListItem = new TransferContactListItem(TransferController.initialID, sourceDevice, destDevice, this, trialTransferCount, IsTrialVersion());
           this.TotalCount += contactListItem.TotalCount;
           // Skips past this group's id and all of its item ids so that the next group's ids cannot
           // collide with them.
@@ -282,21 +282,21 @@ namespace MobileTrans
         }
         else
         {
-          TransferListItem transferListItem1 = (TransferListItem) null;
-          TransferListItem transferListItem2 = (TransferListItem) null;
+          TransferListItem smsListItem = null;
+          TransferListItem photoListItem = null;
           if (transferParams.SMSNeedTransfer)
           {
-            TransferListItem transSmsListItem = (TransferListItem) new TransferSmsListItem(TransferController.initialID, this.sourceDevice, this.destDevice, this);
+            TransferListItem transSmsListItem = new TransferSmsListItem(TransferController.initialID, this.sourceDevice, this.destDevice, this);
             transSmsListItem.ItemProgressChanged += new ProgressChangedEventHandler(this.OnTransSubItemProgressChanged);
             this.transferItems.Add(transSmsListItem);
             this.TotalCount += transSmsListItem.TotalCount;
             TransferController.initialID = TransferController.initialID + transSmsListItem.TotalCount + 1;
-            transferListItem1 = transSmsListItem;
-            this.smsItem = (TransferListItem) transSmsListItem;
+            smsListItem = transSmsListItem;
+            this.smsItem = transSmsListItem;
           }
           if (transferParams.CalendarNeedTransfer)
           {
-            TransferListItem transCalendarListItem = (TransferListItem) new TransferCalendarListItem(TransferController.initialID, this.sourceDevice, this.destDevice, this);
+            TransferListItem transCalendarListItem = new TransferCalendarListItem(TransferController.initialID, this.sourceDevice, this.destDevice, this);
             this.TotalCount += transCalendarListItem.TotalCount;
             TransferController.initialID = TransferController.initialID + transCalendarListItem.TotalCount + 1;
             transCalendarListItem.ItemProgressChanged += new ProgressChangedEventHandler(this.OnTransSubItemProgressChanged);
@@ -304,7 +304,7 @@ namespace MobileTrans
           }
           if (transferParams.CallLogNeedTransfer)
           {
-            TransferListItem transCallLogListItem = (TransferListItem) new TransferCallLogListItem(TransferController.initialID, this.sourceDevice, this.destDevice, this);
+            TransferListItem transCallLogListItem = new TransferCallLogListItem(TransferController.initialID, this.sourceDevice, this.destDevice, this);
             this.TotalCount += transCallLogListItem.TotalCount;
             TransferController.initialID = TransferController.initialID + transCallLogListItem.TotalCount + 1;
             transCallLogListItem.ItemProgressChanged += new ProgressChangedEventHandler(this.OnTransSubItemProgressChanged);
@@ -312,7 +312,7 @@ namespace MobileTrans
           }
           if (transferParams.AppNeedTransfer)
           {
-            TransferListItem transAppListItem = (TransferListItem) new TransferAppListItem(TransferController.initialID, this.sourceDevice, this.destDevice, this);
+            TransferListItem transAppListItem = new TransferAppListItem(TransferController.initialID, this.sourceDevice, this.destDevice, this);
             this.TotalCount += transAppListItem.TotalCount;
             TransferController.initialID = TransferController.initialID + transAppListItem.TotalCount + 1;
             transAppListItem.ItemProgressChanged += new ProgressChangedEventHandler(this.OnTransSubItemProgressChanged);
@@ -325,7 +325,7 @@ namespace MobileTrans
           {
             if (transferParams.MusicNeedTransfer)
             {
-              TransferListItem transAudioListItem = (TransferListItem) new TransferAudioListItem(TransferController.initialID, this.sourceDevice, this.destDevice, this);
+              TransferListItem transAudioListItem = new TransferAudioListItem(TransferController.initialID, this.sourceDevice, this.destDevice, this);
               this.TotalCount += transAudioListItem.TotalCount;
               TransferController.initialID = TransferController.initialID + transAudioListItem.TotalCount + 1;
               transAudioListItem.ItemProgressChanged += new ProgressChangedEventHandler(this.OnTransSubItemProgressChanged);
@@ -333,7 +333,7 @@ namespace MobileTrans
             }
             if (transferParams.VideoNeedTransfer)
             {
-              TransferListItem transVideoListItem = (TransferListItem) new TransferVideoListItem(TransferController.initialID, this.sourceDevice, this.destDevice, this);
+              TransferListItem transVideoListItem = new TransferVideoListItem(TransferController.initialID, this.sourceDevice, this.destDevice, this);
               this.TotalCount += transVideoListItem.TotalCount;
               TransferController.initialID = TransferController.initialID + transVideoListItem.TotalCount + 1;
               transVideoListItem.ItemProgressChanged += new ProgressChangedEventHandler(this.OnTransSubItemProgressChanged);
@@ -341,8 +341,8 @@ namespace MobileTrans
             }
             if (transferParams.PhotoNeedTransfer)
             {
-              TransferListItem transPhotoListItem = (TransferListItem) new TransferPhotoListItem(TransferController.initialID, this.sourceDevice, this.destDevice, this);
-              transferListItem2 = transPhotoListItem;
+              TransferListItem transPhotoListItem = new TransferPhotoListItem(TransferController.initialID, this.sourceDevice, this.destDevice, this);
+              photoListItem = transPhotoListItem;
               this.TotalCount += transPhotoListItem.TotalCount;
               TransferController.initialID = TransferController.initialID + transPhotoListItem.TotalCount + 1;
               transPhotoListItem.ItemProgressChanged += new ProgressChangedEventHandler(this.OnTransSubItemProgressChanged);
@@ -353,36 +353,36 @@ namespace MobileTrans
           {
             if (transferParams.PhotoNeedTransfer)
             {
-              TransferListItem transPhotoListItem2 = (TransferListItem) new TransferPhotoListItem(TransferController.initialID, this.sourceDevice, this.destDevice, this);
-              transferListItem2 = transPhotoListItem2;
-              this.TotalCount += transPhotoListItem2.TotalCount;
-              TransferController.initialID = TransferController.initialID + transPhotoListItem2.TotalCount + 1;
-              transPhotoListItem2.ItemProgressChanged += new ProgressChangedEventHandler(this.OnTransSubItemProgressChanged);
-              this.transferItems.Add(transPhotoListItem2);
+              TransferListItem transPhotoListItem = new TransferPhotoListItem(TransferController.initialID, this.sourceDevice, this.destDevice, this);
+              photoListItem = transPhotoListItem;
+              this.TotalCount += transPhotoListItem.TotalCount;
+              TransferController.initialID = TransferController.initialID + transPhotoListItem.TotalCount + 1;
+              transPhotoListItem.ItemProgressChanged += new ProgressChangedEventHandler(this.OnTransSubItemProgressChanged);
+              this.transferItems.Add(transPhotoListItem);
             }
             if (transferParams.MusicNeedTransfer)
             {
-              TransferListItem transAudioListItem2 = (TransferListItem) new TransferAudioListItem(TransferController.initialID, this.sourceDevice, this.destDevice, this);
-              this.TotalCount += transAudioListItem2.TotalCount;
-              TransferController.initialID = TransferController.initialID + transAudioListItem2.TotalCount + 1;
-              transAudioListItem2.ItemProgressChanged += new ProgressChangedEventHandler(this.OnTransSubItemProgressChanged);
-              this.transferItems.Add(transAudioListItem2);
+              TransferListItem transAudioListItem = new TransferAudioListItem(TransferController.initialID, this.sourceDevice, this.destDevice, this);
+              this.TotalCount += transAudioListItem.TotalCount;
+              TransferController.initialID = TransferController.initialID + transAudioListItem.TotalCount + 1;
+              transAudioListItem.ItemProgressChanged += new ProgressChangedEventHandler(this.OnTransSubItemProgressChanged);
+              this.transferItems.Add(transAudioListItem);
             }
             if (transferParams.VideoNeedTransfer)
             {
-              TransferListItem transVideoListItem2 = (TransferListItem) new TransferVideoListItem(TransferController.initialID, this.sourceDevice, this.destDevice, this);
-              this.TotalCount += transVideoListItem2.TotalCount;
-              TransferController.initialID = TransferController.initialID + transVideoListItem2.TotalCount + 1;
-              transVideoListItem2.ItemProgressChanged += new ProgressChangedEventHandler(this.OnTransSubItemProgressChanged);
-              this.transferItems.Add(transVideoListItem2);
+              TransferListItem transVideoListItem = new TransferVideoListItem(TransferController.initialID, this.sourceDevice, this.destDevice, this);
+              this.TotalCount += transVideoListItem.TotalCount;
+              TransferController.initialID = TransferController.initialID + transVideoListItem.TotalCount + 1;
+              transVideoListItem.ItemProgressChanged += new ProgressChangedEventHandler(this.OnTransSubItemProgressChanged);
+              this.transferItems.Add(transVideoListItem);
             }
           }
           // For an iOS destination, messages are moved to the end of the list so that they are
           // copied after every other group.
-          if (transferListItem1 != null && this.destDevice.DeviceInfo.OSPlatform == MobilePlatformID.iOS)
+          if (smsListItem != null && this.destDevice.DeviceInfo.OSPlatform == MobilePlatformID.iOS)
           {
-            this.transferItems.Remove(transferListItem1);
-            this.transferItems.Add(transferListItem1);
+            this.transferItems.Remove(smsListItem);
+            this.transferItems.Add(smsListItem);
           }
           // With nothing to copy, the job is cancelled before it starts. The finally block below
           // still sets the progress maximum, even for a trial or an empty list.
@@ -405,10 +405,10 @@ namespace MobileTrans
     private void InitialUITask()
     {
       this.transUI.TransferWillStart(this.currentMode);
-      foreach (TransferListItem transferItem in (IEnumerable<TransferListItem>) this.transferItems)
+      foreach (TransferListItem transferItem in this.transferItems)
       {
         this.transUI.AddTransferGroup(transferItem.GroupID, transferItem.ListType, transferItem.TotalCount);
-        foreach (TransferDetailItem subItem in (IEnumerable<TransferDetailItem>) transferItem.SubItems)
+        foreach (TransferDetailItem subItem in transferItem.SubItems)
           this.transUI.AddTransferTask(subItem.ID, subItem.Title, transferItem.GroupID);
         this.transUI.SetGroupState(transferItem.GroupID, TransferGroupState.Normal);
       }
@@ -486,11 +486,11 @@ namespace MobileTrans
           messageCount = nImessage;
         else
           messageCount = nRenvatec;
-        ProductClient.AutoCreatedIncreaseDataCollect(groupName, string.Format("iMessage{0}:SMS{1}", (object) messageCount, (object) nSms));
+        ProductClient.AutoCreatedIncreaseDataCollect(groupName, string.Format("iMessage{0}:SMS{1}", messageCount, nSms));
       }
       else
-        ProductClient.AutoCreatedIncreaseDataCollect(groupName, string.Format("RENVATEC{0}:SMS{1}", (object) nRenvatec, (object) nSms));
-      ProductClient.AutoCreatedIncreaseDataCollect("RenvatecAttachment", string.Format("{0}Text_{1}Picture_{2}Video_{3}Vcard_{4}Music_{5}Other", (object) nTextCount, (object) nPictureCount, (object) nVideoCount, (object) nVcardCount, (object) nMusicCount, (object) nOtherCount));
+        ProductClient.AutoCreatedIncreaseDataCollect(groupName, string.Format("RENVATEC{0}:SMS{1}", nRenvatec, nSms));
+      ProductClient.AutoCreatedIncreaseDataCollect("RenvatecAttachment", string.Format("{0}Text_{1}Picture_{2}Video_{3}Vcard_{4}Music_{5}Other", nTextCount, nPictureCount, nVideoCount, nVcardCount, nMusicCount, nOtherCount));
     }
 
     private void CollectItemSuccessRate(TransferListItem item, bool Success)
@@ -563,25 +563,25 @@ namespace MobileTrans
     {
       if (!(this.destDevice.DeviceInfo is IMobileAssignable))
         return;
-      ((IMobileAssignable) this.destDevice.DeviceInfo).Assign((object) this.sourceDevice.DeviceInfo);
+      ((IMobileAssignable) this.destDevice.DeviceInfo).Assign(this.sourceDevice.DeviceInfo);
       if (!(this.destDevice.DeviceInfo is IMobileWriteSync))
         return;
       this.curTask = ((IMobileWriteSync) this.destDevice.DeviceInfo).Save((SyncCompletedHandler) null, (object) null);
       if (this.curTask != null)
         this.curTask.WaitDone();
-      this.curTask = (IAsyncTask) null;
+      this.curTask = null;
     }
 
     private void cancelTaskBeforeExce()
     {
-      foreach (TransferListItem transferItem in (IEnumerable<TransferListItem>) this.transferItems)
+      foreach (TransferListItem transferItem in this.transferItems)
       {
         if (this.IsCanceled || this.IsFailed)
         {
           transferItem.StepState = StepStates.Normal;
-          Console.WriteLine(string.Format("Transfer IsCanceled:{0}, IsFailed:{1}, cancelledByUser:{2}", (object) this.IsCanceled, (object) this.IsFailed, (object) this.cancelledByUser));
-          PhoneTransferTrace.Log(string.Format("Transfer IsCanceled:{0}, IsFailed:{1}", (object) this.IsCanceled, (object) this.IsFailed));
-          foreach (TransferDetailItem subItem in (IEnumerable<TransferDetailItem>) transferItem.SubItems)
+          Console.WriteLine(string.Format("Transfer IsCanceled:{0}, IsFailed:{1}, cancelledByUser:{2}", this.IsCanceled, this.IsFailed, this.cancelledByUser));
+          PhoneTransferTrace.Log(string.Format("Transfer IsCanceled:{0}, IsFailed:{1}", this.IsCanceled, this.IsFailed));
+          foreach (TransferDetailItem subItem in transferItem.SubItems)
           {
             if (subItem.Step != DetialStepStates.Finish)
               subItem.Step = DetialStepStates.Failed;
@@ -597,27 +597,27 @@ namespace MobileTrans
         this.cancelTaskBeforeExce();
         this.curState = TransferWorkState.Canceled;
         TransferDetailItem.stateChangedNotify -= new StateChangedHandler(this.OnTransItemStateChanged);
-        foreach (TransferListItem transferItem in (IEnumerable<TransferListItem>) this.transferItems)
+        foreach (TransferListItem transferItem in this.transferItems)
           transferItem.StepState = StepStates.Failed;
-        this.TransferCompleted((object) true);
+        this.TransferCompleted(true);
       }
       else
       {
-        IMobileRestoreMode mobileRestoreMode2 = (IMobileRestoreMode) null;
+        IMobileRestoreMode restoreMode = null;
         // When the destination reports this capability bit, it is put into restore mode for the
         // whole copy. The finally block below always asks it to leave that mode again.
         if (((int) this.destDevice.Capacitabilities & 16777216) == 16777216)
         {
-          mobileRestoreMode2 = this.destDevice as IMobileRestoreMode;
-          if (mobileRestoreMode2 != null)
-            IMobileRestoreModeHelper.EnterRestoreMode(mobileRestoreMode2);
+          restoreMode = this.destDevice as IMobileRestoreMode;
+          if (restoreMode != null)
+            IMobileRestoreModeHelper.EnterRestoreMode(restoreMode);
         }
         try
         {
           try
           {
             this.TransferBackupDeviceInfo();
-            foreach (TransferListItem transferItem in (IEnumerable<TransferListItem>) this.transferItems)
+            foreach (TransferListItem transferItem in this.transferItems)
             {
               if (!this.IsCanceled && !this.IsFailed)
               {
@@ -633,11 +633,11 @@ namespace MobileTrans
                 this.isTransSuccess = true;
                 try
                 {
-                  Loger.WriteLine(string.Format("Transfer {0} start", (object) transferItem.GroupName), LogLevel.Debug);
+                  Loger.WriteLine(string.Format("Transfer {0} start", transferItem.GroupName), LogLevel.Debug);
                   Stopwatch stopwatch = Stopwatch.StartNew();
                   this.isTransSuccess = transferItem.Transfer();
                   stopwatch.Stop();
-                  Loger.WriteLine(string.Format("Transfer {0} elapsed:{1}, total:{2}, size:{3}", (object) transferItem.GroupName, (object) stopwatch.Elapsed.ToString("hh\\:mm\\:ss"), (object) transferItem.TotalCount, (object) TransferUtils.GetFileSizeStr(transferItem.TotalSize, 1024L)), LogLevel.Debug);
+                  Loger.WriteLine(string.Format("Transfer {0} elapsed:{1}, total:{2}, size:{3}", transferItem.GroupName, stopwatch.Elapsed.ToString("hh\\:mm\\:ss"), transferItem.TotalCount, TransferUtils.GetFileSizeStr(transferItem.TotalSize, 1024L)), LogLevel.Debug);
                   if (this.isTransSuccess)
                     transferItem.StepState = StepStates.Finish;
                   else
@@ -658,8 +658,8 @@ namespace MobileTrans
                   ProductClient.CustomStringDataCollect("TransFailedReason", transferItem.GroupName + ex.Message);
                   if (this.sourceDevice != null && this.destDevice.DeviceInfo != null && this.sourceDevice.DeviceInfo != null && this.destDevice.DeviceInfo != null)
                   {
-                    string str = string.Format("MacOSX{0}.{1}.{2}", (object) TransUtils.MacOSXVersionMajor(), (object) TransUtils.MacOSXVersionMinor(), (object) TransUtils.MacOSXVersionBugFix());
-                    ProductClient.AutoCreatedIncreaseDataCollect("TransCrash", string.Format("{0}__{1}__{2}", (object) this.sourceDevice.DeviceInfo.DisplayName, (object) this.destDevice.DeviceInfo.DisplayName, (object) str));
+                    string str = string.Format("MacOSX{0}.{1}.{2}", TransUtils.MacOSXVersionMajor(), TransUtils.MacOSXVersionMinor(), TransUtils.MacOSXVersionBugFix());
+                    ProductClient.AutoCreatedIncreaseDataCollect("TransCrash", string.Format("{0}__{1}__{2}", this.sourceDevice.DeviceInfo.DisplayName, this.destDevice.DeviceInfo.DisplayName, str));
                   }
                 }
               }
@@ -671,10 +671,10 @@ namespace MobileTrans
                   transferItem.StepState = StepStates.Failed;
                 else
                   transferItem.StepState = StepStates.Normal;
-                Console.WriteLine(string.Format("Transfer IsCanceled:{0}, IsFailed:{1}, cancelledByUser:{2}", (object) this.IsCanceled, (object) this.IsFailed, (object) this.cancelledByUser));
-                PhoneTransferTrace.Log(string.Format("Transfer IsCanceled:{0}, IsFailed:{1}", (object) this.IsCanceled, (object) this.IsFailed));
+                Console.WriteLine(string.Format("Transfer IsCanceled:{0}, IsFailed:{1}, cancelledByUser:{2}", this.IsCanceled, this.IsFailed, this.cancelledByUser));
+                PhoneTransferTrace.Log(string.Format("Transfer IsCanceled:{0}, IsFailed:{1}", this.IsCanceled, this.IsFailed));
                 bool flag = false;
-                foreach (TransferDetailItem subItem in (IEnumerable<TransferDetailItem>) transferItem.SubItems)
+                foreach (TransferDetailItem subItem in transferItem.SubItems)
                 {
                   if (subItem.Step != DetialStepStates.Finish)
                   {
@@ -695,7 +695,7 @@ namespace MobileTrans
               // UI shows no pending item.
               if (!this.cancelledByUser)
               {
-                foreach (TransferDetailItem subItem in (IEnumerable<TransferDetailItem>) transferItem.SubItems)
+                foreach (TransferDetailItem subItem in transferItem.SubItems)
                 {
                   if (subItem.Step != DetialStepStates.Finish && subItem.Step != DetialStepStates.Failed)
                     subItem.Step = DetialStepStates.Failed;
@@ -706,7 +706,7 @@ namespace MobileTrans
             }
             PhoneTransferTrace.Log("Transfer Cleanup...");
             // Every group is cleaned up even if an earlier one throws. Cleanup errors are ignored.
-            foreach (TransferListItem transferItem in (IEnumerable<TransferListItem>) this.transferItems)
+            foreach (TransferListItem transferItem in this.transferItems)
             {
               try
               {
@@ -729,13 +729,13 @@ namespace MobileTrans
           IUSBDeviceBaseInfo deviceInfo = this.destDevice.Connection.DeviceInfo as IUSBDeviceBaseInfo;
           if (deviceInfo != null && deviceInfo.DriverInstallState == DeviceDriverInstallState.DriverInstalled)
             deviceInfo.DriverInstallState = DeviceDriverInstallState.DriverInstalling;
-          if (mobileRestoreMode2 != null)
+          if (restoreMode != null)
           {
-            this.curTask = IMobileRestoreModeHelper.GetRestoreTask(mobileRestoreMode2, true, (SyncCompletedHandler) null, (object) null);
+            this.curTask = IMobileRestoreModeHelper.GetRestoreTask(restoreMode, true, (SyncCompletedHandler) null, (object) null);
             if (this.curTask != null)
             {
               this.curTask.WaitDone();
-              this.curTask = (IAsyncTask) null;
+              this.curTask = null;
             }
           }
         }
@@ -764,7 +764,7 @@ namespace MobileTrans
                 if (asyncTask != null)
                 {
                   asyncTask.WaitDone();
-                  this.curTask = (IAsyncTask) null;
+                  this.curTask = null;
                 }
               }
             }
@@ -793,7 +793,7 @@ namespace MobileTrans
         this.isCompleted = true;
         this.isWorking = false;
         TransferDetailItem.stateChangedNotify -= new StateChangedHandler(this.OnTransItemStateChanged);
-        this.TransferCompleted((object) true);
+        this.TransferCompleted(true);
       }
     }
 
@@ -839,7 +839,7 @@ namespace MobileTrans
           {
             this.curTask = tmpCurTask;
             bool succ = tmpCurTask.WaitDone();
-            this.curTask = (IAsyncTask) null;
+            this.curTask = null;
           }
         }
         return device.Connection.IsOnline;
@@ -853,13 +853,13 @@ namespace MobileTrans
       {
         this.curTask = this.destDevice.StorageInfos.Load((SyncCompletedHandler) null, (object) null);
         this.curTask.WaitDone();
-        this.curTask = (IAsyncTask) null;
+        this.curTask = null;
         if (this.destDevice.StorageInfos.SyncState == SyncState.Error)
         {
           PhoneTransferTrace.Log("First time to load device storage infos error, load again...");
           this.curTask = this.destDevice.StorageInfos.Load((SyncCompletedHandler) null, (object) null);
           this.curTask.WaitDone();
-          this.curTask = (IAsyncTask) null;
+          this.curTask = null;
         }
       }
       if (this.destDevice.StorageInfos.SyncState == SyncState.Done)
@@ -943,13 +943,13 @@ namespace MobileTrans
             break;
           case DetialStepStates.Finish:
             this.transUI.SetTaskState(e.ItemID, TransferTaskState.TransNormalFinish);
-            TransferDetailItem transferDetailItem1 = sender as TransferDetailItem;
+            TransferDetailItem finishedItem = sender as TransferDetailItem;
 
             // Counts each finished item once, even when Finish is reported more than once.
-            if (!transferDetailItem1.ProgressFinished)
+            if (!finishedItem.ProgressFinished)
             {
-              transferDetailItem1.ProgressFinished = true;
-              this.transUI.AddGroupFinishItemCount(transferDetailItem1.OwnerID);
+              finishedItem.ProgressFinished = true;
+              this.transUI.AddGroupFinishItemCount(finishedItem.OwnerID);
               break;
             }
             break;
@@ -957,10 +957,10 @@ namespace MobileTrans
           case DetialStepStates.Cancelled:
             this.isTransSuccess = false;
             this.transUI.SetTaskState(e.ItemID, TransferTaskState.TransFail);
-            TransferDetailItem transferDetailItem2 = sender as TransferDetailItem;
-            if (transferDetailItem2.FailToolTip != null && transferDetailItem2.FailToolTip != string.Empty)
+            TransferDetailItem failedItem = sender as TransferDetailItem;
+            if (failedItem.FailToolTip != null && failedItem.FailToolTip != string.Empty)
             {
-              this.ProcessDetailError(transferDetailItem2.ID, transferDetailItem2.FailToolTip);
+              this.ProcessDetailError(failedItem.ID, failedItem.FailToolTip);
               break;
             }
             break;
@@ -973,8 +973,8 @@ namespace MobileTrans
     /// </summary>
     private void ProcessDetailError(int nTaskID, string detail)
     {
-      PhoneTransferTrace.Log(string.Format("ProcessDetailError nTaskID {0}, detail {1}", (object) nTaskID, (object) detail));
-      Console.WriteLine("ProcessDetailError nTaskID {0}, detail {1}", (object) nTaskID, (object) detail);
+      PhoneTransferTrace.Log(string.Format("ProcessDetailError nTaskID {0}, detail {1}", nTaskID, detail));
+      Console.WriteLine("ProcessDetailError nTaskID {0}, detail {1}", nTaskID, detail);
       if (detail != null)
       {
         switch (detail)
@@ -1117,7 +1117,7 @@ namespace MobileTrans
 
     private void LoadDestDeivceStorageInfos()
     {
-      foreach (TransferListItem transferItem in (IEnumerable<TransferListItem>) this.transferItems)
+      foreach (TransferListItem transferItem in this.transferItems)
         transferItem.PrepareTransfer();
     }
 
@@ -1127,7 +1127,7 @@ namespace MobileTrans
         return;
       this.curTask = this.sourceDevice.StorageInfos.Load((SyncCompletedHandler) null, (object) null);
       this.curTask.WaitDone();
-      this.curTask = (IAsyncTask) null;
+      this.curTask = null;
     }
 
     private int SafeCheckTransfer()
@@ -1141,22 +1141,22 @@ namespace MobileTrans
     private long GetDestDeviceReleaseSpace()
     {
       long num = 0;
-      foreach (TransferListItem transferItem in (IEnumerable<TransferListItem>) this.transferItems)
+      foreach (TransferListItem transferItem in this.transferItems)
         num += transferItem.DestTotalSize;
       return num;
     }
 
     /// <summary>
     /// Checks that the destination has room for every selected group; returns true to go ahead. The
-    /// do/while runs once only, because flag2 is never set. An offline or null destination returns
+    /// do/while runs once only, because repeat is never set. An offline or null destination returns
     /// false without showing any alert. When cleaning before transfer, the sizes of the data the
     /// groups will remove are added back to the free space first.
     /// </summary>
     public bool CheckDestDeviceFreeSpace()
     {
-      int num = 0;
-      bool flag1 = false;
-      bool flag2 = false;
+      int alertResult = 0;
+      bool canTransfer = false;
+      bool repeat = false;
       do
       {
         if (this.destDevice == null || !this.destDevice.Connection.IsOnline)
@@ -1169,34 +1169,34 @@ namespace MobileTrans
         if (this.cleanBeforeTransfer)
           this.destFreeSpace += this.GetDestDeviceReleaseSpace();
 
-        long num1 = 0;
-        foreach (TransferListItem transferItem in (IEnumerable<TransferListItem>) this.transferItems)
+        long totalNeedSpace = 0;
+        foreach (TransferListItem transferItem in this.transferItems)
         {
           long needSpace = transferItem.NeedSpace;
           
-          num1 += needSpace;
+          totalNeedSpace += needSpace;
         }
 
-        bool flag3 = false;
+        bool smsFits = false;
         if (this.transferParams.SMSNeedTransfer && this.destDevice.DeviceInfo.OSPlatform == MobilePlatformID.Android)
-          flag3 = this.smsItem != null ? this.destDevice.StorageInfos.Memory.Available > this.smsItem.TotalSize : true;
+          smsFits = this.smsItem != null ? this.destDevice.StorageInfos.Memory.Available > this.smsItem.TotalSize : true;
         else
-          flag3 = true;
+          smsFits = true;
 
         // A total need of zero always passes. Otherwise the free space must be strictly greater
         // than the need, so an exact fit fails. For example, 500 MB free and 500 MB needed goes to
         // the alert.
-        if (num1 == 0L || this.destFreeSpace > num1)
+        if (totalNeedSpace == 0L || this.destFreeSpace > totalNeedSpace)
         {
           // The reserved amount is taken off destFreeSpace here, so later per-file calls to
           // CheckDestDeviceFreeSpace(long) only see what is left after this whole job.
-          this.destFreeSpace -= num1;
-          flag1 = true;
+          this.destFreeSpace -= totalNeedSpace;
+          canTransfer = true;
           break;
         }
         // Both numbers are whole megabytes (divided by 1048576), rounded down. For example,
         // 1610612736 bytes is reported as 1536.
-        string str = string.Format("FreeSpace{0}_NeedSpace{1}", (object) (this.destDevice.StorageInfos.Card.Available / 1048576L), (object) (num1 / 1048576L));
+        string str = string.Format("FreeSpace{0}_NeedSpace{1}", this.destDevice.StorageInfos.Card.Available / 1048576L, totalNeedSpace / 1048576L);
         if (this.sourceDevice != null && this.destDevice.Connection.Mode == DeviceConnectionMode.Backup)
         {
           ProductClient.CommIncreaseDataCollect("PCNotEnoughSpace", "NotEnoughBackupPlace");
@@ -1204,38 +1204,38 @@ namespace MobileTrans
         }
         else
           ProductClient.CommIncreaseDataCollect("PhoneNotEnoughSpace", str);
-        PhoneTransferTrace.Log(string.Format("destDevice space not enough with needSpace:{0}, destFreeSpace:{1}", (object) num1, (object) this.destFreeSpace));
+        PhoneTransferTrace.Log(string.Format("destDevice space not enough with needSpace:{0}, destFreeSpace:{1}", totalNeedSpace, this.destFreeSpace));
         // On Windows Phone a shortage always ends the check with false. Other platforms show an
         // alert where choosing result 0 lets the transfer go on anyway.
         if (this.destDevice.DeviceInfo.OSPlatform == MobilePlatformID.WinPhone)
         {
-          num = this.transUI.CommonAlertWithString(TransferAlertID.NoEnoughSpaceFail, "No enough space");
-          flag1 = false;
+          alertResult = this.transUI.CommonAlertWithString(TransferAlertID.NoEnoughSpaceFail, "No enough space");
+          canTransfer = false;
           break;
         }
-        num = this.transUI.CommonAlertWithString(TransferAlertID.NoEnoughSpace, "No enough space ");
-        if (num == 0)
-          flag1 = true;
+        alertResult = this.transUI.CommonAlertWithString(TransferAlertID.NoEnoughSpace, "No enough space ");
+        if (alertResult == 0)
+          canTransfer = true;
       }
-      while (flag2);
-      return flag1;
+      while (repeat);
+      return canTransfer;
     }
 
     private int CheckFreeSpace()
     {
-      int num = 0;
+      int alertResult = 0;
       this.LoadDestDeviceFreeSpace();
-      long num1 = 0;
+      long totalNeedSpace = 0;
 
-      foreach (TransferListItem transferItem in (IEnumerable<TransferListItem>) this.transferItems)
-        num1 += transferItem.NeedSpace;
+      foreach (TransferListItem transferItem in this.transferItems)
+        totalNeedSpace += transferItem.NeedSpace;
       
-      if (num1 > this.destFreeSpace)
+      if (totalNeedSpace > this.destFreeSpace)
       {
-        PhoneTransferTrace.Log(string.Format("destDevice space not enough with needSpace:{0}, destFreeSpace:{1}", (object) num1, (object) this.destFreeSpace));
-        num = this.transUI.CommonAlertWithString(TransferAlertID.NoEnoughSpace, "No enough space ");
+        PhoneTransferTrace.Log(string.Format("destDevice space not enough with needSpace:{0}, destFreeSpace:{1}", totalNeedSpace, this.destFreeSpace));
+        alertResult = this.transUI.CommonAlertWithString(TransferAlertID.NoEnoughSpace, "No enough space ");
       }
-      return num;
+      return alertResult;
     }
 
     public string TransferCachePath
