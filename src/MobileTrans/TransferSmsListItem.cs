@@ -588,22 +588,22 @@ namespace MobileTrans {
 				{
 					assignable.Assign(sourceMedia);
 				}
-				bool flag2 = false;
+				bool uploaded = false;
 				if (this.rootTask.IsCanceled)
 				{
 					return false;
 				}
 				DeviceFileProvider fileProvider = new DeviceFileProvider(sourceMedia, false);
 				this.curTask = destMedia.Put(fileProvider, OnUploadCompleted, stream);
-				flag2 = (curTask != null);
+				uploaded = (curTask != null);
 				if (!inTransaction)
 				{
-					flag2 = this.curTask.WaitDone();
+					uploaded = this.curTask.WaitDone();
 				} else {
 					// In a transaction the upload is only queued, so it counts as successful here.
-					flag2 = true;
+					uploaded = true;
 				}
-				return flag2;
+				return uploaded;
 			}
 			catch (Exception exc)
 			{

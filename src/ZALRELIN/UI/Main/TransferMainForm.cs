@@ -165,12 +165,11 @@ internal class TransferMainForm : GHostForm
 			int captionHeight = base.SkinMetrics.CaptionHeight;
 			// Keeps the gap between logo and title while centring both as one block. With the
 			// designer values, the block is 194 wide, from 20 to 214, and the gap is 2.
-			int num = lblIConTitle.Right - imgLogo.Left;
-			int num2 = lblIConTitle.Left - imgLogo.Right;
-			imgLogo.Left = (base.Width - num) / 2;
-			lblIConTitle.Left = imgLogo.Left + imgLogo.Width + num2;
-			GButton gButton = btnBuyNow;
-			int offset = base.Width - gButton.Width - 20;
+			int blockWidth = lblIConTitle.Right - imgLogo.Left;
+			int gap = lblIConTitle.Left - imgLogo.Right;
+			imgLogo.Left = (base.Width - blockWidth) / 2;
+			lblIConTitle.Left = imgLogo.Left + imgLogo.Width + gap;
+			int offset = base.Width - btnBuyNow.Width - 20;
 			// Buttons run right to left whenever the close button sits in the right half.
 			bool rightToLeft = base.CloseButton.Bounds.Left > base.Width / 2;
 			btnSupportCenter.Hide();
@@ -362,44 +361,44 @@ internal class TransferMainForm : GHostForm
 
 	private void tsPreSales_Click(object sender, EventArgs e)
 	{
-		string text = CustomizeClient.StringInfo("LiveChartPage");
+		string url = CustomizeClient.StringInfo("LiveChartPage");
 		// When the customization gives no address, a default is built from the product id and the
 		// short version.
-		if (string.IsNullOrEmpty(text))
+		if (string.IsNullOrEmpty(url))
 		{
-			text = $"http://cbs.syromex.com/go.php?pid={ZalrelinConfig.AppConfig.System.ProductId}&m=c1&vid={CommonUtil.GetShortVersion()}";
+			url = $"http://cbs.syromex.com/go.php?pid={ZalrelinConfig.AppConfig.System.ProductId}&m=c1&vid={CommonUtil.GetShortVersion()}";
 		}
-		CommonUtil.OpenUrl(text);
+		CommonUtil.OpenUrl(url);
 	}
 
 	private void tsHelp_Click(object sender, EventArgs e)
 	{
-		string text = CustomizeClient.HelpOnlinePage;
-		if (string.IsNullOrEmpty(text))
+		string url = CustomizeClient.HelpOnlinePage;
+		if (string.IsNullOrEmpty(url))
 		{
-			text = $"http://cbs.syromex.com/go.php?pid={ZalrelinConfig.AppConfig.System.ProductId}&m=do&vid={CommonUtil.GetShortVersion()}";
+			url = $"http://cbs.syromex.com/go.php?pid={ZalrelinConfig.AppConfig.System.ProductId}&m=do&vid={CommonUtil.GetShortVersion()}";
 		}
-		CommonUtil.OpenUrl(text);
+		CommonUtil.OpenUrl(url);
 	}
 
 	private void tsFAQ_Click(object sender, EventArgs e)
 	{
-		string text = CustomizeClient.SupportPage;
-		if (string.IsNullOrEmpty(text))
+		string url = CustomizeClient.SupportPage;
+		if (string.IsNullOrEmpty(url))
 		{
-			text = $"http://cbs.syromex.com/go.php?pid={ZalrelinConfig.AppConfig.System.ProductId}&m=ds&vid={CommonUtil.GetShortVersion()}";
+			url = $"http://cbs.syromex.com/go.php?pid={ZalrelinConfig.AppConfig.System.ProductId}&m=ds&vid={CommonUtil.GetShortVersion()}";
 		}
-		CommonUtil.OpenUrl(text);
+		CommonUtil.OpenUrl(url);
 	}
 
 	private void btnFeedback_Click(object sender, EventArgs e)
 	{
-		string text = CustomizeClient.SupportPage;
-		if (string.IsNullOrEmpty(text))
+		string url = CustomizeClient.SupportPage;
+		if (string.IsNullOrEmpty(url))
 		{
-			text = $"http://cbs.syromex.com/go.php?pid={ZalrelinConfig.AppConfig.System.ProductId}&m=ds&vid={CommonUtil.GetShortVersion()}";
+			url = $"http://cbs.syromex.com/go.php?pid={ZalrelinConfig.AppConfig.System.ProductId}&m=ds&vid={CommonUtil.GetShortVersion()}";
 		}
-		CommonUtil.OpenUrl(text);
+		CommonUtil.OpenUrl(url);
 	}
 
 	private void miFeedback_Click(object sender, EventArgs e)
@@ -410,22 +409,22 @@ internal class TransferMainForm : GHostForm
 
 	private void miFaceBook_Click(object sender, EventArgs e)
 	{
-		string text = CustomizeClient.StringInfo("SocialConnPage");
-		if (string.IsNullOrEmpty(text))
+		string url = CustomizeClient.StringInfo("SocialConnPage");
+		if (string.IsNullOrEmpty(url))
 		{
-			text = $"http://cbs.syromex.com/go.php?pid={ZalrelinConfig.AppConfig.System.ProductId}&m=sc&vid={CommonUtil.GetShortVersion()}";
+			url = $"http://cbs.syromex.com/go.php?pid={ZalrelinConfig.AppConfig.System.ProductId}&m=sc&vid={CommonUtil.GetShortVersion()}";
 		}
-		CommonUtil.OpenUrl(text);
+		CommonUtil.OpenUrl(url);
 	}
 
 	private void btnTwitter_Click(object sender, EventArgs e)
 	{
-		string text = CustomizeClient.StringInfo("TwitterSharePage");
-		if (string.IsNullOrEmpty(text))
+		string url = CustomizeClient.StringInfo("TwitterSharePage");
+		if (string.IsNullOrEmpty(url))
 		{
-			text = $"http://cbs.syromex.com/go.php?pid={ZalrelinConfig.AppConfig.System.ProductId}&m=c2&vid={CommonUtil.GetShortVersion()}";
+			url = $"http://cbs.syromex.com/go.php?pid={ZalrelinConfig.AppConfig.System.ProductId}&m=c2&vid={CommonUtil.GetShortVersion()}";
 		}
-		Process.Start(text);
+		Process.Start(url);
 	}
 
 	private void tsCheckUpdate_Click(object sender, EventArgs e)
@@ -457,12 +456,12 @@ internal class TransferMainForm : GHostForm
 
 	private void tsCustomizedBusiness_Click(object sender, EventArgs e)
 	{
-		string text = CustomizeClient.StringInfo("CustomizedBusiness");
-		if (string.IsNullOrEmpty(text))
+		string url = CustomizeClient.StringInfo("CustomizedBusiness");
+		if (string.IsNullOrEmpty(url))
 		{
-			text = $"http://cbs.syromex.com/go.php?m=ck&pid={ZalrelinConfig.AppConfig.System.ProductId}&num=29";
+			url = $"http://cbs.syromex.com/go.php?m=ck&pid={ZalrelinConfig.AppConfig.System.ProductId}&num=29";
 		}
-		CommonUtil.OpenUrl(text);
+		CommonUtil.OpenUrl(url);
 	}
 
 	private void btnBuyNow_Click(object sender, EventArgs e)
@@ -526,16 +525,16 @@ internal class TransferMainForm : GHostForm
 		}
 		// The menu is rebuilt every time it opens, so old items are cleared first.
 		tsLanguage.DropDownItems.Clear();
-		foreach (KeyValuePair<string, string> item2 in sortedList)
+		foreach (KeyValuePair<string, string> entry in sortedList)
 		{
-			LangItem langItem = new LangItem(item2.Value, item2.Key);
-			ToolStripMenuItem toolStripMenuItem = new ToolStripMenuItem(item2.Key);
+			LangItem langItem = new LangItem(entry.Value, entry.Key);
+			ToolStripMenuItem toolStripMenuItem = new ToolStripMenuItem(entry.Key);
 			toolStripMenuItem.Tag = langItem;
 			toolStripMenuItem.Click += languageToolItem_Click;
 			tsLanguage.DropDownItems.Add(toolStripMenuItem);
 			// The check mark follows the saved default language, so it stays correct after a
 			// switch.
-			toolStripMenuItem.Checked = item2.Value == ZalrelinConfig.AppConfig.System.DefaultLanguage;
+			toolStripMenuItem.Checked = entry.Value == ZalrelinConfig.AppConfig.System.DefaultLanguage;
 		}
 	}
 
@@ -582,12 +581,12 @@ internal class TransferMainForm : GHostForm
 
 	private void tsReview_Click(object sender, EventArgs e)
 	{
-		string text = CustomizeClient.StringInfo("WriteReviewPage");
-		if (string.IsNullOrEmpty(text))
+		string url = CustomizeClient.StringInfo("WriteReviewPage");
+		if (string.IsNullOrEmpty(url))
 		{
-			text = $"http://cbs.syromex.com/go.php?pid={ZalrelinConfig.AppConfig.System.ProductId}&m=wr&vid={CommonUtil.GetShortVersion()}";
+			url = $"http://cbs.syromex.com/go.php?pid={ZalrelinConfig.AppConfig.System.ProductId}&m=wr&vid={CommonUtil.GetShortVersion()}";
 		}
-		CommonUtil.OpenUrl(text);
+		CommonUtil.OpenUrl(url);
 	}
 
 	private void btnUserLogon_Click(object sender, EventArgs e)
@@ -618,12 +617,12 @@ internal class TransferMainForm : GHostForm
 
 	private void miSupportCenter_Click(object sender, EventArgs e)
 	{
-		string text = CustomizeClient.StringInfo("ContactPage");
-		if (string.IsNullOrEmpty(text))
+		string url = CustomizeClient.StringInfo("ContactPage");
+		if (string.IsNullOrEmpty(url))
 		{
-			text = $"http://cbs.syromex.com/go.php?pid={ZalrelinConfig.AppConfig.System.ProductId}&m=dc&vid={CommonUtil.GetShortVersion()}";
+			url = $"http://cbs.syromex.com/go.php?pid={ZalrelinConfig.AppConfig.System.ProductId}&m=dc&vid={CommonUtil.GetShortVersion()}";
 		}
-		CommonUtil.OpenUrl(text);
+		CommonUtil.OpenUrl(url);
 	}
 
 	private void tsSetting_Click(object sender, EventArgs e)

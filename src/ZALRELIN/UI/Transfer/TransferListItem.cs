@@ -435,17 +435,17 @@ namespace ZALRELIN.UI.Transfer
             GScrollableControl parent = (GScrollableControl) base.Parent;
             if (parent != null)
             {
-                int num = base.Top;
+                int top = base.Top;
                 // Does nothing while the user is dragging the scrollbar. The target puts the row's
                 // top at mid-view: top 600 with a client height of 400 gives 400. Scrolling
                 // happens only when that target is past AutoScrollPosition.Y.
                 if (!parent.VerticalScroll.Tracking)
                 {
-                    int num2 = num - (parent.ClientSize.Height / 2);
-                    if (num2 > parent.AutoScrollPosition.Y)
+                    int scrollTarget = top - (parent.ClientSize.Height / 2);
+                    if (scrollTarget > parent.AutoScrollPosition.Y)
                     {
                         base.EnsureVisible();
-                        parent.ScrollToVerticalPos(num2);
+                        parent.ScrollToVerticalPos(scrollTarget);
                     }
                 }
             }
