@@ -1383,13 +1383,13 @@ namespace MobileTrans {
         {
             string str = string.Empty;
             if (fileSize > 0 && fileSize < 1024L)
-                str = string.Format("{0}B", (object)fileSize);
+                str = string.Format("{0}B", fileSize);
             else if (fileSize >= 1024L && fileSize < 1048576L)
-                str = string.Format("{0}KB", (object)(fileSize / 1024L));
+                str = string.Format("{0}KB", fileSize / 1024L);
             else if (fileSize >= 1048576L && fileSize < 1073741824L)
-                str = string.Format("{0}MB", (object)(fileSize / 1048576L));
+                str = string.Format("{0}MB", fileSize / 1048576L);
             else if (fileSize >= 1073741824L && fileSize < 1099511627776L)
-                str = string.Format("{0}GB", (object)(fileSize / 1073741824L));
+                str = string.Format("{0}GB", fileSize / 1073741824L);
             return str;
         }
 

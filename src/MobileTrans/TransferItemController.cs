@@ -54,15 +54,14 @@ namespace MobileTrans
 			}
 			if(Device != null && OppositeDevice != null)
 			{
-				var iv1 = OppositeCapacitabilities;
-				var iv2 = SrcCapacitabilities;
-				var iv3 = whichItem;
+				var destCaps = OppositeCapacitabilities;
+				var srcCaps = SrcCapacitabilities;
 
 				// Both sides must support the item: the mask test passes only when every bit of
 				// whichItem is set in the source and in the destination capabilities. With no
 				// destination, the branch below needs only the source bit plus read support in the
 				// item manager.
-				bOk = ((iv1 & iv3 & (iv2 & iv3)) == iv3);
+				bOk = ((destCaps & whichItem & (srcCaps & whichItem)) == whichItem);
 			}
 			else if(Device != null && statistics.ItemManager != null && (statistics.ItemManager.SyncSupports & SyncSupport.Read) == SyncSupport.Read)
 			{
@@ -302,7 +301,7 @@ namespace MobileTrans
 				return param;
 			}
 
-			TransferParam param1 = new TransferParam {
+			TransferParam transferParam = new TransferParam {
 				AppNeedTransfer = itemList.StApp.SaveChecked && itemList.StApp.TotalCount > 0 && (OppositeCapacitabilities & DeviceCapacitabilities.Apps) == DeviceCapacitabilities.Apps,
 				CalendarNeedTransfer = itemList.StCalendar.SaveChecked && itemList.StCalendar.TotalCount > 0 && (OppositeCapacitabilities & DeviceCapacitabilities.Calendar) == DeviceCapacitabilities.Calendar,
 				ContactNeedTransfer = itemList.StContact.SaveChecked && itemList.StContact.TotalCount > 0 && (OppositeCapacitabilities & DeviceCapacitabilities.Contact) == DeviceCapacitabilities.Contact,
@@ -319,7 +318,7 @@ namespace MobileTrans
 				IMobilePrepareSaveSync impss = OppositeDevice.ContactManager as IMobilePrepareSaveSync;
 				if (impss == null)
 				{
-					param1.ContactNeedTransfer=false;
+					transferParam.ContactNeedTransfer=false;
 				}	
 			}
 			if (OppositeDevice != null)
@@ -327,10 +326,10 @@ namespace MobileTrans
 				var bOk=((((IMobileReadSync)OppositeDevice.CallManager.CallLog).SyncSupports & SyncSupport.Write) != SyncSupport.None);
 				if (!bOk)
 				{
-					param1.CallLogNeedTransfer=false;
+					transferParam.CallLogNeedTransfer=false;
 				}	
 			}
-			return param1;
+			return transferParam;
 		}
 
 		/// <summary>
@@ -385,13 +384,13 @@ namespace MobileTrans
 					}
 					bRet |= bOk && itemList.StContact.SaveChecked && itemList.StContact.TotalCount > 0 && (OppositeCapacitabilities & DeviceCapacitabilities.Contact) == DeviceCapacitabilities.Contact;
 					
-					var bOk2 = true;
+					var callLogOk = true;
 					if (OppositeDevice != null)
 					{						
-						bOk2 = ((((IMobileReadSync)OppositeDevice.CallManager.CallLog).SyncSupports & SyncSupport.Write) != SyncSupport.None);		
+						callLogOk = ((((IMobileReadSync)OppositeDevice.CallManager.CallLog).SyncSupports & SyncSupport.Write) != SyncSupport.None);		
 					}
 
-					bRet |= bOk2 && itemList.StCallLog.SaveChecked && itemList.StCallLog.TotalCount > 0 && (OppositeCapacitabilities & DeviceCapacitabilities.CallLog) == DeviceCapacitabilities.CallLog;
+					bRet |= callLogOk && itemList.StCallLog.SaveChecked && itemList.StCallLog.TotalCount > 0 && (OppositeCapacitabilities & DeviceCapacitabilities.CallLog) == DeviceCapacitabilities.CallLog;
 				}
 
 				return bRet;
@@ -533,22 +532,22 @@ namespace MobileTrans
 		/// </summary>
 		public event EventHandler DeviceStateLoaded {
 			add {
-				EventHandler handler2;
+				EventHandler expected;
 				EventHandler current = this.deviceStateLoaded;
 				do {
-					handler2 = current;
-					EventHandler handler3 = (EventHandler)Delegate.Combine (handler2, value);
-					current = Interlocked.CompareExchange<EventHandler> (ref this.deviceStateLoaded, handler3, handler2);
-				} while (current != handler2);
+					expected = current;
+					EventHandler updated = (EventHandler)Delegate.Combine (expected, value);
+					current = Interlocked.CompareExchange<EventHandler> (ref this.deviceStateLoaded, updated, expected);
+				} while (current != expected);
 			}
 			remove {
-				EventHandler handler2;
+				EventHandler expected;
 				EventHandler current = this.deviceStateLoaded;
 				do {
-					handler2 = current;
-					EventHandler handler3 = (EventHandler)Delegate.Remove (handler2, value);
-					current = Interlocked.CompareExchange<EventHandler> (ref this.deviceStateLoaded, handler3, handler2);
-				} while (current != handler2);
+					expected = current;
+					EventHandler updated = (EventHandler)Delegate.Remove (expected, value);
+					current = Interlocked.CompareExchange<EventHandler> (ref this.deviceStateLoaded, updated, expected);
+				} while (current != expected);
 			}
 		}
 	}

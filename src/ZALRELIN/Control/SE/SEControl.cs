@@ -409,14 +409,14 @@ namespace ZALRELIN.Control.SE
                         switch (e.Result)
                         {
                             case SyncResult.Success:
-                                IWipeManager manager1 = currentDevice.WipeManager;
+                                IWipeManager wipeManager = currentDevice.WipeManager;
 
-                                if (manager1 == null)
+                                if (wipeManager == null)
                                 {
                                     return;
                                 }
 
-                                wipeTask = manager1.FullWipe(wipeLevel, WipeCategory.FindIPhone, new SyncCompletedHandler
+                                wipeTask = wipeManager.FullWipe(wipeLevel, WipeCategory.FindIPhone, new SyncCompletedHandler
                                     (
                                         FindiPhoneCompleted), new WipeStepChangedEventHandler(WipeStepChanged), null);
                                 break;

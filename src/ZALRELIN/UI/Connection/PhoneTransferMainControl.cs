@@ -295,13 +295,13 @@ namespace ZALRELIN.UI.Connection {
         /// source.
         /// </summary>
         private void ExchangeDevice() {
-            IConnectControl temp = this.sourceControl;
-            IConnectControl temp2 = this.destControl;
-            this.DestControl = temp;
-            this.SourceControl = temp2;
+            IConnectControl oldSource = this.sourceControl;
+            IConnectControl oldDest = this.destControl;
+            this.DestControl = oldSource;
+            this.SourceControl = oldDest;
             this.transferTask = null;
             this.loadTask = null;
-            this.OnSourceDeviceChanged(this.sourceControl, new DeviceChangedEventArgs(temp.Device, this.sourceControl.Device));
+            this.OnSourceDeviceChanged(this.sourceControl, new DeviceChangedEventArgs(oldSource.Device, this.sourceControl.Device));
         }
 
         private void OnDeviceInserted(IMobileDevice device) {
