@@ -493,9 +493,9 @@ namespace MobileTrans
 			// Whole days between the previous and the current start; TimeSpan.Days drops the
 			// partial day, so a restart 30 hours later reports 1. If LastStartTime is later than
 			// CurrentStartTime, the value is negative.
-			int daysnot = (int)(current - last).Days;
+			int daysSinceLastStart = (current - last).Days;
 			
-			Syromex.CBS.ProductClient.AutoCreatedIncreaseDataCollect("LastRunTime" , daysnot.ToString());
+			Syromex.CBS.ProductClient.AutoCreatedIncreaseDataCollect("LastRunTime" , daysSinceLastStart.ToString());
 			Syromex.CBS.ProductClient.AutoCreatedIncreaseDataCollect("LastRunDate" , last.ToString("yyyyMMdd", CultureInfo.InvariantCulture));
 			
 			

@@ -246,7 +246,7 @@ internal class TransferMainForm : GHostForm
 		base.WndProc(ref m);
 		// 537 is the Windows device-change message; it goes to the device manager only after the
 		// base form has handled it.
-		if (m.Msg == 537)
+		if (m.Msg == ConnectionHub.WM_DEVICECHANGE)
 		{
 			DeviceManager.WmDeviceChange(m.Msg, m.WParam, m.LParam);
 		}

@@ -415,7 +415,7 @@ namespace ZALRELIN.UI.Transfer
                         || nevent == PBT_APMQUERYSTANDBY || nevent == PBT_APMQUERYSTANDBYFAILED)
                     {
                         // BROADCAST_QUERY_DENY
-                        m.Result = (IntPtr)0x424D5144;
+                        m.Result = (IntPtr)BROADCAST_QUERY_DENY;
                         Loger.Trace("Power Suspend denied by MobileTrans");
                         return;
                     }
