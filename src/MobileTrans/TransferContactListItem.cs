@@ -862,7 +862,7 @@ namespace MobileTrans
                             this.curTask = targetContact.Save(OnSaveContact, detailItem);
                             if (!this.inTransaction && this.curTask != null)
                             {
-                                ((ISyncTaskEvents)this.curTask).ProgressChanged += this.OnSaveProgress;
+                                this.curTask.ProgressChanged += this.OnSaveProgress;
 
                                 saved = this.curTask.WaitDone();
 

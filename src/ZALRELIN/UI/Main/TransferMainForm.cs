@@ -274,15 +274,15 @@ internal class TransferMainForm : GHostForm
 	private T SwitchToPage<T>() where T : GUserControl, IEntryPage, new()
 	{
 		GControl activePage = mainPageControl.ActivePage;
-		T val = new T();
-		mainPageControl.Pages.Add(val);
-		mainPageControl.ActivePage = val;
+		T page = new T();
+		mainPageControl.Pages.Add(page);
+		mainPageControl.ActivePage = page;
 		if (activePage != null && activePage is IEntryPage)
 		{
 			mainPageControl.Pages.Remove(activePage);
 			activePage.Dispose();
 		}
-		return val;
+		return page;
 	}
 
 	private void SwitchToPage(MainEntryType entryType, BackupFileType backupType = BackupFileType.None)

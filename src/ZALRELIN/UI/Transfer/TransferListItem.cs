@@ -32,9 +32,9 @@ namespace ZALRELIN.UI.Transfer
         {
             this.InitializeComponent();
             this.curTask = transferTask;
-            ((IAsyncTaskEvents) this.curTask).StepChanged += new IAsyncTaskStepEventHandler(this.OnStepChanged);
+            this.curTask.StepChanged += new IAsyncTaskStepEventHandler(this.OnStepChanged);
             this.curTask.DetermineTasks += new EventHandler(this.OnDetermineTasks);
-            ((ISyncTaskEvents) this.curTask).Completed += new SyncCompletedHandler(this.OnTransferCompleted);
+            this.curTask.Completed += new SyncCompletedHandler(this.OnTransferCompleted);
             this.curTask.ItemCompleted += new SyncCompletedHandler(this.OnItemCompleted);
             this.curTask.LoadProgressChanged += new ProgressChangedEventHandler(this.OnLoadProgress);
         }
@@ -130,7 +130,7 @@ namespace ZALRELIN.UI.Transfer
                             IContentTransferTask task = this.curTask;
                             if (task != null)
                             {
-                                ((IAsyncTask) task).Cancel();
+                                task.Cancel();
                             }
                             e.Cancel = true;
                         }
@@ -148,7 +148,7 @@ namespace ZALRELIN.UI.Transfer
                     if (SkinMessageBox.ShowSheet(this, ML.GetText("INF_Transfer_IOSSMS_FindMyiPhoneError", "Find My iPhone must be disabled before transfer SMS."), ML.GetText("INF_Message", "Information"), MessageBoxButtons.OKCancel) != DialogResult.OK)
                     {
                         e.Cancel = true;
-                        ((IAsyncTask) this.curTask).Cancel();
+                        this.curTask.Cancel();
                     }
                     break;
 
@@ -158,7 +158,7 @@ namespace ZALRELIN.UI.Transfer
                     if (this.ShowNoSpaceMessageBox() == DialogResult.OK)
                     {
                         e.Cancel = true;
-                        ((IAsyncTask) this.curTask).Cancel();
+                        this.curTask.Cancel();
                     }
                     break;
 
@@ -178,7 +178,7 @@ namespace ZALRELIN.UI.Transfer
                     if (result != DialogResult.OK)
                     {
                         e.Cancel = true;
-                        ((IAsyncTask) this.curTask).Cancel();
+                        this.curTask.Cancel();
                     }
                     break;
             }
@@ -194,7 +194,7 @@ namespace ZALRELIN.UI.Transfer
                     case ContentTransferStep.BackupProcessed:
                         // A cancelled task keeps its current state, so the "(n)" count does not
                         // replace the cancelled display.
-                        if (!((IAsyncTask) e.Task).IsCancelled)
+                        if (!e.Task.IsCancelled)
                         {
                             this.StepState = StepStates.Loaded;
                         }
@@ -213,7 +213,7 @@ namespace ZALRELIN.UI.Transfer
             // In iOS backup mode, OK on the question opens SettingForm, and that dialog's result
             // is returned. The transfer is then cancelled only when the settings dialog also ends
             // with OK. Cancel on the question returns Cancel, so the transfer goes on.
-            if (((IMobileTransferTask) this.curTask).DestDevice.Connection.Mode == DeviceConnectionMode.IosBackupMode)
+            if (this.curTask.DestDevice.Connection.Mode == DeviceConnectionMode.IosBackupMode)
             {
                 error = SkinMessageBox.ShowSheet(this, ML.GetText("INF_BacukupNoSpace", "No enough space "), ML.GetText("INF_Question", "Question"), MessageBoxButtons.OKCancel);
                 if (error == DialogResult.OK)
@@ -301,7 +301,7 @@ namespace ZALRELIN.UI.Transfer
             // A cancelled task skips every hint. This hint is queued through SafeBeginInvoke, so
             // it can run after OnSafeTransferCompleted, and the check stops it from overwriting
             // the "Cancelled" text.
-            if ((this.curTask != null) && !((IAsyncTask) this.curTask).IsCancelled)
+            if ((this.curTask != null) && !this.curTask.IsCancelled)
             {
                 switch (this.stepState)
                 {
@@ -373,7 +373,7 @@ namespace ZALRELIN.UI.Transfer
             {
                 // Progress is taken from the task's SucceededCount rather than counted here, so
                 // failed items never advance it.
-                this.progressValue = ((IMultiAsyncTask) this.curTask).SucceededCount;
+                this.progressValue = this.curTask.SucceededCount;
                 this.UpdateProgress();
             }
         }
@@ -417,7 +417,7 @@ namespace ZALRELIN.UI.Transfer
                 else
                 {
                     label = "Failed";
-                    if ((this.curTask != null) && (((IMultiAsyncTask) this.curTask).SucceededCount > 0))
+                    if ((this.curTask != null) && (this.curTask.SucceededCount > 0))
                     {
                         label = "Part";
                     }
@@ -513,7 +513,7 @@ namespace ZALRELIN.UI.Transfer
         {
             get
             {
-                return ((IMobileTransferTask) this.curTask).SourceDevice;
+                return this.curTask.SourceDevice;
             }
         }
 
@@ -521,7 +521,7 @@ namespace ZALRELIN.UI.Transfer
         {
             get
             {
-                return ((IMobileTransferTask) this.curTask).DestDevice;
+                return this.curTask.DestDevice;
             }
         }
 
@@ -529,7 +529,7 @@ namespace ZALRELIN.UI.Transfer
         {
             get
             {
-                return ((IMultiAsyncTask) this.curTask).SucceededCount;
+                return this.curTask.SucceededCount;
             }
         }
 
