@@ -198,19 +198,19 @@ namespace MobileTrans
       this.transferStartTick = Environment.TickCount;
       this.InitTransferItems();
       this.InitialUITask();
-      string str = "iOSTO";
+      string platformPair = "iOSTO";
       if (this.sourceDevice != null)
       {
         switch (this.sourceDevice.DeviceInfo.OSPlatform)
         {
           case MobilePlatformID.Android:
-            str = "AndroidTO";
+            platformPair = "AndroidTO";
             break;
           case MobilePlatformID.iOS:
-            str = "iOSTO";
+            platformPair = "iOSTO";
             break;
           default:
-            str = "WinPhoneTO";
+            platformPair = "WinPhoneTO";
             break;
         }
       }
@@ -219,17 +219,17 @@ namespace MobileTrans
         switch (this.destDevice.DeviceInfo.OSPlatform)
         {
           case MobilePlatformID.Android:
-            str = str + "Android";
+            platformPair = platformPair + "Android";
             break;
           case MobilePlatformID.iOS:
-            str = str + "iOS";
+            platformPair = platformPair + "iOS";
             break;
           default:
-            str = str + "WinPhone";
+            platformPair = platformPair + "WinPhone";
             break;
         }
       }
-      this.transUI.collect("Do_Clone", "Clone_ClickTransfer", str, (MonoMac.Foundation.NSNumber) null);
+      this.transUI.collect("Do_Clone", "Clone_ClickTransfer", platformPair, (MonoMac.Foundation.NSNumber) null);
       // The worker is queued only if nothing has set the state yet. A job already cancelled in
       // InitTransferItems still shows the sheet, but no copy runs.
       if (this.curState == TransferWorkState.None)
@@ -658,8 +658,8 @@ namespace MobileTrans
                   ProductClient.CustomStringDataCollect("TransFailedReason", transferItem.GroupName + ex.Message);
                   if (this.sourceDevice != null && this.destDevice.DeviceInfo != null && this.sourceDevice.DeviceInfo != null && this.destDevice.DeviceInfo != null)
                   {
-                    string str = string.Format("MacOSX{0}.{1}.{2}", TransUtils.MacOSXVersionMajor(), TransUtils.MacOSXVersionMinor(), TransUtils.MacOSXVersionBugFix());
-                    ProductClient.AutoCreatedIncreaseDataCollect("TransCrash", string.Format("{0}__{1}__{2}", this.sourceDevice.DeviceInfo.DisplayName, this.destDevice.DeviceInfo.DisplayName, str));
+                    string macOSVersion = string.Format("MacOSX{0}.{1}.{2}", TransUtils.MacOSXVersionMajor(), TransUtils.MacOSXVersionMinor(), TransUtils.MacOSXVersionBugFix());
+                    ProductClient.AutoCreatedIncreaseDataCollect("TransCrash", string.Format("{0}__{1}__{2}", this.sourceDevice.DeviceInfo.DisplayName, this.destDevice.DeviceInfo.DisplayName, macOSVersion));
                   }
                 }
               }
@@ -1196,14 +1196,14 @@ namespace MobileTrans
         }
         // Both numbers are whole megabytes (divided by 1048576), rounded down. For example,
         // 1610612736 bytes is reported as 1536.
-        string str = string.Format("FreeSpace{0}_NeedSpace{1}", this.destDevice.StorageInfos.Card.Available / 1048576L, totalNeedSpace / 1048576L);
+        string spaceInfo = string.Format("FreeSpace{0}_NeedSpace{1}", this.destDevice.StorageInfos.Card.Available / 1048576L, totalNeedSpace / 1048576L);
         if (this.sourceDevice != null && this.destDevice.Connection.Mode == DeviceConnectionMode.Backup)
         {
           ProductClient.CommIncreaseDataCollect("PCNotEnoughSpace", "NotEnoughBackupPlace");
-          ProductClient.AutoCreatedIncreaseDataCollect("PCNotEnoughSpace", str);
+          ProductClient.AutoCreatedIncreaseDataCollect("PCNotEnoughSpace", spaceInfo);
         }
         else
-          ProductClient.CommIncreaseDataCollect("PhoneNotEnoughSpace", str);
+          ProductClient.CommIncreaseDataCollect("PhoneNotEnoughSpace", spaceInfo);
         PhoneTransferTrace.Log(string.Format("destDevice space not enough with needSpace:{0}, destFreeSpace:{1}", totalNeedSpace, this.destFreeSpace));
         // On Windows Phone a shortage always ends the check with false. Other platforms show an
         // alert where choosing result 0 lets the transfer go on anyway.
