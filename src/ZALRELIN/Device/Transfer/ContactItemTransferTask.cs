@@ -47,20 +47,20 @@ namespace ZALRELIN.Device.Transfer
 			IContactList tContactData = destDevice.ContactManager.Contacts;
 			MobileSyncMethods tSyncMethod = tContactData.SupportSyncMethods;
 			//返回值取第一个相同的联系人
-			IContact tConact1;
+			IContact tContact;
 			//查询是否是相同的联系人
-			if (FindSameContact(sContact, tContactData, out tConact1))
+			if (FindSameContact(sContact, tContactData, out tContact))
 			{
 				string sourceName = sContact.FullName;
-				string destName = tConact1.FullName;
+				string destName = tContact.FullName;
 				// Group and field changes on an existing contact are wrapped in a single
 				// BeginEdit/EndEdit pair.
-				tConact1.BeginEdit();
-				ProcessContactGroup(sContact, tConact1);
+				tContact.BeginEdit();
+				ProcessContactGroup(sContact, tContact);
 				
-				MergeContacts(tConact1, sContact);
+				MergeContacts(tContact, sContact);
 				
-				tConact1.EndEdit();
+				tContact.EndEdit();
 				
 				transferArgs.IncDuplicatedCount();
 				Loger.Trace(string.Format("Found a same contact '{0}'", StringUtils.TrimLength(destName, 50, true)));
@@ -69,27 +69,27 @@ namespace ZALRELIN.Device.Transfer
 			{
 				// A new contact is created with the name parts first; its groups and fields are
 				// filled in afterwards.
-				tConact1 = tContactData.Add(sContact.GivenName, sContact.MiddleName, sContact.FamilyName);
-				ProcessContactGroup(sContact, tConact1);
+				tContact = tContactData.Add(sContact.GivenName, sContact.MiddleName, sContact.FamilyName);
+				ProcessContactGroup(sContact, tContact);
 				
-				TransferRowToContact(sContact, tConact1);
-				TransferRowToPhoneNumbers(sContact.PhoneNumbers, tConact1);
-				TransferRowToAddress(sContact.Addresses, tConact1);
-				TransferRowToOrg(sContact.Organizations, tConact1);
-				TransferRowToIM(sContact.IMAddresses, tConact1);
-				TransferRowToEmails(sContact.Emails, tConact1);
-				TransferRowToWeb(sContact.Websites, tConact1);
-				TransferRowToDate(sContact.Dates, tConact1);
-				TransferRowToNickName(sContact.NickNames, tConact1);
-				TransferRowToNotes(sContact.Notes, tConact1);
-				TransferRowToSip(sContact.Sips, tConact1);
-				IContact2 contact2 = sContact as IContact2;
-				IContact2 contact3 = tConact1 as IContact2;
-				if (contact2 != null && contact3 != null)
+				TransferRowToContact(sContact, tContact);
+				TransferRowToPhoneNumbers(sContact.PhoneNumbers, tContact);
+				TransferRowToAddress(sContact.Addresses, tContact);
+				TransferRowToOrg(sContact.Organizations, tContact);
+				TransferRowToIM(sContact.IMAddresses, tContact);
+				TransferRowToEmails(sContact.Emails, tContact);
+				TransferRowToWeb(sContact.Websites, tContact);
+				TransferRowToDate(sContact.Dates, tContact);
+				TransferRowToNickName(sContact.NickNames, tContact);
+				TransferRowToNotes(sContact.Notes, tContact);
+				TransferRowToSip(sContact.Sips, tContact);
+				IContact2 sContact2 = sContact as IContact2;
+				IContact2 tContact2 = tContact as IContact2;
+				if (sContact2 != null && tContact2 != null)
 				{
-					contact3.MaidenName = contact2.MaidenName;
-					TransferRowToSocialProfiles(contact2.SocialProfiles, contact3);
-					TransferRowToRelatedNames(contact2.RelatedNames, contact3);
+					tContact2.MaidenName = sContact2.MaidenName;
+					TransferRowToSocialProfiles(sContact2.SocialProfiles, tContact2);
+					TransferRowToRelatedNames(sContact2.RelatedNames, tContact2);
 				}
 			}
 
@@ -100,11 +100,11 @@ namespace ZALRELIN.Device.Transfer
 				// Items still in the Regular state carry no pending edits, so no save is issued;
 				// OnSaveCompleted is called directly with a Success/NoAction result so the
 				// completion path runs the same way as after a real save.
-				if (((IMobileDataItem)tConact1).ItemState != DataItemState.Regular)
+				if (((IMobileDataItem)tContact).ItemState != DataItemState.Regular)
 				{
 					// Save may return null; in that case nothing is awaited here and retValue
 					// stays true.
-					curTask = ((IMobileItemSync)tConact1).Save(OnSaveCompleted, null);
+					curTask = ((IMobileItemSync)tContact).Save(OnSaveCompleted, null);
 					if (curTask != null)
 					{
 						// Inside a transaction the save task is kept in curTask and only its
@@ -124,7 +124,7 @@ namespace ZALRELIN.Device.Transfer
 				}
 				else
 				{
-					OnSaveCompleted(curTask, new SyncItemCompletedEventArgs(null, tConact1, SyncResult.Success, 0, string.Empty, SyncItemAction.NoAction));
+					OnSaveCompleted(curTask, new SyncItemCompletedEventArgs(null, tContact, SyncResult.Success, 0, string.Empty, SyncItemAction.NoAction));
 				}
 			}
 			return retValue;
@@ -298,22 +298,22 @@ namespace ZALRELIN.Device.Transfer
 						// "5551234" count as the same number. The stored value is still the
 						// original text.
 						string conactPropertyValue = StringUtils.SafeReplace(conactProperty.Value, new string[] { " ", "-" }, string.Empty);
-						foreach (IContactNormalProperty property2 in destContact.PhoneNumbers)
+						foreach (IContactNormalProperty destProperty in destContact.PhoneNumbers)
 						{
-							string property2Value = StringUtils.SafeReplace(property2.Value, new string[] { " ", "-" }, string.Empty);
-							if (TransferUtils.SameText(conactPropertyValue, property2Value))
+							string destPropertyValue = StringUtils.SafeReplace(destProperty.Value, new string[] { " ", "-" }, string.Empty);
+							if (TransferUtils.SameText(conactPropertyValue, destPropertyValue))
 							{
 								flag = true;
 								// A matching number whose label already maps to the same
 								// destination label is left alone; otherwise only its label is
 								// replaced. Either way the value is not added a second time.
-								if (TransferUtils.SameText(labelID, property2.Name))
+								if (TransferUtils.SameText(labelID, destProperty.Name))
 								{
 									break;
 								}
-								((IMobileDataItem)property2).BeginEdit();
-								property2.Name = labelID;
-								((IMobileDataItem)property2).EndEdit();
+								((IMobileDataItem)destProperty).BeginEdit();
+								destProperty.Name = labelID;
+								((IMobileDataItem)destProperty).EndEdit();
 								break;
 							}
 						}
@@ -339,19 +339,19 @@ namespace ZALRELIN.Device.Transfer
 					if (!string.IsNullOrEmpty(conactProperty.Value))
 					{
 						string conactPropertyValue = StringUtils.SafeReplace(conactProperty.Value, new string[] { " ", "-" }, string.Empty);
-						foreach (IContactNormalProperty property2 in destContact.Sips)
+						foreach (IContactNormalProperty destProperty in destContact.Sips)
 						{
-							string property2Value = StringUtils.SafeReplace(property2.Value, new string[] { " ", "-" }, string.Empty);
-							if (TransferUtils.SameText(conactPropertyValue, property2Value))
+							string destPropertyValue = StringUtils.SafeReplace(destProperty.Value, new string[] { " ", "-" }, string.Empty);
+							if (TransferUtils.SameText(conactPropertyValue, destPropertyValue))
 							{
 								flag = true;
-								if (TransferUtils.SameText(labelID, property2.Name))
+								if (TransferUtils.SameText(labelID, destProperty.Name))
 								{
 									break;
 								}
-								((IMobileDataItem)property2).BeginEdit();
-								property2.Name = labelID;
-								((IMobileDataItem)property2).EndEdit();
+								((IMobileDataItem)destProperty).BeginEdit();
+								destProperty.Name = labelID;
+								((IMobileDataItem)destProperty).EndEdit();
 								break;
 							}
 						}
@@ -375,19 +375,19 @@ namespace ZALRELIN.Device.Transfer
 					if (!string.IsNullOrEmpty(property.Value))
 					{
 						string value = StringUtils.SafeReplace(property.Value, new string[] { " ", "-" }, string.Empty);
-						foreach (IContactNormalProperty property2 in destContact.RelatedNames)
+						foreach (IContactNormalProperty destProperty in destContact.RelatedNames)
 						{
-							string property2Value = StringUtils.SafeReplace(property2.Value, new string[] { " ", "-" }, string.Empty);
-							if (TransferUtils.SameText(value, property2Value))
+							string destPropertyValue = StringUtils.SafeReplace(destProperty.Value, new string[] { " ", "-" }, string.Empty);
+							if (TransferUtils.SameText(value, destPropertyValue))
 							{
 								flag = true;
-								if (TransferUtils.SameText(labelID, property2.Name))
+								if (TransferUtils.SameText(labelID, destProperty.Name))
 								{
 									break;
 								}
-								((IMobileDataItem)property2).BeginEdit();
-								property2.Name = labelID;
-								((IMobileDataItem)property2).EndEdit();
+								((IMobileDataItem)destProperty).BeginEdit();
+								destProperty.Name = labelID;
+								((IMobileDataItem)destProperty).EndEdit();
 								break;
 							}
 						}
@@ -410,19 +410,19 @@ namespace ZALRELIN.Device.Transfer
 					string labelID = ConvertLabel(sourceDevice, property.Name, destDevice, PropertyLabelType.RelatedName);
 					if (!string.IsNullOrEmpty(property.Value))
 					{
-						foreach (IContactIMProperty property2 in destContact.SocialProfiles)
+						foreach (IContactIMProperty destProperty in destContact.SocialProfiles)
 						{
-							if (TransferUtils.SameText(property.Value, property2.Value))
+							if (TransferUtils.SameText(property.Value, destProperty.Value))
 							{
 								flag = true;
-								if (TransferUtils.SameText(labelID, property2.Name))
+								if (TransferUtils.SameText(labelID, destProperty.Name))
 								{
 									break;
 								}
-								((IMobileDataItem)property2).BeginEdit();
-								property2.Name = labelID;
-								property2.ServiceProvider = property.ServiceProvider;
-								((IMobileDataItem)property2).EndEdit();
+								((IMobileDataItem)destProperty).BeginEdit();
+								destProperty.Name = labelID;
+								destProperty.ServiceProvider = property.ServiceProvider;
+								((IMobileDataItem)destProperty).EndEdit();
 								break;
 							}
 						}
@@ -445,18 +445,18 @@ namespace ZALRELIN.Device.Transfer
 					string labelID = ConvertLabel(sourceDevice, property.Name, destDevice, PropertyLabelType.WorkHome);
 					if (!string.IsNullOrEmpty(property.Value))
 					{
-						foreach (IContactNormalProperty property2 in destContact.Emails)
+						foreach (IContactNormalProperty destProperty in destContact.Emails)
 						{
-							if (TransferUtils.SameText(property.Value, property2.Value))
+							if (TransferUtils.SameText(property.Value, destProperty.Value))
 							{
 								flag = true;
-								if (TransferUtils.SameText(labelID, property2.Name))
+								if (TransferUtils.SameText(labelID, destProperty.Name))
 								{
 									break;
 								}
-								((IMobileDataItem)property2).BeginEdit();
-								property2.Name = labelID;
-								((IMobileDataItem)property2).EndEdit();
+								((IMobileDataItem)destProperty).BeginEdit();
+								destProperty.Name = labelID;
+								((IMobileDataItem)destProperty).EndEdit();
 								break;
 							}
 						}
@@ -479,19 +479,19 @@ namespace ZALRELIN.Device.Transfer
 					string labelID = ConvertLabel(sourceDevice, property.Name, destDevice, PropertyLabelType.IMRole);
 					if (!string.IsNullOrEmpty(property.Value))
 					{
-						foreach (IContactIMProperty property2 in destContact.IMAddresses)
+						foreach (IContactIMProperty destProperty in destContact.IMAddresses)
 						{
-							if (TransferUtils.SameText(property.Value, property2.Value))
+							if (TransferUtils.SameText(property.Value, destProperty.Value))
 							{
 								flag = true;
-								if (TransferUtils.SameText(labelID, property2.Name))
+								if (TransferUtils.SameText(labelID, destProperty.Name))
 								{
 									break;
 								}
-								((IMobileDataItem)property2).BeginEdit();
-								property2.Name = labelID;
-								property2.ServiceProvider = property.ServiceProvider;
-								((IMobileDataItem)property2).EndEdit();
+								((IMobileDataItem)destProperty).BeginEdit();
+								destProperty.Name = labelID;
+								destProperty.ServiceProvider = property.ServiceProvider;
+								((IMobileDataItem)destProperty).EndEdit();
 								break;
 							}
 						}
@@ -513,29 +513,29 @@ namespace ZALRELIN.Device.Transfer
 					bool flag = false;
 					string typeName;
 					string labelID = ConvertLabel(sourceDevice, property.Name, destDevice, PropertyLabelType.Date, out typeName);
-					foreach (IContactDateProperty property2 in destContact.Dates)
+					foreach (IContactDateProperty destProperty in destContact.Dates)
 					{
 						string label;
 						string name;
-						GetContactPropertyType(property2.Name, destDevice, PropertyLabelType.Date, out name, out label);
+						GetContactPropertyType(destProperty.Name, destDevice, PropertyLabelType.Date, out name, out label);
 						// Only the date part is compared, so the time of day is ignored. A date
 						// that matches but whose label differs in both id and type name is treated
 						// as new and added again.
-						if (property.Value.Date == property2.Value.Date)
+						if (property.Value.Date == destProperty.Value.Date)
 						{
 							// A match on either the mapped label id or the label type name counts
 							// as the same entry; the stored label is then rewritten to the mapped
 							// id.
-							if (TransferUtils.SameText(labelID, property2.Name) || string.Equals(typeName, label, StringComparison.CurrentCultureIgnoreCase))
+							if (TransferUtils.SameText(labelID, destProperty.Name) || string.Equals(typeName, label, StringComparison.CurrentCultureIgnoreCase))
 							{
 								flag = true;
-								if (TransferUtils.SameText(labelID, property2.Name))
+								if (TransferUtils.SameText(labelID, destProperty.Name))
 								{
 									break;
 								}
-								((IMobileDataItem)property2).BeginEdit();
-								property2.Name = labelID;
-								((IMobileDataItem)property2).EndEdit();
+								((IMobileDataItem)destProperty).BeginEdit();
+								destProperty.Name = labelID;
+								((IMobileDataItem)destProperty).EndEdit();
 								break;
 							}
 						}
@@ -558,26 +558,26 @@ namespace ZALRELIN.Device.Transfer
 					// Address labels are mapped with the FaxPhone label type, the same as in
 					// TransferRowToAddress.
 					string labelID = ConvertLabel(sourceDevice, property.Name, destDevice, PropertyLabelType.FaxPhone);
-					foreach (IAddressProperty property2 in destContact.Addresses)
+					foreach (IAddressProperty destProperty in destContact.Addresses)
 					{
 						// The street only needs to match at its start (SameTextStart); every other
 						// field must match in full. The first matching address gets the mapped
 						// label.
-						if(TransferUtils.SameTextStart(property.Street, property2.Street)
-							&& TransferUtils.SameText(property.City, property2.City)
-							&& TransferUtils.SameText(property.Province, property2.Province)
-							&& TransferUtils.SameText(property.Country, property2.Country)
-							&& TransferUtils.SameText(property.PostalCode, property2.PostalCode)
-							&& TransferUtils.SameText(property.POBox, property2.POBox))
+						if(TransferUtils.SameTextStart(property.Street, destProperty.Street)
+							&& TransferUtils.SameText(property.City, destProperty.City)
+							&& TransferUtils.SameText(property.Province, destProperty.Province)
+							&& TransferUtils.SameText(property.Country, destProperty.Country)
+							&& TransferUtils.SameText(property.PostalCode, destProperty.PostalCode)
+							&& TransferUtils.SameText(property.POBox, destProperty.POBox))
 						{
 							flag = true;
-							if (TransferUtils.SameText(labelID, property2.Name))
+							if (TransferUtils.SameText(labelID, destProperty.Name))
 							{
 								break;
 							}
-							((IMobileDataItem)property2).BeginEdit();
-							property2.Name = labelID;
-							((IMobileDataItem)property2).EndEdit();
+							((IMobileDataItem)destProperty).BeginEdit();
+							destProperty.Name = labelID;
+							((IMobileDataItem)destProperty).EndEdit();
 							break;
 						}
 					}
@@ -605,25 +605,25 @@ namespace ZALRELIN.Device.Transfer
 				{
 					bool flag = false;
 					string labelID = ConvertLabel(sourceDevice, property.Name, destDevice, PropertyLabelType.Orzanization);
-					foreach (IOrganizationProperty property2 in destContact.Organizations)
+					foreach (IOrganizationProperty destProperty in destContact.Organizations)
 					{
 						// Organizations match only when all five fields are equal; Symbol and
 						// CompanyPronunciation are neither compared nor copied when an
 						// organization is added during a merge.
-						if (TransferUtils.SameText(property.Company, property2.Company)
-							&& TransferUtils.SameText(property.Title, property2.Title)
-							&& TransferUtils.SameText(property.Department, property2.Department)
-							&& TransferUtils.SameText(property.Job, property2.Job)
-							&& TransferUtils.SameText(property.OfficeLocation, property2.OfficeLocation))
+						if (TransferUtils.SameText(property.Company, destProperty.Company)
+							&& TransferUtils.SameText(property.Title, destProperty.Title)
+							&& TransferUtils.SameText(property.Department, destProperty.Department)
+							&& TransferUtils.SameText(property.Job, destProperty.Job)
+							&& TransferUtils.SameText(property.OfficeLocation, destProperty.OfficeLocation))
 						{
 							flag = true;
-							if (TransferUtils.SameText(labelID, property2.Name))
+							if (TransferUtils.SameText(labelID, destProperty.Name))
 							{
 								break;
 							}
-							((IMobileDataItem)property2).BeginEdit();
-							property2.Name = labelID;
-							((IMobileDataItem)property2).EndEdit();
+							((IMobileDataItem)destProperty).BeginEdit();
+							destProperty.Name = labelID;
+							((IMobileDataItem)destProperty).EndEdit();
 							break;
 						}
 					}
@@ -648,18 +648,18 @@ namespace ZALRELIN.Device.Transfer
 					string labelID = ConvertLabel(sourceDevice, property.Name, destDevice, PropertyLabelType.InternetAddress);
 					if (!string.IsNullOrEmpty(property.Value))
 					{
-						foreach (IContactNormalProperty property2 in destContact.Websites)
+						foreach (IContactNormalProperty destProperty in destContact.Websites)
 						{
-							if (TransferUtils.SameText(property.Value, property2.Value))
+							if (TransferUtils.SameText(property.Value, destProperty.Value))
 							{
 								flag = true;
-								if (TransferUtils.SameText(labelID, property2.Name))
+								if (TransferUtils.SameText(labelID, destProperty.Name))
 								{
 									break;
 								}
-								((IMobileDataItem)property2).BeginEdit();
-								property2.Name = labelID;
-								((IMobileDataItem)property2).EndEdit();
+								((IMobileDataItem)destProperty).BeginEdit();
+								destProperty.Name = labelID;
+								((IMobileDataItem)destProperty).EndEdit();
 								break;
 							}
 						}
@@ -950,9 +950,9 @@ namespace ZALRELIN.Device.Transfer
 			foreach (IContactNormalProperty property in sContact.PhoneNumbers)
 			{
 				string tNumber = StringUtils.SafeReplace(property.Value, new string[] { " ", "-" }, string.Empty);
-				foreach (IContactNormalProperty property1 in destContact.PhoneNumbers)
+				foreach (IContactNormalProperty destProperty in destContact.PhoneNumbers)
 				{
-					string dNumber = StringUtils.SafeReplace(property1.Value, new string[] { " ", "-" }, string.Empty);
+					string dNumber = StringUtils.SafeReplace(destProperty.Value, new string[] { " ", "-" }, string.Empty);
 					if (TransferUtils.SameText(tNumber, dNumber))
 					{
 						return true;
@@ -972,9 +972,9 @@ namespace ZALRELIN.Device.Transfer
 			}
 			foreach (IContactNormalProperty property in sContact.Emails)
 			{
-				foreach (IContactNormalProperty property1 in destContact.Emails)
+				foreach (IContactNormalProperty destProperty in destContact.Emails)
 				{
-					if (TransferUtils.SameText(property.Value, property1.Value))
+					if (TransferUtils.SameText(property.Value, destProperty.Value))
 					{
 						return true;
 					}
