@@ -33,14 +33,14 @@ namespace ZALRELIN.Device.Backup
             // The base copy runs first; the history fields are copied only when the source is a
             // browser history entry.
             base.Assign(src);
-            IBrowserHistory src2 = src as IBrowserHistory;
-            if (src2 != null)
+            IBrowserHistory history = src as IBrowserHistory;
+            if (history != null)
             {
-                this.Title = src2.Title;
-                this.Url = src2.Url;
-                this.VisitTime = src2.VisitTime;
-                this.VisitCount = src2.VisitCount;
-                this.LoadSuccessful = src2.LoadSuccessful;
+                this.Title = history.Title;
+                this.Url = history.Url;
+                this.VisitTime = history.VisitTime;
+                this.VisitCount = history.VisitCount;
+                this.LoadSuccessful = history.LoadSuccessful;
             }
         }
 

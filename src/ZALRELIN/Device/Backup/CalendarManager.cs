@@ -824,47 +824,47 @@ namespace ZALRELIN.Device.Backup
         public override void Assign(object src)
         {
             base.Assign(src);
-            ICalendarEvent event2 = src as ICalendarEvent;
+            ICalendarEvent calendarEvent = src as ICalendarEvent;
 
-            if (event2 != null)
+            if (calendarEvent != null)
             {
-                Record.Id = event2.Id;
-                Record.CalendarId = event2.CalendarId;
-                Record.CalendarName = event2.CalendarName;
-                Record.Title = event2.Title;
-                Record.Place = event2.Place;
-                Record.Description = event2.Description;
-                Record.AllDay = event2.AllDay;
-                Record.StartTime = event2.StartTime;
-                Record.EndTime = event2.EndTime;
-                Record.Repeat = event2.Repeat;
-                Record.RepeatUntilTime = event2.RepeatUntilTime;
-                Record.AccountName = event2.AccountName;
-                Record.AccountType = event2.AccountType;
-                Duration = event2.Duration;
-                Record.HasAlarm = event2.HasAlarm;
-                Record.IsTransparency = event2.IsTransparency;
-                Record.Notes = event2.Notes;
-                Record.Status = event2.Status;
-                Record.Visibility = event2.Visibility;
-                Record.OriginID = event2.OriginID;
-                Record.OriginDate = event2.OriginDate;
-                Record.RepeatCount = event2.RepeatCount;
-                Record.Interval = event2.Interval;
+                Record.Id = calendarEvent.Id;
+                Record.CalendarId = calendarEvent.CalendarId;
+                Record.CalendarName = calendarEvent.CalendarName;
+                Record.Title = calendarEvent.Title;
+                Record.Place = calendarEvent.Place;
+                Record.Description = calendarEvent.Description;
+                Record.AllDay = calendarEvent.AllDay;
+                Record.StartTime = calendarEvent.StartTime;
+                Record.EndTime = calendarEvent.EndTime;
+                Record.Repeat = calendarEvent.Repeat;
+                Record.RepeatUntilTime = calendarEvent.RepeatUntilTime;
+                Record.AccountName = calendarEvent.AccountName;
+                Record.AccountType = calendarEvent.AccountType;
+                Duration = calendarEvent.Duration;
+                Record.HasAlarm = calendarEvent.HasAlarm;
+                Record.IsTransparency = calendarEvent.IsTransparency;
+                Record.Notes = calendarEvent.Notes;
+                Record.Status = calendarEvent.Status;
+                Record.Visibility = calendarEvent.Visibility;
+                Record.OriginID = calendarEvent.OriginID;
+                Record.OriginDate = calendarEvent.OriginDate;
+                Record.RepeatCount = calendarEvent.RepeatCount;
+                Record.Interval = calendarEvent.Interval;
                 // Reminders and attendees are appended to the existing lists, not substituted for
                 // them, so assigning onto an event that already has items keeps the old ones too.
-                if (event2.Reminders != null)
+                if (calendarEvent.Reminders != null)
                 {
-                    foreach (ICalendarReminderItem item in event2.Reminders)
+                    foreach (ICalendarReminderItem item in calendarEvent.Reminders)
                     {
                         reminders.Add(new CalendarReminderItem(item.Id, item.Minutes));
                     }
                 }
-                if (event2.Attendees != null)
+                if (calendarEvent.Attendees != null)
                 {
-                    foreach (ICalendarAttendeeItem item2 in event2.Attendees)
+                    foreach (ICalendarAttendeeItem attendee in calendarEvent.Attendees)
                     {
-                        attendees.Add(new CalendarAttendeeItem(item2.Id, item2.Name, item2.Email));
+                        attendees.Add(new CalendarAttendeeItem(attendee.Id, attendee.Name, attendee.Email));
                     }
                 }
             }

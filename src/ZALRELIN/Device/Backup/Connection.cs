@@ -141,11 +141,11 @@ namespace ZALRELIN.Device.Backup
                         return false;
                 }
             }
-            catch (Exception e1)
+            catch (Exception ex)
             {
                 // Errors are traced, not rethrown, so callers only see a false result.
                 this.Status = DeviceConnectionStatus.Disconnected;
-                Trace.WriteLine("Connect Backup Error: " + e1.ToString());
+                Trace.WriteLine("Connect Backup Error: " + ex.ToString());
             }
             finally
             {

@@ -79,9 +79,9 @@ namespace ZALRELIN.Device.Backup
                     folder.AcceptChanges();
                     if (record.Id > maxId)
                         maxId = record.Id;
-                    foreach (FavoriteItemRecord item2 in record.Items)
+                    foreach (FavoriteItemRecord itemRecord in record.Items)
                     {
-                        FavoriteItem item = new FavoriteItem(folder, item2);
+                        FavoriteItem item = new FavoriteItem(folder, itemRecord);
                         folder.Items.ListAdd(item);
                         item.AcceptChanges();
                     }

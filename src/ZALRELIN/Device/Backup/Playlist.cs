@@ -44,27 +44,27 @@ namespace ZALRELIN.Device.Backup
         public override void Assign(object src)
         {
             base.Assign(src);
-            IPlaylist src1 = src as IPlaylist;
-            if (src1 != null)
+            IPlaylist playlist = src as IPlaylist;
+            if (playlist != null)
             {
-                this.Record.Title = src1.Title;
+                this.Record.Title = playlist.Title;
                 // ParentId is an object on the interface, so it is taken only when it holds a
                 // long; any other value keeps the current parent.
-                if (src1.ParentId is long)
-                    this.Record.ParentId = (long)src1.ParentId;
-                this.Record.PlayOrder = src1.PlayOrder;
-                this.Record.Category = src1.Category;
-                this.Record.Type = src1.Type;
-                this.Record.Kind = src1.Kind;
-                this.Record.SmartCriteria = src1.SmartCriteria;
-                this.Record.SmartInfo = src1.SmartInfo;
+                if (playlist.ParentId is long)
+                    this.Record.ParentId = (long)playlist.ParentId;
+                this.Record.PlayOrder = playlist.PlayOrder;
+                this.Record.Category = playlist.Category;
+                this.Record.Type = playlist.Type;
+                this.Record.Kind = playlist.Kind;
+                this.Record.SmartCriteria = playlist.SmartCriteria;
+                this.Record.SmartInfo = playlist.SmartInfo;
 
                 // DateTime.MinValue stands for "not set", so an unset time never overwrites the
                 // stored one; set times are turned from local to UTC.
-                if (src1.AddedTime != DateTime.MinValue)
-                    this.Record.AddedTime = DateTimeUtility.LocalToUtc(src1.AddedTime);
-                if (src1.ModifiedTime != DateTime.MinValue)
-                    this.Record.ModifiedTime = DateTimeUtility.LocalToUtc(src1.ModifiedTime);
+                if (playlist.AddedTime != DateTime.MinValue)
+                    this.Record.AddedTime = DateTimeUtility.LocalToUtc(playlist.AddedTime);
+                if (playlist.ModifiedTime != DateTime.MinValue)
+                    this.Record.ModifiedTime = DateTimeUtility.LocalToUtc(playlist.ModifiedTime);
             }
         }
 

@@ -156,28 +156,28 @@ namespace ZALRELIN.Device.Backup
         public override void Assign(object src)
         {
             base.Assign(src);
-            IReminder src1 = src as IReminder;
-            if (src1 != null)
+            IReminder reminder = src as IReminder;
+            if (reminder != null)
             {
-                Title = src1.Title;
-                Description = src1.Description;
+                Title = reminder.Title;
+                Description = reminder.Description;
 
-                AddedTime = src1.AddedTime;
-                ModifiedTime = src1.ModifiedTime;
-                CompletionTime = src1.CompletionTime;
-                DueTime = src1.DueTime; 
-                Priority = src1.Priority;
-                List = src1.List;
-                Location = src1.Location;
-                LocationTitle = src1.LocationTitle;
-                Repeat = src1.Repeat;
-                RepeatCount = src1.RepeatCount;
-                RepeatInterval = src1.RepeatInterval;
-                RepeatWeekOfMonth = src1.RepeatWeekOfMonth;
-                RepeatWeekDay = src1.RepeatWeekDay;
+                AddedTime = reminder.AddedTime;
+                ModifiedTime = reminder.ModifiedTime;
+                CompletionTime = reminder.CompletionTime;
+                DueTime = reminder.DueTime; 
+                Priority = reminder.Priority;
+                List = reminder.List;
+                Location = reminder.Location;
+                LocationTitle = reminder.LocationTitle;
+                Repeat = reminder.Repeat;
+                RepeatCount = reminder.RepeatCount;
+                RepeatInterval = reminder.RepeatInterval;
+                RepeatWeekOfMonth = reminder.RepeatWeekOfMonth;
+                RepeatWeekDay = reminder.RepeatWeekDay;
                 // The array reference is shared with the source, not copied.
-                RepeatDays = src1.RepeatDays;
-                EndRepeatTime = src1.EndRepeatTime;
+                RepeatDays = reminder.RepeatDays;
+                EndRepeatTime = reminder.EndRepeatTime;
             }
         }
         #endregion
