@@ -773,13 +773,13 @@ namespace ZALRELIN.Device.Management
             Interop.DriverInstallerUtils.ReleaseInstaller();
 
             // The snapshot is taken first, so removing items while iterating does not skip any.
-            IDeviceConnection[] deviceList1 = connectionList.ToArray();
+            IDeviceConnection[] connections = connectionList.ToArray();
             DoCleanLostList();
             lostList.Clear();
 
-            for (int i = deviceList1.Length - 1; i >= 0; i--)
+            for (int i = connections.Length - 1; i >= 0; i--)
             {
-                IDeviceConnection device = deviceList1[i];
+                IDeviceConnection device = connections[i];
                 string deviceId = device.DeviceInfo.Id;
                 connectionList.Remove(device);
                 if (raiseEvent)

@@ -49,11 +49,11 @@ namespace ZALRELIN.Device.Management
             {
                 lock (this.SyncRoot)
                 {
-                    foreach (IDeviceConnection connection2 in this)
+                    foreach (IDeviceConnection item in this)
                     {
-                        if (connection2.Mode == DeviceConnectionMode.USB)
+                        if (item.Mode == DeviceConnectionMode.USB)
                         {
-                            connection = (IUSBDeviceConnection)connection2;
+                            connection = (IUSBDeviceConnection)item;
                             IDeviceNodeInfo deviceNode = connection.DeviceInfo.DeviceNode;
                             if (nodeInfo.Equals(deviceNode))
                             {
@@ -73,14 +73,14 @@ namespace ZALRELIN.Device.Management
             {
                 lock (this.SyncRoot)
                 {
-                    foreach (IDeviceConnection connection2 in this)
+                    foreach (IDeviceConnection connection in this)
                     {
                         // Usb connections are skipped, so a wireless info never matches a USB
                         // connection even when it names the same device; an info of a USB
                         // connection (a phone the multiplexer lists) matches its own.
-                        if ((connection2.Mode != DeviceConnectionMode.USB || nodeInfo.Mode == DeviceConnectionMode.USB) && nodeInfo.IsEqual(connection2))
+                        if ((connection.Mode != DeviceConnectionMode.USB || nodeInfo.Mode == DeviceConnectionMode.USB) && nodeInfo.IsEqual(connection))
                         {
-                            return connection2;
+                            return connection;
                         }
                     }
                     return null;
@@ -97,11 +97,11 @@ namespace ZALRELIN.Device.Management
             {
                 lock (this.SyncRoot)
                 {
-                    foreach (IDeviceConnection connection2 in this)
+                    foreach (IDeviceConnection connection in this)
                     {
-                        if (string.Equals(connection2.DeviceInfo.Id, deviceId, StringComparison.OrdinalIgnoreCase) && (connection2.Mode == mode))
+                        if (string.Equals(connection.DeviceInfo.Id, deviceId, StringComparison.OrdinalIgnoreCase) && (connection.Mode == mode))
                         {
-                            return connection2;
+                            return connection;
                         }
                     }
                     return null;
@@ -480,12 +480,12 @@ namespace ZALRELIN.Device.Management
             lock (this.SyncRoot)
             {
                 DeviceNodeInfo info = null;
-                DeviceNodeInfo obj3 = new DeviceNodeInfo(deviceId);
+                DeviceNodeInfo probe = new DeviceNodeInfo(deviceId);
                 for (int i = this.list.Count - 1; i >= 0; i--)
                 {
                     DeviceNodeInfo item = this.list[i];
-                    bool flag = item.Equals(obj3);
-                    if (flag || (item.Id == obj3.Id))
+                    bool flag = item.Equals(probe);
+                    if (flag || (item.Id == probe.Id))
                     {
                         if (flag && (info == null))
                         {

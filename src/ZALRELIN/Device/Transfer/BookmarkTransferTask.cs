@@ -246,10 +246,10 @@ namespace ZALRELIN.Device.Transfer
                 // Only folders are mapped, since only folders can be parents.
                 IdMapDict[item.Id] = destItem.Id;
             }
-            IMobileAssignable assign1 = destItem as IMobileAssignable;
-            if (assign1 != null)
+            IMobileAssignable assignable = destItem as IMobileAssignable;
+            if (assignable != null)
             {
-                assign1.Assign(item);
+                assignable.Assign(item);
             }
             else
             {

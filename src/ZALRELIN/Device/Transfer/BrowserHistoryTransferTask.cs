@@ -111,10 +111,10 @@ namespace ZALRELIN.Device.Transfer
                         }
                     }
                     destItem = destManager.Histories.Add(item.Title, item.Url, item.VisitTime);
-                    IMobileAssignable assign1 = destItem as IMobileAssignable;
-                    if (assign1 != null)
+                    IMobileAssignable assignable = destItem as IMobileAssignable;
+                    if (assignable != null)
                     {
-                        assign1.Assign(item);
+                        assignable.Assign(item);
                     }
                     else
                     {

@@ -223,19 +223,19 @@ namespace ZALRELIN.Device.Transfer
 
                             // Each Count is cast to int before summing, so a very large total can
                             // overflow silently.
-                            int fileCount1 = (int)dataStat.UserData.Count + (int)dataStat.Recordings.Count + (int)dataStat.Ringtones.Count + (int)dataStat.Cameras.Count;
+                            int backupFileCount = (int)dataStat.UserData.Count + (int)dataStat.Recordings.Count + (int)dataStat.Ringtones.Count + (int)dataStat.Cameras.Count;
 
                             // A fixed minute, plus 0.022 s per backup file, plus one second per
                             // 100 directly loaded files. The last term uses integer division, so
                             // 250 files add 2 s, not 2.5 s. For example, 1000 backup files and 250
                             // direct files give 60 + 22 + 2 = 84 s.
                             TimeSpan estimatedTime = TimeSpan.FromMinutes(1) +
-                                    TimeSpan.FromSeconds(fileCount1 * 0.022) +
+                                    TimeSpan.FromSeconds(backupFileCount * 0.022) +
                                     TimeSpan.FromSeconds(fileCount / 100);
 
                             this.EstimatingInit(bytes, sourceDevice.Connection.ReadTransferRate, estimatedTime);
                             Loger.Trace(String.Format("Transfer load backup content, files:{0}, size:{1}, camera:{2}, ringtone:{3}, recording:{4}",
-                                fileCount1, bytes.ToBinaryBytesString(),
+                                backupFileCount, bytes.ToBinaryBytesString(),
                                 bytsCamera.ToBinaryBytesString(), bytsRingtone.ToBinaryBytesString(), bytsRecording.ToBinaryBytesString()));
 
                             Loger.Trace(string.Format("Estimating remaining time:{0}", this.EstimatingRemainingTime().ToString()));
@@ -612,13 +612,13 @@ namespace ZALRELIN.Device.Transfer
                         // The backup is requested even after cancellation, with false passed in
                         // that case. Its weight leaves 0.1 for the final wait on the per-task
                         // loads.
-                        IAsyncTask task1 = backupSource.GetBackupTask(!IsCancelled);
+                        IAsyncTask backupTask = backupSource.GetBackupTask(!IsCancelled);
                         double weight = RemainWeight - 0.1;
-                        if (task1 != null)
+                        if (backupTask != null)
                         {
                             // This assignment replaces the earlier bOk rather than combining with
                             // it.
-                            bOk = ExecuteTask(task1, weight);
+                            bOk = ExecuteTask(backupTask, weight);
                         }
 
                         if (CanContinue && backupTaskCount > 0)
@@ -768,10 +768,10 @@ namespace ZALRELIN.Device.Transfer
                         }
 
                         IAsyncTask backupTask = backupSource.GetBackupTask(!IsCancelled);
-                        double weight1 = RemainWeight - 0.1;
+                        double weight = RemainWeight - 0.1;
                         if (backupTask != null)
                         {
-                            bOk = ExecuteTask(backupTask, weight1);
+                            bOk = ExecuteTask(backupTask, weight);
                         }
 
                         if (CanContinue && backupTasks > 0)

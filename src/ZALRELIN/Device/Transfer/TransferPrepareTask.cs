@@ -182,11 +182,11 @@ namespace ZALRELIN.Device.Transfer
 
                     // Runs even when cancelled, with false passed in that case. Its result
                     // overwrites bOk, and 0.1 of the weight is kept for the final wait.
-                    IAsyncTask task1 = backupDest.GetBackupTask(!IsCancelled);
+                    IAsyncTask backupTask = backupDest.GetBackupTask(!IsCancelled);
                     double weight = RemainWeight - 0.1;
-                    if (task1 != null)
+                    if (backupTask != null)
                     {
-                        bOk = ExecuteTask(task1, weight);
+                        bOk = ExecuteTask(backupTask, weight);
                     }
 
                     if (CanContinue && backupTaskCount > 0)
