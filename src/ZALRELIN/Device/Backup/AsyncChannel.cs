@@ -211,7 +211,7 @@ namespace ZALRELIN.Device.Backup {
                     Queue q = new Queue();
                     while (innerQueue.Count > 0) {
                         object t = innerQueue.Dequeue();
-                        if ((object)t != obj) {
+                        if (t != obj) {
                             q.Enqueue(t);
                         }
                         else {

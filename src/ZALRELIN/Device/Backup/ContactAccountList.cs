@@ -42,7 +42,7 @@ namespace ZALRELIN.Device.Backup {
             }
             content.Accounts = list.ToArray();
             // The whole list is rewritten; Sync is not saved.
-            return owner.Device.FileManager.SavePList(AccountListName, (object)content); 
+            return owner.Device.FileManager.SavePList(AccountListName, content); 
         }
 
         /// <summary>

@@ -38,7 +38,7 @@ namespace ZALRELIN.Device.Backup {
         protected override bool OnSave(AsyncTask task, object userState) {
             GroupContent content = new GroupContent();
             content.Groups = base.GetRecords<ContactGroupRecord>();
-            bool result = owner.Device.FileManager.SavePList(GroupListName, (object)content);
+            bool result = owner.Device.FileManager.SavePList(GroupListName, content);
             if (result) {
                 // Accept changes only when the write succeeded.
                 AcceptChanges();

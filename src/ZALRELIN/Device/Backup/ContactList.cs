@@ -40,7 +40,7 @@ namespace ZALRELIN.Device.Backup {
         protected override bool OnSave(AsyncTask task, object userState) {
             ContactContent content = new ContactContent();
             content.Contacts = base.GetRecords<ContactRecord>();
-            bool result = owner.Device.FileManager.SavePList(ContactListName, (object)content);
+            bool result = owner.Device.FileManager.SavePList(ContactListName, content);
             // Changes are accepted only after the file was written, so a failed save keeps them
             // pending for a retry.
             if (result) {

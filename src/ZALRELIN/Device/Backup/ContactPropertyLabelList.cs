@@ -47,7 +47,7 @@ namespace ZALRELIN.Device.Backup {
                 list.Add(r);
             }
             content.Labels = list.ToArray();
-            return owner.Device.FileManager.SavePList(LabelListName, (object)content);
+            return owner.Device.FileManager.SavePList(LabelListName, content);
         }
 
         public IContactPropertyLabel Add(int id, string labelName, string dispName, PropertyLabelType type, PropertyLabelKind kind) {

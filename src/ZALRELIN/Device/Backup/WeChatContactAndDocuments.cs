@@ -233,7 +233,7 @@ namespace ZALRELIN.Device.Backup
         /// </summary>
         internal AsyncTask GetSaveTask(SyncItemCompletedHandler completed, object userState)
         {
-            return new MultiAsyncTask((SyncCompletedHandler)null, (object)null);
+            return new MultiAsyncTask(null, null);
         }
         #endregion
     }
