@@ -43,8 +43,8 @@ namespace ZALRELIN.Device.Management
                 {
                     // Needs both bit 0x4000 in Capacility and a non-zero speed; either one alone
                     // is not enough.
-                    if (((int)usbInfo.Capacility & 0x4000) == 0x4000
-                         && (int)usbInfo.DeviceSpeed != 0)
+                    if ((usbInfo.Capacility & DeviceCapabilities.Removable) == DeviceCapabilities.Removable
+                         && usbInfo.DeviceSpeed != USBDeviceSpeed.Low)
                     {   //符合Link协议的设备，一定是高速设备
                         //USBHub 通过判断信息注册的时候需要判断一下是否为高速设备。目前说不定有些其他的USB设备也会符合，这里没有建立准确的判断。
                         return true;

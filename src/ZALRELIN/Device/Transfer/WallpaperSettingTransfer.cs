@@ -58,7 +58,7 @@ namespace ZALRELIN.Device.Transfer
                 }
                 this.transferCount = Tasks.Count;
                 // The total size of the queued files, in the same units as IWallpaper.Size.
-                this.transferSize = (long)((totalSize));
+                this.transferSize = totalSize;
             }
             finally
             {
