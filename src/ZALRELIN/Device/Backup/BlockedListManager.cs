@@ -18,8 +18,7 @@ namespace ZALRELIN.Device.Backup
         /// </summary>
         public IAsyncTask ClearAll(SyncCompletedHandler completed, object userState)
         {
-            AsyncTask task = new AsyncTask(new AsyncTaskWorkCallback(ClearWork), null, completed, userState);
-            return task;
+            return new AsyncTask(new AsyncTaskWorkCallback(ClearWork), null, completed, userState);
         }
 
         /// <summary>

@@ -93,8 +93,7 @@ namespace ZALRELIN.Device.Backup
                     }
                     else
                     {
-                        IAsyncTask task = this.Load(completed, userState);
-                        return task;
+                        return this.Load(completed, userState);
                     }
                 case PurposeOfPrepareSave.Clear:
                     return this.ClearAll(completed, userState);

@@ -60,8 +60,7 @@ namespace ZALRELIN.Device.Backup
                     }
                     else
                     {
-                        IAsyncTask task = threads.Load(completed, userState);
-                        return task;
+                        return threads.Load(completed, userState);
                     }
                 case PurposeOfPrepareSave.Clear:
                 case PurposeOfPrepareSave.WriteWithClean:

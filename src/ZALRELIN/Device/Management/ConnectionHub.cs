@@ -692,30 +692,25 @@ namespace ZALRELIN.Device.Management
         }
         private static IDeviceConnection CreateAndroidConnection(USBDeviceBaseInfo deviceInfo)
         {
-            Android.USBADBConnection value = new Android.USBADBConnection(deviceInfo);
-            return value;
+            return new Android.USBADBConnection(deviceInfo);
         }
         private static IDeviceConnection CreateiOSConnection(USBDeviceBaseInfo deviceInfo)
         {
-            IOS.IOSUSBConnection connection = new IOS.IOSUSBConnection(deviceInfo);
-            return connection;
+            return new IOS.IOSUSBConnection(deviceInfo);
         }
         private static IDeviceConnection CreateiPodConnection(USBDeviceBaseInfo deviceInfo)
         {
             // The platform is set again to OSBada211 so the iPod connection always sees that id.
             deviceInfo.OSPlatform = MobilePlatformID.iPod;
-            IOS.iPodConnection connection = new IOS.iPodConnection(deviceInfo);
-            return connection;
+            return new IOS.iPodConnection(deviceInfo);
         }
         private static IDeviceConnection CreateSymbianConnection(USBDeviceBaseInfo deviceInfo)
         {
-            Symbian.SymbianUSBConnection connection = new Symbian.SymbianUSBConnection(deviceInfo);
-            return connection;
+            return new Symbian.SymbianUSBConnection(deviceInfo);
         }
         private static IDeviceConnection CreateWinPhoneConnection(USBDeviceBaseInfo deviceInfo)
         {
-            WinPhone.WPConnection connection = new WinPhone.WPConnection(deviceInfo);
-            return connection;
+            return new WinPhone.WPConnection(deviceInfo);
         }
 
         public static Tasks.IAsyncTask AddWirelessConnection(MobilePlatformID osplatform, string address, string argument2, Tasks.SyncCompletedHandler completed, object userState)
