@@ -157,7 +157,7 @@ namespace ZALRELIN.Device.Backup {
 
         public bool IsWorking(AsyncTask item) {
             // Reference comparison, so only the same task object matches.
-            return (object)item == (object)workingItem;
+            return item == workingItem;
         }
 
         public bool CancelWorking() {

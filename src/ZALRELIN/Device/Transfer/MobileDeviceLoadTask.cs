@@ -221,9 +221,9 @@ namespace ZALRELIN.Device.Transfer
 
                             long bytes = bytsUserData + bytsRecording + bytsRingtone + bytsCamera;
 
-                            // Each Count is cast to int before summing, so a very large total can
+                            // Each Count is an int and so is the sum, so a very large total can
                             // overflow silently.
-                            int backupFileCount = (int)dataStat.UserData.Count + (int)dataStat.Recordings.Count + (int)dataStat.Ringtones.Count + (int)dataStat.Cameras.Count;
+                            int backupFileCount = dataStat.UserData.Count + dataStat.Recordings.Count + dataStat.Ringtones.Count + dataStat.Cameras.Count;
 
                             // A fixed minute, plus 0.022 s per backup file, plus one second per
                             // 100 directly loaded files. The last term uses integer division, so
