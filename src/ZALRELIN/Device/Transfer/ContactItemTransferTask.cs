@@ -290,7 +290,7 @@ namespace ZALRELIN.Device.Transfer
 			{
 				if (((IMobileDataItem)conactProperty).ItemState != DataItemState.Deleted)
 				{
-					bool flag = false;
+					bool found = false;
 					string labelID = ConvertLabel(sourceDevice, conactProperty.Name, destDevice, PropertyLabelType.TelePhone);
 					if (!string.IsNullOrEmpty(conactProperty.Value))
 					{
@@ -303,7 +303,7 @@ namespace ZALRELIN.Device.Transfer
 							string destPropertyValue = StringUtils.SafeReplace(destProperty.Value, new string[] { " ", "-" }, string.Empty);
 							if (TransferUtils.SameText(conactPropertyValue, destPropertyValue))
 							{
-								flag = true;
+								found = true;
 								// A matching number whose label already maps to the same
 								// destination label is left alone; otherwise only its label is
 								// replaced. Either way the value is not added a second time.
@@ -317,7 +317,7 @@ namespace ZALRELIN.Device.Transfer
 								break;
 							}
 						}
-						if (!flag)
+						if (!found)
 						{
 							destContact.PhoneNumbers.Add(labelID, conactProperty.Value);
 						}
@@ -332,7 +332,7 @@ namespace ZALRELIN.Device.Transfer
 			{
 				if (((IMobileDataItem)conactProperty).ItemState != DataItemState.Deleted)
 				{
-					bool flag = false;
+					bool found = false;
 					// Sip labels are mapped using the TelePhone label type here, while new
 					// contacts use the Sip type in TransferRowToSip.
 					string labelID = ConvertLabel(sourceDevice, conactProperty.Name, destDevice, PropertyLabelType.TelePhone);
@@ -344,7 +344,7 @@ namespace ZALRELIN.Device.Transfer
 							string destPropertyValue = StringUtils.SafeReplace(destProperty.Value, new string[] { " ", "-" }, string.Empty);
 							if (TransferUtils.SameText(conactPropertyValue, destPropertyValue))
 							{
-								flag = true;
+								found = true;
 								if (TransferUtils.SameText(labelID, destProperty.Name))
 								{
 									break;
@@ -355,7 +355,7 @@ namespace ZALRELIN.Device.Transfer
 								break;
 							}
 						}
-						if (!flag)
+						if (!found)
 						{
 							destContact.Sips.Add(labelID, conactProperty.Value);
 						}
@@ -370,7 +370,7 @@ namespace ZALRELIN.Device.Transfer
 			{
 				if (((IMobileDataItem)property).ItemState != DataItemState.Deleted)
 				{
-					bool flag = false;
+					bool found = false;
 					string labelID = ConvertLabel(sourceDevice, property.Name, destDevice, PropertyLabelType.RelatedName);
 					if (!string.IsNullOrEmpty(property.Value))
 					{
@@ -380,7 +380,7 @@ namespace ZALRELIN.Device.Transfer
 							string destPropertyValue = StringUtils.SafeReplace(destProperty.Value, new string[] { " ", "-" }, string.Empty);
 							if (TransferUtils.SameText(value, destPropertyValue))
 							{
-								flag = true;
+								found = true;
 								if (TransferUtils.SameText(labelID, destProperty.Name))
 								{
 									break;
@@ -391,7 +391,7 @@ namespace ZALRELIN.Device.Transfer
 								break;
 							}
 						}
-						if (!flag)
+						if (!found)
 						{
 							destContact.RelatedNames.Add(labelID, property.Value);
 						}
@@ -406,7 +406,7 @@ namespace ZALRELIN.Device.Transfer
 			{
 				if (((IMobileDataItem)property).ItemState != DataItemState.Deleted)
 				{
-					bool flag = false;
+					bool found = false;
 					string labelID = ConvertLabel(sourceDevice, property.Name, destDevice, PropertyLabelType.RelatedName);
 					if (!string.IsNullOrEmpty(property.Value))
 					{
@@ -414,7 +414,7 @@ namespace ZALRELIN.Device.Transfer
 						{
 							if (TransferUtils.SameText(property.Value, destProperty.Value))
 							{
-								flag = true;
+								found = true;
 								if (TransferUtils.SameText(labelID, destProperty.Name))
 								{
 									break;
@@ -426,7 +426,7 @@ namespace ZALRELIN.Device.Transfer
 								break;
 							}
 						}
-						if (!flag)
+						if (!found)
 						{
 							destContact.SocialProfiles.Add(labelID, property.Value).ServiceProvider = property.ServiceProvider;
 						}
@@ -441,7 +441,7 @@ namespace ZALRELIN.Device.Transfer
 			{
 				if (((IMobileDataItem)property).ItemState != DataItemState.Deleted)
 				{
-					bool flag = false;
+					bool found = false;
 					string labelID = ConvertLabel(sourceDevice, property.Name, destDevice, PropertyLabelType.WorkHome);
 					if (!string.IsNullOrEmpty(property.Value))
 					{
@@ -449,7 +449,7 @@ namespace ZALRELIN.Device.Transfer
 						{
 							if (TransferUtils.SameText(property.Value, destProperty.Value))
 							{
-								flag = true;
+								found = true;
 								if (TransferUtils.SameText(labelID, destProperty.Name))
 								{
 									break;
@@ -460,7 +460,7 @@ namespace ZALRELIN.Device.Transfer
 								break;
 							}
 						}
-						if (!flag)
+						if (!found)
 						{
 							destContact.Emails.Add(labelID, property.Value);
 						}
@@ -475,7 +475,7 @@ namespace ZALRELIN.Device.Transfer
 			{
 				if (((IMobileDataItem)property).ItemState != DataItemState.Deleted)
 				{
-					bool flag = false;
+					bool found = false;
 					string labelID = ConvertLabel(sourceDevice, property.Name, destDevice, PropertyLabelType.IMRole);
 					if (!string.IsNullOrEmpty(property.Value))
 					{
@@ -483,7 +483,7 @@ namespace ZALRELIN.Device.Transfer
 						{
 							if (TransferUtils.SameText(property.Value, destProperty.Value))
 							{
-								flag = true;
+								found = true;
 								if (TransferUtils.SameText(labelID, destProperty.Name))
 								{
 									break;
@@ -495,7 +495,7 @@ namespace ZALRELIN.Device.Transfer
 								break;
 							}
 						}
-						if (!flag)
+						if (!found)
 						{
 							destContact.IMAddresses.Add(labelID, property.Value).ServiceProvider = property.ServiceProvider;
 						}
@@ -510,7 +510,7 @@ namespace ZALRELIN.Device.Transfer
 			{
 				if (((IMobileDataItem)property).ItemState != DataItemState.Deleted)
 				{
-					bool flag = false;
+					bool found = false;
 					string typeName;
 					string labelID = ConvertLabel(sourceDevice, property.Name, destDevice, PropertyLabelType.Date, out typeName);
 					foreach (IContactDateProperty destProperty in destContact.Dates)
@@ -528,7 +528,7 @@ namespace ZALRELIN.Device.Transfer
 							// id.
 							if (TransferUtils.SameText(labelID, destProperty.Name) || string.Equals(typeName, label, StringComparison.CurrentCultureIgnoreCase))
 							{
-								flag = true;
+								found = true;
 								if (TransferUtils.SameText(labelID, destProperty.Name))
 								{
 									break;
@@ -540,7 +540,7 @@ namespace ZALRELIN.Device.Transfer
 							}
 						}
 					}
-					if (!flag)
+					if (!found)
 					{
 						destContact.Dates.Add(labelID, property.Value);
 					}
@@ -554,7 +554,7 @@ namespace ZALRELIN.Device.Transfer
 			{
 				if (((IMobileDataItem)property).ItemState != DataItemState.Deleted)
 				{
-					bool flag = false;
+					bool found = false;
 					// Address labels are mapped with the FaxPhone label type, the same as in
 					// TransferRowToAddress.
 					string labelID = ConvertLabel(sourceDevice, property.Name, destDevice, PropertyLabelType.FaxPhone);
@@ -570,7 +570,7 @@ namespace ZALRELIN.Device.Transfer
 							&& TransferUtils.SameText(property.PostalCode, destProperty.PostalCode)
 							&& TransferUtils.SameText(property.POBox, destProperty.POBox))
 						{
-							flag = true;
+							found = true;
 							if (TransferUtils.SameText(labelID, destProperty.Name))
 							{
 								break;
@@ -581,7 +581,7 @@ namespace ZALRELIN.Device.Transfer
 							break;
 						}
 					}
-					if (!flag)
+					if (!found)
 					{
 						IAddressProperty addressProperty = destContact.Addresses.Add(labelID);
 						addressProperty.Address = property.Address;
@@ -603,7 +603,7 @@ namespace ZALRELIN.Device.Transfer
 			{
 				if (((IMobileDataItem)property).ItemState != DataItemState.Deleted)
 				{
-					bool flag = false;
+					bool found = false;
 					string labelID = ConvertLabel(sourceDevice, property.Name, destDevice, PropertyLabelType.Orzanization);
 					foreach (IOrganizationProperty destProperty in destContact.Organizations)
 					{
@@ -616,7 +616,7 @@ namespace ZALRELIN.Device.Transfer
 							&& TransferUtils.SameText(property.Job, destProperty.Job)
 							&& TransferUtils.SameText(property.OfficeLocation, destProperty.OfficeLocation))
 						{
-							flag = true;
+							found = true;
 							if (TransferUtils.SameText(labelID, destProperty.Name))
 							{
 								break;
@@ -627,7 +627,7 @@ namespace ZALRELIN.Device.Transfer
 							break;
 						}
 					}
-					if (!flag)
+					if (!found)
 					{
 						IOrganizationProperty organizationProperty = destContact.Organizations.Add(labelID, property.Company, property.Title);
 						organizationProperty.Department = property.Department;
@@ -644,7 +644,7 @@ namespace ZALRELIN.Device.Transfer
 			{
 				if (((IMobileDataItem)property).ItemState != DataItemState.Deleted)
 				{
-					bool flag = false;
+					bool found = false;
 					string labelID = ConvertLabel(sourceDevice, property.Name, destDevice, PropertyLabelType.InternetAddress);
 					if (!string.IsNullOrEmpty(property.Value))
 					{
@@ -652,7 +652,7 @@ namespace ZALRELIN.Device.Transfer
 						{
 							if (TransferUtils.SameText(property.Value, destProperty.Value))
 							{
-								flag = true;
+								found = true;
 								if (TransferUtils.SameText(labelID, destProperty.Name))
 								{
 									break;
@@ -663,7 +663,7 @@ namespace ZALRELIN.Device.Transfer
 								break;
 							}
 						}
-						if (!flag)
+						if (!found)
 						{
 							destContact.Websites.Add(labelID, property.Value);
 						}
