@@ -100,11 +100,11 @@ namespace ZALRELIN.Device.Backup
             {
                 folder.Record.Items = folder.Items.GetRecords<FavoriteItemRecord>();
             }
-            bool value = owner.Device.FileManager.SavePList(FavoriteListName, saver);
+            bool result = owner.Device.FileManager.SavePList(FavoriteListName, saver);
             // Pending changes are cleared only after the file has been written.
-            if (value) 
+            if (result) 
                 AcceptChanges();
-            return value;
+            return result;
         }
     }
 }
