@@ -238,14 +238,14 @@ namespace ZALRELIN.Device.Management
         {
             lock (this.SyncRoot)
             {
-                // The removed notice is raised even when the item was not in the list and flag is
+                // The removed notice is raised even when the item was not in the list and removed is
                 // false.
-                bool flag = this.list.Remove(item);
+                bool removed = this.list.Remove(item);
                 if (doEvent)
                 {
                     ConnectionHub.OnConnectionRemoved(item);
                 }
-                return flag;
+                return removed;
             }
         }
 
@@ -484,10 +484,10 @@ namespace ZALRELIN.Device.Management
                 for (int i = this.list.Count - 1; i >= 0; i--)
                 {
                     DeviceNodeInfo item = this.list[i];
-                    bool flag = item.Equals(probe);
-                    if (flag || (item.Id == probe.Id))
+                    bool sameNode = item.Equals(probe);
+                    if (sameNode || (item.Id == probe.Id))
                     {
-                        if (flag && (info == null))
+                        if (sameNode && (info == null))
                         {
                             info = item;
                         }

@@ -393,7 +393,7 @@ namespace ZALRELIN.Device.Transfer
 
         protected override bool OnWork(object workUserState)
         {      
-            bool flag = true;
+            bool succeeded = true;
             LogDevicesInfo();
 
             if (!sourceDevice.Connection.IsOnline)
@@ -401,12 +401,12 @@ namespace ZALRELIN.Device.Transfer
                 IAsyncTask sourceConnectTask = sourceDevice.Connection.BeginConnect(DeviceConnectionToStatus.Ready, IntPtr.Zero, ConnectionOptions.None, null, null);
                 if (sourceConnectTask != null)
                 {
-                    flag = ExecuteTask(sourceConnectTask, 0.0);
+                    succeeded = ExecuteTask(sourceConnectTask, 0.0);
                     // A failed connect ends the work before any keep-alive or restore mode begins,
                     // so the finally block has nothing to undo.
-                    if (!flag)
+                    if (!succeeded)
                     {
-                        return flag;
+                        return succeeded;
                     }
                 }
             }
@@ -415,10 +415,10 @@ namespace ZALRELIN.Device.Transfer
                 IAsyncTask destConnectTask = destDevice.Connection.BeginConnect(DeviceConnectionToStatus.Ready, IntPtr.Zero, ConnectionOptions.None, null, null);
                 if (destConnectTask != null)
                 {
-                    flag = ExecuteTask(destConnectTask, 0.0);
-                    if (!flag)
+                    succeeded = ExecuteTask(destConnectTask, 0.0);
+                    if (!succeeded)
                     {
-                        return flag;
+                        return succeeded;
                     }
                 }
             }
@@ -448,17 +448,17 @@ namespace ZALRELIN.Device.Transfer
                     curTask = writeSync.Save();
                     if (curTask != null)
                     {
-                        flag &= ExecuteTask(curTask, 0.0);
+                        succeeded &= ExecuteTask(curTask, 0.0);
                     }
                     curTask = null;
                 }
 
-                // Check results replace flag instead of being combined, so a failed save of the
+                // Check results replace succeeded instead of being combined, so a failed save of the
                 // destination info is forgotten once the check task runs.
                 Step = DeviceTransferStep.Check;
                 IAsyncTask checkTask = new TransferCheckTask(Tasks, true);
-                flag = ExecuteTask(checkTask, 0.0);
-                if (flag)
+                succeeded = ExecuteTask(checkTask, 0.0);
+                if (succeeded)
                 {
                     Step = DeviceTransferStep.Load;
                     var contentLoadTask = LoadContent(ExpectTaskState.Waiting, SyncLoadKind.Slient,
@@ -474,7 +474,7 @@ namespace ZALRELIN.Device.Transfer
                         if (CanContinue)
                         {
                             Step = DeviceTransferStep.Transfer;
-                            flag &= DoExecuteTasks(ParallelTransfer, BaseConfig.Instance.Transfer.MultiTypeParallelism);
+                            succeeded &= DoExecuteTasks(ParallelTransfer, BaseConfig.Instance.Transfer.MultiTypeParallelism);
                         }                       
                     }
 
@@ -486,7 +486,7 @@ namespace ZALRELIN.Device.Transfer
                     {
                         ((IAsyncTaskEvents)task).StepChanged -= OnStepChanged;
                         ((IAsyncTaskEvents)task).StepChanged += OnStepChanged;
-                        flag &= ExecuteTask(task.Cleanup(ExpectTaskState.Waiting, null, null), 0.0);
+                        succeeded &= ExecuteTask(task.Cleanup(ExpectTaskState.Waiting, null, null), 0.0);
                     }
                 }
             }
@@ -504,7 +504,7 @@ namespace ZALRELIN.Device.Transfer
                 {
                     Step = DeviceTransferStep.Restore;
                     curTask = rusMode.RestoreManager.GetRestoreTask(!IsCancelled, null, null);
-                    flag &= ExecuteTask(curTask, 0.0);
+                    succeeded &= ExecuteTask(curTask, 0.0);
                     curTask = null;
                 }
 
@@ -573,7 +573,7 @@ namespace ZALRELIN.Device.Transfer
                 Step = DeviceTransferStep.AllFinish;
             }
 
-            return flag;
+            return succeeded;
         }
 
         private void OnLoadProgressChanged(object sender, System.ComponentModel.ProgressChangedEventArgs e)
@@ -636,7 +636,7 @@ namespace ZALRELIN.Device.Transfer
         /// </summary>
         protected override bool DoParallelExecuteTasks(int maxParallelism)
         {
-            bool flag = true;
+            bool succeeded = true;
 
             int taskCount = Tasks.Count;
             // Keeps 0.01 of the remaining weight in reserve, so per-task weights summed over the
@@ -686,7 +686,7 @@ namespace ZALRELIN.Device.Transfer
             // gains nothing, so every task runs serially in list order.
             if (queue.Count == 1)
             {
-                flag &= DoSerialExecuteTasks();
+                succeeded &= DoSerialExecuteTasks();
             }
             else
             {
@@ -700,8 +700,8 @@ namespace ZALRELIN.Device.Transfer
                     {
                         double weight = GetItemWeight(task, taskCount, allRemainWeight);
                         bool result = DoExecuteTask(task, weight);
-                        // flag is shared by parallel workers and updated without a lock.
-                        flag &= result;
+                        // succeeded is shared by parallel workers and updated without a lock.
+                        succeeded &= result;
                     }
                     else
                     {
@@ -709,14 +709,14 @@ namespace ZALRELIN.Device.Transfer
                         {
                             double weight = GetItemWeight(subTask, taskCount, allRemainWeight);
                             bool result = DoExecuteTask(subTask, weight);
-                            flag &= result;
+                            succeeded &= result;
                         }
                     }
                 });
                 ExecuteTask(parallelTask, 0);
             }
 
-            return flag;
+            return succeeded;
         }
 
         /// <summary>
