@@ -235,8 +235,7 @@ namespace SyroMex.DraveBexBackpMac
         public static string ObjectForKey(string keyStr)
         {
             NSString str = new NSString(keyStr);
-            var ret = (string)WAFKitInstance.objectForKey(str);
-	        return ret;
+            return (string)WAFKitInstance.objectForKey(str);
         }
 
         public static void BuyClickedFuctionID(string strFunctionID, int bType)
@@ -320,8 +319,7 @@ namespace SyroMex.DraveBexBackpMac
         //获取app版本号
         public static string getAppVersion()
         {
-            var result = ObjectForKey("ProductVersionString");
-            return result;
+            return ObjectForKey("ProductVersionString");
         }
 		
         public static string getAppPid()

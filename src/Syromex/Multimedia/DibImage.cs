@@ -184,7 +184,7 @@ namespace Syromex.Multimedia
         {
             // Divides by the signed biHeight, so the sign follows the row order, unlike GetPitch.
             // For example, 1200 / -10 gives -120. A zero height throws DivideByZeroException.
-            get { return (int)header.biSizeImage / header.biHeight; }
+            get { return header.biSizeImage / header.biHeight; }
         }
 
         public int GetImageSize()
@@ -198,7 +198,7 @@ namespace Syromex.Multimedia
             {
                 // For example, 1200 bytes over 10 rows gives 120 bytes per row. A zero height
                 // yields 0 instead of throwing.
-                return (int)header.biSizeImage / Math.Abs(header.biHeight);
+                return header.biSizeImage / Math.Abs(header.biHeight);
             }
             return 0;
         }

@@ -306,7 +306,7 @@ namespace Syromex.Multimedia
                         decodeMgr.SelectStream(hsource,
                             inVideoParam.Track,
                             false,
-                            (int)videoTrack);
+                            videoTrack);
                     }
 
                     if (inAudioParam == null)
@@ -320,7 +320,7 @@ namespace Syromex.Multimedia
                         decodeMgr.SelectStream(hsource,
                             inAudioParam.Track,
                             false,
-                            (int)audioTrack);
+                            audioTrack);
                     }
 
                     double duration = inMediaFileInfo.Length;
@@ -435,7 +435,7 @@ namespace Syromex.Multimedia
                 encParam.VideoDisable = videoDisable;
                 encParam.AudioDisable = true;
 
-                encodeCtrl.AddChannel((int)videoTrack, ref encParam, IntPtr.Zero);
+                encodeCtrl.AddChannel(videoTrack, ref encParam, IntPtr.Zero);
                 // Only the 16:9 and 4:3 modes set a display ratio. Other modes leave it unchanged.
                 switch (encParam.Video.ResizeStyle)
                 {
@@ -458,7 +458,7 @@ namespace Syromex.Multimedia
                 encParam.VideoDisable = true;
                 encParam.AudioDisable = audioDisable;
 
-                encodeCtrl.AddChannel((int)audioTrack, ref encParam, IntPtr.Zero);
+                encodeCtrl.AddChannel(audioTrack, ref encParam, IntPtr.Zero);
             }
 
             converterHandle.ConfirmEncMgrSetting();
@@ -469,7 +469,7 @@ namespace Syromex.Multimedia
 
                 VideoFilterBuilder videoFilterBuilder = new VideoFilterBuilder();
 
-                IMediaStream decVStream = converterHandle.GetDecoderStream((int)videoTrack);
+                IMediaStream decVStream = converterHandle.GetDecoderStream(videoTrack);
                 videoFilterBuilder.SetInputVideoStream(decVStream);
                 if(!OSUtils.IsWindows && decVStream != null)
                 {
@@ -491,14 +491,14 @@ namespace Syromex.Multimedia
                 }
 
                 IMediaStream decVFinalStream = videoFilterBuilder.GetOutPutVideoStream();
-                converterHandle.SetInputStream((int)videoTrack, decVFinalStream);
+                converterHandle.SetInputStream(videoTrack, decVFinalStream);
                 if (!OSUtils.IsWindows && decVFinalStream != null)
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(decVFinalStream);
                 }
 
-                ISinkMediaStream sinkVStream = converterHandle.GetSinkStream((int)videoTrack);
-                converterHandle.SetOutputStream((int)videoTrack, sinkVStream);
+                ISinkMediaStream sinkVStream = converterHandle.GetSinkStream(videoTrack);
+                converterHandle.SetOutputStream(videoTrack, sinkVStream);
                 if (!OSUtils.IsWindows && sinkVStream != null)
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(sinkVStream);
@@ -510,7 +510,7 @@ namespace Syromex.Multimedia
                 //Audio part
                 AudioFilteBuilder audioFilterBuilder = new AudioFilteBuilder();
 
-                IMediaStream decAStream = converterHandle.GetDecoderStream((int)audioTrack);
+                IMediaStream decAStream = converterHandle.GetDecoderStream(audioTrack);
                 audioFilterBuilder.SetInputAudioStream(decAStream);
                 if (!OSUtils.IsWindows && decAStream != null)
                 {
@@ -538,14 +538,14 @@ namespace Syromex.Multimedia
 
                 IMediaStream decAFinalStream = audioFilterBuilder.GetOutPutAudioStream();
 
-                converterHandle.SetInputStream((int)audioTrack, decAFinalStream);
+                converterHandle.SetInputStream(audioTrack, decAFinalStream);
                 if (!OSUtils.IsWindows && decAFinalStream != null)
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(decAFinalStream);
                 }
 
-                ISinkMediaStream sinkAStream = converterHandle.GetSinkStream((int)audioTrack);
-                converterHandle.SetOutputStream((int)audioTrack, sinkAStream);
+                ISinkMediaStream sinkAStream = converterHandle.GetSinkStream(audioTrack);
+                converterHandle.SetOutputStream(audioTrack, sinkAStream);
                 if (!OSUtils.IsWindows && sinkAStream != null)
                 {
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(sinkAStream);
