@@ -160,15 +160,15 @@ namespace ZALRELIN.Conversion {
 			Bitmap image = null;
 			var imageData = new ImageData ();
 			var s = Stopwatch.StartNew ();
-			bool b;
+			bool decoded;
 			// Windows requests ARGB32 and other platforms request BGR32. Both map to
 			// Format32bppArgb in ToPixelFormat.
 			if (OSUtils.IsWindows) {
-				b = DecodeImageData (fileName, HEIFPixelFormat.ARGB32, imageData);
+				decoded = DecodeImageData (fileName, HEIFPixelFormat.ARGB32, imageData);
 			} else {
-				b = DecodeImageData (fileName, HEIFPixelFormat.BGR32, imageData);
+				decoded = DecodeImageData (fileName, HEIFPixelFormat.BGR32, imageData);
 			}
-			if (b && CheckImageData (imageData)) {
+			if (decoded && CheckImageData (imageData)) {
 				try {
 					image = new Bitmap (imageData.Width, imageData.Height, imageData.ToPixelFormat ());
 					var bitmapData = image.LockBits (new Rectangle (0, 0, imageData.Width, imageData.Height), ImageLockMode.WriteOnly, image.PixelFormat);
@@ -217,13 +217,13 @@ namespace ZALRELIN.Conversion {
 			var imageData = new ImageData ();
 			try {
 				var s = Stopwatch.StartNew ();
-				bool b;
+				bool decoded;
 				if (OSUtils.IsWindows) {
-					b = DecodeImageData (stream, HEIFPixelFormat.ARGB32, imageData);
+					decoded = DecodeImageData (stream, HEIFPixelFormat.ARGB32, imageData);
 				} else {
-					b = DecodeImageData (stream, HEIFPixelFormat.BGR32, imageData);
+					decoded = DecodeImageData (stream, HEIFPixelFormat.BGR32, imageData);
 				}
-				if (b && CheckImageData (imageData)) {
+				if (decoded && CheckImageData (imageData)) {
 					var elapsed = s.ElapsedMilliseconds;
 
 					image = new Bitmap (imageData.Width, imageData.Height, imageData.ToPixelFormat ());
@@ -246,7 +246,7 @@ namespace ZALRELIN.Conversion {
 
 		public static bool ConvertTo (String fileName, String destFileName, ImageFormat imageFormat)
 		{
-			bool b = false;
+			bool converted = false;
 			ImageData imageData = new ImageData();
 			var s = Stopwatch.StartNew ();
 			// JPEG output goes through the native converter with rotate set to true, as the stream
@@ -254,13 +254,13 @@ namespace ZALRELIN.Conversion {
 			if (imageFormat == ImageFormat.Jpeg) {
 				return ConvertToJpeg (fileName, destFileName, true);
 			}
-			bool ret;
+			bool decoded;
 			if (OSUtils.IsWindows) {
-				ret = DecodeImageData (fileName, HEIFPixelFormat.ARGB32, imageData);
+				decoded = DecodeImageData (fileName, HEIFPixelFormat.ARGB32, imageData);
 			} else {
-				ret = DecodeImageData (fileName, HEIFPixelFormat.BGR32, imageData);
+				decoded = DecodeImageData (fileName, HEIFPixelFormat.BGR32, imageData);
 			}			
-			if (ret && CheckImageData(imageData))
+			if (decoded && CheckImageData(imageData))
 			{
 				try {
 					// This Bitmap wraps the native buffer without copying it, so Save must finish
@@ -277,9 +277,9 @@ namespace ZALRELIN.Conversion {
 					} catch {
 					}
 				}
-				b = true;
+				converted = true;
 			}
-			return b;
+			return converted;
 		}
 
 		public static bool ConvertTo(IFileProvider source, IFileConsumer dest, ImageFormat imageFormat)
@@ -297,23 +297,23 @@ namespace ZALRELIN.Conversion {
 
 		public static bool ConvertTo(Stream stream, Stream destStream, ImageFormat imageFormat)
 		{
-			bool b = false;
+			bool converted = false;
 			ImageData imageData = new ImageData();
 			var s = Stopwatch.StartNew ();
 			try {
-				bool ret;
+				bool decoded;
 				if (OSUtils.IsWindows) {
-					ret = DecodeImageData (stream, HEIFPixelFormat.ARGB32, imageData);
+					decoded = DecodeImageData (stream, HEIFPixelFormat.ARGB32, imageData);
 				} else {
-					ret = DecodeImageData (stream, HEIFPixelFormat.BGR32, imageData);
+					decoded = DecodeImageData (stream, HEIFPixelFormat.BGR32, imageData);
 				}
-				if (ret && CheckImageData(imageData))
+				if (decoded && CheckImageData(imageData))
 				{
 					using (var image = new Bitmap(imageData.Width, imageData.Height, imageData.Stride, imageData.ToPixelFormat(), imageData.bits)) {
 						RotationImage(image, imageData.rotation);
 						image.Save(destStream, imageFormat);
 					}
-					b = true;
+					converted = true;
 				}
 			} catch (Exception e) {
 				Loger.Write (e);
@@ -325,15 +325,15 @@ namespace ZALRELIN.Conversion {
 				}
 			}
 
-			return b;
+			return converted;
 		}
 
 		public static bool ConvertToJpeg (String source, String dest, bool rotate)
 		{
 			var s = Stopwatch.StartNew ();
-			bool b = Heic2Jpeg (source, dest, rotate);
+			bool converted = Heic2Jpeg (source, dest, rotate);
 			var elapsed = s.ElapsedMilliseconds;
-			return b;
+			return converted;
 		}
 
 		public static bool ConvertToJpeg (IFileProvider source, IFileConsumer dest, bool rotate)
@@ -346,15 +346,15 @@ namespace ZALRELIN.Conversion {
 
 		public static bool ConvertToJpeg (Stream stream, Stream destStream, bool rotate)
 		{
-			bool b = false;
+			bool converted = false;
 			var jpgData = new JpegData ();
 			var s = Stopwatch.StartNew ();
 			try {
 				var reader = new StreamReader (stream);
 				ReadStreamProc readproc = new ReadStreamProc (reader.ReadStream);
 				SeekStreamProc seekproc = new SeekStreamProc (reader.SeekStream);
-				b = Heic2Jpeg2 (IntPtr.Zero, readproc, seekproc, jpgData, rotate);
-				if (b) {
+				converted = Heic2Jpeg2 (IntPtr.Zero, readproc, seekproc, jpgData, rotate);
+				if (converted) {
 					unsafe {
 						var buf = new byte[8192];
 						IntPtr data = jpgData.data;
@@ -374,7 +374,7 @@ namespace ZALRELIN.Conversion {
 			}
 			catch ( Exception e )
 			{
-				b = false;
+				converted = false;
 				Loger.Write (e);
 			}
 			finally
@@ -385,7 +385,7 @@ namespace ZALRELIN.Conversion {
 					FreeJpegData (jpgData);
 			}
 			Loger.Info (string.Format ("ConvertToJpeg elapsed: {0}", s.ElapsedMilliseconds));
-			return b;
+			return converted;
 		}
 
 		class StreamReader

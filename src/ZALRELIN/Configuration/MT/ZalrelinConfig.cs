@@ -90,11 +90,11 @@ namespace ZALRELIN.Configuration.MT
                 get
                 {
                     // Defaults to true, so the close prompt is shown until a choice is saved.
-                    return ((IniConfig)Config).ReadBool(Section, CloseAsk, true);
+                    return Config.ReadBool(Section, CloseAsk, true);
                 }
                 set
                 {
-                    ((IniConfig)Config).WriteBool(Section, CloseAsk, value);
+                    Config.WriteBool(Section, CloseAsk, value);
                 }
             }
 
@@ -123,11 +123,11 @@ namespace ZALRELIN.Configuration.MT
             {
                 get
                 {
-                    return ((IniConfig)Config).ReadBool(Section, SmartCopyToiTunesShowed, false);
+                    return Config.ReadBool(Section, SmartCopyToiTunesShowed, false);
                 }
                 set
                 {
-                    ((IniConfig)Config).WriteBool(Section, SmartCopyToiTunesShowed, value);
+                    Config.WriteBool(Section, SmartCopyToiTunesShowed, value);
                 }
             }
             
@@ -139,11 +139,11 @@ namespace ZALRELIN.Configuration.MT
                 get
                 {
                     // Defaults to true, so a missing file counts as a first start.
-                    return ((IniConfig)Config).ReadBool(Section, FirstStart, true);
+                    return Config.ReadBool(Section, FirstStart, true);
                 }
                 set
                 {
-                    ((IniConfig)Config).WriteBool(Section, FirstStart, value);
+                    Config.WriteBool(Section, FirstStart, value);
                 }
             }
             
@@ -154,7 +154,7 @@ namespace ZALRELIN.Configuration.MT
             {
                 get
                 {
-                    return ((IniConfig)Config).ReadDateTime(Section, firstStartTime, DateTime.MinValue);
+                    return Config.ReadDateTime(Section, firstStartTime, DateTime.MinValue);
                 }
                 set
                 {
@@ -162,7 +162,7 @@ namespace ZALRELIN.Configuration.MT
                     // IsFirstStart or the first start time is never kept.
                     if(IsFirstStart)
                     {
-                        ((IniConfig)Config).WriteValue(Section, firstStartTime, value.ToString("yyyy-MM-dd HH:mm:ss"));
+                        Config.WriteValue(Section, firstStartTime, value.ToString("yyyy-MM-dd HH:mm:ss"));
                     }
                 }
             }
@@ -176,11 +176,11 @@ namespace ZALRELIN.Configuration.MT
                 {
                     // A missing value reads as now, so a fresh install looks like it last started
                     // at this moment.
-                    return ((IniConfig)Config).ReadDateTime(Section, lastStartTime, DateTime.Now);
+                    return Config.ReadDateTime(Section, lastStartTime, DateTime.Now);
                 }
                 set
                 {
-                    ((IniConfig)Config).WriteDateTime(Section, lastStartTime, value);
+                    Config.WriteDateTime(Section, lastStartTime, value);
                 }
             }
             
@@ -216,11 +216,11 @@ namespace ZALRELIN.Configuration.MT
                 get
                 {
                     // Reads as 1 when nothing is stored.
-                    return ((IniConfig)Config).ReadInt(Section, runTimeCount, 1);
+                    return Config.ReadInt(Section, runTimeCount, 1);
                 }
                 set
                 {
-                    ((IniConfig)Config).WriteInt(Section, runTimeCount, value);
+                    Config.WriteInt(Section, runTimeCount, value);
                 }
             }
         }
@@ -283,11 +283,11 @@ namespace ZALRELIN.Configuration.MT
                 get
                 {
                     // 1971-01-01 is returned when no restore time is stored.
-                    return ((IniConfig)Config).ReadDateTime(Section, RestoreiTunesDate, new DateTime(1971, 1, 1));
+                    return Config.ReadDateTime(Section, RestoreiTunesDate, new DateTime(1971, 1, 1));
                 }
                 set
                 {
-    				((IniConfig)Config).WriteDateTime(Section,RestoreiTunesDate, DateTime.Now);
+    				Config.WriteDateTime(Section,RestoreiTunesDate, DateTime.Now);
                 }
                 
             }
@@ -296,11 +296,11 @@ namespace ZALRELIN.Configuration.MT
             {
                 get
                 {
-                    return ((IniConfig)Config).ReadDateTime(Section, RestoreiTunesMusicDate, new DateTime(1971, 1, 1));
+                    return Config.ReadDateTime(Section, RestoreiTunesMusicDate, new DateTime(1971, 1, 1));
                 }
                 set
                 {
-    				((IniConfig)Config).WriteDateTime(Section,RestoreiTunesMusicDate, DateTime.Now);
+    				Config.WriteDateTime(Section,RestoreiTunesMusicDate, DateTime.Now);
                 }
                 
             }
