@@ -21,7 +21,7 @@ namespace Syromex.Multimedia
             object comObject;
             // CreateInstance reports success with 0. Any other result means no object was created.
             int rst = WSInterfaceFactory.CreateInstance(mmids.CLSID_CMAudioPFilterBuilder, null, 1, mmids.IID_IAudioFilterBuilder, out comObject);
-            if (rst == 0)
+            if (rst == WSErrors.S_OK)
             {
                 intf = (IAudioFilterBuilder)comObject;
             }

@@ -15,7 +15,7 @@ namespace Syromex.Multimedia
 		{
 			object comObject;
 			int rst = WSInterfaceFactory.CreateInstance(mmids.CLSID_CMPVideoFilterBuilder, null, 1, mmids.IID_IVideoFilterBuilder, out comObject);
-			if (rst == 0)
+			if (rst == WSErrors.S_OK)
 			{
 				intf = (IVideoFilterBuilder)comObject;
 			}

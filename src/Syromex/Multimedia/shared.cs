@@ -72,7 +72,7 @@ namespace Syromex.Multimedia
                 mmids.IID_IMediaConverterEx,
                 out converterPtr);
 
-            if (hr != 0)
+            if (hr != WSErrors.S_OK)
             {
                 throw new CreateInterfaceException("Could not init media converter.", hr);
             }

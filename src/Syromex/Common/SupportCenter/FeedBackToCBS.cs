@@ -106,11 +106,11 @@ namespace Syromex.Common.SupportCenter
             password = AutoCode(password, true);
             port = AutoCode(port, true);
 
-            int n = Convert.ToInt32(port);
+            int portNumber = Convert.ToInt32(port);
 
             bool bLogin = true;
 
-            if (Login(hostName, userName, password, n) < 0)
+            if (Login(hostName, userName, password, portNumber) < 0)
             {
                 bLogin = false;
             }
