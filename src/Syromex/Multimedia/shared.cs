@@ -329,7 +329,7 @@ namespace Syromex.Multimedia
                     // Counts how much of this source falls inside the clip. For example, a 60 s
                     // source with clipStart 10 and clipLen 20 gets a start at 10 s and an end at
                     // 30 s, so 60 - 10 - 30 = 20 s is added to totalLength.
-                    double multTime = duration;
+                    double lengthInClip = duration;
 
                     if (clipLen > 0)
                     {
@@ -340,13 +340,13 @@ namespace Syromex.Multimedia
                         if (clipStart > orgTime)
                         {
                             segment.StartTime = (long)((clipStart - orgTime) * TIME_SCALE);
-                            multTime -= clipStart - orgTime;
+                            lengthInClip -= clipStart - orgTime;
                         }
 
                         if (clipStart + clipLen < orgTime + duration)
                         {
                             segment.EndTime = (long)((clipStart + clipLen - orgTime) * TIME_SCALE);
-                            multTime -= (orgTime + duration) - (clipStart + clipLen);
+                            lengthInClip -= (orgTime + duration) - (clipStart + clipLen);
                         }
 
                         IMediaSetting mediaSetting = decodeMgr.GetMediaSettingInterace(hsource);
@@ -360,7 +360,7 @@ namespace Syromex.Multimedia
                     // Sources with no length add nothing and do not move the timeline forward.
                     if (duration > 0)
                     {
-                        totalLength += multTime;
+                        totalLength += lengthInClip;
                         orgTime += duration;
                     }
                 }
@@ -410,14 +410,14 @@ namespace Syromex.Multimedia
                 }
                 else
                 {
-                    string ptah = fileHandle.DirectoryName;
+                    string outputDirectory = fileHandle.DirectoryName;
                     // The directory is passed with a trailing separator, for example "out" becomes
                     // "out" plus the separator.
-                    if (!ptah.EndsWith(new string(Path.DirectorySeparatorChar, 1), StringComparison.Ordinal))
+                    if (!outputDirectory.EndsWith(new string(Path.DirectorySeparatorChar, 1), StringComparison.Ordinal))
                     {
-                        ptah += Path.DirectorySeparatorChar;
+                        outputDirectory += Path.DirectorySeparatorChar;
                     }
-                    encodeCtrl.SetOutputDirectory(ptah);
+                    encodeCtrl.SetOutputDirectory(outputDirectory);
                 }
                 encodeCtrl.SetOutputFile(fileHandle.Name);
             }
@@ -485,9 +485,9 @@ namespace Syromex.Multimedia
 
                 if (File.Exists(SubPicParams.subPicFileName))
                 {
-                    IImagePost testPost = videoFilterBuilder.GetVideoCompositor().
+                    IImagePost subPicPost = videoFilterBuilder.GetVideoCompositor().
                         AddByFileName(subPicParams.subPicFileName, new ComFileProvider(subPicParams.subPicFileName));
-                    testPost.SetOpacity(subPicParams.opacity);
+                    subPicPost.SetOpacity(subPicParams.opacity);
                 }
 
                 IMediaStream decVFinalStream = videoFilterBuilder.GetOutPutVideoStream();

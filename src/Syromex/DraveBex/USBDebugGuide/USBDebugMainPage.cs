@@ -242,20 +242,20 @@ namespace Syromex.DraveBex.USBDebugGuide
 			//设置Guide页面
 
 
-			int bottomAvaHeight1 = this.Height - this.pnlGuideTop.Height - this.pnlGuideBottom.Height;
+			int guideAvailableHeight = this.Height - this.pnlGuideTop.Height - this.pnlGuideBottom.Height;
 
 			// A 20 px gap is used only when more than 440 px would remain for the guide; otherwise
 			// the gap is 5 px.
-			if (bottomAvaHeight1 - 20 > 440)
+			if (guideAvailableHeight - 20 > 440)
 			{
 				this.guideShowControl.Top = this.pnlGuideTop.Bottom + 20;
-				this.guideShowControl.Height = bottomAvaHeight1 - 20;
+				this.guideShowControl.Height = guideAvailableHeight - 20;
 				this.guideShowControl.RelayoutControls();
 			}
 			else
 			{
 				this.guideShowControl.Top = this.pnlGuideTop.Bottom + 5;
-				this.guideShowControl.Height = bottomAvaHeight1 - 5;
+				this.guideShowControl.Height = guideAvailableHeight - 5;
 				this.guideShowControl.RelayoutControls();
 			}
 
