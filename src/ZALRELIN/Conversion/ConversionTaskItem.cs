@@ -484,7 +484,7 @@ namespace ZALRELIN.Conversion
             convertDoneEvent = new AutoResetEvent(false);
             if (converter.Start() == HRESULT.S_OK)
             {
-                bool singaled;
+                bool signaled;
                 do
                 {
                     if (convertDoneEvent == null)
@@ -494,15 +494,15 @@ namespace ZALRELIN.Conversion
                     }
                     // Wakes every 10 seconds to check that the converter is still alive. A dead
                     // converter marks failure and ends the loop.
-                    singaled = convertDoneEvent.WaitOne(10000, false);
-                    if (!singaled && !CheckConverterAlive())
+                    signaled = convertDoneEvent.WaitOne(10000, false);
+                    if (!signaled && !CheckConverterAlive())
                     {
                         Failed();
                         convertDoneEvent.Set();
-                        singaled = true;
+                        signaled = true;
                     }
                 }
-                while (!singaled);
+                while (!signaled);
             }
             else
             {
@@ -598,9 +598,9 @@ namespace ZALRELIN.Conversion
             if (this.LastPercent > 0 && this.startTime != DateTime.MinValue)
             {
                 DateTime now = DateTime.Now;
-                TimeSpan escape = now.Subtract(this.startTime);
-                double escapeSeconds = escape.TotalSeconds;
-                return TimeSpan.FromSeconds((100 - this.LastPercent) / (this.LastPercent / escapeSeconds));
+                TimeSpan elapsed = now.Subtract(this.startTime);
+                double elapsedSeconds = elapsed.TotalSeconds;
+                return TimeSpan.FromSeconds((100 - this.LastPercent) / (this.LastPercent / elapsedSeconds));
             }
             return TimeSpan.MaxValue;
         }

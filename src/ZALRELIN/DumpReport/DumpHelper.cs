@@ -41,8 +41,8 @@ namespace ZALRELIN.DumpReport
         {
             Process processAppCmd = new Process();
             processAppCmd.StartInfo.FileName = cmd;
-            string filePath = string.Format("PID={0} Version={1} \"DumpFile={2}\" \"LogFile={3}\"",pid, version, dumpFile, logFile);
-            processAppCmd.StartInfo.Arguments = filePath;
+            string arguments = string.Format("PID={0} Version={1} \"DumpFile={2}\" \"LogFile={3}\"",pid, version, dumpFile, logFile);
+            processAppCmd.StartInfo.Arguments = arguments;
             processAppCmd.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
             // Returns as soon as the reporter starts, without waiting for it to finish.
             return processAppCmd.Start();
