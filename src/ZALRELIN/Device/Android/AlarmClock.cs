@@ -201,7 +201,7 @@ namespace ZALRELIN.Device.Android
 						AlarmClockItem item = new AlarmClockItem(owner, node.title, node.hour, node.minutes, ToRepeats(node.DAYS), false, node.vibrate);
 						item.Id = ++this.maxId;
 						this.ListAdd(item);
-						((AlarmClockItem)item).AcceptChanges();
+						item.AcceptChanges();
 					}
 				}
 				this.syncState =SyncState.Synced;

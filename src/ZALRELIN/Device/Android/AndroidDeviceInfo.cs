@@ -104,7 +104,7 @@ namespace ZALRELIN.Device.Android
             {
                 return;
             }
-            MsgResponsePacket response = new MsgResponsePacket((XmlElement)packet, typeof(MGNotifySeviceBody));
+            MsgResponsePacket response = new MsgResponsePacket(packet, typeof(MGNotifySeviceBody));
             MGNotifySeviceBody body = response.Body as MGNotifySeviceBody;
             if (body != null && body.item != null)
             {
@@ -122,7 +122,7 @@ namespace ZALRELIN.Device.Android
             {
                 return;
             }
-            MsgResponsePacket resp = new MsgResponsePacket((XmlElement)packet, typeof(ScreenStatusNotifyMsgBody));
+            MsgResponsePacket resp = new MsgResponsePacket(packet, typeof(ScreenStatusNotifyMsgBody));
             ScreenStatusNotifyMsgBody body = resp.Body as ScreenStatusNotifyMsgBody;
             if (body != null && body.item != null)
             {
@@ -142,7 +142,7 @@ namespace ZALRELIN.Device.Android
             {
                 return;
             }
-            MsgResponsePacket resp = new MsgResponsePacket((XmlElement)packet, typeof(BatteryNotifyMsgBody));
+            MsgResponsePacket resp = new MsgResponsePacket(packet, typeof(BatteryNotifyMsgBody));
             BatteryNotifyMsgBody body = resp.Body as BatteryNotifyMsgBody;
             string level;
             ZALRELIN.Device.BatteryStatus status;
@@ -161,7 +161,7 @@ namespace ZALRELIN.Device.Android
                 {
                     base.BatteryLevel = level;
                     this.OnBatteryNotification(new BatteryNotifyEventArgs(
-                        (BatteryNotifyType)body.item.batterystate, (ZALRELIN.Device.BatteryStatus)status, intLevel));
+                        (BatteryNotifyType)body.item.batterystate, status, intLevel));
                }
             }
         }

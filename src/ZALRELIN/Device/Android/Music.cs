@@ -66,7 +66,7 @@ using ZALRELIN.Device.Android.Protocols.Packets;
                 this.id = node.id;
                 this.name = node.name;
                 // The node holds milliseconds; 215000 becomes 215.0 seconds.
-                this.duration = (double)node.duration/1000;
+                this.duration = node.duration/1000;
 
                 this.fileSize = node.filesize;
                 this.addedTime = AndroidUtils.AutoUTCToDateTime(node.addtime);

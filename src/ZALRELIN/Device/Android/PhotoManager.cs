@@ -149,7 +149,7 @@ namespace ZALRELIN.Device.Android
                             folder.Items.ListRemoveAt(i);
 
                             if (mediaFile.IsNewAdded)
-                                newadds.Add(mediaFile.Path.ToLower(), (Photo)mediaFile);
+                                newadds.Add(mediaFile.Path.ToLower(), mediaFile);
                         }
                     }
                 }

@@ -97,7 +97,7 @@ namespace ZALRELIN.Device.Android
                                 // Accepted right after adding so loaded items count as synced and
                                 // are not sent back on the next save.
                                 ListAdd(reminder);
-                                ((Reminder)reminder).AcceptChanges();
+                                reminder.AcceptChanges();
                             }
                             catch (Exception ex)
                             {

@@ -134,7 +134,7 @@ namespace ZALRELIN.Device.Android.AppData
                         {
                             destStream.Write(writeBuffer, 0, readed);
                             destStreamReaded += readed;
-                            int curPercent = ((int)destStreamReaded * 100) / maxCount;
+                            int curPercent = (destStreamReaded * 100) / maxCount;
                             // Progress fires only when the whole percentage rises, not once per
                             // chunk.
                             if (curPercent > ledtColorRefresh)

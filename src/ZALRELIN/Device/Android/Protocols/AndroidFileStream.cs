@@ -572,7 +572,7 @@ namespace ZALRELIN.Device.Android.Protocols {
 					// In sequential mode, one ReadRequest covers the whole remainder. Later calls
 					// only pull raw data.
 					if (!hasReadRequest) {
-						hasReadRequest = (RequestRead((long)(length - position)) >= 0);
+						hasReadRequest = (RequestRead(length - position) >= 0);
 					}
 
 					if (hasReadRequest) {

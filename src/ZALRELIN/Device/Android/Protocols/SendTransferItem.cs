@@ -169,7 +169,7 @@ namespace ZALRELIN.Device.Android.Protocols
                     {
                         Error = exp;
 
-                        ErrorCode = (int) exp.ErrorCode;
+                        ErrorCode = exp.ErrorCode;
                         ErrorText = exp.Message;
                         Trace.WriteLine("[FileSession] " + ErrorText);
                     }
@@ -496,7 +496,7 @@ namespace ZALRELIN.Device.Android.Protocols
                     {
                         Error = exp;
 
-                        ErrorCode = (int) exp.ErrorCode;
+                        ErrorCode = exp.ErrorCode;
                         ErrorText = exp.Message;
                         Trace.WriteLine("[FileSession] " + ErrorText);
 

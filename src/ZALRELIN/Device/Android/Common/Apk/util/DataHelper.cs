@@ -118,7 +118,7 @@ namespace ZALRELIN.Device.Android.Common.Apk.util
                 m_position++;
                 rByteShift = i * 8;
 
-                rShortValue = rShortValue | (((int)readeTemp) << rByteShift);
+                rShortValue = rShortValue | (readeTemp << rByteShift);
             }
             rShort = (short)rShortValue;
             return true;
@@ -151,7 +151,7 @@ namespace ZALRELIN.Device.Android.Common.Apk.util
 
                 // Bytes 01 00 00 80 give 0x80000001, which is negative, because the top byte fills
                 // the sign bit.
-                rInt = rInt | (((int)readeTemp) << rByteShift);
+                rInt = rInt | (readeTemp << rByteShift);
 
 
             }
