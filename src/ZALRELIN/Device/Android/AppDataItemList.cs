@@ -80,7 +80,7 @@ namespace ZALRELIN.Device.Android
 		/// </summary>
 		private bool CheckContainFile(FileManager fileManager, string dir)
 		{
-			bool flag = false;
+			bool containsFile = false;
 			IDeviceFileInfo[] fileAndDirectories = null;
 			try
 			{
@@ -94,13 +94,13 @@ namespace ZALRELIN.Device.Android
 			}
 			foreach (IDeviceFileInfo info in fileAndDirectories)
 			{
-				bool flag2 = info.Name.Equals("lib", StringComparison.OrdinalIgnoreCase);
-				if ((info.Path == info.ShortCutPath) && !flag2)
+				bool isLibFolder = info.Name.Equals("lib", StringComparison.OrdinalIgnoreCase);
+				if ((info.Path == info.ShortCutPath) && !isLibFolder)
 				{
 					if (info.IsFolder)
 					{
-						flag = this.CheckContainFile(fileManager, info.Path);
-						if (flag)
+						containsFile = this.CheckContainFile(fileManager, info.Path);
+						if (containsFile)
 						{
 							break;
 						}
@@ -111,7 +111,7 @@ namespace ZALRELIN.Device.Android
 					}
 				}
 			}
-			return flag;
+			return containsFile;
 		}
 		public IAsyncTask Save(SyncCompletedHandler completed, object userState)
 		{

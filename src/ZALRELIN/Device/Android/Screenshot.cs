@@ -214,8 +214,7 @@ namespace ZALRELIN.Device.Android
             var length = Encoding.UTF8.GetBytes(req).Length;
             // ADB framing puts the payload byte length in four hex digits first. Example:
             // "framebuffer:" (12 bytes) becomes "000Cframebuffer:".
-            var str3 = string.Format("{0:X4}{1}", length, req);
-            return Encoding.UTF8.GetBytes(str3);
+            return Encoding.UTF8.GetBytes(string.Format("{0:X4}{1}", length, req));
         }
 
         private bool IsResultOkay(Socket socket)
