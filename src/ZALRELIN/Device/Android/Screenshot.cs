@@ -93,21 +93,21 @@ namespace ZALRELIN.Device.Android
                     var length = (int)Math.Max(0L, Math.Min((long)raw.size, capacity));
                     var current = 0;
                     // Channel offsets are bit positions, divided by 8 to get byte indexes within a
-                    // pixel of num bytes.
-                    var num = raw.bpp >> 3;
+                    // pixel of bytesPerPixel bytes.
+                    var bytesPerPixel = raw.bpp >> 3;
                     var ro = raw.red_offset / 8;
                     var go = raw.green_offset / 8;
                     var bo = raw.blue_offset / 8;
                     var ao = raw.alpha_offset / 8;
-                    var pixelSpan = Math.Max(num, 4);
+                    var pixelSpan = Math.Max(bytesPerPixel, 4);
                     // Offsets that fall outside the pixel make length 0, so no pixel data is read
                     // and the bitmap stays blank.
                     if (format == PixelFormat.Format32bppArgb
-                        && (num <= 0
-                            || ro < 0 || ro >= num
-                            || go < 0 || go >= num
-                            || bo < 0 || bo >= num
-                            || (raw.alpha_length != 0 && (ao < 0 || ao >= num))))
+                        && (bytesPerPixel <= 0
+                            || ro < 0 || ro >= bytesPerPixel
+                            || go < 0 || go >= bytesPerPixel
+                            || bo < 0 || bo >= bytesPerPixel
+                            || (raw.alpha_length != 0 && (ao < 0 || ao >= bytesPerPixel))))
                     {
                         length = 0;
                     }
@@ -127,7 +127,7 @@ namespace ZALRELIN.Device.Android
                         {
                             int index = 0;
                             byte r, g, b, a;
-                            while (index + num <= total && index + pixelSpan <= buffer.Length)
+                            while (index + bytesPerPixel <= total && index + pixelSpan <= buffer.Length)
                             {
                                 r = buffer[index + ro];
                                 g = buffer[index + go];
@@ -154,7 +154,7 @@ namespace ZALRELIN.Device.Android
                                 buffer[index + 1] = g;
                                 buffer[index + 2] = r;
                                 buffer[index + 3] = a;
-                                index += num;
+                                index += bytesPerPixel;
                             }
                             done = index;
                         }

@@ -473,9 +473,9 @@ namespace ZALRELIN.Device.Android.Protocols {
 
 				DataHeader header = new DataHeader(this.id, DataCode.CloseRequest, 0, 0);
 				byte* p = header.buff;
-				byte[] array = new byte[DataHeader.SizeOfDataHeader];
-				Marshal.Copy((IntPtr)p, array, 0, array.Length);
-				stream.Write(array, 0, array.Length);
+				byte[] headerBytes = new byte[DataHeader.SizeOfDataHeader];
+				Marshal.Copy((IntPtr)p, headerBytes, 0, headerBytes.Length);
+				stream.Write(headerBytes, 0, headerBytes.Length);
 				stream.Flush();
 			}
 		}
@@ -491,21 +491,21 @@ namespace ZALRELIN.Device.Android.Protocols {
 
 				DataHeader header = new DataHeader(this.id, DataCode.ReadRequest, this.position, expectLength);
 				byte* p = header.buff;
-				byte[] array = new byte[DataHeader.SizeOfDataHeader];
+				byte[] headerBytes = new byte[DataHeader.SizeOfDataHeader];
 
-				Marshal.Copy((IntPtr)p, array, 0, array.Length);
-				stream.Write(array, 0, array.Length);
+				Marshal.Copy((IntPtr)p, headerBytes, 0, headerBytes.Length);
+				stream.Write(headerBytes, 0, headerBytes.Length);
 				stream.Flush();
 
 				int readCount = 0;
 				do {
-					int c = stream.Read(array, readCount, array.Length - readCount);
+					int c = stream.Read(headerBytes, readCount, headerBytes.Length - readCount);
 					if (c <= 0)
 						break;
 					readCount += c;
-				} while (readCount < array.Length);
+				} while (readCount < headerBytes.Length);
 				
-				Marshal.Copy(array, 0, (IntPtr)p, array.Length);
+				Marshal.Copy(headerBytes, 0, (IntPtr)p, headerBytes.Length);
 				if (expectLength <= 0) {
 					expectLength = header.size;
 				}
@@ -605,21 +605,21 @@ namespace ZALRELIN.Device.Android.Protocols {
 			DataHeader header = new DataHeader(this.id, DataCode.WriteRequest, this.position, expectLength);
 
 			byte* p = header.buff;
-			byte[] array = new byte[DataHeader.SizeOfDataHeader];
-			Marshal.Copy((IntPtr)p, array, 0, array.Length);
+			byte[] headerBytes = new byte[DataHeader.SizeOfDataHeader];
+			Marshal.Copy((IntPtr)p, headerBytes, 0, headerBytes.Length);
 
-			stream.Write(array, 0, array.Length);
+			stream.Write(headerBytes, 0, headerBytes.Length);
 			stream.Flush();
 
 			int readCount = 0;
 			do {
-				int c = stream.Read(array, readCount, array.Length - readCount);
+				int c = stream.Read(headerBytes, readCount, headerBytes.Length - readCount);
 				if (c <= 0)
 					break;
 				readCount += c;
-			} while (readCount < array.Length);
+			} while (readCount < headerBytes.Length);
 
-			Marshal.Copy(array, 0, (IntPtr)p, array.Length);
+			Marshal.Copy(headerBytes, 0, (IntPtr)p, headerBytes.Length);
 
 			bool writable = header.type == DataCode.WriteResponse && header.code == 0;
 			if (!writable) {
