@@ -470,8 +470,7 @@ namespace ZALRELIN.Device.Android
             if (SendRequest(cmd))
             {
                 // read the response
-                var ar = ReadResponse(hasResponseMsg, true);
-                return ar;
+                return ReadResponse(hasResponseMsg, true);
             }
             return new AdbResponse(AdbResponseStatus.Failure, "write failure during connection.");
         }

@@ -556,8 +556,7 @@ namespace ZALRELIN.Device.Android
 			}
 			else
 			{
-				DummyAsyncTask dum = new DummyAsyncTask(true, completed, userState);
-				return dum;
+				return new DummyAsyncTask(true, completed, userState);
 			}
 		}
 		void OnClearAppdata(object sender, IQResponseEventArgs e)

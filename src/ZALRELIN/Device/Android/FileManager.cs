@@ -387,8 +387,7 @@ namespace ZALRELIN.Device.Android
 
         public IIQAsyncResult CreateDirectory(string path, IQResponseEventHandler response, SyncCompletedHandler completed, object userState)
         {
-            IIQAsyncResult ctask = FileOperator.CreateDirectory(this.device.Session, path, response, completed, userState);
-            return ctask;
+            return FileOperator.CreateDirectory(this.device.Session, path, response, completed, userState);
         }
 
         public bool UpdateDirectoryUserId(int uid, string path)

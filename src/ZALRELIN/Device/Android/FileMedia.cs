@@ -181,8 +181,7 @@ namespace ZALRELIN.Device.Android
         {
             get
             {
-                string result = Record.Path;
-                return result;
+                return Record.Path;
             }
         }
 

@@ -442,8 +442,7 @@ namespace ZALRELIN.Device.Android
 
         public IAsyncTask Save(SyncItemCompletedHandler callback, object userState)
         {
-            IQQueryTask t = GetSaveTask(callback, userState);
-            return t;
+            return GetSaveTask(callback, userState);
         }
 
         #region IPlaylistItem 成员
