@@ -99,7 +99,7 @@ namespace ZALRELIN.Device.Android
             this.owner = owner;
             Record.FromNode(node, path);
 
-            if (Record.id == 3 ||
+            if (Record.id == AndroidConfiger.DCIM_CATGORY_ID ||
                 string.Equals(path,
                 owner.Device.StorageInfos.ANDROID_DIRECTORY_CAMERA,
                 StringComparison.OrdinalIgnoreCase))

@@ -64,7 +64,7 @@ namespace ZALRELIN.Device.Android
 
             Record.FromNode(node, path);
             // The camera folder is recognised by id 3 or by its path, compared ignoring case.
-            if (Record.id == 3 || string.Equals(path, owner.Device.StorageInfos.ANDROID_DIRECTORY_CAMERA, StringComparison.OrdinalIgnoreCase))
+            if (Record.id == AndroidConfiger.DCIM_CATGORY_ID || string.Equals(path, owner.Device.StorageInfos.ANDROID_DIRECTORY_CAMERA, StringComparison.OrdinalIgnoreCase))
             {
                 this.category = MediaFolderCategory.MPMediaRoot;
                 this.attrs = MediaAttributes.Selected | MediaAttributes.CanPlayToAudio | MediaAttributes.CanPlayToVideo;
@@ -544,7 +544,7 @@ namespace ZALRELIN.Device.Android
                 // This camera check has no lasting effect, because cateType is set back to Video
                 // at the end of this constructor; the Video constructor sets the camera type from
                 // the folder category instead.
-                if (node.folder != null && node.folder.id == 3)
+                if (node.folder != null && node.folder.id == AndroidConfiger.DCIM_CATGORY_ID)
                 {
                     this.cateType = MediaCategoryType.VideoCamera;
                 }
