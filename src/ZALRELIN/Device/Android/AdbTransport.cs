@@ -95,23 +95,23 @@ namespace ZALRELIN.Device.Android
 			#region Stream
 			// Each field is cleared before it is closed, so a repeated Close, such as the one from
 			// Cancel, finds null and does nothing.
-			NetworkStream temp = stream;
-			if (temp != null)
+			NetworkStream currentStream = stream;
+			if (currentStream != null)
 			{
 				stream = null;
-				temp.Close();
+				currentStream.Close();
 			}
 			#endregion
 			#region Socket
-			Socket temp2 = socket;
-			if (temp2 != null)
+			Socket currentSocket = socket;
+			if (currentSocket != null)
 			{
 				socket = null;
 
 				// Errors from closing the socket are swallowed.
 				try
 				{
-					temp2.Close();
+					currentSocket.Close();
 				}
 				catch
 				{

@@ -1205,10 +1205,10 @@ namespace ZALRELIN.Device.Android
         {
             // The new name keeps the old file's directory; only its file-name part is used. The
             // shell receives the old path first, then the new one.
-            string arg1 = ShellPathEscape(System.IO.UnixPath.Combine(System.IO.UnixPath.GetDirectoryName(this.oldName), System.IO.UnixPath.GetFileName(this.newName)));
-            string arg2 = ShellPathEscape(this.oldName);
+            string newPath = ShellPathEscape(System.IO.UnixPath.Combine(System.IO.UnixPath.GetDirectoryName(this.oldName), System.IO.UnixPath.GetFileName(this.newName)));
+            string oldPath = ShellPathEscape(this.oldName);
 
-            return Rename(string.Format("shell:rename {0} {1}", arg2, arg1));
+            return Rename(string.Format("shell:rename {0} {1}", oldPath, newPath));
         }
 
         private bool Rename(string cmd)

@@ -70,12 +70,12 @@ namespace ZALRELIN.Device.Android
 			bool ret = false;
 			if (remoteVersionInfo.Load())
 			{
-				DaemonVersionInfo tmp2 = commonVersonInfo;
-                if (!tmp2.Exists)
+				DaemonVersionInfo availableVersionInfo = commonVersonInfo;
+                if (!availableVersionInfo.Exists)
                 {
-                    tmp2 = localVersionInfo;
+                    availableVersionInfo = localVersionInfo;
                 }
-                int result = remoteVersionInfo.CompareTo(tmp2);
+                int result = remoteVersionInfo.CompareTo(availableVersionInfo);
                 ret = result <= 0;
                 if (result > 0)
                 {

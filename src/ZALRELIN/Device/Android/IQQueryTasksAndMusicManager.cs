@@ -476,8 +476,8 @@ namespace ZALRELIN.Device.Android
                     }
                 }
                 this.index = index;
-                IQQueryTask task2 = tasks[index];
-                asyncTask = task2.Start(session, new IQResponseEventHandler(OnTaskCompleted));
+                IQQueryTask currentTask = tasks[index];
+                asyncTask = currentTask.Start(session, new IQResponseEventHandler(OnTaskCompleted));
                 asyncTask.ProgressChanged += new System.ComponentModel.ProgressChangedEventHandler(currentTaskProgressChanged);
 
                 if (index == 0)

@@ -528,9 +528,9 @@ namespace ZALRELIN.Device.Android
             {
                 foreach (PlaylistItemNode v in nodes)
                 {
-                    PlaylistItem v1 = new PlaylistItem(this.owner, v);
-                    ListAdd(v1);
-                    v1.AcceptChanges();
+                    PlaylistItem item = new PlaylistItem(this.owner, v);
+                    ListAdd(item);
+                    item.AcceptChanges();
                 }
             }
         }

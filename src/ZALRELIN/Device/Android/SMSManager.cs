@@ -316,18 +316,18 @@ namespace ZALRELIN.Device.Android
 
             set
             {
-                string value2;
+                string smsAppName;
                 if (value)
                 {
-                    value2 = device.DaemonManager.PackageName;
+                    smsAppName = device.DaemonManager.PackageName;
                 }
                 else
                 {
                     // Switching away goes back to saveSmsAppName as last stored.
-                    value2 = saveSmsAppName;
+                    smsAppName = saveSmsAppName;
                 }
 
-                DefaultSmsApp = value2;
+                DefaultSmsApp = smsAppName;
             }
         }
 

@@ -42,10 +42,10 @@ namespace ZALRELIN.Device.Android
                     }
                 }
             }
-            var result2 = owner.Device.Session.SendIQPacket(new IQPacket(IQPacketType.set, new WallpaperSettingQuery(MediaAction.update, setting)), null, null, userState);
+            var sendTask = owner.Device.Session.SendIQPacket(new IQPacket(IQPacketType.set, new WallpaperSettingQuery(MediaAction.update, setting)), null, null, userState);
             // The list file is written only after the phone accepts the setting, so the file never
             // records wallpapers the phone did not take.
-            if (task.ExecuteTask(result2))
+            if (task.ExecuteTask(sendTask))
             {
                 WallpaperContent content = new WallpaperContent();
                 content.Wallpapers = base.GetRecords<WallpaperRecord>();
