@@ -1089,7 +1089,7 @@ namespace ZALRELIN.Device.Android
 
             Stopwatch sw = Stopwatch.StartNew();
             long sum = 0;
-            Stream temp = null;
+            Stream localStream = null;
 
             int lastProgress = 0;
 
@@ -1101,18 +1101,18 @@ namespace ZALRELIN.Device.Android
                 {
                     if (data.id == ID_DONE)
                     {
-                        if (temp == null)
+                        if (localStream == null)
                         {
-                            temp = storage.Create(FileOptions.SequentialScan);
+                            localStream = storage.Create(FileOptions.SequentialScan);
                         }
                         result = true;
                         break;
                     }
                     else if (data.id == ID_DATA)
                     {
-                        if (temp == null)
+                        if (localStream == null)
                         {
-                            temp = storage.Create(FileOptions.SequentialScan);
+                            localStream = storage.Create(FileOptions.SequentialScan);
                         }
                         len = data.size;
                         // A chunk larger than the 64 KB buffer or a negative size aborts the
@@ -1126,7 +1126,7 @@ namespace ZALRELIN.Device.Android
                         {
                             break;
                         }
-                        temp.Write(buffer, 0, count);
+                        localStream.Write(buffer, 0, count);
                         sum += count;
                         if (totalLen > 0)
                         {
@@ -1149,9 +1149,9 @@ namespace ZALRELIN.Device.Android
             }
             finally
             {
-                if (temp != null)
+                if (localStream != null)
                 {
-                    temp.Dispose();
+                    localStream.Dispose();
                 }
                 // On failure, storage.Delete runs even when no file was created; errors from it
                 // are only logged.

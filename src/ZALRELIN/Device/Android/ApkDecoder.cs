@@ -213,9 +213,9 @@ namespace ZALRELIN.Device.Android
 
                     // The formatted prefix is joined to the name so it compares against
                     // "android:versionCode".
-                    string tmp = String.Format("{0}{1}", axmlParser.formatPrefix(prefix), name);
+                    string qualifiedName = String.Format("{0}{1}", axmlParser.formatPrefix(prefix), name);
 
-                    if (ApkDecoder.C_VersionCode.Equals(tmp, StringComparison.OrdinalIgnoreCase))
+                    if (ApkDecoder.C_VersionCode.Equals(qualifiedName, StringComparison.OrdinalIgnoreCase))
                     {
                         value = axmlParser.getAttributeValue(i);
 
@@ -224,12 +224,12 @@ namespace ZALRELIN.Device.Android
                         Int32.TryParse(value, out intVal);
                         this.VersionCode = intVal;
                     }
-                    else if (ApkDecoder.C_VersionName.Equals(tmp, StringComparison.OrdinalIgnoreCase))
+                    else if (ApkDecoder.C_VersionName.Equals(qualifiedName, StringComparison.OrdinalIgnoreCase))
                     {
                         value = axmlParser.getAttributeValue(i);
                         this.VersionName = value;
                     }
-                    else if (ApkDecoder.C_PackageName.Equals(tmp, StringComparison.OrdinalIgnoreCase))
+                    else if (ApkDecoder.C_PackageName.Equals(qualifiedName, StringComparison.OrdinalIgnoreCase))
                     {
                         value = axmlParser.getAttributeValue(i);
                         this.PackageName = value;

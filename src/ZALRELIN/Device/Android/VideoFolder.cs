@@ -349,10 +349,10 @@ namespace ZALRELIN.Device.Android
             /* 从手机端库里删除，反回非法URI, 应该是安卓应用逻辑或安卓媒体库的问题 */
             if (e.State == IQResponseType.error)
             {
-                string temp = e.ErrorText;
-                if (!string.IsNullOrEmpty(temp))
+                string errorText = e.ErrorText;
+                if (!string.IsNullOrEmpty(errorText))
                 {
-                    bool notfound = temp.StartsWith("content://", StringComparison.InvariantCultureIgnoreCase) && temp.EndsWith(" not found");
+                    bool notfound = errorText.StartsWith("content://", StringComparison.InvariantCultureIgnoreCase) && errorText.EndsWith(" not found");
                     if (notfound)
                     {
                         // Rewriting the state to response before the task completes makes the
