@@ -158,8 +158,8 @@ namespace ZALRELIN.Device.Android
                 var msg = e.ErrorText;
                 if (!string.IsNullOrEmpty(msg))
                 {
-                    var b = msg.StartsWith("content://", StringComparison.InvariantCultureIgnoreCase) && msg.EndsWith(" not found");
-                    if (b)
+                    var notFound = msg.StartsWith("content://", StringComparison.InvariantCultureIgnoreCase) && msg.EndsWith(" not found");
+                    if (notFound)
                     {
                         e.State = IQResponseType.response;
                         this.AcceptChanges();

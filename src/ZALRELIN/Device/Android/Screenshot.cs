@@ -223,8 +223,8 @@ namespace ZALRELIN.Device.Android
             var success = Read(socket, result);
             if (success)
             {
-                var t = Encoding.ASCII.GetString(result);
-                success = t == "OKAY";
+                var status = Encoding.ASCII.GetString(result);
+                success = status == "OKAY";
             }
             return success;
         }
