@@ -1,6 +1,6 @@
 using System;
 
-using AndroidConnection=ZALRELIN.Device.Android.Protocols.Packets;
+using Packets=ZALRELIN.Device.Android.Protocols.Packets;
 
 namespace ZALRELIN.Device.Android
 {
@@ -42,7 +42,7 @@ namespace ZALRELIN.Device.Android
             switch (base.ItemState)
             {
                 case DataItemState.Added:
-                    return GetSaveTask(new AndroidConnection.IQResponseEventHandler(OnAddItem), completed, userState);
+                    return GetSaveTask(new Packets.IQResponseEventHandler(OnAddItem), completed, userState);
 
                 case DataItemState.Removed:
                     // A calendar that was never stored on the phone has id 0, so removal completes
@@ -68,20 +68,20 @@ namespace ZALRELIN.Device.Android
                 case DataItemState.Modified:
                     // Updates reuse OnAddItem, so an update response that carries a new id with an
                     // old id also relinks events.
-                    return GetSaveTask(new AndroidConnection.IQResponseEventHandler(OnAddItem), completed, userState);
+                    return GetSaveTask(new Packets.IQResponseEventHandler(OnAddItem), completed, userState);
             }
 
             return null;
         }
 
-        private IQQueryTask GetSaveTask(AndroidConnection.IQResponseEventHandler callback, SyncItemCompletedHandler completed, object userState)
+        private IQQueryTask GetSaveTask(Packets.IQResponseEventHandler callback, SyncItemCompletedHandler completed, object userState)
         {
             return new DataItemDelayIQQueryTask(this, new GetIQQueryHandler(GetSaveQuery), callback, completed, userState);
         }
 
-        private AndroidConnection.IQPacket GetSaveQuery(ZALRELIN.Device.IDataItem dataItem)
+        private Packets.IQPacket GetSaveQuery(ZALRELIN.Device.IDataItem dataItem)
         {
-            AndroidConnection.MediaAction action = ZALRELIN.Device.Android.Protocols.Packets.MediaAction.none;
+            Packets.MediaAction action = ZALRELIN.Device.Android.Protocols.Packets.MediaAction.none;
 
             switch (base.ItemState)
             {
@@ -102,16 +102,16 @@ namespace ZALRELIN.Device.Android
             if (action == ZALRELIN.Device.Android.Protocols.Packets.MediaAction.none)
                 return null;
 
-            return new AndroidConnection.IQPacket(
-                 AndroidConnection.IQPacketType.set,
-                 new AndroidConnection.CalendarQuery(action, this.Record.ToNode(this.ItemState)));
+            return new Packets.IQPacket(
+                 Packets.IQPacketType.set,
+                 new Packets.CalendarQuery(action, this.Record.ToNode(this.ItemState)));
         }
 
-        private void OnAddItem(object sender, AndroidConnection.IQResponseEventArgs e)
+        private void OnAddItem(object sender, Packets.IQResponseEventArgs e)
         {
-            if (e.State == AndroidConnection.IQResponseType.response)
+            if (e.State == Packets.IQResponseType.response)
             {
-                AndroidConnection.CalendarResponse res = e.GetResponse<AndroidConnection.CalendarResponse>();
+                Packets.CalendarResponse res = e.GetResponse<Packets.CalendarResponse>();
                 if (res.items == null)
                     return;
 

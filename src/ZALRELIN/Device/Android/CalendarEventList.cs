@@ -1,5 +1,5 @@
 using System;
-using AndroidConnection = ZALRELIN.Device.Android.Protocols.Packets;
+using Packets = ZALRELIN.Device.Android.Protocols.Packets;
 
 namespace ZALRELIN.Device.Android
 {
@@ -39,20 +39,20 @@ namespace ZALRELIN.Device.Android
         {
             this.syncState = SyncState.Loading;
             return owner.Session.SendIQPacket(
-                new AndroidConnection.IQPacket(
-                    AndroidConnection.IQPacketType.get,
-                    new AndroidConnection.IQQuery("event", pageSize)),
-                new AndroidConnection.IQResponseEventHandler(OnLoad),
+                new Packets.IQPacket(
+                    Packets.IQPacketType.get,
+                    new Packets.IQQuery("event", pageSize)),
+                new Packets.IQResponseEventHandler(OnLoad),
                 pageCompleted,
                 completed,
                 userState);
         }
 
-        internal void OnLoad(object sender, AndroidConnection.IQResponseEventArgs e)
+        internal void OnLoad(object sender, Packets.IQResponseEventArgs e)
         {
-            if (e.State == AndroidConnection.IQResponseType.response)
+            if (e.State == Packets.IQResponseType.response)
             {
-                AndroidConnection.CalendarEventResponse evt = e.GetResponse<AndroidConnection.CalendarEventResponse>();
+                Packets.CalendarEventResponse evt = e.GetResponse<Packets.CalendarEventResponse>();
 
                 // Only the first page clears the list, so later pages add to what is already
                 // loaded.
@@ -62,7 +62,7 @@ namespace ZALRELIN.Device.Android
                 if (evt.items != null)
                 {
                     // Init list
-                    foreach (AndroidConnection.CalendarEventNode node in evt.items)
+                    foreach (Packets.CalendarEventNode node in evt.items)
                     {
                         CalendarEvent item = null;
 

@@ -1,4 +1,4 @@
-using AndroidConnection = ZALRELIN.Device.Android.Protocols.Packets;
+using Packets = ZALRELIN.Device.Android.Protocols.Packets;
 
 namespace ZALRELIN.Device.Android
 {
@@ -35,30 +35,30 @@ namespace ZALRELIN.Device.Android
             syncState = SyncState.Loading;
 
             return this.owner.Session.SendIQPacket(
-                new AndroidConnection.IQPacket(
-                    AndroidConnection.IQPacketType.get,
-                    new AndroidConnection.IQQuery("calendar")),
-                new AndroidConnection.IQResponseEventHandler(OnLoad),
+                new Packets.IQPacket(
+                    Packets.IQPacketType.get,
+                    new Packets.IQQuery("calendar")),
+                new Packets.IQResponseEventHandler(OnLoad),
                 completed,
                 userState);
         }
 
-        internal void OnLoad(object sender, AndroidConnection.IQResponseEventArgs e)
+        internal void OnLoad(object sender, Packets.IQResponseEventArgs e)
         {
-            if (e.State == AndroidConnection.IQResponseType.response)
+            if (e.State == Packets.IQResponseType.response)
             {
                 // A successful reply replaces the whole list, and an empty reply leaves it empty
                 // but still synchronized.
                 this.ListClear();
 
-                AndroidConnection.CalendarResponse res = e.GetResponse<AndroidConnection.CalendarResponse>();
+                Packets.CalendarResponse res = e.GetResponse<Packets.CalendarResponse>();
 
                 if (res.items != null)
                 {
                     // Init list
                     lock (this.SyncRoot)
                     {
-                        foreach (AndroidConnection.CalendarNode node in res.items)
+                        foreach (Packets.CalendarNode node in res.items)
                         {
                             Calendar item = new Calendar(this.owner, node);
                             this.ListAdd(item);
