@@ -64,9 +64,7 @@ namespace ZALRELIN.Device.Backup
             IWeChatContactItem wcData = source as IWeChatContactItem;
             if (wcData != null)
             {
-                // A hard cast: a source that implements IWeChatContactItem but not
-                // IWeChatContactItemProperty throws InvalidCastException here, before any field
-                // has been copied.
+                // IWeChatContactItem extends IWeChatContactItemProperty, so this cast always holds.
                 IWeChatContactItemProperty wcProps = (IWeChatContactItemProperty)wcData;
                 WeChatId = wcData.WeChatId;
                 UserName = wcData.UserName;

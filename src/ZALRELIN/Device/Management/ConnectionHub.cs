@@ -700,7 +700,7 @@ namespace ZALRELIN.Device.Management
         }
         private static IDeviceConnection CreateiPodConnection(USBDeviceBaseInfo deviceInfo)
         {
-            // The platform is set again to OSBada211 so the iPod connection always sees that id.
+            // The platform is set again to iPod so the iPod connection always sees that id.
             deviceInfo.OSPlatform = MobilePlatformID.iPod;
             return new IOS.iPodConnection(deviceInfo);
         }
