@@ -52,7 +52,7 @@ namespace ZALRELIN.Device.Connection
                 // Storage entries and any other type not listed here are left out of the listing.
                 foreach (MtpObject mo in mtpObject.GetChidrens())
                 {
-                    switch ((MTP_File_Type)mo.FileType)
+                    switch (mo.FileType)
                     {
                         case MTP_File_Type.MTP_folder:
                             lists.Add(new MtpDirectoryInfo((MtpFileObject)mo));
@@ -97,7 +97,7 @@ namespace ZALRELIN.Device.Connection
                 {
                     if (string.Equals(mo.Name, itemName))
                     {
-                        switch ((MTP_File_Type)mo.FileType)
+                        switch (mo.FileType)
                         {
                             case MTP_File_Type.MTP_folder:
                                 if (expertType == FileSystemType.Directory)
@@ -144,7 +144,7 @@ namespace ZALRELIN.Device.Connection
                 {
                     if (string.Equals(mo.Name, itemName))
                     {
-                        switch ((MTP_File_Type)mo.FileType)
+                        switch (mo.FileType)
                         {
                             case MTP_File_Type.MTP_folder:
                                 return FileSystemType.Directory;

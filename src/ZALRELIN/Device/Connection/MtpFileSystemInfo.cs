@@ -125,7 +125,7 @@ namespace ZALRELIN.Device.Connection
             get
             {
                 Init();
-                if (mtpObject != null && (MTP_File_Type)mtpObject.FileType == MTP_File_Type.MTP_folder)
+                if (mtpObject != null && mtpObject.FileType == MTP_File_Type.MTP_folder)
                 {
                     return System.IO.FileAttributes.Directory;
                 }
@@ -150,7 +150,7 @@ namespace ZALRELIN.Device.Connection
             get
             {
                 Init();
-                if (mtpObject != null && (MTP_File_Type)mtpObject.FileType == MTP_File_Type.MTP_folder)
+                if (mtpObject != null && mtpObject.FileType == MTP_File_Type.MTP_folder)
                 {
                     return FileSystemType.Directory;
                 }

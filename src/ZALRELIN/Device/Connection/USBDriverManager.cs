@@ -327,7 +327,7 @@ namespace ZALRELIN.Device.Connection
 
                                 for (int i = 0; i < driverCount; i++)
                                 {
-                                    DataRowView dr = (DataRowView)dt.DefaultView[i];
+                                    DataRowView dr = dt.DefaultView[i];
                                     string strDbPid = dr["pid"].ToString().Trim();
                                     int dbpid = 0;
                                     int.TryParse(strDbPid, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out dbpid);
@@ -354,7 +354,7 @@ namespace ZALRELIN.Device.Connection
                 int count = dt.Rows.Count;
                 for (int i = 0; i < count; ++i)
                 {
-                    DataRowView dr = (DataRowView)dt.DefaultView[i];
+                    DataRowView dr = dt.DefaultView[i];
                     string strDbPid = dr["pid"].ToString().Trim();
                     int dbpid = 0;
                     int.TryParse(strDbPid, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out dbpid);
@@ -399,7 +399,7 @@ namespace ZALRELIN.Device.Connection
                 int count = dtSteps.Rows.Count;
                 for (int j = 0; j < dtSteps.Rows.Count; j++)
                 {
-                    DataRowView dr = (DataRowView)dtSteps.DefaultView[j];
+                    DataRowView dr = dtSteps.DefaultView[j];
                     DriverSetupStep step = new DriverSetupStep(driverid, (int)dr["step"], dr["driverfilename"].ToString(), dr["driverargs"].ToString(), int.Parse(dr["needreboot"].ToString(), CultureInfo.InvariantCulture) != 0);
                     step.IsLastStep = (j == (count - 1));
                     steps.Add(step);
@@ -568,7 +568,7 @@ namespace ZALRELIN.Device.Connection
 
                                 for (int i = 0; i < count; i++)
                                 {
-                                    DataRowView dr = (DataRowView)table1.DefaultView[i];
+                                    DataRowView dr = table1.DefaultView[i];
                                     string pattern = dr["namepatten"].ToString();
                                     if (pattern.Trim().Length > 0 && Regex.IsMatch(serialnumbber, pattern, RegexOptions.IgnoreCase) ||
                                         pattern.Trim().Length == 0)
@@ -576,7 +576,7 @@ namespace ZALRELIN.Device.Connection
                                         string model = dr["model"].ToString();
                                         if (match_c == 1 && match_idx >= 0)
                                         {
-                                            dr = (DataRowView)table1.DefaultView[match_idx];
+                                            dr = table1.DefaultView[match_idx];
                                             model = dr["model"].ToString();
                                         }
                                         info = new USBDeviceBaseInfo(devinfo, dr["alias"].ToString(), dr["manufacturer"].ToString(), string.Empty, model,
@@ -1081,7 +1081,7 @@ namespace ZALRELIN.Device.Connection
                                 
                                 for (int i = 0; i < count; i++)
                                 {
-                                    DataRowView dr = (DataRowView)table.DefaultView[i];
+                                    DataRowView dr = table.DefaultView[i];
                                     int dbpid = 0;
                                     int.TryParse(dr["pid"].ToString(), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out dbpid);
                                     int dbvid = 0;

@@ -392,7 +392,7 @@ namespace ZALRELIN.Device.MTP
                         parent_path += "/";
                     }
                     parent_path += file_name;
-                    if (((LIBMTP_filetype_t)fileObject.filetype) == LIBMTP_filetype_t.LIBMTP_FILETYPE_FOLDER)
+                    if (fileObject.filetype == LIBMTP_filetype_t.LIBMTP_FILETYPE_FOLDER)
                     {
                         MtpObject childnewobj = new MtpObject(parent_object.MTPDevice, parent_object, parent_path, ((int)fileObject.item_id).ToString(), MTP_File_Type.MTP_folder);
                         objList.Add(childnewobj);
@@ -1368,7 +1368,7 @@ namespace ZALRELIN.Device.MTP
 
                 // Checked after the copy, so a chunk that is already read still goes out before
                 // the cancel takes effect.
-                return (short)((task != null && task.IsCancelled) ? LibMtpApi.LIBMTP_HANDLER_RETURN_CANCEL : LibMtpApi.LIBMTP_HANDLER_RETURN_OK);
+                return (task != null && task.IsCancelled) ? LibMtpApi.LIBMTP_HANDLER_RETURN_CANCEL : LibMtpApi.LIBMTP_HANDLER_RETURN_OK;
             }
         }
 

@@ -506,7 +506,7 @@ namespace ZALRELIN.Device.WinPhone
             {
                 foreach (var item in this)
                 {
-                    T target = (T)item;
+                    T target = item;
                     if (((IIntIdKeyDataItem)target).Id == id) return target;
                 }
                 return default(T);
@@ -588,7 +588,7 @@ namespace ZALRELIN.Device.WinPhone
             {
                 foreach (var item in this)
                 {
-                    T target = (T)item;
+                    T target = item;
                     if (target.Name == name) return target;
                 }
                 return default(TI);

@@ -398,7 +398,7 @@ namespace ZALRELIN.Device.WinPhone
             get {
                 if (null != wpdVideoObject)
                 {
-                    return (long)wpdVideoObject.FileSize;
+                    return wpdVideoObject.FileSize;
                 }
                 return 0;
             }
