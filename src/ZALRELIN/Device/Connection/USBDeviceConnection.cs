@@ -88,8 +88,8 @@ namespace ZALRELIN.Device.Connection
             bool processOk = false;
 
             processOk = ProcessLocalDriver();
-            var interface1 = connection.DeviceInfo.FindExpectInterface();
-            if (!processOk || !DriverIsOk() || interface1 == null)
+            var expectInterface = connection.DeviceInfo.FindExpectInterface();
+            if (!processOk || !DriverIsOk() || expectInterface == null)
             {
                 processOk = ProcessCloudDriver();
             }

@@ -516,17 +516,17 @@ namespace ZALRELIN.Device.Connection
                                     DeviceOSPlatform platform = (DeviceOSPlatform)row["osplatform"];
                                     if (platform != DeviceOSPlatform.Unknown)
                                     {
-                                        USBDeviceBaseInfo info2 = new USBDeviceBaseInfo(
+                                        USBDeviceBaseInfo historyInfo = new USBDeviceBaseInfo(
                                             devinfo, alias, row["manufacturer"].ToString(), brand,
                                             row["model"].ToString(),
                                             DBPlatformToMobilePlatform(platform),
                                             smallicon, row["largeicon"].ToString(), false);
 
-                                        if (string.IsNullOrEmpty(info2.FriendlyName) && dt.Columns.Contains("name"))
+                                        if (string.IsNullOrEmpty(historyInfo.FriendlyName) && dt.Columns.Contains("name"))
                                         {
-                                            info2.FriendlyName = row["name"].ToString();
+                                            historyInfo.FriendlyName = row["name"].ToString();
                                         }
-                                        return info2;
+                                        return historyInfo;
                                     }
                                 }
                             }
@@ -541,21 +541,21 @@ namespace ZALRELIN.Device.Connection
                         SQL = string.Format("select * from t_deviceinfo where lower(vid)='{0}' and lower(pid)='{1}'",
                             devinfo.VID.ToString("x4"), devinfo.PID.ToString("x4"));
 
-                        var table1 = helper.ExecuteDataTable(SQL);
+                        var deviceInfoTable = helper.ExecuteDataTable(SQL);
 
-                        using (table1)
+                        using (deviceInfoTable)
                         {
-                            if (table1 != null && table1.Rows.Count > 0)
+                            if (deviceInfoTable != null && deviceInfoTable.Rows.Count > 0)
                             {
-                                table1.DefaultView.Sort = "sort desc";
-                                int count = table1.Rows.Count;
+                                deviceInfoTable.DefaultView.Sort = "sort desc";
+                                int count = deviceInfoTable.Rows.Count;
                                 string serialnumbber = devinfo.SerialNumber;
 
                                 int match_c = 0;
                                 int match_idx = -1;
                                 for (int i = 0; i < count; ++i)
                                 {
-                                    string model = table1.DefaultView[i]["model"].ToString();
+                                    string model = deviceInfoTable.DefaultView[i]["model"].ToString();
                                     if (string.Equals(model, devinfo.Description, StringComparison.InvariantCultureIgnoreCase)
                                         || string.Equals(model, devinfo.Product, StringComparison.InvariantCultureIgnoreCase)
                                         || string.Equals(model, devinfo.WpdName, StringComparison.InvariantCultureIgnoreCase)
@@ -568,7 +568,7 @@ namespace ZALRELIN.Device.Connection
 
                                 for (int i = 0; i < count; i++)
                                 {
-                                    DataRowView dr = table1.DefaultView[i];
+                                    DataRowView dr = deviceInfoTable.DefaultView[i];
                                     string pattern = dr["namepatten"].ToString();
                                     if (pattern.Trim().Length > 0 && Regex.IsMatch(serialnumbber, pattern, RegexOptions.IgnoreCase) ||
                                         pattern.Trim().Length == 0)
@@ -576,7 +576,7 @@ namespace ZALRELIN.Device.Connection
                                         string model = dr["model"].ToString();
                                         if (match_c == 1 && match_idx >= 0)
                                         {
-                                            dr = table1.DefaultView[match_idx];
+                                            dr = deviceInfoTable.DefaultView[match_idx];
                                             model = dr["model"].ToString();
                                         }
                                         info = new USBDeviceBaseInfo(devinfo, dr["alias"].ToString(), dr["manufacturer"].ToString(), string.Empty, model,

@@ -799,11 +799,11 @@ namespace ZALRELIN.Device.MTP
             process.StartInfo.RedirectStandardError = true;
             process.StartInfo.UseShellExecute = false;
             process.Start();
-            string str1 = process.StandardError.ReadToEnd();
-            Console.WriteLine("Errorinfo = " + str1);
+            string errorInfo = process.StandardError.ReadToEnd();
+            Console.WriteLine("Errorinfo = " + errorInfo);
             process.WaitForExit();
             process.Close();
-            return str1;
+            return errorInfo;
         }
 
         /// <summary>

@@ -193,8 +193,8 @@ namespace ZALRELIN.Device.Symbian
                 // so it is restored when the date is written back.
                 case 9:
                 case 19:
-                    DateProperty item2 = new DateProperty(pimData);
-                    this.Dates.Add(item2);
+                    DateProperty date = new DateProperty(pimData);
+                    this.Dates.Add(date);
                     break;
                 default:
                     break;
@@ -229,8 +229,8 @@ namespace ZALRELIN.Device.Symbian
                 case 260:
                 case 0x105:
                     {
-                        NormalProperty propertie = new NormalProperty(pimData);
-                        this.Emails.Add(propertie);
+                        NormalProperty email = new NormalProperty(pimData);
+                        this.Emails.Add(email);
                         break;
                     }
 
@@ -238,8 +238,8 @@ namespace ZALRELIN.Device.Symbian
                 case 0x111:
                 case 0x112:
                     {
-                        NormalProperty propertie2 = new NormalProperty(pimData);
-                        this.Websites.Add(propertie2);
+                        NormalProperty website = new NormalProperty(pimData);
+                        this.Websites.Add(website);
                         break;
                     }
 
@@ -247,8 +247,8 @@ namespace ZALRELIN.Device.Symbian
                 case 0x121:
                 case 0x130:
                     {
-                        NormalProperty propertie3 = new NormalProperty(pimData);
-                        this.Sips.Add(propertie3);
+                        NormalProperty sipAddress = new NormalProperty(pimData);
+                        this.Sips.Add(sipAddress);
                         break;
                     }
             }
@@ -403,25 +403,25 @@ namespace ZALRELIN.Device.Symbian
                     this.AddressProperty2DataItem(items, property);
                 }
             }
-            foreach (NormalProperty property2 in this.emails)
+            foreach (NormalProperty email in this.emails)
             {
-                if (property2.ItemExists)
+                if (email.ItemExists)
                 {
-                    this.String2DataItem(items, 3, 0x103, property2);
+                    this.String2DataItem(items, 3, 0x103, email);
                 }
             }
-            foreach (NormalProperty property3 in this.websites)
+            foreach (NormalProperty website in this.websites)
             {
-                if (property3.ItemExists)
+                if (website.ItemExists)
                 {
-                    this.String2DataItem(items, 3, 0x110, property3);
+                    this.String2DataItem(items, 3, 0x110, website);
                 }
             }
-            foreach (NormalProperty property4 in this.sip)
+            foreach (NormalProperty sipAddress in this.sip)
             {
-                if (property4.ItemExists)
+                if (sipAddress.ItemExists)
                 {
-                    this.String2DataItem(items, 3, 0x120, property4);
+                    this.String2DataItem(items, 3, 0x120, sipAddress);
                 }
             }
             count = (byte)items.Count;
@@ -1247,8 +1247,8 @@ namespace ZALRELIN.Device.Symbian
             {
                 foreach (TI value in collection)
                 {
-                    TI value2 = (TI)((ICloneable)value).Clone();
-                    this.Add(value2);
+                    TI clone = (TI)((ICloneable)value).Clone();
+                    this.Add(clone);
                 }
                 this.AcceptChanges();
             }
@@ -1507,9 +1507,9 @@ namespace ZALRELIN.Device.Symbian
 
             public IContactDateProperty Add(string name, DateTime value)
             {
-                var property2 = new DateProperty(name, value);
-                base.Add(property2);
-                return property2;
+                var property = new DateProperty(name, value);
+                base.Add(property);
+                return property;
             }
 
             public IContactDateProperty Add(int labelId, DateTime value)
@@ -1927,9 +1927,9 @@ namespace ZALRELIN.Device.Symbian
 
             public IOrganizationProperty Add(string name, string company, string title)
             {
-                var property2 = new OrganizationProperty(name, company, title);
-                base.Add(property2);
-                return property2;
+                var property = new OrganizationProperty(name, company, title);
+                base.Add(property);
+                return property;
             }
 
             public IOrganizationProperty Add(int labelId, string company, string title)
@@ -2051,9 +2051,9 @@ namespace ZALRELIN.Device.Symbian
 
             public IContactNormalProperty Add(string name, string value)
             {
-                var property2 = new NormalProperty(name, value);
-                base.Add(property2);
-                return property2;
+                var property = new NormalProperty(name, value);
+                base.Add(property);
+                return property;
             }
 
             public IContactNormalProperty Add(int labelId, string value)
@@ -2419,9 +2419,9 @@ namespace ZALRELIN.Device.Symbian
 
             public IContactStringProperty Add(string value)
             {
-                var property2 = new StringProperty(value);
-                base.Add(property2);
-                return property2;
+                var property = new StringProperty(value);
+                base.Add(property);
+                return property;
             }
 
             public void UpdateId(int oldid, int newid)

@@ -102,9 +102,9 @@ namespace ZALRELIN.Device.Symbian
             return loadTask;
         }
 
-        internal AsyncTask GetLoadAndClearTask(SyncCompletedHandler complted1, object userState)
+        internal AsyncTask GetLoadAndClearTask(SyncCompletedHandler completed, object userState)
         {
-            AsyncTask loadTask = new AsyncTask(LoadAndClearContacts, null, complted1, userState);
+            AsyncTask loadTask = new AsyncTask(LoadAndClearContacts, null, completed, userState);
             return loadTask;
         }
 

@@ -93,8 +93,8 @@ namespace ZALRELIN.Device.Symbian
         /// </summary>
         internal void LoadFilesRecursive(string parentPath, IntPtr fsHanlde)
         {
-            IDeviceFileInfo[] files2 = this.fileManager.GetDirectories(parentPath, fsHanlde);
-            foreach (IDeviceFileInfo file in files2)
+            IDeviceFileInfo[] directories = this.fileManager.GetDirectories(parentPath, fsHanlde);
+            foreach (IDeviceFileInfo file in directories)
             {
                 IDeviceFileInfo[] files = this.fileManager.GetFiles(file.Path, fsHanlde);
                 foreach (IDeviceFileInfo dcfile in files)

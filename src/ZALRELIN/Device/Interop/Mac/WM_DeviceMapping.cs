@@ -620,10 +620,10 @@ namespace ZALRELIN.Device.Interop.Mac
 
 				// The info gets its own owning wrapper with an added reference, so the registry
 				// object stays alive after the caller releases the handle it passed in.
-				IOObjectHandle handle2 = new ZALRELIN.Device.Interop.Mac.IOObjectHandle(handle.DangerousGetHandle(), true);
-				handle2.AddRef();
+				IOObjectHandle ownedHandle = new ZALRELIN.Device.Interop.Mac.IOObjectHandle(handle.DangerousGetHandle(), true);
+				ownedHandle.AddRef();
 
-				var info = new USBDeviceDescInfo(handle2, deviceId, nameBuffer.ToString(), classBuffer.ToString(), properties);
+				var info = new USBDeviceDescInfo(ownedHandle, deviceId, nameBuffer.ToString(), classBuffer.ToString(), properties);
 
 				IntPtr iterator;
 				if(MacNativeMethods.IORegistryEntryGetChildIterator(handle, IOKitDefines.kIOServicePlane, out iterator) == kern_return_t.SUCCESS)
