@@ -953,9 +953,9 @@ namespace ZALRELIN.Device.Connection
                     {
                         using (StreamReader responseReader = new StreamReader(response.GetResponseStream(), System.Text.Encoding.UTF8))
                         {
-                            string str = responseReader.ReadToEnd();
+                            string responseText = responseReader.ReadToEnd();
 
-                            Loger.WriteLine(string.Format("the new unknown device {0} was added to database, {1}", deviceId, str), LogLevel.Debug);
+                            Loger.WriteLine(string.Format("the new unknown device {0} was added to database, {1}", deviceId, responseText), LogLevel.Debug);
                         }
                     }
                 }
@@ -1015,9 +1015,9 @@ namespace ZALRELIN.Device.Connection
                     {
                         using (StreamReader responseReader = new StreamReader(response.GetResponseStream(), System.Text.Encoding.UTF8))
                         {
-                            string str = responseReader.ReadToEnd();
+                            string responseText = responseReader.ReadToEnd();
 
-                            return str.Contains("SUCCESS");
+                            return responseText.Contains("SUCCESS");
                         }
                     }
                 }

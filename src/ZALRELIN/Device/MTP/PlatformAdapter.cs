@@ -158,7 +158,7 @@ namespace ZALRELIN.Device.MTP
             }
             int nvid = int.Parse(strs[0]);
             int npid = int.Parse(strs[1]);
-            int natddres = int.Parse(strs[2]);
+            int naddress = int.Parse(strs[2]);
             LIBMTP_raw_device_struct opdevice = new LIBMTP_raw_device_struct();
             bool bfind = false;
             IntPtr pDevice = IntPtr.Zero;
@@ -172,7 +172,7 @@ namespace ZALRELIN.Device.MTP
                 {
                     if (rowdevice.device_entry.vendor_id == nvid &&
                         rowdevice.device_entry.product_id == npid &&
-                        rowdevice.devnum == natddres)
+                        rowdevice.devnum == naddress)
                     {
                         opdevice = rowdevice;
                         bfind = true;

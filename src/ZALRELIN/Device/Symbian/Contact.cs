@@ -540,8 +540,8 @@ namespace ZALRELIN.Device.Symbian
             {
                 // The block size is count times the marshalled size of one item; for example, 3
                 // items of 40 bytes need 120 bytes.
-                int num = caData.Length * Marshal.SizeOf(typeof(CA_DATA_ITEM));
-                bufDataItem = Marshal.AllocCoTaskMem(num);
+                int bufferSize = caData.Length * Marshal.SizeOf(typeof(CA_DATA_ITEM));
+                bufDataItem = Marshal.AllocCoTaskMem(bufferSize);
 
                 var ptrData = (CA_DATA_ITEM*)(void*)(bufDataItem);
                 for (int i = 0; i < caData.Length; i++)
@@ -1466,8 +1466,8 @@ namespace ZALRELIN.Device.Symbian
 
             public override string ToString()
             {
-                string str = ML.GetText("INF_Date", "Date");	// can't get global 
-                return string.Format("[{0}]:{1} {2}", str, this.Name, this.Value.ToLongDateString());
+                string label = ML.GetText("INF_Date", "Date");	// can't get global 
+                return string.Format("[{0}]:{1} {2}", label, this.Name, this.Value.ToLongDateString());
             }
 
             public class ContactDateRecord : DataRecord
@@ -1890,8 +1890,8 @@ namespace ZALRELIN.Device.Symbian
 
             public override string ToString()
             {
-                string str = ML.GetText("INF_LabelOrganization", "Organization");   // can't get global
-                return string.Format("[{0}]:{1} {2} {3} {4} ", new object[] { str, this.Title, this.Company, this.Department, this.Job });
+                string label = ML.GetText("INF_LabelOrganization", "Organization");   // can't get global
+                return string.Format("[{0}]:{1} {2} {3} {4} ", new object[] { label, this.Title, this.Company, this.Department, this.Job });
             }
 
             public class OrganizationRecord : DataRecord
@@ -2158,8 +2158,8 @@ namespace ZALRELIN.Device.Symbian
 
             public override string ToString()
             {
-                string str = ML.GetText("INF_IM", "IM");  // can't get global
-                return string.Format("[{0}]:{1} {2}", str, this.Name, this.Value);
+                string label = ML.GetText("INF_IM", "IM");  // can't get global
+                return string.Format("[{0}]:{1} {2}", label, this.Name, this.Value);
             }
 
             public class NormalRecord : DataRecord

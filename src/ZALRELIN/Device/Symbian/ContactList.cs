@@ -15,7 +15,7 @@ namespace ZALRELIN.Device.Symbian
         SymbianDevice device;
         SyncState syncState;
         int syncVersion;
-        static int rainid = 0;
+        static int randomId = 0;
 
         internal ContactList(ContactManager owner, SymbianDevice device)
         {
@@ -25,14 +25,14 @@ namespace ZALRELIN.Device.Symbian
 
         /// <summary>
         /// The id is random and non-negative, seeded from a Guid hash, and is not checked against
-        /// existing contacts. It is also stored in the static rainid, which all lists share.
+        /// existing contacts. It is also stored in the static randomId, which all lists share.
         /// </summary>
         public IContact Add()
         {
             Contact contact = new Contact(owner);
-            Random rain = new Random(Guid.NewGuid().GetHashCode());
-            rainid = rain.Next();
-            contact.Id = rainid;
+            Random random = new Random(Guid.NewGuid().GetHashCode());
+            randomId = random.Next();
+            contact.Id = randomId;
             this.Add(contact);
             return contact;
         }

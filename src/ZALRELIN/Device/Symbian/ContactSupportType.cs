@@ -613,8 +613,8 @@ namespace ZALRELIN.Device.Symbian
             /// </summary>
             public GroupRecord()
             {
-                Random rain = new Random(Guid.NewGuid().GetHashCode());
-                id = rain.Next();
+                Random random = new Random(Guid.NewGuid().GetHashCode());
+                id = random.Next();
             }
 
             public void FromNode()

@@ -82,7 +82,7 @@ namespace ZALRELIN.Device.Symbian
                 task.OnProgress(50);
                 // Serves both as the progress counter and as the id of a new thread, so ids follow
                 // the position of the first message from each number.
-                int temp = 1;
+                int messageNumber = 1;
                 int total = items.Count;
                 Dictionary<string, SymbianSmsThread> dic = new Dictionary<string, SymbianSmsThread>();
                 int oldpr = 0;
@@ -105,7 +105,7 @@ namespace ZALRELIN.Device.Symbian
                         // only in formatting end up in separate threads.
                         if (dic.TryGetValue(item.Number, out thread) == false)
                         {
-                            thread = new SymbianSmsThread(owner, temp, item.Number);
+                            thread = new SymbianSmsThread(owner, messageNumber, item.Number);
                             this.ListAdd(thread);
                             thread.AcceptChanges();
                             dic.Add(item.Number, thread);
@@ -115,7 +115,7 @@ namespace ZALRELIN.Device.Symbian
                     // With 8 messages, the first gives 50 + 1*50/8 = 56 and the last gives 100.
                     // The loop body only runs when total is at least 1, so there is no division by
                     // zero.
-                    int pr = 50 + temp * 50 / total;
+                    int pr = 50 + messageNumber * 50 / total;
                     // Progress is reported only when the integer percentage changes, which avoids
                     // repeated callbacks when there are many messages.
                     if (pr != oldpr)
@@ -123,7 +123,7 @@ namespace ZALRELIN.Device.Symbian
                         task.OnProgress(pr);
                         oldpr = pr;
                     }
-                    temp++;
+                    messageNumber++;
                 }
                 // Second pass over the finished threads: order the messages, count them and the
                 // unread ones, and take the time and snippet from the newest message.
@@ -366,7 +366,7 @@ namespace ZALRELIN.Device.Symbian
                 sdk.Init(SmsType.Outbox);
                 List<SmsItem> items = sdk.LoadItems(25, 50);
                 task.OnProgress(50);
-                int temp = 1;
+                int messageNumber = 1;
                 int total = items.Count;
                 int oldpr = 0;
                 foreach (SmsItem item in items)
@@ -374,13 +374,13 @@ namespace ZALRELIN.Device.Symbian
                     AddSms(item);
                     // Same scaling as the thread load: the first half covers loading, the second
                     // half covers adding messages.
-                    int pr = 50 + temp * 50 / total;
+                    int pr = 50 + messageNumber * 50 / total;
                     if (pr != oldpr)
                     {
                         task.OnProgress(pr);
                         oldpr = pr;
                     }
-                    temp++;
+                    messageNumber++;
                 }
                 syncState = SyncState.Synced;
             }
@@ -409,7 +409,7 @@ namespace ZALRELIN.Device.Symbian
                 sdk.Init(SmsType.Outbox);
                 List<SmsItem> items = sdk.LoadItems(25, 50);
                 task.OnProgress(50);
-                int temp = 1;
+                int messageNumber = 1;
                 int total = items.Count;
                 int oldpr = 0;
                 foreach (SmsItem item in items)
@@ -431,13 +431,13 @@ namespace ZALRELIN.Device.Symbian
                             AddSms(item);
                         }
                     }
-                    int pr = 50 + temp * 50 / total;
+                    int pr = 50 + messageNumber * 50 / total;
                     if (pr != oldpr)
                     {
                         task.OnProgress(pr);
                         oldpr = pr;
                     }
-                    temp++;
+                    messageNumber++;
                 }
                 // The message and unread counts are recomputed from the messages kept here and
                 // accepted as the thread's baseline.
