@@ -543,23 +543,23 @@ namespace ZALRELIN.Device.Symbian
             this.Time = PCSuitFormat.ConvertPIMDataDate(caMsg.messageDate);
             switch (CADataDefinitions.CA_GET_MESSAGE_STATUS(caMsg.iInfoField))
             {
-                case 2:
+                case (int)SymbianConstants.SMSConstants.CA_DATA_MSG_STATUS_SENT:
                 case 9:
                     this.SendState = SmsSendState.Sent;
                     break;
-                case 4:
+                case (int)SymbianConstants.SMSConstants.CA_DATA_MSG_STATUS_UNREAD:
                     this.Read = false;
                     break;
-                case 5:
+                case (int)SymbianConstants.SMSConstants.CA_DATA_MSG_STATUS_READ:
                     this.Read = true;
                     break;
-                case 6:
+                case (int)SymbianConstants.SMSConstants.CA_DATA_MSG_STATUS_DRAFT:
                     this.SendState = SmsSendState.Sending;
                     break;
-                case 7:
+                case (int)SymbianConstants.SMSConstants.CA_DATA_MSG_STATUS_FAILED:
                     this.SendState = SmsSendState.Error;
                     break;
-                case 12:
+                case (int)SymbianConstants.SMSConstants.CA_DATA_MSG_STATUS_WAITING:
                     this.SendState = SmsSendState.Pending;
                     break;
                 default:
@@ -607,34 +607,33 @@ namespace ZALRELIN.Device.Symbian
             // data. The body is taken as UTF-16, so the character count is the byte length / 2
             // (for example, 10 bytes give 5 characters).
             if (caMsg.iDataLength > 0 &&
-                CADataDefinitions.CA_GET_DATA_FORMAT(caMsg.iInfoField) == 1 &&
+                CADataDefinitions.CA_GET_DATA_FORMAT(caMsg.iInfoField) == (int)SymbianConstants.SMSConstants.CA_DATA_MSG_FORMAT_TEXT &&
                 caMsg.pbData != IntPtr.Zero)
             {
-                string str = Marshal.PtrToStringUni(caMsg.pbData, caMsg.iDataLength / 2);
-                this.Body = str;
+                this.Body = Marshal.PtrToStringUni(caMsg.pbData, caMsg.iDataLength / 2);
             }
             this.Time = PCSuitFormat.ConvertPIMDataDate(caMsg.messageDate);
             switch (CADataDefinitions.CA_GET_MESSAGE_STATUS(caMsg.iInfoField))
             {
-                case 2:
+                case (int)SymbianConstants.SMSConstants.CA_DATA_MSG_STATUS_SENT:
                     this.SendState = SmsSendState.Sent;
                     break;
-                case 4:
+                case (int)SymbianConstants.SMSConstants.CA_DATA_MSG_STATUS_UNREAD:
                     this.Read = false;
                     break;
-                case 5:
+                case (int)SymbianConstants.SMSConstants.CA_DATA_MSG_STATUS_READ:
                     this.Read = true;
                     break;
-                case 6:
+                case (int)SymbianConstants.SMSConstants.CA_DATA_MSG_STATUS_DRAFT:
                     this.SendState = SmsSendState.Sending;
                     break;
-                case 7:
+                case (int)SymbianConstants.SMSConstants.CA_DATA_MSG_STATUS_FAILED:
                     this.SendState = SmsSendState.Error;
                     break;
                 case 9:
                     this.SendState = SmsSendState.Sent;
                     break;
-                case 12:
+                case (int)SymbianConstants.SMSConstants.CA_DATA_MSG_STATUS_WAITING:
                     this.SendState = SmsSendState.Pending;
                     break;
                 default:
