@@ -69,7 +69,7 @@ namespace ZALRELIN.Device.WinPhone
                 }
 
                 // Read as the total record length. The loop stops once recordLength reaches it.
-                int subIndex = BitConverter.ToInt32(datas, start);
+                int totalRecordLength = BitConverter.ToInt32(datas, start);
                 start += 4;
                 byte type = datas[start];
                 start++;
@@ -80,10 +80,10 @@ namespace ZALRELIN.Device.WinPhone
                 Int16 childLength = 0;
                 // Starts at 7 and grows by 3 + body length per property, as in the SMS parser.
                 int recordLength = 7;
-                int subIndex2 = 0;
+                int propertyIndex = 0;
                 while (recordLength > 0)
                 {
-                    subIndex2++;
+                    propertyIndex++;
                     childLength = BitConverter.ToInt16(datas, start);
                     start += 2;
                     byte propertyType = datas[start];
@@ -98,7 +98,7 @@ namespace ZALRELIN.Device.WinPhone
                     // Only the fourth property, and only when its type is 0x0A, carries the
                     // contact fields. A new contact is created just for it, so records without it
                     // leave contact as it was.
-                    if (subIndex2 == 4 && propertyType == 0x0A)
+                    if (propertyIndex == 4 && propertyType == 0x0A)
                     {
                         int addLength = 0, tempStart = start;
                         contact = new InnerContactRecord();
@@ -345,7 +345,7 @@ namespace ZALRELIN.Device.WinPhone
                     }
                     start += childLength;
                     recordLength += 3 + childLength;
-                    if (recordLength >= subIndex)
+                    if (recordLength >= totalRecordLength)
                     {
                         break;
                     }

@@ -41,9 +41,9 @@ namespace ZALRELIN.Device.WinPhone
                 int subIndex = 0;
                 // Keeps the record start so the header bytes can still be read after start moves
                 // through the properties.
-                int temp = start;
+                int recordStart = start;
                 // Milliseconds since 1970-01-01 UTC. For example, 1000 gives 00:00:01 on that day.
-                Int64 milliSecond = BitConverter.ToInt64(datas, temp + 16);
+                Int64 milliSecond = BitConverter.ToInt64(datas, recordStart + 16);
                 DateTime date = new DateTime(1970, 1, 1, 0, 0, 0);
                 // Values that are zero, negative or above MaxTimeSpan leave the epoch itself as
                 // the time, so AddMilliseconds cannot overflow.
@@ -53,7 +53,7 @@ namespace ZALRELIN.Device.WinPhone
                 }
                 record.Record.Time = date.ToLocalTime();
                 Int16 childLength = 0;
-                byte smsType = datas[temp + 4];
+                byte smsType = datas[recordStart + 4];
                 switch (smsType)
                 {
                     case 0:
@@ -71,11 +71,11 @@ namespace ZALRELIN.Device.WinPhone
                     // For these types, byte 11 decides the state. Other values of that byte leave
                     // SendState unchanged.
                     case 0x78:
-                        if (datas[temp + 11] == 1)
+                        if (datas[recordStart + 11] == 1)
                         {
                             this.record.Record.SendState = SmsSendState.Sent;
                         }
-                        else if (datas[temp + 11] == 0x7f)
+                        else if (datas[recordStart + 11] == 0x7f)
                         {
                             this.record.Record.SendState = SmsSendState.Failed;
                         }
@@ -85,7 +85,7 @@ namespace ZALRELIN.Device.WinPhone
                         break;
                 }
                 // Byte 3 set to 1 overrides any state chosen by the switch.
-                if (datas[temp + 3] == 1)
+                if (datas[recordStart + 3] == 1)
                 {
                     this.record.Record.SendState = SmsSendState.Pending;
                 }
@@ -127,7 +127,7 @@ namespace ZALRELIN.Device.WinPhone
                             {
                                 this.record.SessionId = BitConverter.ToInt64(datas, start);
                             }
-                            bool isUnicode = datas[temp + 0x20] == 2;
+                            bool isUnicode = datas[recordStart + 0x20] == 2;
                             if (propertyType == 4)
                             {
                                 byte[] content = new byte[childLength];
