@@ -88,7 +88,7 @@ namespace ZALRELIN.Tests
 			XmlElement node = doc.CreateElement("ConvertSettings");
 			doc.AppendChild(node);
 			settings.SaveToXml(node);
-			ConvertSettings read = new ConvertSettings((XmlElement)doc.DocumentElement);
+			ConvertSettings read = new ConvertSettings(doc.DocumentElement);
 
 			// A MaxDuration becomes a clip from the start.
 			Assert.Equal(0.0, read.ClipStartTime);
