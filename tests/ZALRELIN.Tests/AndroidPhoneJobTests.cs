@@ -366,15 +366,15 @@ namespace ZALRELIN.Tests
 			IContact lena = contacts.Contacts.Add("Lena", string.Empty, "Maier");
 			lena.PhoneNumbers.Add("Mobile", "+49 171 5550123");
 			// As the transfer job saves each contact it brings to the phone.
-			Assert.True(((IMobileItemSync)lena).Save(null, null).WaitDone(60000));
-			Assert.True(((IIntIdKeyDataItem)lena).Id > 0);
+			Assert.True(lena.Save(null, null).WaitDone(60000));
+			Assert.True(lena.Id > 0);
 
 			// The phone holds it: its contact list, as the phone's content provider gives it.
 			string rows;
 			Assert.True(AdbHelper.Execute(null, "shell content query --uri content://com.android.contacts/raw_contacts", Serial, out rows));
 			string row = rows.Split('\n').FirstOrDefault(r => r.Contains("display_name=Lena Maier"));
 			Assert.True(row != null, rows);
-			Assert.Contains(" _id=" + ((IIntIdKeyDataItem)lena).Id + ",", row);
+			Assert.Contains(" _id=" + lena.Id + ",", row);
 
 			// Read back from the phone, with its number.
 			Assert.True(contacts.Load(null, null).WaitDone(60000));
@@ -396,15 +396,15 @@ namespace ZALRELIN.Tests
 			}
 			IContactManager contacts = device.ContactManager;
 			Assert.True(contacts.Load(null, null).WaitDone(60000));
-			Assert.True(((IMobileItemSync)contacts.Contacts.Add("Paul", string.Empty, "Schmidt")).Save(null, null).WaitDone(60000));
+			Assert.True(contacts.Contacts.Add("Paul", string.Empty, "Schmidt").Save(null, null).WaitDone(60000));
 			Assert.True(contacts.Load(null, null).WaitDone(60000));
 			IContact paul = contacts.Contacts.Single(c => c.FullName == "Paul Schmidt");
 			paul.FullName = "Paul Schmidt (Work)";
 			IContactDateProperty birthday = paul.Dates.Add("Birthday", new DateTime(1990, 4, 12));
-			Assert.True(((IMobileItemSync)paul).Save(null, null).WaitDone(60000));
+			Assert.True(paul.Save(null, null).WaitDone(60000));
 			Assert.Contains("display_name=Paul Schmidt (Work),", Query("content://com.android.contacts/raw_contacts"));
 			paul.Dates.Remove(birthday);
-			Assert.True(((IMobileItemSync)paul).Save(null, null).WaitDone(60000));
+			Assert.True(paul.Save(null, null).WaitDone(60000));
 
 			Assert.True(contacts.Load(null, null).WaitDone(60000));
 			Assert.Empty(contacts.Contacts.Single(c => c.FullName == "Paul Schmidt (Work)").Dates);
@@ -448,10 +448,10 @@ namespace ZALRELIN.Tests
 					Assert.True(reopened.Connection.BeginConnect(DeviceConnectionToStatus.Idle, IntPtr.Zero, ConnectionOptions.None, null, null).WaitDone());
 					Assert.True(reopened.ContactManager.Load(null, null).WaitDone());
 					Assert.Contains("Anna Becker", reopened.ContactManager.Contacts.Select(c => c.FullName));
-					Assert.True(((IMobileReadSync)reopened.SmsManager.Threads).Load(null, null).WaitDone());
+					Assert.True(reopened.SmsManager.Threads.Load(null, null).WaitDone());
 					Assert.Equal(new[] { "Are we still on for dinner?", "The plans are ready, call me.", "Yes, 7 pm at the usual place." },
 						reopened.SmsManager.Threads.SelectMany(t => t.Items.Cast<ISmsItem>()).Select(i => i.Body).OrderBy(b => b).ToArray());
-					Assert.True(((IMobileReadSync)reopened.CallManager.CallLog).Load(null, null).WaitDone());
+					Assert.True(reopened.CallManager.CallLog.Load(null, null).WaitDone());
 					Assert.Equal(3, reopened.CallManager.CallLog.Count);
 					// The phone's outgoing call stays outgoing, with its length in seconds.
 					Assert.Equal(TimeSpan.FromSeconds(182), reopened.CallManager.CallLog.Single(c => c.Number == "+49 40 5550199" && c.CallType == CallType.Outgoing).Duration);
@@ -505,14 +505,14 @@ namespace ZALRELIN.Tests
 				Assert.True(backup.ContactManager.Load(null, null).WaitDone());
 				IContact tom = backup.ContactManager.Contacts.Add("Tom", string.Empty, "Becker");
 				tom.PhoneNumbers.Add("Mobile", "+49 176 5550188");
-				Assert.True(((IMobileWriteSync)backup.ContactManager.Contacts).Save(null, null).WaitDone());
-				Assert.True(((IMobileReadSync)backup.SmsManager.Threads).Load(null, null).WaitDone());
+				Assert.True(backup.ContactManager.Contacts.Save(null, null).WaitDone());
+				Assert.True(backup.SmsManager.Threads.Load(null, null).WaitDone());
 				ISmsThread thread = backup.SmsManager.Threads.Add(0, new string[] { "+49 176 5550188" }, DateTime.Now);
 				thread.Items.Add(SmsType.Sms, "+49 176 5550188", "Hello from the backup");
-				Assert.True(((IMobileWriteSync)backup.SmsManager.Threads).Save(null, null).WaitDone());
-				Assert.True(((IMobileReadSync)backup.CallManager.CallLog).Load(null, null).WaitDone());
+				Assert.True(backup.SmsManager.Threads.Save(null, null).WaitDone());
+				Assert.True(backup.CallManager.CallLog.Load(null, null).WaitDone());
 				backup.CallManager.CallLog.Add("+49 176 5550188", new DateTime(2024, 2, 28, 9, 30, 0), TimeSpan.FromSeconds(42), CallType.Incoming);
-				Assert.True(((IMobileWriteSync)backup.CallManager.CallLog).Save(null, null).WaitDone());
+				Assert.True(backup.CallManager.CallLog.Save(null, null).WaitDone());
 				Assert.True(backup.CalendarManager.Load(null, null).WaitDone());
 				ICalendar work = backup.CalendarManager.Calendars.Add();
 				work.Title = "Work";
@@ -521,7 +521,7 @@ namespace ZALRELIN.Tests
 				meeting.StartTime = new DateTime(2024, 3, 4, 9, 0, 0, DateTimeKind.Utc);
 				meeting.EndTime = new DateTime(2024, 3, 4, 10, 0, 0, DateTimeKind.Utc);
 				meeting.CalendarId = work.Id;
-				Assert.True(((IMobileWriteSync)backup.CalendarManager.Calendars).Save(null, null).WaitDone());
+				Assert.True(backup.CalendarManager.Calendars.Save(null, null).WaitDone());
 				Assert.True(((IMobileWriteSync)backup.CalendarManager.Events).Save(null, null).WaitDone());
 				Assert.True(backup.Connection.DisConnect(null, null).WaitDone());
 				backup.Dispose();

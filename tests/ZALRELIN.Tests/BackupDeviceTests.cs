@@ -28,7 +28,7 @@ namespace ZALRELIN.Tests
 					IContact ann = contacts.Add("Ann", string.Empty, "Lee");
 					ann.PhoneNumbers.Add("mobile").Value = "5550100";
 					contacts.Add("Bob", string.Empty, "Ray");
-					Assert.True(((IMobileWriteSync)contacts).Save(null, null).WaitDone());
+					Assert.True(contacts.Save(null, null).WaitDone());
 					backup.ContactManager.Groups.Add("Work");
 					Assert.True(backup.ContactManager.Groups.Save(null, null).WaitDone());
 					backup.ContactManager.Accounts.Add("Phone");
@@ -38,7 +38,7 @@ namespace ZALRELIN.Tests
 					ISmsThread thread = threads.Add(0, new string[] { "5550100" }, DateTime.Now);
 					thread.Items.Add(SmsType.Sms, "5550100", "See you at six");
 					thread.Items.Add(SmsType.Sms, "5550100", "OK");
-					Assert.True(((IMobileWriteSync)threads).Save(null, null).WaitDone());
+					Assert.True(threads.Save(null, null).WaitDone());
 
 					Assert.True(backup.Connection.DisConnect(null, null).WaitDone());
 				}
@@ -64,7 +64,7 @@ namespace ZALRELIN.Tests
 					Assert.Equal("mobile", ann.PhoneNumbers[0].Name);
 
 					ISmsThreadList threads = restore.SmsManager.Threads;
-					Assert.True(((IMobileReadSync)threads).Load(null, null).WaitDone());
+					Assert.True(threads.Load(null, null).WaitDone());
 					ISmsThread thread = Assert.Single(threads);
 					Assert.Equal(new string[] { "5550100" }, thread.Numbers);
 					Assert.Equal(2, thread.Items.Count);

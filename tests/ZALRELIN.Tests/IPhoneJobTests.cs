@@ -205,7 +205,7 @@ namespace ZALRELIN.Tests
 			using (Phones phones = new Phones(1))
 			{
 				IMobileDevice device = phones.Connect(0);
-				Run(((IMobileReadSync)device.ContactManager).Load(null, null));
+				Run(device.ContactManager.Load(null, null));
 				IContact anna = null;
 				foreach (IContact contact in device.ContactManager.Contacts)
 				{
@@ -234,7 +234,7 @@ namespace ZALRELIN.Tests
 			{
 				IMobileDevice device = phones.Connect(0);
 				IContactManager contacts = device.ContactManager;
-				Run(((IMobilePrepareSaveSync)contacts).PrepareSave(PurposeOfPrepareSave.Merge, null, null));
+				Run(contacts.PrepareSave(PurposeOfPrepareSave.Merge, null, null));
 				IContact dora = contacts.Contacts.Add("Dora", null, "Schmidt");
 				dora.PhoneNumbers.Add("Mobile", "+49 160 5555555");
 				dora.Emails.Add("Work", "dora@example.net");
@@ -280,7 +280,7 @@ namespace ZALRELIN.Tests
 			{
 				IMobileDevice source = phones.Connect(0);
 				IMobileDevice dest = phones.Connect(1);
-				Run(((IMobileReadSync)source.ContactManager).Load(null, null));
+				Run(source.ContactManager.Load(null, null));
 				IContact erik = source.ContactManager.Contacts.Add("Erik", null, "Lund");
 				erik.PhoneNumbers.Add("Mobile", "+46 70 1234567");
 				Run(((IMobileWriteSync)source.ContactManager).Save(null, null));

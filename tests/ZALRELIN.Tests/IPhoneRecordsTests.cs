@@ -92,13 +92,13 @@ namespace ZALRELIN.Tests
 			{
 				IMobileDevice source = phones.Connect(0);
 				IMobileDevice dest = phones.Connect(1);
-				Run(((IMobileReadSync)source.CalendarManager).Load(null, null));
+				Run(source.CalendarManager.Load(null, null));
 				ICalendarEvent party = source.CalendarManager.Events.Add();
 				party.Title = "Garden party";
 				party.StartTime = new DateTime(2024, 6, 1, 15, 0, 0, DateTimeKind.Local);
 				party.EndTime = party.StartTime.AddHours(4);
 				party.CalendarId = source.CalendarManager.Calendars.First(c => c.Title == "Home").Id;
-				Run(((IMobileWriteSync)source.CalendarManager).Save(null, null));
+				Run(source.CalendarManager.Save(null, null));
 
 				Transfer(source, dest, TransferContentType.Calendar, TransferOptions.Default | TransferOptions.ClearDest);
 
@@ -130,7 +130,7 @@ namespace ZALRELIN.Tests
 			{
 				IMobileDevice source = phones.Connect(0);
 				IMobileDevice dest = phones.Connect(1);
-				Run(((IMobileReadSync)source.NotesManager).Load(null, null));
+				Run(source.NotesManager.Load(null, null));
 				INoteFolder trips = source.NotesManager.Folders.Add("Trips");
 				Run(((IMobileWriteSync)source.NotesManager).Save(null, null));
 				source.NotesManager.Folders.First(f => f.Title == "Trips").Items.Add("Lisbon", "Lisbon\nTram 28 early in the morning");
@@ -138,7 +138,7 @@ namespace ZALRELIN.Tests
 
 				Transfer(source, dest, TransferContentType.Notes, TransferOptions.Default | TransferOptions.ClearDest);
 
-				Run(((IMobileReadSync)dest.NotesManager).Load(null, null));
+				Run(dest.NotesManager.Load(null, null));
 				Assert.Equal(new[] { "Ideas", "Lisbon", "Shopping" }, dest.NotesManager.Folders.SelectMany(f => f.Items).Select(n => n.Title).OrderBy(t => t));
 				INoteItem lisbon = dest.NotesManager.Folders.First(f => f.Title == "Trips").Items.Single();
 				Assert.Contains("Tram 28", lisbon.Content);

@@ -46,7 +46,7 @@ namespace ZALRELIN.Tests
 				IContact contact = device.ContactManager.Contacts.Add(givenNames[i], string.Empty, "Lee");
 				contact.PhoneNumbers.Add("mobile").Value = "555010" + i;
 			}
-			Assert.True(((IMobileWriteSync)device.ContactManager.Contacts).Save(null, null).WaitDone());
+			Assert.True(device.ContactManager.Contacts.Save(null, null).WaitDone());
 			return device;
 		}
 
@@ -136,13 +136,13 @@ namespace ZALRELIN.Tests
 				IMobileDevice device = BackupFileManager.CreateDevice(path, string.Empty, BackupRestoreMode.Backup);
 				Assert.True(device.Connection.BeginConnect(DeviceConnectionToStatus.Idle, IntPtr.Zero, ConnectionOptions.None, null, null).WaitDone());
 				Assert.True(((IMobileWriteSync)device.DeviceInfo).Save(null, null).WaitDone());
-				Assert.True(((IMobileReadSync)device.SmsManager.Threads).Load(null, null).WaitDone());
+				Assert.True(device.SmsManager.Threads.Load(null, null).WaitDone());
 				ISmsThread thread = device.SmsManager.Threads.Add(0, new string[] { "5550100" }, DateTime.Now);
 				foreach (string body in bodies)
 				{
 					thread.Items.Add(SmsType.Sms, "5550100", body);
 				}
-				Assert.True(((IMobileWriteSync)device.SmsManager.Threads).Save(null, null).WaitDone());
+				Assert.True(device.SmsManager.Threads.Save(null, null).WaitDone());
 				return device;
 			};
 			string sourcePath = Path.Combine(dir, "Source_20240302_140309.bak");
@@ -166,7 +166,7 @@ namespace ZALRELIN.Tests
 			try
 			{
 				Assert.True(reopened.Connection.BeginConnect(DeviceConnectionToStatus.Idle, IntPtr.Zero, ConnectionOptions.None, null, null).WaitDone());
-				Assert.True(((IMobileReadSync)reopened.SmsManager.Threads).Load(null, null).WaitDone());
+				Assert.True(reopened.SmsManager.Threads.Load(null, null).WaitDone());
 				Assert.Equal(expected, reopened.SmsManager.Threads.SelectMany(t => t.Items.Cast<ISmsItem>()).Select(i => i.Body).OrderBy(b => b).ToArray());
 			}
 			finally

@@ -131,7 +131,7 @@ namespace ZALRELIN.Tests
 			Assert.True(device.ContactManager.Load(null, null).WaitDone());
 			foreach (string name in givenNames)
 				device.ContactManager.Contacts.Add(name, string.Empty, "Lee");
-			Assert.True(((IMobileWriteSync)device.ContactManager.Contacts).Save(null, null).WaitDone());
+			Assert.True(device.ContactManager.Contacts.Save(null, null).WaitDone());
 			return device;
 		}
 
