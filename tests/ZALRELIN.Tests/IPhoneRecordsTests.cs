@@ -131,7 +131,7 @@ namespace ZALRELIN.Tests
 				IMobileDevice source = phones.Connect(0);
 				IMobileDevice dest = phones.Connect(1);
 				Run(source.NotesManager.Load(null, null));
-				INoteFolder trips = source.NotesManager.Folders.Add("Trips");
+				source.NotesManager.Folders.Add("Trips");
 				Run(((IMobileWriteSync)source.NotesManager).Save(null, null));
 				source.NotesManager.Folders.First(f => f.Title == "Trips").Items.Add("Lisbon", "Lisbon\nTram 28 early in the morning");
 				Run(((IMobileWriteSync)source.NotesManager).Save(null, null));
