@@ -357,14 +357,14 @@ namespace AndroidPhone
 			return true;
 		}
 
-		private string DeviceLine(bool long_)
+		private string DeviceLine(bool longListing)
 		{
 			string state = phone.AdbState;
 			if (state == null)
 			{
 				return string.Empty;
 			}
-			if (!long_)
+			if (!longListing)
 			{
 				return string.Format("{0}\t{1}\n", phone.Serial, state);
 			}

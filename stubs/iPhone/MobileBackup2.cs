@@ -66,8 +66,8 @@ namespace StandIn.Phone
 					continue;
 				}
 				NSDictionary request = message[1] as NSDictionary;
-				string request_ = Plist.GetString(request, "MessageName");
-				switch (request_)
+				string requestName = Plist.GetString(request, "MessageName");
+				switch (requestName)
 				{
 					case "Hello":
 						{
@@ -85,7 +85,7 @@ namespace StandIn.Phone
 						this.Finish(this.Restore(request));
 						break;
 					default:
-						this.Finish(new Result(ErrorNotSupported, "The phone does not run " + request_ + " requests."));
+						this.Finish(new Result(ErrorNotSupported, "The phone does not run " + requestName + " requests."));
 						break;
 				}
 			}
