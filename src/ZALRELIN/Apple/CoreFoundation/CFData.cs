@@ -18,7 +18,7 @@ namespace ZALRELIN.Apple.CoreFoundation
 		public long Length()
 		{
 			// The native length is widened to long.
-			return (long)(CFLibrary.CFDataGetLength(handle));
+			return CFLibrary.CFDataGetLength(handle);
 		}
 
 		public bool isData()

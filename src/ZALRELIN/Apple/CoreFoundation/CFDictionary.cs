@@ -108,7 +108,7 @@ namespace ZALRELIN.Apple.CoreFoundation
 					CFPropertyList.ReplaceInvalidateXmlCharToSpace(retData);
 					using(MemoryStream stream = new MemoryStream(retData))
 					{
-						return (NSDictionary)NSDictionary.FromStream(stream);
+						return NSDictionary.FromStream(stream);
 					}
 				}
 			}

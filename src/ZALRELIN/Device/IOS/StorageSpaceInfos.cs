@@ -120,10 +120,10 @@ namespace ZALRELIN.Device.IOS
                 {
                     // A missing key comes back cast to zero. Used space is then total minus
                     // available, which goes negative if only the total is missing.
-                    long avaliable = (long)diskDict.TryGetDateLong("TotalSystemAvailable");
-                    long total = (long)diskDict.TryGetDateLong("TotalSystemCapacity");
-                    long dataTotal = (long)diskDict.TryGetDateLong("TotalDataCapacity");
-                    long dataAvaliable = (long)diskDict.TryGetDateLong("TotalDataAvailable");
+                    long avaliable = diskDict.TryGetDateLong("TotalSystemAvailable");
+                    long total = diskDict.TryGetDateLong("TotalSystemCapacity");
+                    long dataTotal = diskDict.TryGetDateLong("TotalDataCapacity");
+                    long dataAvaliable = diskDict.TryGetDateLong("TotalDataAvailable");
 
                     string driveName = string.Empty;
                     System.IO.DriveInfo[] drives = storageSpaceInfos.device.DeviceInfo.DeviceNode.MountDrives;

@@ -187,8 +187,8 @@ namespace ZALRELIN.Device.IOS
             }
 
             Size current = Size.Empty;
-            int major = (int)baseDevice.ProductMajor;
-            int minor = (int)baseDevice.ProductMinor;
+            int major = baseDevice.ProductMajor;
+            int minor = baseDevice.ProductMinor;
 
             Size iphone = new Size(320, 480);
             Size iphone4 = new Size(640, 960);

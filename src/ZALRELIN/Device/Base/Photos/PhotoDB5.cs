@@ -1236,7 +1236,7 @@ namespace ZALRELIN.Device.Base.Photos
 			// Smart folders come first, then albums from the album table. GetFolderRecords keeps
 			// only the album-table rows whose kind maps to a Virtual type: User, Face, Event,
 			// Generic, and LastImport.
-			List<AlbumInfo> albums = new List<AlbumInfo>((IList<AlbumInfo>)QueryAlbums());
+			List<AlbumInfo> albums = new List<AlbumInfo>(QueryAlbums());
 			records.AddRange(GetVirtualFavoriteAlbums());
 
 			records.AddRange(GetFolderRecords(albums));

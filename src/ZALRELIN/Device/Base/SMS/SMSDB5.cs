@@ -650,7 +650,7 @@ namespace ZALRELIN.Device.Base.SMS
                     if (thread.Time != System.DateTime.MinValue)
                     {
                         NSDictionary propDict = new NSDictionary();
-                        propDict.Add("CKPlaceholderTimeSince1970Property", (double)DateTimeUtils.ToEpoch1970(thread.Time));
+                        propDict.Add("CKPlaceholderTimeSince1970Property", DateTimeUtils.ToEpoch1970(thread.Time));
                         this.properties = new NSPropertyList(propDict).GetBytes(NSPropertyListFormat.Binary);
                     }
                 }
@@ -669,7 +669,7 @@ namespace ZALRELIN.Device.Base.SMS
                     propDict.Add("CKChatPreviousAccountsDictionaryKey", preDict);
                     if (thread.Time != System.DateTime.MinValue)
                     {
-                        propDict.Add("CKPlaceholderTimeSince1970Property", (double)DateTimeUtils.ToEpoch1970(thread.Time));
+                        propDict.Add("CKPlaceholderTimeSince1970Property", DateTimeUtils.ToEpoch1970(thread.Time));
                     }
                     preDict.Add(this.service_name, this.account_id);
                     this.properties = new NSPropertyList(propDict).GetBytes(NSPropertyListFormat.Binary);
@@ -677,7 +677,7 @@ namespace ZALRELIN.Device.Base.SMS
                 else if (thread.Time != System.DateTime.MinValue)
                 {
                     NSDictionary propDict = new NSDictionary();
-                    propDict.Add("CKPlaceholderTimeSince1970Property", (double)DateTimeUtils.ToEpoch1970(thread.Time));
+                    propDict.Add("CKPlaceholderTimeSince1970Property", DateTimeUtils.ToEpoch1970(thread.Time));
                     this.properties = new NSPropertyList(propDict).GetBytes(NSPropertyListFormat.Binary);
                 }
 

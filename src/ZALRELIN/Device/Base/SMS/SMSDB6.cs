@@ -915,7 +915,7 @@ namespace ZALRELIN.Device.Base.SMS
                     if (thread.Time != System.DateTime.MinValue)
                     {
                         NSDictionary propDict = new NSDictionary();
-                        propDict.Add("CKPlaceholderTimeSince1970Property", (double)DateTimeUtils.ToEpoch1970(thread.Time));
+                        propDict.Add("CKPlaceholderTimeSince1970Property", DateTimeUtils.ToEpoch1970(thread.Time));
                         this.properties = (new NSPropertyList(propDict) as INSPropertyList).GetBytes(ZALRELIN.Serialization.NSPropertyListFormat.NSPropertyListXMLFormat_v1_0);
                     }
                 }
@@ -945,7 +945,7 @@ namespace ZALRELIN.Device.Base.SMS
                     NSDictionary propDict = new NSDictionary();
                     NSDictionary accountDict = new NSDictionary();
                     propDict.Add("CKChatPreviousAccountsDictionaryKey", accountDict);
-                    propDict.Add("CKPlaceholderTimeSince1970Property", (double)DateTimeUtils.ToEpoch1970(thread.Time));
+                    propDict.Add("CKPlaceholderTimeSince1970Property", DateTimeUtils.ToEpoch1970(thread.Time));
                     accountDict.Add(this.service_name, this.account_id);
                     this.properties = (new NSPropertyList(propDict) as INSPropertyList).GetBytes(ZALRELIN.Serialization.NSPropertyListFormat.NSPropertyListXMLFormat_v1_0);
                 }

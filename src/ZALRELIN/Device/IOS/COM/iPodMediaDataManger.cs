@@ -37,7 +37,7 @@ namespace ZALRELIN.Device.IOS.COM
                 {
                     remoteMediaInfo = RemoteMediaInfoHelper.CreateInstance();
                     IMediaFileInfo localMediaInfo = remoteMediaInfo.GetMediaInfo(fileName, new StreamProvider(srcStream, fileName, false),
-                        (FILE_TYPE)0, DEC_MODEL.DEC_MODEL_S);
+                        FILE_TYPE.FT_NULL, DEC_MODEL.DEC_MODEL_S);
                     if (localMediaInfo != null)
                     {
                         mediaInfo = new MediaFileInfo(localMediaInfo);

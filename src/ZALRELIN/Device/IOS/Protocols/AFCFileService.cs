@@ -327,7 +327,7 @@ namespace ZALRELIN.Device.IOS.Protocols
        
         IMutableFileInfo IFileService.GetFileInfo(string path)
         {
-           return this.GetFileInfo((string)path);
+           return this.GetFileInfo(path);
         }
         public AFCFileInfo GetFileInfo(string path)
         {
@@ -356,7 +356,7 @@ namespace ZALRELIN.Device.IOS.Protocols
         {
             if (string.IsNullOrEmpty(path) == false)
             {
-                AFCFileInfo afi = GetFileInfo((string)path);
+                AFCFileInfo afi = GetFileInfo(path);
                 if (afi != null && afi.Exists)
                 {
                     return afi.Length;
@@ -369,7 +369,7 @@ namespace ZALRELIN.Device.IOS.Protocols
         {
             if (string.IsNullOrEmpty(path) == false)
             {
-                AFCFileInfo afi = GetFileInfo((string)path);
+                AFCFileInfo afi = GetFileInfo(path);
                 if (afi != null && afi.Exists)
                 {
                     return afi.LastWriteTime;

@@ -231,7 +231,7 @@ namespace ZALRELIN.Device.IOS.Protocols
         public void AddFilterAppId(string appId)
         {
             // Overwrites rather than adds, so a duplicate app id never throws.
-            this.filterAppIds[appId] = (int)1;
+            this.filterAppIds[appId] = 1;
         }
 
         protected override void OnPreExecute()

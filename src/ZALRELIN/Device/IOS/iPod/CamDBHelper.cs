@@ -21,9 +21,9 @@ namespace ZALRELIN.Device.IOS.iPod
                 // maxPercentage). When both bounds are equal it returns minPercentage.
                 if (IProgressHelper.Async(progress, new Random(Guid.NewGuid().GetHashCode()).Next(minPercentage, maxPercentage)))
                 {
-                    if ((object)progress is StepsProgress)
+                    if (progress is StepsProgress)
                     {
-                        ((object)progress as StepsProgress).FinalComplete();
+                        (progress as StepsProgress).FinalComplete();
                     }
                     else
                     {
