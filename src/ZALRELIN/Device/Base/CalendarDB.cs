@@ -171,8 +171,7 @@ namespace ZALRELIN.Device.Base
 
         public IList<BaseCalendarRecord> GetCalendarList()
         {
-            IList<BaseCalendarRecord> list = SQLHelper.ExecuteDataList<BaseCalendarRecord>(SELECT_CALENDAR);
-            return list;
+            return SQLHelper.ExecuteDataList<BaseCalendarRecord>(SELECT_CALENDAR);
         }
 
         public IList<BaseCalendarEventRecord> GetCalendarEventList()

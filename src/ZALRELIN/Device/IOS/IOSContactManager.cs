@@ -609,8 +609,7 @@ namespace ZALRELIN.Device.IOS
 
             public object Clone()
             {
-                Property copy = (Property)this.MemberwiseCloneItem();
-                return copy;
+                return this.MemberwiseCloneItem();
             }
 
             protected abstract Property NewInstance();

@@ -19,8 +19,7 @@ namespace ZALRELIN.Device.IOS.COM
         {
             // The "as" cast yields null if the factory returns an object that does not implement
             // iTunesSD.
-            iTunesSD sd = IOSFactory.CreateObject(typeof(iTunesSD)) as iTunesSD;
-            return sd;
+            return IOSFactory.CreateObject(typeof(iTunesSD)) as iTunesSD;
         }
 
         

@@ -281,8 +281,7 @@ namespace ZALRELIN.Device.IOS.Protocols
         }
         private List<PrimaryKey> GetPrimayKeys()
         {
-            var list = this.connection.ExecuteDataList<PrimaryKey>(this.selectPrimaryKeySql);
-            return list;
+            return this.connection.ExecuteDataList<PrimaryKey>(this.selectPrimaryKeySql);
         }
 
         /// <summary>

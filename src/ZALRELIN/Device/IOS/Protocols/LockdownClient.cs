@@ -987,8 +987,7 @@ namespace ZALRELIN.Device.IOS.Protocols
             
 
             NSDictionary response;
-            var result = this.Request(request, "SetValue", out response);
-            return result;
+            return this.Request(request, "SetValue", out response);
         }
 
         public LockdownErrorCode RemoveValue(string domain, string key)
@@ -1001,8 +1000,7 @@ namespace ZALRELIN.Device.IOS.Protocols
             request["Key"] = key;
 
             NSDictionary response;
-            var result = this.Request(request, "RemoveValue", out response);
-            return result;
+            return this.Request(request, "RemoveValue", out response);
         }
 
         #endregion Api

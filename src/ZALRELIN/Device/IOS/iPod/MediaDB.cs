@@ -912,18 +912,15 @@ namespace ZALRELIN.Device.IOS.iPod
             if (((mediatype & MediaDBType.Audio) == MediaDBType.Audio) &&
                 ((mediatype & MediaDBType.Video) == MediaDBType.Video))
             {
-                Media[] alllist = m_listMedia.ToArray();
-                return alllist;
+                return m_listMedia.ToArray();
             }
             else if ((mediatype & MediaDBType.Video) == MediaDBType.Video)
             {
-                Media[] alllist = videoList.ToArray();
-                return alllist;
+                return videoList.ToArray();
             }
             else if ((mediatype & MediaDBType.Audio) == MediaDBType.Audio)
             {
-                Media[] alllist = musicList.ToArray();
-                return alllist;
+                return musicList.ToArray();
             }
 
             return null;
@@ -1396,8 +1393,7 @@ namespace ZALRELIN.Device.IOS.iPod
                 }
                 lplaylistInfos.Add(list);
             }
-            IPlayListInfo[] list1 = lplaylistInfos.ToArray();
-            return list1;
+            return lplaylistInfos.ToArray();
         }
 
         #region Playlists Opertion
