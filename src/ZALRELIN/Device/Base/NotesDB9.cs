@@ -923,24 +923,24 @@ namespace ZALRELIN.Device.Base
             }
 
             /// <summary>
-            /// Returns the first index at or after startindex where array2 occurs, or -1 if it does
-            /// not. The scan stops once fewer than array2.Length bytes remain.
+            /// Returns the first index at or after startindex where pattern occurs, or -1 if it does
+            /// not. The scan stops once fewer than pattern.Length bytes remain.
             /// </summary>
-            int FindIndex(byte[] array, byte[] array2, int startindex)
+            int FindIndex(byte[] array, byte[] pattern, int startindex)
             {
                 //search the array.
                 for (int i = startindex; i < array.Length; i++)
                 {
                     //if enough data left to match.
-                    if (i + array2.Length <= array.Length)
+                    if (i + pattern.Length <= array.Length)
                     {
                         int j;//now check to see if it matches that bit of the main array.
-                        for (j = 0; j < array2.Length; j++)
+                        for (j = 0; j < pattern.Length; j++)
                         {
-                            if (array[i + j] != array2[j])
+                            if (array[i + j] != pattern[j])
                                 break;
                         }
-                        if (j == array2.Length)
+                        if (j == pattern.Length)
                             return i;
                     }
                     else

@@ -138,40 +138,40 @@ namespace ZALRELIN.Device.Base
 		/// </summary>
 		private byte[] GetTableZMETADATAPlist()
 		{
-			ZALRELIN.Serialization.NSDictionary nSDictionary = new ZALRELIN.Serialization.NSDictionary();
-			nSDictionary.Add("WABlackListItem", Convert.FromBase64String("tUA3p+9kSuWHiSPnaawz92JFG1ZbX1lYqXQ5LZKKJrI="));
-			nSDictionary.Add("WAChatProperties", Convert.FromBase64String("F4Z/TeC3UHNEjwQKYM7jaTKQUjuIIS1dGFGW9cRKyYg="));
-			nSDictionary.Add("WAChatPushConfig", Convert.FromBase64String("JsOqXCugh9yblQizJpgydq9NOq4tRR/+KkB7NzcnxdE="));
-			nSDictionary.Add("WAChatSession", Convert.FromBase64String("cIH0yhAdR0Dfnppo1uoKn4fOJFs+OlnxpgGe7hPEX1M="));
-			nSDictionary.Add("WAGroupInfo", Convert.FromBase64String("rR8insFrF+ZMe8OojOCPPev7xdUqTzRb7K4wXYfFEIA="));
-			nSDictionary.Add("WAGroupMember", Convert.FromBase64String("CW4183OS9qQQI5hK7r4Nf04YfTF0H4KGruSiI1MzCxo="));
-			nSDictionary.Add("WAGroupMembersChange", Convert.FromBase64String("d1Vvxbp9ZVNTSrDTv4Jj1NwSQEpxlldFu5JZZPknqqI="));
-			nSDictionary.Add("WAMediaItem", Convert.FromBase64String("5A9IQaGE0ilROaoxThmUjjmUzF3NRxpSQpm4Hm+/VTo="));
-			nSDictionary.Add("WAMessage", Convert.FromBase64String("m2CUa9KXTWD/Vq5Z5ZryQja+NOM6GqT3YyG8HlFRq4U="));
-			nSDictionary.Add("WAMessageDataItem", Convert.FromBase64String("egi1cp6MenetyRhAXkB9eJagoZZDqFnG+CJYItwG5c4="));
-			nSDictionary.Add("WAMessageInfo", Convert.FromBase64String("wp9GrwH/lqQ6AewpbnZAa+bqaZrRk6MIB2R06ezJ+GM="));
-			nSDictionary.Add("WAProfilePictureItem", Convert.FromBase64String("1hxXtAGIcw9H05Jk/hqNbr9DulKQfO62nZryrt9ENt0="));
-			nSDictionary.Add("WAProfilePushName", Convert.FromBase64String("a0yoL9zv2lEbusS9T6ty+DSQ1gNEl033Y4T2CmwJAt4="));
-			nSDictionary.Add("WAVCardMention", Convert.FromBase64String("+fHT1s28GefKfUQONYjLiZRrI1Bo0lM3JNA3ZS+ZhPg="));
-			nSDictionary.Add("WAZ1PaymentTransaction", Convert.FromBase64String("oquz/d0WrCIdfQ39lX8EeacTnIRuZo6/A21CeXmBZkQ="));
-			ZALRELIN.Serialization.NSArray nSArray = new ZALRELIN.Serialization.NSArray();
-			nSArray.Add("2.12.14");
-			ZALRELIN.Serialization.NSDictionary nSDictionary2 = new ZALRELIN.Serialization.NSDictionary();
-			nSDictionary2.Add("BizChatSystemMessageAddedForTwoTiers", true);
-			nSDictionary2.Add("GroupsRequested", 1.5457051503346729E+09);
-			nSDictionary2.Add("ListsRequested", true);
-			nSDictionary2.Add("MediaSectionID", true);
-			nSDictionary2.Add("NSPersistenceFrameworkVersion", 866);
-			nSDictionary2.Add("NSStoreModelVersionHashes", nSDictionary);
-			nSDictionary2.Add("NSStoreModelVersionHashesVersion", 3);
-			nSDictionary2.Add("NSStoreModelVersionIdentifiers", nSArray);
-			nSDictionary2.Add("NSStoreType", "SQLite");
-			nSDictionary2.Add("VCardsMentionsIndex", new DateTime(2001, 1, 1, 0, 0, 0, 0, DateTimeKind.Utc));
-			nSDictionary2.Add("_NSAutoVacuumLevel", 2);
-			nSDictionary2.Add("s.docIDOffset", 4);
-			nSDictionary2.Add("wa.futureproofVersion", 1);
-			nSDictionary2.Add("wa.repairedIndexes", 1);
-			return nSDictionary2.GetBytes(ZALRELIN.Serialization.NSPropertyListFormat.Binary);
+			ZALRELIN.Serialization.NSDictionary versionHashes = new ZALRELIN.Serialization.NSDictionary();
+			versionHashes.Add("WABlackListItem", Convert.FromBase64String("tUA3p+9kSuWHiSPnaawz92JFG1ZbX1lYqXQ5LZKKJrI="));
+			versionHashes.Add("WAChatProperties", Convert.FromBase64String("F4Z/TeC3UHNEjwQKYM7jaTKQUjuIIS1dGFGW9cRKyYg="));
+			versionHashes.Add("WAChatPushConfig", Convert.FromBase64String("JsOqXCugh9yblQizJpgydq9NOq4tRR/+KkB7NzcnxdE="));
+			versionHashes.Add("WAChatSession", Convert.FromBase64String("cIH0yhAdR0Dfnppo1uoKn4fOJFs+OlnxpgGe7hPEX1M="));
+			versionHashes.Add("WAGroupInfo", Convert.FromBase64String("rR8insFrF+ZMe8OojOCPPev7xdUqTzRb7K4wXYfFEIA="));
+			versionHashes.Add("WAGroupMember", Convert.FromBase64String("CW4183OS9qQQI5hK7r4Nf04YfTF0H4KGruSiI1MzCxo="));
+			versionHashes.Add("WAGroupMembersChange", Convert.FromBase64String("d1Vvxbp9ZVNTSrDTv4Jj1NwSQEpxlldFu5JZZPknqqI="));
+			versionHashes.Add("WAMediaItem", Convert.FromBase64String("5A9IQaGE0ilROaoxThmUjjmUzF3NRxpSQpm4Hm+/VTo="));
+			versionHashes.Add("WAMessage", Convert.FromBase64String("m2CUa9KXTWD/Vq5Z5ZryQja+NOM6GqT3YyG8HlFRq4U="));
+			versionHashes.Add("WAMessageDataItem", Convert.FromBase64String("egi1cp6MenetyRhAXkB9eJagoZZDqFnG+CJYItwG5c4="));
+			versionHashes.Add("WAMessageInfo", Convert.FromBase64String("wp9GrwH/lqQ6AewpbnZAa+bqaZrRk6MIB2R06ezJ+GM="));
+			versionHashes.Add("WAProfilePictureItem", Convert.FromBase64String("1hxXtAGIcw9H05Jk/hqNbr9DulKQfO62nZryrt9ENt0="));
+			versionHashes.Add("WAProfilePushName", Convert.FromBase64String("a0yoL9zv2lEbusS9T6ty+DSQ1gNEl033Y4T2CmwJAt4="));
+			versionHashes.Add("WAVCardMention", Convert.FromBase64String("+fHT1s28GefKfUQONYjLiZRrI1Bo0lM3JNA3ZS+ZhPg="));
+			versionHashes.Add("WAZ1PaymentTransaction", Convert.FromBase64String("oquz/d0WrCIdfQ39lX8EeacTnIRuZo6/A21CeXmBZkQ="));
+			ZALRELIN.Serialization.NSArray versionIdentifiers = new ZALRELIN.Serialization.NSArray();
+			versionIdentifiers.Add("2.12.14");
+			ZALRELIN.Serialization.NSDictionary metadata = new ZALRELIN.Serialization.NSDictionary();
+			metadata.Add("BizChatSystemMessageAddedForTwoTiers", true);
+			metadata.Add("GroupsRequested", 1.5457051503346729E+09);
+			metadata.Add("ListsRequested", true);
+			metadata.Add("MediaSectionID", true);
+			metadata.Add("NSPersistenceFrameworkVersion", 866);
+			metadata.Add("NSStoreModelVersionHashes", versionHashes);
+			metadata.Add("NSStoreModelVersionHashesVersion", 3);
+			metadata.Add("NSStoreModelVersionIdentifiers", versionIdentifiers);
+			metadata.Add("NSStoreType", "SQLite");
+			metadata.Add("VCardsMentionsIndex", new DateTime(2001, 1, 1, 0, 0, 0, 0, DateTimeKind.Utc));
+			metadata.Add("_NSAutoVacuumLevel", 2);
+			metadata.Add("s.docIDOffset", 4);
+			metadata.Add("wa.futureproofVersion", 1);
+			metadata.Add("wa.repairedIndexes", 1);
+			return metadata.GetBytes(ZALRELIN.Serialization.NSPropertyListFormat.Binary);
 		}
 
 		public int GetWhatsappChatCount()
@@ -203,20 +203,20 @@ namespace ZALRELIN.Device.Base
 
 		public long GetTotalAttachmentSize()
 		{
-			long num = 0L;
+			long totalSize = 0L;
 			// The filter uses the column alias, so rows with a null, zero or negative size are
 			// skipped.
 			string sqlStr = "select ZFILESIZE as filesize from ZWAMEDIAITEM where filesize > 0";
-			using (SQLiteDataReader sQLiteDataReader = this.helper.ExecuteReader(sqlStr, new SQLiteParameter[0]))
+			using (SQLiteDataReader reader = this.helper.ExecuteReader(sqlStr, new SQLiteParameter[0]))
 			{
-				while (sQLiteDataReader.Read())
+				while (reader.Read())
 				{
 					// Each size is read as Int32 and summed into a long, so the total can pass int
 					// range even though each row cannot.
-					num += (long)sQLiteDataReader.GetInt32(0);
+					totalSize += (long)reader.GetInt32(0);
 				}
 			}
-			return num;
+			return totalSize;
 		}
 
 		public IList<BaseWhatsappMsgAttachmentRecord> GetWhatsappAttachmentsItem()
@@ -250,12 +250,12 @@ namespace ZALRELIN.Device.Base
 		{
 			// After a Create, the new row id is copied back to the item. Other states leave Id
 			// unchanged.
-			int num = SqliteHelperHelper.UpdateTableByDataItem(this.helper, tableName, dataItem.ItemState, originalObj, currentObj);
-			if (num > 0 && dataItem.ItemState == DataItemState.Create)
+			int changedRows = SqliteHelperHelper.UpdateTableByDataItem(this.helper, tableName, dataItem.ItemState, originalObj, currentObj);
+			if (changedRows > 0 && dataItem.ItemState == DataItemState.Create)
 			{
 				dataItem.Id = this.GetLastInsertRowId();
 			}
-			return num;
+			return changedRows;
 		}
 
 		/// <summary>
@@ -307,36 +307,36 @@ namespace ZALRELIN.Device.Base
 					new SQLiteParameter("@srcJID", thread.Numbers[0]),
 					new SQLiteParameter("@subjectownerJID", thread.Numbers[0])
 				};
-				int num = this.helper.ExecuteNonQuery(WhatsappMsgSql.insertGroupInfo, parms);
+				int insertedRows = this.helper.ExecuteNonQuery(WhatsappMsgSql.insertGroupInfo, parms);
 				// If the group insert changes no rows, no members are added, but maxgroupid has
 				// already moved on.
-				if (num > 0)
+				if (insertedRows > 0)
 				{
 					this.helper.ExecuteNonQuery(WhatsappMsgSql.updateGroupMaxid, new SQLiteParameter[]
 					{
 						new SQLiteParameter("@maxid", this.maxgroupid)
 					});
 					result = this.maxgroupid;
-					int num2 = 0;
-					bool flag = true;
+					int isAdmin = 0;
+					bool isFirstNumber = true;
 					string[] numbers = thread.Numbers;
 					foreach (string value in numbers)
 					{
 						this.maxmemberid++;
-						num2 = 0;
+						isAdmin = 0;
 						// Only the first number in the list is marked admin (1). All the others
 						// get 0.
-						if (flag)
+						if (isFirstNumber)
 						{
-							flag = false;
-							num2 = 1;
+							isFirstNumber = false;
+							isAdmin = 1;
 						}
 						SQLiteParameter[] parms2 = new SQLiteParameter[]
 						{
 							new SQLiteParameter("@maxmemberid", this.maxmemberid),
 							new SQLiteParameter("@zmemberent", this.zmemberent),
 							new SQLiteParameter("@zmemberopt", 2),
-							new SQLiteParameter("@isadmin", num2),
+							new SQLiteParameter("@isadmin", isAdmin),
 							new SQLiteParameter("@chatid", thread.Id),
 							new SQLiteParameter("@contactuid", thread.Record.contactuid),
 							new SQLiteParameter("@contactname", string.Empty),
@@ -366,10 +366,10 @@ namespace ZALRELIN.Device.Base
 				i++;
 			}
 			// Chat status is 1 for group chats and -5 for everything else.
-			int num2 = -5;
+			int chatStatus = -5;
 			if (thread.Record.chattype == ChatType.GroupChat)
 			{
-				num2 = 1;
+				chatStatus = 1;
 			}
 			SQLiteParameter[] parms = new SQLiteParameter[]
 			{
@@ -378,7 +378,7 @@ namespace ZALRELIN.Device.Base
 				new SQLiteParameter("@zchatopt", thread.Record.msglist.Count * 2),
 				new SQLiteParameter("@msgcount", thread.Record.msglist.Count),
 				new SQLiteParameter("@chattype", thread.Record.chattype),
-				new SQLiteParameter("@status", num2),
+				new SQLiteParameter("@status", chatStatus),
 				new SQLiteParameter("@groupinfo", groupid),
 				new SQLiteParameter("@lastmsgid", thread.Record.lastmsgid),
 				new SQLiteParameter("@lastmsgtime", thread.Record.modifytime),
@@ -399,9 +399,9 @@ namespace ZALRELIN.Device.Base
 		/// </summary>
 		internal void AddWhatsappMsg(BaseWhatsappMessageRecord msgitem, int chatid)
 		{
-			int num = 0;
-			// num2 is never changed, so group member id is always 0.
-			int num2 = 0;
+			int attachmentId = 0;
+			// groupMemberId is never changed, so it is always 0.
+			int groupMemberId = 0;
 			if (msgitem.attachmentslist.Count <= 0)
 			{
 				this.maxmsgid++;
@@ -413,7 +413,7 @@ namespace ZALRELIN.Device.Base
 					new SQLiteParameter("@isfromme", msgitem.isfromme),
 					new SQLiteParameter("@sort", msgitem.sort),
 					new SQLiteParameter("@chatid", chatid),
-					new SQLiteParameter("@groupmemberid", num2),
+					new SQLiteParameter("@groupmemberid", groupMemberId),
 					new SQLiteParameter("@attachmentid", null),
 					new SQLiteParameter("@msgtime", msgitem.time),
 					new SQLiteParameter("@sendtime", msgitem.sendtime),
@@ -436,7 +436,7 @@ namespace ZALRELIN.Device.Base
 				this.maxmsgid++;
 				// The attachment row is written before its message row. Its Z_OPT points at the
 				// message id that was just reserved.
-				num = this.AddWhatsappAttachment(msgitem.attachmentslist[i], this.maxmsgid);
+				attachmentId = this.AddWhatsappAttachment(msgitem.attachmentslist[i], this.maxmsgid);
 				SQLiteParameter[] parms2 = new SQLiteParameter[]
 				{
 					new SQLiteParameter("@maxmsgid", this.maxmsgid),
@@ -445,8 +445,8 @@ namespace ZALRELIN.Device.Base
 					new SQLiteParameter("@isfromme", msgitem.isfromme),
 					new SQLiteParameter("@sort", msgitem.sort),
 					new SQLiteParameter("@chatid", chatid),
-					new SQLiteParameter("@groupmemberid", num2),
-					new SQLiteParameter("@attachmentid", num),
+					new SQLiteParameter("@groupmemberid", groupMemberId),
+					new SQLiteParameter("@attachmentid", attachmentId),
 					new SQLiteParameter("@msgtime", msgitem.time),
 					new SQLiteParameter("@sendtime", msgitem.sendtime),
 					new SQLiteParameter("@fromJID", msgitem.fromJID),

@@ -560,18 +560,18 @@ namespace ZALRELIN.Device.IOS
 
         private bool StopiTunesService(IAsyncTaskExecution task)
         {
-            bool flag = false;
+            bool stopped = false;
             bool stateChanged;
             if (this.CheckService(this.mobileServiceOne))
             {
-                flag = task.ExecuteTask(ServiceHelper.StopService(this.mobileServiceOne, out stateChanged));
+                stopped = task.ExecuteTask(ServiceHelper.StopService(this.mobileServiceOne, out stateChanged));
             }
             // The second name is stopped only if stopping the first did not succeed.
-            if (!flag && this.CheckService(this.mobileServiceTwo))
+            if (!stopped && this.CheckService(this.mobileServiceTwo))
             {
-                flag = task.ExecuteTask(ServiceHelper.StopService(this.mobileServiceTwo, out stateChanged));
+                stopped = task.ExecuteTask(ServiceHelper.StopService(this.mobileServiceTwo, out stateChanged));
             }
-            return flag;
+            return stopped;
         }
 
         protected override bool DoDisConnect(IAsyncTaskExecution task, object userState)

@@ -763,19 +763,19 @@ namespace ZALRELIN.Device.IOS
                 {
                     if (char.IsNumber(productType[i]))//找到第一个数字
                     {
-                        string temp1 = productType.Substring(0, i);
-                        string temp2 = string.Empty;
+                        string family = productType.Substring(0, i);
+                        string suffix = string.Empty;
                         string[] ss = productType.Substring(i).Split(',');
                         int first = 0;
                         int last = 0;
                         string model = "{0} {1}";
-                        // A missing minor part leaves temp2 empty, so the result is the family
+                        // A missing minor part leaves suffix empty, so the result is the family
                         // followed by a space.
                         if (ss.Length >= 2)
                         {
                             int.TryParse(ss[0], out first);
                             int.TryParse(ss[1], out last);
-                            switch (temp1)
+                            switch (family)
                             {
                                 case "iPhone":
                                     switch (first)
@@ -784,28 +784,28 @@ namespace ZALRELIN.Device.IOS
                                             switch (last)
                                             {
                                                 case 1:
-                                                    temp2 = "1G";
+                                                    suffix = "1G";
                                                     break;
                                                 case 2:
-                                                    temp2 = "3G";
+                                                    suffix = "3G";
                                                     break;
                                             }
                                             break;
                                         case 2:
-                                            temp2 = "3GS";
+                                            suffix = "3GS";
                                             break;
                                         case 3:
                                             switch (last)
                                             {
                                                 case 1:
                                                 default:
-                                                    temp2 = "4";
+                                                    suffix = "4";
                                                     break;
                                                 case 2:
-                                                    temp2 = "4 Verizon";
+                                                    suffix = "4 Verizon";
                                                     break;
                                                 case 3:
-                                                    temp2 = "4 CDMA";
+                                                    suffix = "4 CDMA";
                                                     break;
                                             }
                                             // All iPhone 3,x variants share the simple model "4",
@@ -816,7 +816,7 @@ namespace ZALRELIN.Device.IOS
                                             switch (last)
                                             {
                                                 default:
-                                                    temp2 = "4s";
+                                                    suffix = "4s";
                                                     break;
                                             }
                                             break;
@@ -826,14 +826,14 @@ namespace ZALRELIN.Device.IOS
                                                 case 1:
                                                 case 2:
                                                 default:
-                                                    temp2 = "5";
+                                                    suffix = "5";
                                                     break;
                                                 case 3:
-                                                    temp2 = "5c (GSM)";
+                                                    suffix = "5c (GSM)";
                                                     simpleModel = "5c";
                                                     break;
                                                 case 4:
-                                                    temp2 = "5c";
+                                                    suffix = "5c";
                                                     break;
                                             }
                                             break;
@@ -841,46 +841,46 @@ namespace ZALRELIN.Device.IOS
                                             switch (last)
                                             {
                                                 case 1:
-                                                    temp2 = "5s (GSM)";
+                                                    suffix = "5s (GSM)";
                                                     simpleModel = "5s";
                                                     break;
                                                 default:
-                                                    temp2 = "5s";
+                                                    suffix = "5s";
                                                     break;
                                             }
 
                                             break;
                                         default:
-                                            temp2 = string.Format("{0}", first);
+                                            suffix = string.Format("{0}", first);
                                             break;
                                     }
                                     break;
                                 case "iPod":
-                                    temp2 = string.Format("Touch {0}G", first);
+                                    suffix = string.Format("Touch {0}G", first);
                                     break;
                                 case "iPad":
                                     switch (first)
                                     {
                                         case 1:
-                                            temp2 = string.Empty;
+                                            suffix = string.Empty;
                                             break;
                                         case 2:
                                             switch (last)
                                             {
                                                 case 1:
-                                                    temp2 = "2 (WiFi)";
+                                                    suffix = "2 (WiFi)";
                                                     simpleModel = "2";
                                                     break;
                                                 case 2:
-                                                    temp2 = "2 (GSM)";
+                                                    suffix = "2 (GSM)";
                                                     simpleModel = "2";
                                                     break;
                                                 case 3:
-                                                    temp2 = "2 (CDMA)";
+                                                    suffix = "2 (CDMA)";
                                                     simpleModel = "2";
                                                     break;
                                                 case 5:
-                                                    temp2 = "mini";
+                                                    suffix = "mini";
                                                     break;
                                             }
                                             break;
@@ -888,13 +888,13 @@ namespace ZALRELIN.Device.IOS
                                             switch (last)
                                             {
                                                 case 4:
-                                                    temp2 = "4";
+                                                    suffix = "4";
                                                     break;
                                                 default:
                                                     // Apart from 3,4, iPad 3,x swaps the argument order,
                                                     // giving for example "New iPad".
                                                     model = "{1} {0}";
-                                                    temp2 = "New";
+                                                    suffix = "New";
                                                     break;
                                             }
                                             break;
@@ -903,21 +903,21 @@ namespace ZALRELIN.Device.IOS
                                             {
                                                 case 1:
                                                     model = "{0} {1}";
-                                                    temp2 = "Air";
+                                                    suffix = "Air";
                                                     break;
                                                 case 4:
                                                     model = "{0} {1}";
-                                                    temp2 = "mini2";
+                                                    suffix = "mini2";
                                                     simpleModel = "mini2";
                                                     break;
                                                 case 8:
                                                     model = "{0} {1}";
-                                                    temp2 = "mini 3";
+                                                    suffix = "mini 3";
                                                     simpleModel = "mini 3";
                                                     break;
                                                 default:
                                                     model = "{0} {1}";
-                                                    temp2 = "Air";
+                                                    suffix = "Air";
                                                     break;
                                             }
                                             break;
@@ -926,13 +926,13 @@ namespace ZALRELIN.Device.IOS
                                             {
                                                 default:
                                                     model = "{0} {1}";
-                                                    temp2 = "Air 2";
+                                                    suffix = "Air 2";
                                                     simpleModel = "Air 2";
                                                     break;
                                             }
                                             break;
                                         default:
-                                            temp2 = string.Format("{0}", first);
+                                            suffix = string.Format("{0}", first);
                                             break;
                                     }
                                     break;
@@ -942,13 +942,13 @@ namespace ZALRELIN.Device.IOS
                         // Otherwise it equals the full model text.
                         if (string.IsNullOrEmpty(simpleModel))
                         {
-                            simpleModel = string.Format(model, temp1, temp2);
+                            simpleModel = string.Format(model, family, suffix);
                         }
                         else
                         {
-                            simpleModel = string.Format(model, temp1, simpleModel);
+                            simpleModel = string.Format(model, family, simpleModel);
                         }
-                        return string.Format(model, temp1, temp2);
+                        return string.Format(model, family, suffix);
                     }
                 }
                 // A product type with no digit before its last character is returned as is.

@@ -170,9 +170,9 @@ namespace ZALRELIN.Device.IOS.COM
                 // Seeding from a new Guid avoids the repeated time-based seeds that instances made
                 // in quick succession would share.
                 Random r = new Random(Guid.NewGuid().GetHashCode());
-                string str1 = string.Format("F{0}{1}", r.Next(0, 10), r.Next(0, 10));
-                string str2 = FindUniqueMediaPath() + extension;
-                result = str1 + "/" + str2;
+                string folder = string.Format("F{0}{1}", r.Next(0, 10), r.Next(0, 10));
+                string fileName = FindUniqueMediaPath() + extension;
+                result = folder + "/" + fileName;
                 hasValue = locationList.Contains(result);
             }
             locationList.Add(result);

@@ -354,18 +354,18 @@ namespace ZALRELIN.Device.IOS.Protocols
 			nLen += tmpLen;
 
 			var str = Encoding.UTF8.GetString(data, 0, tmpLen);
-			string str2 = string.Empty;
+			string normalized = string.Empty;
 			try
 			{
 				// Paths are normalised to composed form so keys and lookups match however the name
 				// was encoded.
-				str2 = str.Normalize(NormalizationForm.FormC);
+				normalized = str.Normalize(NormalizationForm.FormC);
 			}
 			catch
 			{
-				str2 = str;
+				normalized = str;
 			}
-			return str2;
+			return normalized;
 		}
 
 		static byte[] getData(BEBinaryReader reader, out int nLen)
