@@ -63,11 +63,11 @@ namespace ZALRELIN.Device.Base
 		private List<string> GetAllContactlist(List<BaseWhatsappMessageRecord> msglist)
 		{
 			List<string> list = new List<string>();
-			foreach (BaseWhatsappMessageRecord current in msglist)
+			foreach (BaseWhatsappMessageRecord msg in msglist)
 			{
-				if (list.IndexOf(current.toJID) < 0)
+				if (list.IndexOf(msg.toJID) < 0)
 				{
-					list.Add(current.toJID);
+					list.Add(msg.toJID);
 				}
 			}
 			return list;

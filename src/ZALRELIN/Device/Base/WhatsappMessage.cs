@@ -222,10 +222,10 @@ namespace ZALRELIN.Device.Base
 		public IList<BaseWhatsappMsgAttachmentRecord> GetWhatsappAttachmentsItem()
 		{
 			List<BaseWhatsappMsgAttachmentRecord> list = new List<BaseWhatsappMsgAttachmentRecord>();
-			foreach (WhatsappAttachment current in this.helper.ExecuteDataList<WhatsappAttachment>(WhatsappMsgSql.selectWhatsappAttachment))
+			foreach (WhatsappAttachment attachment in this.helper.ExecuteDataList<WhatsappAttachment>(WhatsappMsgSql.selectWhatsappAttachment))
 			{
 				BaseWhatsappMsgAttachmentRecord baseWhatsappMsgAttachmentRecord = new BaseWhatsappMsgAttachmentRecord();
-				current.Fill(baseWhatsappMsgAttachmentRecord);
+				attachment.Fill(baseWhatsappMsgAttachmentRecord);
 				list.Add(baseWhatsappMsgAttachmentRecord);
 			}
 			return list;
@@ -555,24 +555,24 @@ namespace ZALRELIN.Device.Base
 		{
 			// The field is cleared before commit, so a second EndUpdate does nothing, even if the
 			// commit failed.
-			SQLiteTransaction sQLiteTransaction = this.transaction;
+			SQLiteTransaction openTransaction = this.transaction;
 			this.transaction = null;
-			if (sQLiteTransaction != null)
+			if (openTransaction != null)
 			{
 				try
 				{
-					sQLiteTransaction.Commit();
+					openTransaction.Commit();
 				}
 				catch (Exception)
 				{
 					// If the commit fails, the transaction is rolled back and the original
 					// exception is rethrown. The transaction is disposed either way.
-					sQLiteTransaction.Rollback();
+					openTransaction.Rollback();
 					throw;
 				}
 				finally
 				{
-					sQLiteTransaction.Dispose();
+					openTransaction.Dispose();
 				}
 			}
 		}
@@ -584,11 +584,11 @@ namespace ZALRELIN.Device.Base
 		private List<BaseWhatsappMsgThreadRecord> GetChatslist()
 		{
 			List<BaseWhatsappMsgThreadRecord> list = new List<BaseWhatsappMsgThreadRecord>();
-			foreach (WhatsappChat current in this.helper.ExecuteDataList<WhatsappChat>(WhatsappMsgSql.selectWhatsappChats, null))
+			foreach (WhatsappChat chat in this.helper.ExecuteDataList<WhatsappChat>(WhatsappMsgSql.selectWhatsappChats, null))
 			{
-				List<BaseWhatsappMessageRecord> chatsMsglist = this.GetChatsMsglist(current.chatid);
+				List<BaseWhatsappMessageRecord> chatsMsglist = this.GetChatsMsglist(chat.chatid);
 				BaseWhatsappMsgThreadRecord baseWhatsappMsgThreadRecord = new BaseWhatsappMsgThreadRecord();
-				current.Fill(baseWhatsappMsgThreadRecord, chatsMsglist);
+				chat.Fill(baseWhatsappMsgThreadRecord, chatsMsglist);
 				list.Add(baseWhatsappMsgThreadRecord);
 			}
 			return list;
@@ -597,14 +597,14 @@ namespace ZALRELIN.Device.Base
 		private List<BaseWhatsappMessageRecord> GetChatsMsglist(int chatid)
 		{
 			List<BaseWhatsappMessageRecord> list = new List<BaseWhatsappMessageRecord>();
-			foreach (WhatsappMsg current in this.helper.ExecuteDataList<WhatsappMsg>(WhatsappMsgSql.selectWhatsappMsgFromChatid, new SQLiteParameter[]
+			foreach (WhatsappMsg msg in this.helper.ExecuteDataList<WhatsappMsg>(WhatsappMsgSql.selectWhatsappMsgFromChatid, new SQLiteParameter[]
 			{
 				new SQLiteParameter("@chatid", chatid)
 			}))
 			{
-				List<BaseWhatsappMsgAttachmentRecord> msgAttachmentlist = this.GetMsgAttachmentlist(current.msgid);
+				List<BaseWhatsappMsgAttachmentRecord> msgAttachmentlist = this.GetMsgAttachmentlist(msg.msgid);
 				BaseWhatsappMessageRecord baseWhatsappMessageRecord = new BaseWhatsappMessageRecord();
-				current.Fill(baseWhatsappMessageRecord, msgAttachmentlist);
+				msg.Fill(baseWhatsappMessageRecord, msgAttachmentlist);
 				list.Add(baseWhatsappMessageRecord);
 			}
 			return list;
@@ -613,13 +613,13 @@ namespace ZALRELIN.Device.Base
 		private List<BaseWhatsappMsgAttachmentRecord> GetMsgAttachmentlist(int msgid)
 		{
 			List<BaseWhatsappMsgAttachmentRecord> list = new List<BaseWhatsappMsgAttachmentRecord>();
-			foreach (WhatsappAttachment current in this.helper.ExecuteDataList<WhatsappAttachment>(WhatsappMsgSql.selectWhatsappAttachmentFromMsgid, new SQLiteParameter[]
+			foreach (WhatsappAttachment attachment in this.helper.ExecuteDataList<WhatsappAttachment>(WhatsappMsgSql.selectWhatsappAttachmentFromMsgid, new SQLiteParameter[]
 			{
 				new SQLiteParameter("@msgid", msgid)
 			}))
 			{
 				BaseWhatsappMsgAttachmentRecord baseWhatsappMsgAttachmentRecord = new BaseWhatsappMsgAttachmentRecord();
-				current.Fill(baseWhatsappMsgAttachmentRecord);
+				attachment.Fill(baseWhatsappMsgAttachmentRecord);
 				list.Add(baseWhatsappMsgAttachmentRecord);
 			}
 			return list;
