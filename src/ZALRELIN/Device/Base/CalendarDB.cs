@@ -556,7 +556,7 @@ namespace ZALRELIN.Device.Base
         {
             try
             {
-                bool b = true;
+                bool allInserted = true;
                 if (cEvent.Reminders != null && cEvent.Reminders.Count > 0)
                 {
                     foreach (ICalendarReminderItem item in cEvent.Reminders)
@@ -571,11 +571,11 @@ namespace ZALRELIN.Device.Base
 
                         // Uses a non-short-circuit & so every reminder is still inserted after one
                         // fails.
-                        b = b & (i > 0 ? true : false);
+                        allInserted = allInserted & (i > 0 ? true : false);
                     }
                 }
 
-                return b;
+                return allInserted;
             }
             catch
             {
@@ -623,7 +623,7 @@ namespace ZALRELIN.Device.Base
                     int i = SQLHelper.ExecuteNonQuery(CalendarDB.INSERT_OCCURRENCE, paramEventId, paramCalendarId, paramOccurrenceStartDate, paramDay, paramOccDate, paramOccEndDate);
                     result = result & (i > 0 ? true : false);
 
-                    bool b = false;
+                    bool stopRepeating = false;
 
                     switch (cEvent.Repeat)
                     {
@@ -653,10 +653,10 @@ namespace ZALRELIN.Device.Base
                         default:
                             // Types with no step here, such as Weekdays, get only the first
                             // occurrence; without this break the loop would repeat the same date.
-                            b = true;
+                            stopRepeating = true;
                             break;
                     }
-                    if (b) break;
+                    if (stopRepeating) break;
                 }
                 while (startDate.Date <= dateUntil.Date);
 
