@@ -20,7 +20,7 @@ namespace ZALRELIN.Device.Base.SMS {
             int id = (smsItem as IRWIntIdKeyDataItem).Id;
             // The folder is Parts\<low byte of ThreadId as two hex digits>\<low four bits of Id as
             // two decimal digits>, e.g. ThreadId 0x1234 and Id 37 give Parts\34\05.
-            DirectoryInfo dir = new DirectoryInfo(Path.Combine(localRootPath, string.Format(NumberFormatInfo.InvariantInfo, "Parts\\{0:x2}\\{1:d2}", (smsItem as IBaseIOSSmsItem).ThreadId & 0xFF, id & 0xF)));
+            DirectoryInfo dir = new DirectoryInfo(Path.Combine(localRootPath, string.Format(NumberFormatInfo.InvariantInfo, "Parts\\{0:x2}\\{1:d2}", smsItem.ThreadId & 0xFF, id & 0xF)));
             if (dir.Exists) {
                 // File name is "<id>-<partId>.<extension>", e.g. id 37, part 2, extension "jpg"
                 // gives "37-2.jpg"; the preview has no extension.

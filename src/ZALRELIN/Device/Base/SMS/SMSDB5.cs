@@ -638,7 +638,7 @@ namespace ZALRELIN.Device.Base.SMS
                         Random rd = new Random(Guid.NewGuid().GetHashCode());
                         rd.NextBytes(bts);
                         // 无群名随机生成
-                        record.roomName = string.Format(NumberFormatInfo.InvariantInfo, "chat{0:d17}", BitConverter.ToUInt64((byte[])bts, 0)).Substring(0, 21);
+                        record.roomName = string.Format(NumberFormatInfo.InvariantInfo, "chat{0:d17}", BitConverter.ToUInt64(bts, 0)).Substring(0, 21);
                     }
 
                     this.chat_identifier = record.roomName;

@@ -201,10 +201,10 @@ namespace ZALRELIN.Device.IOS.COM
             }
             sw.Start();
         }
-        public static void PrintRunTime(Stopwatch sw, string flag)
+        public static void PrintRunTime(Stopwatch sw, string label)
         {
             sw.Stop();
-            Loger.WriteLine(flag + ": " + sw.ElapsedMilliseconds, LogLevel.EVENT);
+            Loger.WriteLine(label + ": " + sw.ElapsedMilliseconds, LogLevel.EVENT);
         }
     }
 }
