@@ -841,10 +841,10 @@ namespace ZALRELIN.Device.IOS.Protocols
                         dict = session.GetDictValue(string.Empty);
                         prop = session.GetValue(string.Empty, "DeviceEnclosureColor");
 
-                        object prop2 = session.GetValue("com.apple.mobile.wireless_lockdown", "SupportsWifiSyncing");
-                        if (prop2 is bool)
+                        object wifiSyncProp = session.GetValue("com.apple.mobile.wireless_lockdown", "SupportsWifiSyncing");
+                        if (wifiSyncProp is bool)
                         {
-                            this.supportWifiSync = (bool)prop2;
+                            this.supportWifiSync = (bool)wifiSyncProp;
                             this.supportWifiSyncLoaded = true;
                         }
 

@@ -372,33 +372,33 @@ namespace ZALRELIN.Device.IOS.Protocols
 		{
 			nLen = 0;
 			byte[] data = null;
-			int tmpLen2 = reader.ReadUInt16();
+			int tmpLen = reader.ReadUInt16();
 			nLen += 2;
-			if (tmpLen2 == 0xffff)
+			if (tmpLen == 0xffff)
 			{
 				return null;
 			}
-			nLen += tmpLen2;
-			data = new byte[tmpLen2];
-			reader.Read(data, 0, tmpLen2);
+			nLen += tmpLen;
+			data = new byte[tmpLen];
+			reader.Read(data, 0, tmpLen);
 			return data;
 		}
 
 		static string getD(BEBinaryReader reader, out int nLen)
 		{
 			nLen = 0;
-			int tmpLen2 = reader.ReadUInt16();
+			int tmpLen = reader.ReadUInt16();
 			nLen += 2;
-			if (tmpLen2 == 0xffff)
+			if (tmpLen == 0xffff)
 			{
 				return null;
 			}
-			byte[] data = new byte[tmpLen2];
-			reader.Read(data, 0, tmpLen2);
-			nLen += tmpLen2;
+			byte[] data = new byte[tmpLen];
+			reader.Read(data, 0, tmpLen);
+			nLen += tmpLen;
 
 			int i = 0;
-			for (; i < tmpLen2; i++)
+			for (; i < tmpLen; i++)
 			{
 				// If every byte is printable ASCII (0x20-0x7F) the value is returned as text,
 				// otherwise as hex.
@@ -407,12 +407,12 @@ namespace ZALRELIN.Device.IOS.Protocols
 					break;
 				}
 			}
-			if (i == tmpLen2)
+			if (i == tmpLen)
 			{
-				return Encoding.UTF8.GetString(data, 0, tmpLen2);
+				return Encoding.UTF8.GetString(data, 0, tmpLen);
 			}
 
-			return data.ToHexString(0, tmpLen2, true);
+			return data.ToHexString(0, tmpLen, true);
 		}
 
 		public uint MaxNodeId

@@ -45,19 +45,19 @@ namespace ZALRELIN.Device.IOS.iTunesBackup
 
         private void GetDeviceInfo()
         {
-            NSDictionary dict1 = null;
+            NSDictionary internationalDict = null;
             using (Session session = this.Device.NewSession)
             {
                 if (session != null)
                 {
-                    dict1 = session.GetDictValue("com.apple.international");
+                    internationalDict = session.GetDictValue("com.apple.international");
                 }
             }
 
-            if (dict1 != null)
+            if (internationalDict != null)
             {
-                this.Language = dict1.TryGetValue("Language", string.Empty);
-                this.Locale = dict1.TryGetValue("Locale", string.Empty);
+                this.Language = internationalDict.TryGetValue("Language", string.Empty);
+                this.Locale = internationalDict.TryGetValue("Locale", string.Empty);
                 if (!string.IsNullOrEmpty(Locale))
                 {
                     string regionName = string.Empty;
