@@ -105,6 +105,12 @@ namespace OpenSSL.Core
 		public static extern IntPtr BIO_new_mem_buf(byte[] buf, int len);
 
 		[DllImport(DLLNAME, CallingConvention = CallingConvention.Cdecl)]
+		public static extern int BIO_read(IntPtr bio, byte[] buf, int len);
+
+		[DllImport(DLLNAME, CallingConvention = CallingConvention.Cdecl)]
+		public static extern int BIO_write(IntPtr bio, byte[] buf, int len);
+
+		[DllImport(DLLNAME, CallingConvention = CallingConvention.Cdecl)]
 		private static extern long BIO_int_ctrl(IntPtr bio, int cmd, long larg, int iarg);
 
 		/// <summary>Sets the socket of a socket BIO (the BIO_set_fd macro).</summary>

@@ -20,8 +20,12 @@ namespace ZALRELIN.Device.IOS
         LocalCertificateSelectionCallback userCertificateSelectionCallback;
         IntPtr ssl;
         IntPtr ssl_ctx;
+        IntPtr inPutBio;
+        IntPtr outPutBio;
 
         Native.VerifyCertCallback vertyCertCallback;
+
+        const int SSL_ERROR_WANT_READ = 2;
 
         public OSslStream(Stream innerStream, bool leaveInnerStreamOpen)
             : this(innerStream, leaveInnerStreamOpen, null)
@@ -77,8 +81,8 @@ namespace ZALRELIN.Device.IOS
                 throw new ArgumentException("clientCertificates");
             }
 
-            IntPtr inPutBio = Native.BIO_new(Native.BIO_s_mem());
-            IntPtr outPutBio = Native.BIO_new(Native.BIO_s_mem());
+            inPutBio = Native.BIO_new(Native.BIO_s_mem());
+            outPutBio = Native.BIO_new(Native.BIO_s_mem());
             IntPtr ctx = Native.SSL_CTX_new(Native.TLSv1_1_method());
             if (ctx == IntPtr.Zero)
             {
@@ -138,7 +142,10 @@ namespace ZALRELIN.Device.IOS
 
             //--ssl_state_set_before_init
             Native.SSL_set_bio(ssl, inPutBio, outPutBio);
-            int ret = Native.SSL_do_handshake(ssl);
+            int ret;
+            while ((ret = Native.SSL_do_handshake(ssl)) != 1 && Transfer(ssl, ret))
+            {
+            }
             if (ret != 1)
             {
                 Loger.WriteError(string.Format("ERROR in SSL_do_handshake: {0}",
@@ -159,6 +166,27 @@ namespace ZALRELIN.Device.IOS
             return 1;
         }
 
+        /// <summary>
+        /// The memory BIOs stand between OpenSSL and the inner stream: what OpenSSL wrote goes out,
+        /// and when it waits for the peer the next bytes read come in. False when it can go no further.
+        /// </summary>
+        bool Transfer(IntPtr ssl, int ret)
+        {
+            int error = Native.SSL_get_error(ssl, ret);
+            byte[] buffer = new byte[AppleSocket.SOCKET_SEND_RECV_SIZE];
+            int length;
+            while ((length = Native.BIO_read(outPutBio, buffer, buffer.Length)) > 0)
+            {
+                this.innerStream.Write(buffer, 0, length);
+            }
+            if (error != SSL_ERROR_WANT_READ)
+            {
+                return false;
+            }
+            length = this.innerStream.Read(buffer, 0, buffer.Length);
+            return length > 0 && Native.BIO_write(inPutBio, buffer, length) == length;
+        }
+
         public override unsafe int Read(byte[] buffer, int offset, int count)
         {
             if (ssl != IntPtr.Zero)
@@ -171,6 +199,10 @@ namespace ZALRELIN.Device.IOS
                         int line = Native.SSL_read(ssl, new IntPtr(pData+p), count - p);
                         if (line <= 0)
                         {
+                            if (Transfer(ssl, line))
+                            {
+                                continue;
+                            }
                             break;
                         }
                         p += line;
@@ -201,6 +233,7 @@ namespace ZALRELIN.Device.IOS
                         }
                         p += line;
                     }
+                    Transfer(ssl, p);
                 }
             }
             else
