@@ -129,5 +129,21 @@ namespace ZALRELIN.Tests
 				server.Stop();
 			}
 		}
+
+		[Fact]
+		public void AContactWithoutPhonesEmailsOrAnAddressIsStillRead()
+		{
+			MethodInfo parse = typeof(CloudServeManager).GetMethod("ParseContactInfo", BindingFlags.NonPublic | BindingFlags.Instance);
+			var records = (ContactRecord[])parse.Invoke(new CloudServeManager(null, null), new object[] { @"{""data"":[
+				{""first_name"":""Cy"",""is_favorite"":false},
+				{""first_name"":""Di"",""is_favorite"":false,""addresses"":{""personal"":{""city"":""Dover""}}}]}" });
+			var manager = new ContactManager(null);
+			IContact cy = new Contact(manager, records[0]);
+			Assert.Equal("Cy", cy.FullName);
+			Assert.Empty(cy.PhoneNumbers);
+			Assert.Empty(cy.Emails);
+			Assert.Empty(cy.Addresses);
+			Assert.Equal(new[] { "personal:Dover" }, new Contact(manager, records[1]).Addresses.Select(a => a.Name + ":" + a.City).ToArray());
+		}
 	}
 }

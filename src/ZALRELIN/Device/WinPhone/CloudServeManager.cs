@@ -102,19 +102,18 @@ namespace ZALRELIN.Device.WinPhone
                 contactInfo.PhoneNumbers = new ContactRecord.NormalPropertyRecord[3];
                 contactInfo.PhoneNumbers[i] = new ContactRecord.NormalPropertyRecord();
                 contactInfo.PhoneNumbers[i].Name = "personal";
-                // If the "phones" object is absent, indexing into it throws a
-                // NullReferenceException.
-                contactInfo.PhoneNumbers[i].Value = (string)jchildObj["phones"]["personal"];
+                // If the "phones" object is absent, all three Values stay null.
+                contactInfo.PhoneNumbers[i].Value = (string)jchildObj["phones"]?["personal"];
                 contactInfo.PhoneNumbers[i].Primary = 0;
                 ++i;
                 contactInfo.PhoneNumbers[i] = new ContactRecord.NormalPropertyRecord();
                 contactInfo.PhoneNumbers[i].Name = "business";
-                contactInfo.PhoneNumbers[i].Value = (string)jchildObj["phones"]["business"];
+                contactInfo.PhoneNumbers[i].Value = (string)jchildObj["phones"]?["business"];
                 contactInfo.PhoneNumbers[i].Primary = 0;
                 ++i;
                 contactInfo.PhoneNumbers[i] = new ContactRecord.NormalPropertyRecord();
                 contactInfo.PhoneNumbers[i].Name = "mobile";
-                contactInfo.PhoneNumbers[i].Value = (string)jchildObj["phones"]["mobile"];
+                contactInfo.PhoneNumbers[i].Value = (string)jchildObj["phones"]?["mobile"];
                 contactInfo.PhoneNumbers[i].Primary = 0;
                 ++i;
 
@@ -126,51 +125,51 @@ namespace ZALRELIN.Device.WinPhone
                 contactInfo.Emails[i] = new ContactRecord.NormalPropertyRecord();
                 contactInfo.Emails[i].LabelName = "account";
                 contactInfo.Emails[i].Name = "account";
-                contactInfo.Emails[i].Value = (string)jchildObj["emails"]["account"];
+                contactInfo.Emails[i].Value = (string)jchildObj["emails"]?["account"];
                 contactInfo.Emails[i].Primary = 0;
                 ++i;
                 contactInfo.Emails[i] = new ContactRecord.NormalPropertyRecord();
                 contactInfo.Emails[i].LabelName = "personal";
                 contactInfo.Emails[i].Name = "personal";
-                contactInfo.Emails[i].Value = (string)jchildObj["emails"]["personal"];
+                contactInfo.Emails[i].Value = (string)jchildObj["emails"]?["personal"];
                 contactInfo.Emails[i].Primary = 0;
                 ++i;
                 contactInfo.Emails[i] = new ContactRecord.NormalPropertyRecord();
                 contactInfo.Emails[i].LabelName = "business";
                 contactInfo.Emails[i].Name = "business";
-                contactInfo.Emails[i].Value = (string)jchildObj["emails"]["business"];
+                contactInfo.Emails[i].Value = (string)jchildObj["emails"]?["business"];
                 contactInfo.Emails[i].Primary = 0;
                 ++i;
                 contactInfo.Emails[i] = new ContactRecord.NormalPropertyRecord();
                 contactInfo.Emails[i].LabelName = "other";
                 contactInfo.Emails[i].Name = "other";
-                contactInfo.Emails[i].Value = (string)jchildObj["emails"]["other"];
+                contactInfo.Emails[i].Value = (string)jchildObj["emails"]?["other"];
                 contactInfo.Emails[i].Primary = 0;
                 ++i;
 
                 //地址信息
                 i = 0;
-                // Two address slots, personal then business; a missing address object throws on
-                // the nested lookup.
+                // Two address slots, personal then business; a missing address object leaves its
+                // slot's parts null.
                 contactInfo.Addresses = new ContactRecord.AddressPropertyRecord[2];
                 contactInfo.Addresses[i] = new ContactRecord.AddressPropertyRecord();
                 contactInfo.Addresses[i].LabelName = "personal";
                 contactInfo.Addresses[i].Name = "personal";
                 // The service's region maps to Country and state maps to Province.
-                contactInfo.Addresses[i].Country = (string)jchildObj["addresses"]["personal"]["region"];
-                contactInfo.Addresses[i].Province = (string)jchildObj["addresses"]["personal"]["state"];
-                contactInfo.Addresses[i].City = (string)jchildObj["addresses"]["personal"]["city"];
-                contactInfo.Addresses[i].Street = (string)jchildObj["addresses"]["personal"]["street"];
-                contactInfo.Addresses[i].PostalCode = (string)jchildObj["addresses"]["personal"]["postal_code"];
+                contactInfo.Addresses[i].Country = (string)jchildObj["addresses"]?["personal"]?["region"];
+                contactInfo.Addresses[i].Province = (string)jchildObj["addresses"]?["personal"]?["state"];
+                contactInfo.Addresses[i].City = (string)jchildObj["addresses"]?["personal"]?["city"];
+                contactInfo.Addresses[i].Street = (string)jchildObj["addresses"]?["personal"]?["street"];
+                contactInfo.Addresses[i].PostalCode = (string)jchildObj["addresses"]?["personal"]?["postal_code"];
                 ++i;
                 contactInfo.Addresses[i] = new ContactRecord.AddressPropertyRecord();
                 contactInfo.Addresses[i].LabelName = "business";
                 contactInfo.Addresses[i].Name = "business";
-                contactInfo.Addresses[i].Country = (string)jchildObj["addresses"]["business"]["region"];
-                contactInfo.Addresses[i].Province = (string)jchildObj["addresses"]["business"]["state"];
-                contactInfo.Addresses[i].City = (string)jchildObj["addresses"]["business"]["city"];
-                contactInfo.Addresses[i].Street = (string)jchildObj["addresses"]["business"]["street"];
-                contactInfo.Addresses[i].PostalCode = (string)jchildObj["addresses"]["business"]["postal_code"];
+                contactInfo.Addresses[i].Country = (string)jchildObj["addresses"]?["business"]?["region"];
+                contactInfo.Addresses[i].Province = (string)jchildObj["addresses"]?["business"]?["state"];
+                contactInfo.Addresses[i].City = (string)jchildObj["addresses"]?["business"]?["city"];
+                contactInfo.Addresses[i].Street = (string)jchildObj["addresses"]?["business"]?["street"];
+                contactInfo.Addresses[i].PostalCode = (string)jchildObj["addresses"]?["business"]?["postal_code"];
                 ++i;
                 cloudContactList.Add(contactInfo);
             }
