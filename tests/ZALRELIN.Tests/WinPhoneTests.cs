@@ -15,7 +15,8 @@ namespace ZALRELIN.Tests
 {
 	/// <summary>
 	/// The Windows Phone device's contacts, read from the cloud account's contact reply. The reply is
-	/// served here over local HTTP; the cloud manager's service address is pointed at it.
+	/// served here over local HTTP; the cloud manager's service address is pointed at it. Also its
+	/// storage infos.
 	/// </summary>
 	public class WinPhoneTests
 	{
@@ -144,6 +145,13 @@ namespace ZALRELIN.Tests
 			Assert.Empty(cy.Emails);
 			Assert.Empty(cy.Addresses);
 			Assert.Equal(new[] { "personal:Dover" }, new Contact(manager, records[1]).Addresses.Select(a => a.Name + ":" + a.City).ToArray());
+		}
+
+		[Fact]
+		public void ReadingTheStorageSyncVersionLeavesItAsItIs()
+		{
+			var infos = new StorageSpaceInfos(null);
+			Assert.Equal(infos.SyncVersion, infos.SyncVersion);
 		}
 	}
 }

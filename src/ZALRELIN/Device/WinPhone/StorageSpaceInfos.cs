@@ -162,9 +162,7 @@ namespace ZALRELIN.Device.WinPhone
         int syncVersion = 0;
         public int SyncVersion
         {
-            // Reading this property increments the counter, so two reads in a row return different
-            // values.
-            get { return syncVersion++; }
+            get { return syncVersion; }
         }
 
         public string WINPHONE_DIRECTORY_MUSIC
