@@ -16,7 +16,7 @@ namespace ZALRELIN.Tests
 	/// <summary>
 	/// The Windows Phone device's contacts, read from the cloud account's contact reply. The reply is
 	/// served here over local HTTP; the cloud manager's service address is pointed at it. Also its
-	/// storage infos.
+	/// storage infos and the local ids of its MTP device.
 	/// </summary>
 	public class WinPhoneTests
 	{
@@ -145,6 +145,17 @@ namespace ZALRELIN.Tests
 			Assert.Empty(cy.Emails);
 			Assert.Empty(cy.Addresses);
 			Assert.Equal(new[] { "personal:Dover" }, new Contact(manager, records[1]).Addresses.Select(a => a.Name + ":" + a.City).ToArray());
+		}
+
+		[Fact]
+		public void MtpIdsAskedForFromTwoThreadsAtOnceAllDiffer()
+		{
+			var device = new ZALRELIN.Device.MTP.MtpDevice(null, null, null, null, null, null, null);
+			var ids = new List<string>[] { new List<string>(), new List<string>() };
+			Thread[] threads = ids.Select(list => new Thread(() => { for (int n = 0; n < 100000; n++) list.Add(device.GetMtpId()); })).ToArray();
+			foreach (Thread t in threads) t.Start();
+			foreach (Thread t in threads) t.Join();
+			Assert.Equal(200000, ids[0].Concat(ids[1]).Distinct().Count());
 		}
 
 		[Fact]

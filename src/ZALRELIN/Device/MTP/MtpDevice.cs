@@ -92,15 +92,15 @@ namespace ZALRELIN.Device.MTP
 
         /// <summary>
         /// Produces local ids for objects created without one, e.g. 1, 2, 3 in call order; the
-        /// increment is locked so two callers never get the same number.
+        /// increment and its read are locked so two callers never get the same number.
         /// </summary>
         public string GetMtpId()
         {
             lock (this)
             {
                 mtp_id++;
+                return string.Format("{0}", mtp_id);
             }
-            return string.Format("{0}", mtp_id);
         }
 
         public List<MtpObject> GetCacheItems()
