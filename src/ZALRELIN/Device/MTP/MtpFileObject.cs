@@ -72,7 +72,7 @@ namespace ZALRELIN.Device.MTP
         {
             get
             {
-                return PlatformAdapter.GetFileCreationTime(this);
+                return PlatformAdapter.GetFileLastWriteTime(this);
             }
         }
 
