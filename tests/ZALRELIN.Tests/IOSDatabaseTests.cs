@@ -79,6 +79,45 @@ namespace ZALRELIN.Tests
             }
         }
 
+        /// <summary>
+        /// An iOS 5 sms.db made by SMSDB5 itself, with an SMS group holding two read messages and one
+        /// unread and an internet chat with one read message.
+        /// </summary>
+        [Fact]
+        public void SMSDB5_ThreadsCountUnreadSmsAndReadTheChatsColumns()
+        {
+            string path = Path.Combine(dir, "sms.db");
+            using (ZALRELIN.Device.Base.SMS.SMSDB5 db = new ZALRELIN.Device.Base.SMS.SMSDB5(path, new Version(5, 1), true))
+            {
+                using (SqliteHelper sql = new SqliteHelper(path))
+                {
+                    sql.ExecuteNonQuery(new[] {
+                        "INSERT INTO msg_group (ROWID, type, unread_count) VALUES (1, 0, 0)",
+                        "INSERT INTO group_member (group_id, address, country) VALUES (1, '5551234', 'us')",
+                        "INSERT INTO message (address, date, text, flags, group_id, read, is_madrid) VALUES ('5551234', 1300000000, 'seen', 2, 1, 1, 0)",
+                        "INSERT INTO message (address, date, text, flags, group_id, read, is_madrid) VALUES ('5551234', 1300000050, 'ok', 2, 1, 1, 0)",
+                        "INSERT INTO message (address, date, text, flags, group_id, read, is_madrid) VALUES ('5551234', 1300000100, 'new', 0, 1, 0, 0)",
+                        "INSERT INTO madrid_chat (ROWID, style, chat_identifier, service_name) VALUES (1, 45, 'friend@example.com', 'Madrid')",
+                        "INSERT INTO message (date, text, flags, read, madrid_handle, madrid_service, madrid_flags, is_madrid) VALUES (330000000, 'hi', 0, 1, 'friend@example.com', 'Madrid', 12289, 1)" });
+                }
+
+                IList<IOSThreadRecord> threads = db.GetThreads();
+                Assert.Equal(2, threads.Count);
+                IOSThreadRecord sms = threads.Single(t => !t.ismadrid);
+                Assert.Equal(3, sms.msgcount);
+                Assert.Equal(1, sms.unreadcount);
+                Assert.False(sms.read);
+                Assert.Equal("new", sms.snippet);
+                Assert.Equal(new[] { "5551234" }, sms.numbers);
+                IOSThreadRecord chat = threads.Single(t => t.ismadrid);
+                Assert.Equal(1, chat.msgcount);
+                Assert.Equal(0, chat.unreadcount);
+                Assert.Equal("hi", chat.snippet);
+                Assert.Equal(DateTimeUtils.DateTimeFrom2001(330000000), chat.time);
+                Assert.Equal("friend@example.com", chat.roomName);
+            }
+        }
+
         [Fact]
         public void TelephoneUtils_NumbersInInternationalForm()
         {
