@@ -149,6 +149,116 @@ namespace ZALRELIN.Tests
             }
         }
 
+        /// <summary>
+        /// The listener is stopped and started again while the stopped monitor is still letting
+        /// its phone go. The new monitor stays the running one, so later Starts open no second
+        /// listening connection to usbmuxd.
+        /// </summary>
+        [Fact]
+        public void ListenerRestartedWhileTheOldMonitorEndsKeepsOneMonitor()
+        {
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            EndPoint saved = USBMuxdClient.EndPoint;
+            USBMuxdClient.EndPoint = listener.LocalEndpoint;
+            List<TcpClient> listens = new List<TcpClient>();
+            Thread server = new Thread(() =>
+            {
+                while (true)
+                {
+                    TcpClient client;
+                    try { client = listener.AcceptTcpClient(); }
+                    catch (SocketException) { return; }
+                    try
+                    {
+                        NetworkStream stream = client.GetStream();
+                        byte[] header = ReadExactly(stream, 16);
+                        NSDictionary request = NSPropertyList.FromData(ReadExactly(stream, BitConverter.ToInt32(header, 0) - 16)).ContentDict;
+                        if (request.TryGetString("MessageType") != "Listen")
+                        {
+                            client.Close();
+                            continue;
+                        }
+                        NSDictionary result = new NSDictionary();
+                        result["MessageType"] = "Result";
+                        result["Number"] = 0;
+                        WriteMuxPlist(stream, result, BitConverter.ToInt32(header, 12));
+                        NSDictionary properties = new NSDictionary();
+                        properties["SerialNumber"] = "relisten0123456789";
+                        properties["ProductID"] = 0x12a8;
+                        NSDictionary attached = new NSDictionary();
+                        attached["MessageType"] = "Attached";
+                        attached["DeviceID"] = 9;
+                        attached["Properties"] = properties;
+                        WriteMuxPlist(stream, attached, 0);
+                        lock (listens)
+                        {
+                            listens.Add(client);
+                        }
+                    }
+                    catch (IOException)
+                    {
+                        client.Close();
+                    }
+                }
+            });
+            server.IsBackground = true;
+            server.Start();
+            ManualResetEvent detaching = new ManualResetEvent(false);
+            ManualResetEvent release = new ManualResetEvent(false);
+            // The stopped monitor is held in its cleanup while the listener is started again.
+            AMDeviceListChangeEventHandler onDetached = e =>
+            {
+                if (e.Id.PSN == "relisten0123456789" && !detaching.WaitOne(0))
+                {
+                    detaching.Set();
+                    release.WaitOne(10000);
+                }
+            };
+            DeviceListener.Stop();
+            DeviceListener.Detached += onDetached;
+            try
+            {
+                Assert.True(DeviceListener.Start(null));
+                for (int i = 0; i < 50 && DeviceListener.Devices.FindDevice("relisten0123456789") == null; i++)
+                    Thread.Sleep(100);
+                Assert.NotNull(DeviceListener.Devices.FindDevice("relisten0123456789"));
+                DeviceListener.Stop();
+                lock (listens)
+                    listens[0].Close();
+                Assert.True(detaching.WaitOne(10000));
+                Assert.True(DeviceListener.Start(null));
+                release.Set();
+                for (int i = 0; i < 20; i++)
+                {
+                    Assert.True(DeviceListener.Start(null));
+                    Thread.Sleep(100);
+                }
+                lock (listens)
+                    Assert.Equal(2, listens.Count);
+            }
+            finally
+            {
+                release.Set();
+                DeviceListener.Detached -= onDetached;
+                DeviceListener.Stop();
+                USBMuxdClient.EndPoint = saved;
+                listener.Stop();
+                lock (listens)
+                    listens.ForEach(c => c.Close());
+            }
+        }
+
+        private static void WriteMuxPlist(Stream stream, NSDictionary message, int tag)
+        {
+            byte[] body = new NSPropertyList(message).GetBytes(NSPropertyListFormat.Xml);
+            Write(stream, BitConverter.GetBytes(16 + body.Length));
+            Write(stream, BitConverter.GetBytes(1));
+            Write(stream, BitConverter.GetBytes(8));
+            Write(stream, BitConverter.GetBytes(tag));
+            Write(stream, body);
+        }
+
         private static void WriteString(Stream stream, string value)
         {
             if (value == null)

@@ -185,8 +185,8 @@ namespace ZALRELIN.Device.IOS.Protocols
 
         /// <summary>
         /// Runs on the monitor thread: listens, then reads events until an error, and reconnects
-        /// while the task can continue. Any exit clears the device list and raises Detached for
-        /// each device.
+        /// while the task can continue. Unless a newer monitor has been started, an exit clears the
+        /// device list and raises Detached for each device.
         /// </summary>
         private static bool DoMonitor(AsyncTask task, WaitAsyncTask startTask)
         {
@@ -235,12 +235,13 @@ namespace ZALRELIN.Device.IOS.Protocols
             }
             finally
             {
-                // Clean devices
-                Cleanup();
+                // Clean devices, unless a monitor started after this one was stopped owns them
+                if (monitorTask == null || monitorTask == task)
+                    Cleanup();
 
                 // Clearing monitorTask here lets Start create a new monitor after this one has
-                // ended on its own.
-                monitorTask = null;
+                // ended on its own; a newer monitor's task is left in place.
+                Interlocked.CompareExchange(ref monitorTask, null, task);
             }
             return trueBool;
         }
