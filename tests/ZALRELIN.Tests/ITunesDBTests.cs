@@ -196,5 +196,17 @@ namespace ZALRELIN.Tests
 				}
 			}
 		}
+
+		/// <summary>
+		/// Titles sort with letters and Chinese first, then other characters above 255 (kana),
+		/// then digits.
+		/// </summary>
+		[Fact]
+		public void TitlesStartingWithChineseSortBeforeKanaAndKanaBeforeDigits()
+		{
+			List<IComparetor> titles = new List<IComparetor> { new Comparetor("1 Song"), new Comparetor("\u304B Song"), new Comparetor("\u4E2D Song"), new Comparetor("a Song") };
+			titles.Sort(new CustomComparer());
+			Assert.Equal(new[] { "a Song", "\u4E2D Song", "\u304B Song", "1 Song" }, titles.Select(t => t.SortName));
+		}
 	}
 }

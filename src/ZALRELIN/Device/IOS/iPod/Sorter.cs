@@ -67,11 +67,11 @@ namespace ZALRELIN.Device.IOS.iPod
 
                 if (!ischinese)
                 {
-                    return 1;
+                    return 2;
                 }
                 else
                 {
-                    return 2;
+                    return 1;
                 }
 
             }
@@ -160,7 +160,7 @@ namespace ZALRELIN.Device.IOS.iPod
                 // Letters and Chinese characters share one rank and are ordered by
                 // culture-sensitive comparison. That is why "b" can come before "中" even though
                 // their groups differ.
-                if (((representA == 0) || (representA == 2)) && ((representB == 0) || (representB == 2)))
+                if (((representA == 0) || (representA == 1)) && ((representB == 0) || (representB == 1)))
                 {
                     int charRes = string.Compare(str1, str2);
                     if (charRes == 0)
