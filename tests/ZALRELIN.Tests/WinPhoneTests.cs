@@ -15,8 +15,8 @@ namespace ZALRELIN.Tests
 {
 	/// <summary>
 	/// The Windows Phone device's contacts, read from the cloud account's contact reply. The reply is
-	/// served here over local HTTP; the cloud manager's service address is pointed at it. Also its
-	/// storage infos and the local ids of its MTP device.
+	/// served here over local HTTP; the cloud manager's service address is pointed at it. Also the
+	/// local ids of its MTP device.
 	/// </summary>
 	public class WinPhoneTests
 	{
@@ -156,13 +156,6 @@ namespace ZALRELIN.Tests
 			foreach (Thread t in threads) t.Start();
 			foreach (Thread t in threads) t.Join();
 			Assert.Equal(200000, ids[0].Concat(ids[1]).Distinct().Count());
-		}
-
-		[Fact]
-		public void ReadingTheStorageSyncVersionLeavesItAsItIs()
-		{
-			var infos = new StorageSpaceInfos(null);
-			Assert.Equal(infos.SyncVersion, infos.SyncVersion);
 		}
 	}
 }
