@@ -164,8 +164,6 @@ namespace ZALRELIN.Device.Android
                 AsyncTask subTask = item.GetSaveTask(itemCompleted, userState);
                 mTask.Add(subTask);
             }
-            // The multi-task is queued here and Save queues it once more.
-            owner.Owner.AddTaskDelayCommit(mTask);
             return mTask;
         }
 
