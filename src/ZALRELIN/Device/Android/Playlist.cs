@@ -166,9 +166,9 @@ namespace ZALRELIN.Device.Android
 
         private DataItemIQQueryTask GetSaveTask(MediaAction action, IQResponseEventHandler callback, SyncItemCompletedHandler completed, object userState)
         {
-            PlaylistResponse.PlaylistNode value = ToNode();
-            IQPacket request = new IQPacket(IQPacketType.set, new PlaylistQuery(action, value));
-            return new DataItemIQQueryTask(this, request, callback, completed, userState);
+            // The packet is built when the task is sent, so edits that joined the pending batch
+            // go out with it.
+            return new DataItemDelayIQQueryTask(this, item => new IQPacket(IQPacketType.set, new PlaylistQuery(action, ToNode())), callback, completed, userState);
         }
 
         private void OnAdded(object sender, IQResponseEventArgs e)
