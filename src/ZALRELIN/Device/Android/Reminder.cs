@@ -50,8 +50,8 @@ namespace ZALRELIN.Device.Android
             }
 
             /// <summary>
-            /// Overwrites the fields taken from the event but leaves Id, priority, repeat days and
-            /// the local times untouched, so Id stays 0 on a record loaded this way.
+            /// Overwrites the fields taken from the event, Id included, but leaves priority, repeat
+            /// days and the local times untouched.
             /// </summary>
             public void From(CalendarEventNode ev)
             {
@@ -65,6 +65,7 @@ namespace ZALRELIN.Device.Android
 
             private void Init(CalendarEventNode ev)
             {
+                Id = ev.id;
                 AccountName = ev.accountname;
                 AccountType = ev.accounttype;
                 CalendarId = ev.calendarid;
