@@ -44,9 +44,9 @@ namespace ZALRELIN.Device.Android
 						{
 							foreach (var f in appRecord.Documents)
 							{
-                                // Entries whose stored path no longer exists are dropped, and the
-                                // check uses the local file system.
-                                if(System.IO.File.Exists(f.Path))
+                                // Entries whose stored path no longer exists on the phone are
+                                // dropped.
+                                if(owner.Device.FileManager.Exists(f.Path))
                                 {
                                     AppDocumentFile item = new AppDocumentFile(app, f);
                                     app.Documents.ListAdd(item);
