@@ -162,15 +162,15 @@ namespace ZALRELIN.Device.Android
                 {
                     // Text is only given a new label after an attachment was written, or at the
                     // very start. Text that follows a skipped attachment is appended to the
-                    // previous text part with no label.
+                    // previous text part with no label; an empty piece leaves the flag as it is.
                     if (hasContent)
                     {
                         sb.Append(NoteSplitLabel);
                         sb.Append(NoteTxtLabel);
                     }
                     sb.Append(content);
+                    hasContent = false;
                 }
-                hasContent = false;
                 if (j < item.Attachments.Count)
                 {
                     INoteAttachment attachment = item.Attachments[j];
