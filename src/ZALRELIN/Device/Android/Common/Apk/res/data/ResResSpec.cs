@@ -80,8 +80,8 @@ namespace ZALRELIN.Device.Android.Common.Apk.res.data
         }
 
         /// <summary>
-        /// A duplicate flags key throws unless overwrite is true. In that case the new resource is
-        /// ignored and the one already stored stays.
+        /// A duplicate flags key throws unless overwrite is true. In that case the new resource
+        /// replaces the one already stored.
         /// </summary>
         public void addResource(ResResource res, bool overwrite)
         {
@@ -96,6 +96,7 @@ namespace ZALRELIN.Device.Android.Common.Apk.res.data
                 {
                     throw new AndrolibException(string.Format("Multiple resources: spec={0}, config={1}", this, flags));
                 }
+                mResources[flags] = res;
             }
         }
 
