@@ -48,8 +48,8 @@ namespace ZALRELIN.Device.Android
                 this.CreationTime = info.CreationTime;
                 this.LastWriteTime = info.LastWriteTime;
                 this.FileType = info.IsFolder ? FileSystemType.Folder : FileSystemType.File;
-                // ReadOnly is set to true when the ReadOnly attribute bit is absent.
-                this.IsReadOnly = ((info.FileAttributes & FileAttribute.ReadOnly) != FileAttribute.ReadOnly);
+                // ReadOnly is set to true when the phone does not report the file as writable.
+                this.IsReadOnly = ((info.FileAttributes & FileAttribute.NormalW) != FileAttribute.NormalW);
                 AndroidFileInfo2 em = this as AndroidFileInfo2;
                 if (em != null)
                 {
