@@ -2,16 +2,22 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Reflection;
 using System.Xml;
 using Xunit;
 using ZALRELIN.Configuration;
+using ZALRELIN.Device;
 using ZALRELIN.Device.Android;
+using ZALRELIN.Device.Android.Common.Apk.res.data;
+using ZALRELIN.Device.Android.Common.Apk.res.data.value;
 using ZALRELIN.Device.Android.Protocols;
 using ZALRELIN.Device.Android.Protocols.Packets;
+using ZALRELIN.Device.Android.Serialization;
 
 namespace ZALRELIN.Tests
 {
@@ -220,6 +226,84 @@ namespace ZALRELIN.Tests
 			Assert.Equal(IQResponseType.error, failed.State);
 			Assert.Equal(12, failed.ErrorCode);
 			Assert.Equal("no sim", failed.ErrorText);
+		}
+
+		/// <summary>
+		/// A context that holds posted work, so a playlist's pending batch is not sent.
+		/// </summary>
+		private sealed class HeldPosts : SynchronizationContext
+		{
+			public override void Post(SendOrPostCallback d, object state)
+			{
+			}
+		}
+
+		/// <summary>
+		/// Items on their way to and from the phone: a reminder loaded from an event keeps the
+		/// event's id, and a second playlist edit joining the pending batch is in its request.
+		/// </summary>
+		[Fact]
+		public void ItemsKeepPhoneIdsAndBatchedEdits()
+		{
+			Assert.Equal(42, new Reminder(null, new CalendarEventNode { id = 42, name = "Call Anna" }).Id);
+
+			SynchronizationContext previous = SynchronizationContext.Current;
+			SynchronizationContext.SetSynchronizationContext(new HeldPosts());
+			try
+			{
+				Playlist playlist = new Playlist(null, "Road trip");
+				playlist.AcceptChanges();
+				IPlaylistItems items = playlist.Items;
+				IQQueryTask first = ((PlaylistItem)items.Add(5)).GetSaveTask(null, null);
+				Assert.Same(first, ((PlaylistItem)items.Add(6)).GetSaveTask(null, null));
+				Assert.Equal(new[] { 5, 6 }, ((PlaylistQuery)first.Query.Query).item.members.Select(m => m.mediaid));
+			}
+			finally
+			{
+				SynchronizationContext.SetSynchronizationContext(previous);
+			}
+		}
+
+		/// <summary>
+		/// The notes export: text, a kept attachment, an empty piece, a missing attachment and
+		/// more text give a labelled text part after the attachment; a note that starts with a
+		/// missing attachment keeps its text whole.
+		/// </summary>
+		[Fact]
+		public void NoteExportLabelsEachTextPart()
+		{
+			string kept = Path.GetTempFileName();
+			File.WriteAllText(kept, "x");
+			try
+			{
+				NotesManager notes = new NotesManager(null);
+				NoteFolder folder = new NoteFolder(notes, "Notes");
+				MethodInfo content = typeof(NoteFolderList).GetMethod("GetNoteItemContent", BindingFlags.NonPublic | BindingFlags.Instance);
+				Func<string, string[], string> export = (text, paths) => (string)content.Invoke(new NoteFolderList(notes), new object[] { new NoteItem(folder, new NoteItemRecord
+				{
+					Content = text,
+					Attachments = paths.Select(p => new NoteAttachmentRecord { Path = p, MimeType = "image/jpeg" }).ToArray(),
+				}) });
+				string missing = kept + ".missing";
+				Assert.Equal("Text|Day 1<>><><<<Attachment|" + kept + "<>><><<<Text|night",
+					export("Day 1\uFFFC\uFFFCnight", new[] { kept, missing }));
+				Assert.Equal("Text|Hello there", export("\uFFFCHello there", new[] { missing }));
+			}
+			finally
+			{
+				File.Delete(kept);
+			}
+		}
+
+		[Fact]
+		public void ResourceOverwriteReplacesTheStoredOne()
+		{
+			ResResSpec spec = new ResResSpec(new ResID(0x7f010000), "title", new ResPackage(null, 0x7f, "org.example"), new ResType("string"));
+			ResConfig config = new ResConfig(new ResConfigFlags());
+			spec.addResource(new ResResource(config, spec, new ResStringValue("Old")));
+			ResResource fresh = new ResResource(config, spec, new ResStringValue("New"));
+			spec.addResource(fresh, true);
+			Assert.Same(fresh, spec.listResources().Single());
 		}
 	}
 }
