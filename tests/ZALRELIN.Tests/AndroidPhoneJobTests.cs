@@ -580,6 +580,10 @@ namespace ZALRELIN.Tests
 				Assert.Equal(data, File.ReadAllBytes(pulled));
 				Assert.True(device.PhotoManager.Load(null, null).WaitDone(60000));
 				Assert.Contains(device.PhotoManager.Folders.SelectMany(f => f.Items.Cast<IPhoto>()), p => p.Path == "/sdcard/Pictures/beach.jpg");
+				// Its details read again from the phone: a file on shared storage is writable.
+				AndroidFileInfo2 written = new AndroidFileInfo2(((AndroidDevice)device).FileManager, null, "/sdcard/Pictures/beach.jpg");
+				written.Refresh();
+				Assert.False(written.IsReadOnly);
 				// An empty file pulled back is there on the computer, empty.
 				string empty = Path.Combine(dir, "empty.txt");
 				File.WriteAllBytes(empty, new byte[0]);
@@ -593,6 +597,37 @@ namespace ZALRELIN.Tests
 			{
 				Directory.Delete(dir, true);
 			}
+		}
+
+		/// <summary>
+		/// The index of app documents brought to the phone, read again, keeps a document whose
+		/// file is on the phone.
+		/// </summary>
+		[Fact]
+		public void KeepsAppDocumentsOnThePhone()
+		{
+			IMobileDevice device = phone.Device;
+			if (device == null)
+			{
+				return;
+			}
+			IAppDocumentManager docs = device.AppDocumentManager;
+			Assert.True(docs.Load(null, null).WaitDone(60000));
+			IAppDocumentFile doc = docs.Apps.Add("org.example.notes", "Notes", null).Documents.AddFile("todo.txt");
+			string local = Path.GetTempFileName();
+			try
+			{
+				File.WriteAllText(local, "milk");
+				string output;
+				Assert.True(AdbHelper.Execute(null, "push " + local + " " + doc.Path, Serial, out output), output);
+			}
+			finally
+			{
+				File.Delete(local);
+			}
+			Assert.True(docs.Apps.Save(null, null).WaitDone(60000));
+			Assert.True(docs.Load(null, null).WaitDone(60000));
+			Assert.Equal(doc.Path, docs.Apps.Find("org.example.notes").Documents.Single().Path);
 		}
 
 		internal static int Rows(string uri)
