@@ -95,5 +95,30 @@ namespace ZALRELIN.Tests
 				}
 			}
 		}
+
+		[Fact]
+		public void DirectoryOfAFileInASubfolderListsThatFolder()
+		{
+			string path = Path.Combine(Path.GetTempPath(), "arc-" + Guid.NewGuid().ToString("N") + ".bak");
+			try
+			{
+				using (ArchiveInfo archive = new ArchiveInfo(path, FileAccess.ReadWrite))
+				{
+					foreach (string name in new string[] { "a/b/x.txt", "a/b/y.txt", "a/bc.txt" })
+					{
+						archive.GetFileInfo(name).Create(new MemoryStream(new byte[] { 1 }));
+					}
+				}
+				using (ArchiveInfo archive = new ArchiveInfo(path, FileAccess.Read))
+				{
+					IArchiveFileInfo[] files = archive.GetFileInfo("a/b/x.txt").Directory.GetFiles(SearchOption.TopDirectoryOnly);
+					Assert.Equal(new string[] { "a/b/x.txt", "a/b/y.txt" }, Array.ConvertAll(files, f => f.FullName));
+				}
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+		}
 	}
 }

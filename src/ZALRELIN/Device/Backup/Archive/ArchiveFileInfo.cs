@@ -115,7 +115,7 @@ namespace ZALRELIN.Device.Backup.Archive
                 {
                     return null;
                 }
-                return new ArchiveDirectoryInfo(this.archive, directoryName);
+                return new ArchiveDirectoryInfo(this.archive, directoryName.Length == 0 ? directoryName : directoryName + "/");
             }
         }
 
