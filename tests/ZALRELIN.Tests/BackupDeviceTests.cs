@@ -113,6 +113,8 @@ namespace ZALRELIN.Tests
 				{
 					IArchiveFileInfo[] files = archive.GetFileInfo("a/b/x.txt").Directory.GetFiles(SearchOption.TopDirectoryOnly);
 					Assert.Equal(new string[] { "a/b/x.txt", "a/b/y.txt" }, Array.ConvertAll(files, f => f.FullName));
+					// A top-level folder has no parent folder inside the archive.
+					Assert.Null(archive.GetDirectoryInfo("a").Parent);
 				}
 			}
 			finally

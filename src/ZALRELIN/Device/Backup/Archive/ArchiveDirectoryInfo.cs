@@ -164,7 +164,7 @@ namespace ZALRELIN.Device.Backup.Archive
                 string parentPath = UnixPath.GetDirectoryName(path);
                 // A top-level directory has no parent directory inside the archive, so null is
                 // returned.
-                if (parentPath == null)
+                if (string.IsNullOrEmpty(parentPath))
                 {
                     return null;
                 }
