@@ -96,6 +96,55 @@ namespace ZALRELIN.Tests
 			}
 		}
 
+		/// <summary>
+		/// Run with a TZ east of UTC (e.g. Asia/Shanghai): a restored event keeps its start, and a
+		/// repeat with no end keeps MinValue.
+		/// </summary>
+		[Fact]
+		public void CalendarEventTimesComeBackFromBakUnchanged()
+		{
+			string path = Path.Combine(Path.GetTempPath(), "cal-" + Guid.NewGuid().ToString("N") + ".bak");
+			DateTime start = new DateTime(2024, 3, 4, 9, 0, 0, DateTimeKind.Local);
+			try
+			{
+				IMobileDevice backup = BackupFileManager.CreateDevice(path, string.Empty, BackupRestoreMode.Backup);
+				try
+				{
+					Assert.True(backup.Connection.BeginConnect(DeviceConnectionToStatus.Idle, IntPtr.Zero, ConnectionOptions.None, null, null).WaitDone());
+					Assert.True(((IMobileWriteSync)backup.DeviceInfo).Save(null, null).WaitDone());
+					ICalendarEvent daily = backup.CalendarManager.Events.Add();
+					daily.StartTime = start;
+					daily.EndTime = start.AddHours(1);
+					daily.Repeat = CalendarEventRepeatType.Daily;
+					Assert.True(backup.CalendarManager.Events.Save(null, null).WaitDone());
+					Assert.True(backup.Connection.DisConnect(null, null).WaitDone());
+				}
+				finally
+				{
+					backup.Dispose();
+				}
+
+				IMobileDevice restore = BackupFileManager.CreateDevice(path, string.Empty, BackupRestoreMode.Restore);
+				try
+				{
+					Assert.True(restore.Connection.BeginConnect(DeviceConnectionToStatus.Idle, IntPtr.Zero, ConnectionOptions.None, null, null).WaitDone());
+					Assert.True(restore.CalendarManager.Load(null, null).WaitDone());
+					ICalendarEvent daily = Assert.Single(restore.CalendarManager.Events);
+					Assert.Equal(start, daily.StartTime);
+					Assert.Equal(DateTime.MinValue, daily.RepeatUntilTime);
+					restore.Connection.DisConnect(null, null).WaitDone();
+				}
+				finally
+				{
+					restore.Dispose();
+				}
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+		}
+
 		[Fact]
 		public void DirectoryOfAFileInASubfolderListsThatFolder()
 		{

@@ -470,11 +470,12 @@ namespace ZALRELIN.Device.Backup
                 }
             }
 
-            //文件中保存的日期为UTC，加载时转换为本地时间。
+            // Times load with the kind they were saved with; UTC and unmarked ones become local,
+            // while a RepeatUntilTime of MinValue (a repeat with no end) stays MinValue.
             Record.StartTime = DateTimeUtility.UtcToLocal(Record.StartTime);
             Record.EndTime = DateTimeUtility.UtcToLocal(Record.EndTime);
             Record.OriginDate = DateTimeUtility.UtcToLocal(Record.OriginDate);
-            Record.RepeatUntilTime = DateTimeUtility.UtcToLocal(Record.RepeatUntilTime);
+            Record.RepeatUntilTime = Record.RepeatUntilTime == DateTime.MinValue ? DateTime.MinValue : DateTimeUtility.UtcToLocal(Record.RepeatUntilTime);
 
         }
 
