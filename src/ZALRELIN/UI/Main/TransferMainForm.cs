@@ -341,7 +341,7 @@ internal class TransferMainForm : GHostForm
 	{
 		if (DeviceGuideForm.ShowDialog(this, out var isBlackBerryLoaded) == DialogResult.OK && isBlackBerryLoaded)
 		{
-			SwitchToPage(MainEntryType.BlackBerryNav);
+			SwitchToPage(MainEntryType.Restore, BackupFileType.BlackBerry);
 		}
 	}
 
