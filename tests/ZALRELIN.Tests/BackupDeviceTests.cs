@@ -95,5 +95,81 @@ namespace ZALRELIN.Tests
 				}
 			}
 		}
+
+		/// <summary>
+		/// Run with a TZ east of UTC (e.g. Asia/Shanghai): a restored event keeps its start, and a
+		/// repeat with no end keeps MinValue.
+		/// </summary>
+		[Fact]
+		public void CalendarEventTimesComeBackFromBakUnchanged()
+		{
+			string path = Path.Combine(Path.GetTempPath(), "cal-" + Guid.NewGuid().ToString("N") + ".bak");
+			DateTime start = new DateTime(2024, 3, 4, 9, 0, 0, DateTimeKind.Local);
+			try
+			{
+				IMobileDevice backup = BackupFileManager.CreateDevice(path, string.Empty, BackupRestoreMode.Backup);
+				try
+				{
+					Assert.True(backup.Connection.BeginConnect(DeviceConnectionToStatus.Idle, IntPtr.Zero, ConnectionOptions.None, null, null).WaitDone());
+					Assert.True(((IMobileWriteSync)backup.DeviceInfo).Save(null, null).WaitDone());
+					ICalendarEvent daily = backup.CalendarManager.Events.Add();
+					daily.StartTime = start;
+					daily.EndTime = start.AddHours(1);
+					daily.Repeat = CalendarEventRepeatType.Daily;
+					Assert.True(backup.CalendarManager.Events.Save(null, null).WaitDone());
+					Assert.True(backup.Connection.DisConnect(null, null).WaitDone());
+				}
+				finally
+				{
+					backup.Dispose();
+				}
+
+				IMobileDevice restore = BackupFileManager.CreateDevice(path, string.Empty, BackupRestoreMode.Restore);
+				try
+				{
+					Assert.True(restore.Connection.BeginConnect(DeviceConnectionToStatus.Idle, IntPtr.Zero, ConnectionOptions.None, null, null).WaitDone());
+					Assert.True(restore.CalendarManager.Load(null, null).WaitDone());
+					ICalendarEvent daily = Assert.Single(restore.CalendarManager.Events);
+					Assert.Equal(start, daily.StartTime);
+					Assert.Equal(DateTime.MinValue, daily.RepeatUntilTime);
+					restore.Connection.DisConnect(null, null).WaitDone();
+				}
+				finally
+				{
+					restore.Dispose();
+				}
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+		}
+
+		[Fact]
+		public void DirectoryOfAFileInASubfolderListsThatFolder()
+		{
+			string path = Path.Combine(Path.GetTempPath(), "arc-" + Guid.NewGuid().ToString("N") + ".bak");
+			try
+			{
+				using (ArchiveInfo archive = new ArchiveInfo(path, FileAccess.ReadWrite))
+				{
+					foreach (string name in new string[] { "a/b/x.txt", "a/b/y.txt", "a/bc.txt" })
+					{
+						archive.GetFileInfo(name).Create(new MemoryStream(new byte[] { 1 }));
+					}
+				}
+				using (ArchiveInfo archive = new ArchiveInfo(path, FileAccess.Read))
+				{
+					IArchiveFileInfo[] files = archive.GetFileInfo("a/b/x.txt").Directory.GetFiles(SearchOption.TopDirectoryOnly);
+					Assert.Equal(new string[] { "a/b/x.txt", "a/b/y.txt" }, Array.ConvertAll(files, f => f.FullName));
+					// A top-level folder has no parent folder inside the archive.
+					Assert.Null(archive.GetDirectoryInfo("a").Parent);
+				}
+			}
+			finally
+			{
+				File.Delete(path);
+			}
+		}
 	}
 }
