@@ -18,12 +18,22 @@ using ZALRELIN.Device.Transfer;
 namespace ZALRELIN.Tests
 {
 	/// <summary>
+	/// The phone's jobs run alone: another class's phone on the same adb port, or the other
+	/// classes' loads beside them, would share the phone and the machine with them.
+	/// </summary>
+	[CollectionDefinition("Android phone", DisableParallelization = true)]
+	public class AndroidPhoneCollection
+	{
+	}
+
+	/// <summary>
 	/// The program's Android jobs against the phone stand-in (stubs/AndroidPhone), started as a
 	/// process that plays the adb server on 127.0.0.1:5037 and the phone behind it: the hub's scan
 	/// finds the phone, the device manager makes its device, the device connects (adb connect,
 	/// device state, daemon start, port forward, daemon session), and its managers read and write
 	/// the phone's contents.
 	/// </summary>
+	[Collection("Android phone")]
 	public class AndroidPhoneJobTests : IClassFixture<AndroidPhoneJobTests.PhoneFixture>
 	{
 		internal const string Serial = "127.0.0.1:5555";
