@@ -464,9 +464,11 @@ namespace ZALRELIN.Device.Symbian
                 MarkModified();
                 EndOperation();
             }
-            // The id is found by matching folderName against each folder's full path in the tree
-            // read by InitRootFolder, and is 0 when nothing matches. This runs even when no
-            // operation could begin.
+            // The folder tree is read again, so it holds the new folder, and the id is found by
+            // matching folderName against each folder's full path in it; 0 when nothing matches.
+            // This runs even when no operation could begin.
+            DAContentAccess.CAFreeFolderInfoStructure(ref rootFolder);
+            InitRootFolder();
             caItem.iTemporaryID = ReverseGetNewFolderId(folderName);
             return caItem.iTemporaryID;
         }
