@@ -131,6 +131,69 @@ namespace ZALRELIN.Tests
 			}
 		}
 
+		/// <summary>
+		/// A USB device's base info that reads no hardware: the base Refresh asks the system's USB
+		/// helper, which this test host does not have.
+		/// </summary>
+		private class NoHardwareInfo : USBDeviceBaseInfo
+		{
+			public NoHardwareInfo(string id)
+				: base(id, "", "", "", "", MobilePlatformID.WindowsPhone, "", "", false)
+			{
+			}
+
+			public override void Refresh()
+			{
+			}
+		}
+
+		[Fact]
+		public void AFailedCloudReplyFailsTheContactsLoad()
+		{
+			int port = FreePort();
+			HttpListener server = new HttpListener();
+			server.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
+			server.Start();
+			Thread serving = new Thread(() =>
+			{
+				try
+				{
+					while (true)
+					{
+						HttpListenerContext ctx = server.GetContext();
+						ctx.Response.StatusCode = 500;
+						ctx.Response.Close();
+					}
+				}
+				catch (Exception)
+				{
+					// The listener was stopped.
+				}
+			});
+			serving.IsBackground = true;
+			serving.Start();
+
+			FieldInfo apiUrl = typeof(CloudServeManager).GetField("apiUrl", BindingFlags.NonPublic | BindingFlags.Static);
+			object oldUrl = apiUrl.GetValue(null);
+			apiUrl.SetValue(null, string.Format("http://127.0.0.1:{0}/v5.0/", port));
+			try
+			{
+				var device = new WinPhoneBackupDevice(new WPConnection(new NoHardwareInfo("test-wp-1")));
+				device.Token = "tok-123";
+				SyncResult result = SyncResult.None;
+				var done = new ManualResetEvent(false);
+				device.ContactManager.Load((sender, e) => { result = e.Result; done.Set(); }, null);
+				Assert.True(done.WaitOne(60000));
+				Assert.NotEqual(SyncResult.Success, result);
+				Assert.Equal(SyncState.Fail, device.ContactManager.SyncState);
+			}
+			finally
+			{
+				apiUrl.SetValue(null, oldUrl);
+				server.Stop();
+			}
+		}
+
 		[Fact]
 		public void AContactWithoutPhonesEmailsOrAnAddressIsStillRead()
 		{

@@ -47,9 +47,10 @@ namespace ZALRELIN.Device.WinPhone
             }
             catch (Exception ex)
             {
-                // Any cloud failure is only logged; the load still reports success with whatever
-                // contacts were added before the error.
+                // A cloud failure is logged and fails the load, so the contacts added before the
+                // error are not taken as the whole list.
                 Console.WriteLine("CloudServeManager.loadContent Error:" + ex);
+                return false;
             }
             syncState = SyncState.Loaded;
             return true;
