@@ -211,6 +211,14 @@ namespace ZALRELIN.Tests
 		}
 
 		[Fact]
+		public void TwoVideosAddedWithOneNameGetDifferentNames()
+		{
+			var list = new VideoList(null);
+			IVideo first = list.Add("clip.mp4"), second = list.Add("clip.mp4");
+			Assert.Equal(new[] { "clip.mp4", "clip(1).mp4" }, new[] { first.FileName, second.FileName });
+		}
+
+		[Fact]
 		public void MtpIdsAskedForFromTwoThreadsAtOnceAllDiffer()
 		{
 			var device = new ZALRELIN.Device.MTP.MtpDevice(null, null, null, null, null, null, null);

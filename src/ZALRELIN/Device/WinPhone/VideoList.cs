@@ -21,8 +21,8 @@ namespace ZALRELIN.Device.WinPhone
         }
 
         /// <summary>
-        /// The comparison is case-sensitive, and items with no device object report a null
-        /// FileName, so only videos already on the device are matched.
+        /// The comparison is case-sensitive; items not yet on the device are matched by the name
+        /// they were given.
         /// </summary>
         private bool FileNameIsExist(String fileName)
         {
@@ -349,8 +349,8 @@ namespace ZALRELIN.Device.WinPhone
         #region IFileMedia 成员
 
         /// <summary>
-        /// The getter reads the device object while the setter writes the record, so a set name is
-        /// not seen by the getter until a device object exists.
+        /// The getter reads the device object, or the record while there is none; the setter
+        /// writes the record.
         /// </summary>
         public string FileName
         {
@@ -358,7 +358,7 @@ namespace ZALRELIN.Device.WinPhone
                 if (null != wpdVideoObject)
                     return wpdVideoObject.Name;
                 else
-                    return null;
+                    return Record.filename;
              }
             set { 
                 Record.filename = value;
