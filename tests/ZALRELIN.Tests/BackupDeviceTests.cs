@@ -146,6 +146,31 @@ namespace ZALRELIN.Tests
 		}
 
 		[Fact]
+		public void ThreadAddedWithANumberTakesTheGivenOrContactName()
+		{
+			string path = Path.Combine(Path.GetTempPath(), "sms-" + Guid.NewGuid().ToString("N") + ".bak");
+			IMobileDevice backup = BackupFileManager.CreateDevice(path, string.Empty, BackupRestoreMode.Backup);
+			try
+			{
+				Assert.True(backup.Connection.BeginConnect(DeviceConnectionToStatus.Idle, IntPtr.Zero, ConnectionOptions.None, null, null).WaitDone());
+				IContact ann = backup.ContactManager.Contacts.Add("Ann", string.Empty, "Lee");
+				ann.PhoneNumbers.Add("mobile").Value = "5550100";
+				ISmsThreadList threads = backup.SmsManager.Threads;
+				// SmsThreadList is internal; its six-argument Add is reached by reflection.
+				Func<string, string, ISmsThread> add = (number, name) => (ISmsThread)threads.GetType()
+					.GetMethod("Add", new Type[] { typeof(int), typeof(string), typeof(int), typeof(string), typeof(string), typeof(DateTime) })
+					.Invoke(threads, new object[] { 0, number, 0, name, "hi", DateTime.Now });
+				Assert.Equal("Anna", add("5550199", "Anna").DisplayName);
+				Assert.Equal(ann.FullName, add("5550100", string.Empty).DisplayName);
+			}
+			finally
+			{
+				backup.Dispose();
+				File.Delete(path);
+			}
+		}
+
+		[Fact]
 		public void DirectoryOfAFileInASubfolderListsThatFolder()
 		{
 			string path = Path.Combine(Path.GetTempPath(), "arc-" + Guid.NewGuid().ToString("N") + ".bak");

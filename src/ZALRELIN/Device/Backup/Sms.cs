@@ -476,7 +476,8 @@ namespace ZALRELIN.Device.Backup
 			Record.Time = DateTimeUtility.LocalToUtc(time);
 
 			// When no name is given, the name and contact id are looked up from the device
-			// contacts by number. Neither result is stored on the record.
+			// contacts by number. The name, if any, is stored as the display name; the record has
+			// no field for the contact id, so that is not stored.
 			if(string.IsNullOrEmpty(name) && !string.IsNullOrEmpty(number))
 			{
 				IContact contact = owner.Device.ContactManager.Contacts.FindByNumber(number);
@@ -486,6 +487,7 @@ namespace ZALRELIN.Device.Backup
 					name = contact.FullName;
 				}
 			}
+			Record.DisplayName = string.IsNullOrEmpty(name) ? null : name;
 			// A single-number thread; a null number still gives a one-element array holding null.
 			Record.Numbers = new string[] {number};
 		}
