@@ -119,6 +119,19 @@ namespace ZALRELIN.Tests
 		}
 
 		[Fact]
+		public void AVideoNewlyAddedToAFolderReadsYearZeroAndDropsASetYear()
+		{
+			using (IPhoneJobTests.Phones phones = new IPhoneJobTests.Phones(1))
+			{
+				IMobileDevice device = phones.Connect(0);
+				IPhoneJobTests.Run(device.VideoManager.Load(null, null));
+				IVideo video = device.VideoManager.Folders[0].Items.Add("Clip.m4v");
+				video.Year = 2020;
+				Assert.Equal(0, video.Year);
+			}
+		}
+
+		[Fact]
 		public void SongsCopyWithTheirPlaylistIntoTheOtherPhonesClearedMusic()
 		{
 			using (IPhoneJobTests.Phones phones = new IPhoneJobTests.Phones(2))

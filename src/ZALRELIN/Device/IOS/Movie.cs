@@ -438,9 +438,9 @@ namespace ZALRELIN.Device.IOS
 
         public int Year
         {
-            // Year has no such guard and needs an item loaded from the database.
-            get { return Record.media.Year; }
-            set { Record.media.Year = value; }
+            // Like the properties, Year answers 0 without a database record and drops writes.
+            get { return Record.media != null ? Record.media.Year : 0; }
+            set { if (Record.media != null) Record.media.Year = value; }
         }
 
         public MediaCategoryType Category
