@@ -106,7 +106,11 @@ namespace Syromex.Common.SupportCenter
             password = AutoCode(password, true);
             port = AutoCode(port, true);
 
-            int portNumber = Convert.ToInt32(port);
+            int portNumber;
+            if (!int.TryParse(port, out portNumber))
+            {
+                return false;
+            }
 
             bool bLogin = true;
 
@@ -308,7 +312,16 @@ namespace Syromex.Common.SupportCenter
             result = System.Text.RegularExpressions.Regex.Replace(result, @"^[^<]", "");
             using (StringReader sr = new StringReader(result))
             {
-                xmlDoc.Load(sr);
+                try
+                {
+                    xmlDoc.Load(sr);
+                }
+                catch (XmlException)
+                {
+                    if (sendEmailComplete != null)
+                        sendEmailComplete(false);
+                    return;
+                }
                 XmlNode xmlNode = xmlDoc.DocumentElement;
                 this.ParseXml(xmlNode);
             }
