@@ -148,34 +148,12 @@ namespace ZALRELIN.Tests
 		}
 
 		[Fact]
-		public void AFailedCloudReplyFailsTheContactsLoad()
+		public void AFailedCloudRequestFailsTheContactsLoad()
 		{
-			int port = FreePort();
-			HttpListener server = new HttpListener();
-			server.Prefixes.Add(string.Format("http://127.0.0.1:{0}/", port));
-			server.Start();
-			Thread serving = new Thread(() =>
-			{
-				try
-				{
-					while (true)
-					{
-						HttpListenerContext ctx = server.GetContext();
-						ctx.Response.StatusCode = 500;
-						ctx.Response.Close();
-					}
-				}
-				catch (Exception)
-				{
-					// The listener was stopped.
-				}
-			});
-			serving.IsBackground = true;
-			serving.Start();
-
 			FieldInfo apiUrl = typeof(CloudServeManager).GetField("apiUrl", BindingFlags.NonPublic | BindingFlags.Static);
 			object oldUrl = apiUrl.GetValue(null);
-			apiUrl.SetValue(null, string.Format("http://127.0.0.1:{0}/v5.0/", port));
+			// Nothing listens on this port, so the contacts request fails.
+			apiUrl.SetValue(null, string.Format("http://127.0.0.1:{0}/v5.0/", FreePort()));
 			try
 			{
 				var device = new WinPhoneBackupDevice(new WPConnection(new NoHardwareInfo("test-wp-1")));
@@ -190,7 +168,6 @@ namespace ZALRELIN.Tests
 			finally
 			{
 				apiUrl.SetValue(null, oldUrl);
-				server.Stop();
 			}
 		}
 
