@@ -119,6 +119,18 @@ namespace ZALRELIN.Tests
         }
 
         [Fact]
+        public void ParentGetsTheSuccessOfAChildStillInItsCompletedHandler()
+        {
+            // The child's handler (as an app copy's, which deletes the package) outlasts the
+            // parent's 100 ms wait steps.
+            AsyncTask child = AsyncTask.NewTask("child", t => true, (s, e) => Thread.Sleep(300));
+            AsyncTask parent = AsyncTask.NewTask("parent", t => t.ExecuteTask(child, 0.5));
+            parent.Start();
+
+            Assert.True(parent.WaitDone(5000));
+        }
+
+        [Fact]
         public void WaitingTaskEndsWhenFiredFromOutside()
         {
             WaitAsyncTask wait = new WaitAsyncTask();

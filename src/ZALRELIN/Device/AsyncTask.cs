@@ -379,7 +379,8 @@ namespace ZALRELIN.Device
                 if (IsCancelled && !task.IsCancelled)
                     task.Cancel();
             }
-            return task.WaitDone(0);
+            // Completed, that task may still be running its completion handlers: its done signal follows them.
+            return task.WaitDone();
         }
 
         /// <summary>
